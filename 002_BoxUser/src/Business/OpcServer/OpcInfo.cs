@@ -1,0 +1,3 @@
+namespace BoxUser.Business.OpcServer
+{
+}

@@ -1,0 +1,9 @@
+/*
+ * An empty internal class with no members or behavior.
+ */
+namespace BoxV2_02.Resource.Style
+{
+    class TreeStyle
+    {
+    }
+}
