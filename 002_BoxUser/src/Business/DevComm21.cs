@@ -1,7 +1,6 @@
 using BasePublicLib;
 using BasePublicLib.Comm;
 using BasePublicLib.Data;
-using BoxUser.Business.Communication;
 using BoxUser.Business.Communication.DevCom21;
 using BoxUser.Business.ConfigDoc;
 using Newtonsoft.Json;

@@ -7,8 +7,6 @@
  * stop its service and then kills the local frpc process that matches the system's bitness.
  * ChromMenuHandler empties every CefSharp context menu.
  */
-using BasePublicLib.Common.BaseTrans;
-using BasePublicLib.Common.Encrypt;
 using BasePublicLib.Data;
 using BoxUser.Resource.Style;
 using HmiCommunication;
@@ -20,9 +18,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Windows.Threading;
-using static BoxUser.Business.ConfigDoc;
+using BoxUser.Business.ConfigDoc;
 using static BoxUser.Business.UserDoc;
-using static BoxUser.Resource.Style.TreeViewStyle;
+using BoxUser.Resource.Style.TreeViewStyle;
 using MessageBox = System.Windows.MessageBox;
 namespace BoxUser.Business {
     /// <summary>

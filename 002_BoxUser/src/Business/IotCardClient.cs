@@ -9,7 +9,6 @@ namespace BoxUser.Business
     using System.Security.Cryptography;
     using System;
     using System.Net.NetworkInformation;
-    using BoxUser.ViewModel;
     using System.Windows;
     using System.Collections.Generic;
     using System.Windows.Documents;

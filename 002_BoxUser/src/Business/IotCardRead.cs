@@ -19,8 +19,8 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
-using static BoxUser.Business.ConfigDoc;
-using static BoxUser.Resource.Style.TreeViewStyle;
+using BoxUser.Business.ConfigDoc;
+using BoxUser.Resource.Style.TreeViewStyle;
 
 namespace BoxUser.Business {
     /// <summary>

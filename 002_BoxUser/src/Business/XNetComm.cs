@@ -2,7 +2,6 @@
  * Keeps one shared XNetClient.XNet link, reached through Init as MainCom, and rebuilds it on
  * demand from the device ID, device password and remote flag held in GlbObj.Init.
  */
-using CloudHmiBase.Object;
 using HmiCommunication;
 using System;
 

@@ -6,9 +6,7 @@
  * the restart link uses it. Closing the window opens a new StartWindow unless IsReallyExit was
  * cleared first.
  */
-using BoxBaseHelper.OnlineUserCom;
-using BoxUser.Business.XNetComm;
-using BoxUser.UI.User.UserSetPage.Logg;
+using static BoxUser.Business.XNetComm;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,9 +5,7 @@
  * calls DoEvents repeatedly until the given number of milliseconds has passed.
  */
 using BoxUser.Business.ConfigDoc;
-using BoxUser.Business.ExtendBobj;
 using BoxUser.Business.OpcServer;
-using BoxUser.Business.ParamOpc;
 using System;
 using System.Windows;
 using System.Windows.Threading;

@@ -6,10 +6,7 @@
  * closes this dialog.
  */
 using BoxUser.Business.ConfigDoc;
-using BoxUser.Business.LUAConfigData;
-using BoxUser.Business.MLSystemDoc;
 
-using DrvFrame.Make.LUA.TCPNetMake;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -18,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using static BoxUser.Business.TerminalTemplate.BoxTcpSocket;
 
 namespace BoxUser.UI.Connect
 {

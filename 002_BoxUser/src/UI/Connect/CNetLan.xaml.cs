@@ -1,7 +1,7 @@
 using BasePublicLib.Data;
 using BoxUser.Business;
 using BoxUser.Business.ConfigDoc;
-using BoxUser.Business.XNetComm;
+using static BoxUser.Business.XNetComm;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@
  * it closes the hosting window. ReadSysRegByXnet rebuilds the XNet link and reads version
  * registers into shared globals.
  */
-using SingleMode;
+using static BoxUser.UI.SingleMode;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media;
 using BoxUser.UI.Hmi.HmiV1;
-using BoxUser.UI.Hmi.HmiV1.BaseSetMenu;
 using BoxUser.UI.User;
 using System.ComponentModel;
 

@@ -18,7 +18,6 @@ using BoxUser.Business;
 using BoxUser.Resource.Style;
 using System.Windows.Documents;
 using BoxUser.UI.MsgWin;
-using BoxUser.Business.VarFile;
 using HmiCommunication;
 using System.Threading;
 

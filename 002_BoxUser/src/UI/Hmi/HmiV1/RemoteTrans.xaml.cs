@@ -4,8 +4,6 @@
  * two frames.
  */
 using BoxUser.Business;
-using BoxUser.Business.ScreenPlay;
-using BoxUser.Business.VarFile;
 using BoxUser.Resource.Style;
 using HmiCommunication;
 using System;

@@ -10,7 +10,6 @@
 namespace BoxUser.UI.Hmi.HmiV1
 {
     using BoxUser.Business;
-    using BoxUser.Business.ComMethod;
     using BoxUser.Business.ExtendFunction;
     using BoxUser.Business.VirtualTrans;
     using BoxUser.UI.MsgWin;

@@ -14,11 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using BoxUser.Resource.Style.TreeViewStyle;
-using BoxUser.Resource.Win;
-using BoxUser.Resource.TransFrame;
-using BoxUser.Business.DefaultDoc;
-using BoxUser.Business.UserDoc;
-using BasePublicLib.Public.File;
+using static BoxUser.Business.UserDoc;
 
 namespace BoxUser.UI.User.DevInfo
 {

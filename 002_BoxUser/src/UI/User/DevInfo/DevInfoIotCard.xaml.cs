@@ -14,7 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using BoxUser.Business;
-using BoxUser.Resource.TransFrame;
 using BoxUser.Resource.Style.TreeViewStyle;
 
 namespace BoxUser.UI.User.DevInfo

@@ -8,10 +8,10 @@
  * configuration session, reread version registers over XNet, or toggle OPC.
  */
 using BoxUser.Business;
-using BoxUser.Business.GlbObj;
-using BoxUser.Business.RfhThread;
-using BoxUser.Business.UserDoc;
-using BoxUser.Business.XNetComm;
+using static BoxUser.Business.GlbObj;
+using static BoxUser.Business.RfhThread;
+using static BoxUser.Business.UserDoc;
+using static BoxUser.Business.XNetComm;
 using BoxUser.Resource.Style.TreeViewStyle;
 using System;
 using System.Collections.Generic;

@@ -5,10 +5,7 @@
  * The write button stores the inverted tick back into that flag and then persists it with
  * Init.SaveUserInfoXml.
  */
-using BoxUser.Business.Helper;
-using BoxUser.Business.NetHelper;
-using BoxUser.Business.UserDoc;
-using BoxUser.UI.User.UserSetPage.S03Login;
+using static BoxUser.Business.UserDoc;
 using System;
 using System.Windows;
 using System.Windows.Controls;
