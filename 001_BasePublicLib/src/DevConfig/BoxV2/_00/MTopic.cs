@@ -6,7 +6,6 @@
  * NumABox and the ABox start and end addresses parse those strings on each read. Some fall back to
  * a default and some throw with a localized message. Sorting orders points by ABox start offset.
  */
-using BasePublicLib.Utilits;
 using System;
 
 namespace BasePublicLib.DevConfig.BoxV2._00

@@ -7,7 +7,6 @@
  * each topic carries its device's flag. ObjectCreateJsonByte builds on that output, refreshing
  * XmlMqtt and returning GB2312 bytes.
  */
-using BasePublicLib.Utilits;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
