@@ -13,6 +13,15 @@ namespace XNetClient
     {
         #region 声明
 
+        /// <summary>
+        /// 通讯口号
+        /// </summary>
+        public static class ComPortNo
+        {
+            public const byte UsbComPort = 0x80;
+            public const byte DeviceUsePort = 0x81;
+        }
+
         Semaphore sema;
         public static string ExePath;
 
@@ -1997,6 +2006,10 @@ namespace XNetClient
         #endregion
 
         #region 流对象
+        public void WriteStreamObject(byte _soClass, uint _soNo, byte[] _soPublicInfo, byte[] _soPrivateInfo, byte[] _objContent)
+        {
+            WriteStreamObject(_soClass, _soNo, _soPublicInfo, _soPrivateInfo, _objContent, null);
+        }
         public void WriteStreamObject(byte _soClass, uint _soNo, byte[] _soPublicInfo, byte[] _soPrivateInfo, byte[] _objContent, string _fileName)
         {
             #region 
@@ -2293,6 +2306,10 @@ namespace XNetClient
             }
         }
 
+        public void WriteStreamObject_Remote(string _id, byte _soClass, uint _soNo, byte[] _soPublicInfo, byte[] _soPrivateInfo, byte[] _objContent)
+        {
+            WriteStreamObject_Remote(_id, _soClass, _soNo, _soPublicInfo, _soPrivateInfo, _objContent, null);
+        }
         public void WriteStreamObject_Remote(string _id, byte _soClass, uint _soNo, byte[] _soPublicInfo, byte[] _soPrivateInfo, byte[] _objContent, string _fileName)
         {
             #region CRC

@@ -23,7 +23,12 @@ namespace XNetClient
         HC,
         HSC,
         SM = 13,
-        SEM = 18
+        SEM = 18,
+        /// <summary>
+        /// 指令监控、单个写入的 M 线圈
+        /// </summary>
+        OP_M = M,
+        SingleWrHR = M
     }
 
     enum E_SafeMode
@@ -53,7 +58,41 @@ namespace XNetClient
         HSD,
         FD = 0x8d,
         SFD,
-        TX = 0xf0
+        TX = 0xf0,
+        /// <summary>
+        /// PLC 数据寄存器（自由监控、指令监控、写入）
+        /// </summary>
+        R = D,
+        OP_D = D,
+        SetCtrl = D,
+        /// <summary>
+        /// PLC 特殊寄存器
+        /// </summary>
+        OP_SD = SD,
+        SetSD = SD,
+        SM = SD,
+        /// <summary>
+        /// ABox 输入寄存器（系统信息、设备标识）
+        /// </summary>
+        InputRegs = 0x90,
+        /// <summary>
+        /// ABox 保持寄存器（型号、版本、忙状态、虚拟串口状态）
+        /// </summary>
+        D_32 = 0x91,
+        REGP = D_32,
+        ABoxReg = D_32,
+        BA = D_32,
+        regAboxBusy = D_32,
+        ABoxCommSta = D_32,
+        VirComState = D_32
+    }
+
+    /// <summary>
+    /// 流对象数据类型
+    /// </summary>
+    public enum DataTypes
+    {
+        BYtes = 1
     }
 
     public enum XNetDevice

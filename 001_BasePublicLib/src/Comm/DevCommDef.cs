@@ -46,6 +46,27 @@ namespace BasePublicLib.Comm
         SFD=0x8E,
         #endregion
 
+        #region ABox 区
+        /// <summary>
+        /// PLC 的 M 线圈（自由监控读、写）
+        /// </summary>
+        YX = M,
+        COM = M,
+        /// <summary>
+        /// PLC 的 D 数据寄存器
+        /// </summary>
+        DataRegs = D,
+        CPU = D,
+        /// <summary>
+        /// PLC 的 SD 特殊寄存器
+        /// </summary>
+        StatusRegs = SD,
+        /// <summary>
+        /// ABox 自身寄存器（系统信息、设备标识、状态写入）
+        /// </summary>
+        UDP = 0x90,
+        #endregion
+
 
     }
 
