@@ -2,7 +2,7 @@
  * Holds the program-wide state the windows share: the version registers read from the device that
  * is being configured, whether it is reached remotely, whether the user window (not the single
  * mode) is running, the online-check client, and the paths of the local XNet configuration.
- * App fills OnlineCheckObj at start from OperationParam.xml (/NoteInfo/OnlineCheck/{Host,Port}).
+ * the data and install folders, the 32-bit flag of the frp client. App fills OnlineCheckObj at start from OperationParam.xml (/NoteInfo/OnlineCheck/{Host,Port}).
  */
 using System;
 using System.IO;
@@ -48,6 +48,32 @@ namespace BoxUser.Business
         /// 是否用户界面窗口
         /// </summary>
         public bool IsClient { get; set; }
+        /// <summary>
+        /// 当前设备ID与密码
+        /// </summary>
+        public string DeviceID { get; set; }
+        public string DevPassWord { get; set; }
+        /// <summary>
+        /// 是否32位系统
+        /// </summary>
+        public bool Sysx86
+        {
+            get { return !Environment.Is64BitOperatingSystem; }
+        }
+        /// <summary>
+        /// 程序数据目录
+        /// </summary>
+        public string ApplicationPath
+        {
+            get { return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData); }
+        }
+        /// <summary>
+        /// 程序安装目录
+        /// </summary>
+        public string ConfigToolPath
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/'); }
+        }
         /// <summary>
         /// 设备在线查询
         /// </summary>

@@ -932,8 +932,8 @@ namespace BoxUser.Business
         /// </summary>
         public void SaveUserInfoXml()
         {
-            // keystr starts as null and is passed by ref to PushFile; its returned value is not
-            // used afterwards.
+            // keystr receives the stored file's timestamp from PushFile; it is not used
+            // afterwards.
             byte[] buffer; string msgstr, keystr = null;
             try
             {
@@ -949,7 +949,7 @@ namespace BoxUser.Business
                 {
                     throw new System.Exception(msgstr);
                 }
-                FileCloudObj.PushFile("UserInfoAes", buffer, ref keystr);
+                FileCloudObj.PushFile("UserInfoAes", buffer, out keystr);
                 // The MD5 changes only after PushFile returns. After a failed upload, the recorded
                 // hash still matches the earlier version.
                 this.UserfileMd5 = StringFormat.GetBytesMd5(buffer);

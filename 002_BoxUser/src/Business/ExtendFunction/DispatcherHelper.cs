@@ -9,7 +9,6 @@ using BoxUser.Business.OpcServer;
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using XNetClient.Abox2_2;
 
 namespace BoxUser.Business.ExtendFunction
 {

@@ -6,6 +6,7 @@
  * message in the current language and returns false on the first rule broken, so the add handler
  * stops at the first failing field.
  */
+using BoxUser.Business;
 using static BoxUser.Business.UserDoc;
 using BoxUser.Resource.ControlSelf;
 using BoxUser.Resource.Style.TreeViewStyle;

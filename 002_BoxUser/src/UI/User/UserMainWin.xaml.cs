@@ -267,7 +267,7 @@ namespace BoxUser.UI.User
                 BoxUser.Business.UdpBackTask.Init.WindowRoseEvent += new UdpBackTask.WinArouse(AwakenWindow);
                 #region OPC任务
                 // OPC setup comes last. A user switch undoes it through OpcServiceDispose.
-                OpcServer.OpcTask.Init.OpcServiceInit();            //OPC任务初始化
+                Business.OpcServer.OpcTask.Init.OpcServiceInit();            //OPC任务初始化
                 #endregion
             }
             catch (Exception ee)
@@ -1596,7 +1596,7 @@ namespace BoxUser.UI.User
                                 WinSelf = null;
                                 UserDoc.Init.SelectDev = null;     //校正编辑选择的传感器
                                 #region OPC任务释放
-                                OpcServer.OpcTask.Init.OpcServiceDispose();            //OPC任务释放
+                                Business.OpcServer.OpcTask.Init.OpcServiceDispose();            //OPC任务释放
                                 #endregion
                                 // Set right before Close so the Closing handler lets this close
                                 // through instead of hiding to the tray.
@@ -1655,7 +1655,7 @@ namespace BoxUser.UI.User
                 UserDoc.Init.SelectDev = null;     //校正编辑选择的传感器
 
                 #region OPC任务释放
-                OpcServer.OpcTask.Init.OpcServiceDispose();            //OPC任务释放
+                Business.OpcServer.OpcTask.Init.OpcServiceDispose();            //OPC任务释放
                 #endregion
                 IsSwitchUserFlag = true;
                 this.Close();
