@@ -60,7 +60,7 @@ namespace BoxUser.Tests
             Assert.Equal("127.0.0.1", abox.DeviceIP);
             Assert.Equal("1", abox.BoxType);
             Assert.Equal("Box-F0", abox.LocalName);
-            Assert.Equal("H1/2.2.5", abox.VersionInfo);
+            Assert.Equal("H1/V2.2.5", abox.VersionInfo);
             Assert.Equal(BoxUser.DeviceVersion.MQTT2_2_0, abox.ABoxDevType);
         }
     }
