@@ -1,0 +1,63 @@
+using System;
+using XNetClient;
+using Xunit;
+
+namespace XNetClient.Tests
+{
+    public class XNetTests : IDisposable
+    {
+        const string DevId = "100200150ABCD1234";
+        readonly XNetService.XNetService service = new XNetService.XNetService(0);
+        readonly XNet xnet;
+
+        public XNetTests()
+        {
+            service.AddDevice(DevId, "pw1234");
+            // "localhost" keeps XNet from trying to launch the Windows service program, which it
+            // does only for the literal 127.0.0.1.
+            xnet = Connect(service.Port);
+        }
+
+        /// <summary>
+        /// XNet's constructor lists every process by name; under Mono that throws when a process
+        /// ends during the listing, which other builds on this machine make likely, so retry.
+        /// </summary>
+        static XNet Connect(int port)
+        {
+            for (int i = 0; ; i++)
+            {
+                try { return new XNet("localhost", port); }
+                catch (InvalidOperationException) when (i < 50) { System.Threading.Thread.Sleep(20); }
+            }
+        }
+
+        public void Dispose()
+        {
+            xnet.CloseXNet();
+            service.Dispose();
+        }
+
+        [Fact]
+        public void RemoteLoginThenReadAndWriteRegisters()
+        {
+            service.Registers(DevId, (byte)XNetRegs.D)[10] = 0x1234;
+            xnet.ButldRemoteLink(DevId, "pw1234", 1000);
+
+            ushort[] read = new ushort[2];
+            xnet.ReadRegs_Remote(DevId, XNetRegs.D, 10, read);
+            Assert.Equal(new ushort[] { 0x1234, 0 }, read);
+
+            xnet.WriteRegs_Remote(DevId, XNetRegs.D, 20, new ushort[] { 0xABCD, 7 });
+            Assert.Equal(0xABCD, service.Registers(DevId, (byte)XNetRegs.D)[20]);
+            Assert.Equal(7, service.Registers(DevId, (byte)XNetRegs.D)[21]);
+        }
+
+        [Fact]
+        public void RemoteLoginWithWrongPasswordRefused()
+        {
+            Language.IsChinese = false;
+            Exception ex = Assert.Throws<Exception>(() => xnet.ButldRemoteLink(DevId, "bad", 1000));
+            Assert.Equal("Password error.", ex.Message);
+        }
+    }
+}
