@@ -177,6 +177,7 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("Name", newUsername);
                 tempE.SetAttribute("Password", newUserPwd);
                 UserHistory.PrependChild(tempE);
+                if (UserHistory.ChildNodes.Count > 10) UserHistory.RemoveChild(UserHistory.LastChild);
             }
         }
         /// <summary>
@@ -260,6 +261,7 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("DevID", newDevId);
                 tempE.SetAttribute("DevPwd", newDevPwd);
                 DeviceHistory.PrependChild(tempE);
+                if (DeviceHistory.ChildNodes.Count > 10) DeviceHistory.RemoveChild(DeviceHistory.LastChild);
             }
         }
         #endregion
@@ -370,6 +372,7 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("DevID", newDevId);
                 tempE.SetAttribute("DevPwd", newDevPwd);
                 LanDevHistory.PrependChild(tempE);
+                if (LanDevHistory.ChildNodes.Count > 10) LanDevHistory.RemoveChild(LanDevHistory.LastChild);
             }
         }
         /// <summary>
@@ -394,6 +397,7 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("DevIP", newDevIp);
                 tempE.SetAttribute("DevPwd", newDevPwd);
                 LanDevIpHistory.PrependChild(tempE);
+                if (LanDevIpHistory.ChildNodes.Count > 10) LanDevIpHistory.RemoveChild(LanDevIpHistory.LastChild);
             }
         }
 
