@@ -1,4 +1,3 @@
-using M2Mqtt;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
