@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using ZenriFen.Business;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ZenriFen.Tests")]
+
 namespace ZenriFen
 {
     class Program

@@ -15,8 +15,9 @@ namespace ZenriFen.Tests
 {
     /// <summary>
     /// Starts what the program starts, as its Main joins it: the shipped OpcConfig.xml (ports moved
-    /// to free ones), mosquitto on 127.0.0.1, the TCP server and the MQTT task. A second MQTT
-    /// client plays the boxes.
+    /// to free ones), the TCP server, the box list from the user's file in the file cloud
+    /// stand-in, and the MQTT task against mosquitto on 127.0.0.1. A second MQTT client plays the
+    /// boxes.
     /// </summary>
     public class ZenriFenFixture : IDisposable
     {
@@ -24,6 +25,7 @@ namespace ZenriFen.Tests
         public MqttClient BoxClient;
         private readonly List<MqttMsgPublishEventArgs> received = new List<MqttMsgPublishEventArgs>();
         private readonly Process broker;
+        private readonly FileCloudServer.FileCloudServer cloud;
         private readonly string dir;
 
         public ZenriFenFixture()
@@ -42,11 +44,17 @@ namespace ZenriFen.Tests
             if (!Wait(() => CanConnect(ConfigInfo.Init.MqttDataPort)))
                 throw new Exception("mosquitto did not start");
 
-            BoxA = AddBox("10000000000000001", "BoxA");
-            BoxB = AddBox("10000000000000002", "BoxB");
-            BoxC = AddBox("10000000000000003", "BoxC");
-
             TcpServerTask.Init.StartTask();
+
+            cloud = new FileCloudServer.FileCloudServer(0, ConfigInfo.Init.FileCloudToken);
+            ConfigInfo.Init.FileCloudPort = cloud.DispatchPort;
+            cloud.AddUser(ConfigInfo.Init.UserName, "13800000000", ConfigInfo.Init.LoginPassword);
+            PushUserFile();
+            UserManager.GetUserInfo(ConfigInfo.Init.UserName, ConfigInfo.Init.LoginPassword);
+            BoxA = GlobalBase.BoxInfoList["10000000000000001"];
+            BoxB = GlobalBase.BoxInfoList["10000000000000002"];
+            BoxC = GlobalBase.BoxInfoList["10000000000000003"];
+
             MqttComTask.Init.StartTask();
 
             BoxClient = new MqttClient("127.0.0.1", ConfigInfo.Init.MqttDataPort, false, null, null, MqttSslProtocols.None);
@@ -55,11 +63,30 @@ namespace ZenriFen.Tests
             BoxClient.Subscribe(new[] { "+/access_data", "+/write_data" }, new[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE });
         }
 
-        private static BoxInfo AddBox(string id, string name)
+        /// <summary>The user's device list as the tool saves it: AES text in GB2312 bytes, file UserInfoAes.</summary>
+        private static void PushUserFile()
         {
-            BoxInfo box = new BoxInfo() { BoxID = id, Password = "pw" + id.Substring(15), BoxName = name, TeamName = "Team1", IsOpenOpc = true };
-            GlobalBase.BoxInfoList.Add(id, box);
-            return box;
+            string xml = "<UserInfo><DevTeamList>"
+                + "<DevTeam><TeamName>Team1</TeamName><IsExpand>True</IsExpand><DeviceList>"
+                + Device("10000000000000001", "Box", "pw01", true)
+                + Device("10000000000000004", "Off", "pw04", false)
+                + Device("10000000000000002", "Box", "pw02", true)
+                + "</DeviceList></DevTeam>"
+                + "<DevTeam><TeamName>Empty</TeamName><IsExpand>True</IsExpand><DeviceList /></DevTeam>"
+                + "<DevTeam><TeamName>Team2</TeamName><IsExpand>True</IsExpand><DeviceList>"
+                + Device("10000000000000003", "Box", "pw03", true)
+                + "</DeviceList></DevTeam>"
+                + "</DevTeamList></UserInfo>";
+            byte[] file = Encoding.GetEncoding("gb2312").GetBytes(AESHelper.AesEncrypt(xml));
+            FileCloudClient.FCMClient client = new FileCloudClient.FCMClient(ConfigInfo.Init.FileCloudHost, ConfigInfo.Init.FileCloudPort, ConfigInfo.Init.FileCloudToken, ConfigInfo.Init.UserName, ConfigInfo.Init.LoginPassword);
+            client.Logon();
+            client.PushFile("UserInfoAes", file, out string ts);
+        }
+
+        private static string Device(string id, string name, string pwd, bool opc)
+        {
+            return "<Device><DevID>" + id + "</DevID><DevName>" + name + "</DevName><DevPassWord>" + pwd + "</DevPassWord>"
+                + "<IsCollect>False</IsCollect><DevRemark></DevRemark><Version>2</Version><IsOpenOpc>" + opc + "</IsOpenOpc></Device>";
         }
 
         /// <summary>The box reports its order list, and the test waits until the tags exist.</summary>
@@ -120,6 +147,7 @@ namespace ZenriFen.Tests
         {
             try { BoxClient.Disconnect(); } catch (Exception) { }
             try { broker.Kill(); broker.WaitForExit(3000); } catch (Exception) { }
+            try { cloud.Dispose(); } catch (Exception) { }
             try { Directory.Delete(dir, true); } catch (Exception) { }
         }
     }

@@ -21,6 +21,15 @@ namespace ZenriFen.Tests
         }
 
         [Fact]
+        public void BoxesWithOpcOnAreLoadedFromCloudUserFile()
+        {
+            Assert.Equal(new[] { "10000000000000001", "10000000000000002", "10000000000000003" }, GlobalBase.BoxInfoList.Keys.OrderBy(k => k));
+            // Names stay unique within a team (they name the OPC tag branches), not across teams.
+            Assert.Equal(new[] { "Team1.Box", "Team1.Box1", "Team2.Box" }, new[] { F.BoxA, F.BoxB, F.BoxC }.Select(b => b.TeamName + "." + b.BoxName));
+            Assert.Equal("pw02", F.BoxB.Password);
+        }
+
+        [Fact]
         public void ConfigListBecomesTagsAndAsksForAllData()
         {
             BoxInfo box = F.BoxA;
@@ -30,7 +39,7 @@ namespace ZenriFen.Tests
             Assert.Equal("alldata", JObject.Parse(F.Received(box, "/access_data"))["Content"].ToString());
             // <Localhost> orders and Char orders get no tag; an array order gets one tag an element.
             Assert.Equal(new[] { "OnLine", "Temp", "Run", "Arr[0]", "Arr[1]", "Arr[2]" }, box.OpcTagList.Select(t => t.TagName));
-            Assert.Equal("Team1.BoxA.Dev1.Temp", box.OpcTagList[1].TagPath);
+            Assert.Equal("Team1.Box.Dev1.Temp", box.OpcTagList[1].TagPath);
             Assert.Equal("Float", box.OpcTagList[3].DataType);
             Assert.All(box.OpcTagList, t => Assert.Same(t, GlobalBase.OpcTagList[t.TagId]));
         }
