@@ -24,26 +24,16 @@ namespace ZenriFen.Business
         private OpcTag OnLineTag;
         private bool _isonline;
         /// <summary>
-        /// 在线状态：写入系统标签 SysInfo.OnLine，离线时盒子的指令标签品质置为网络未连接
+        /// 在线状态：写入系统标签 SysInfo.OnLine
         /// </summary>
         public bool IsOnLine
         {
             get => _isonline;
             set
             {
-                bool wasonline = _isonline;
                 _isonline = value;
-                if (OnLineTag == null)
-                    return;
-                OpcManager.Init.RefreshOpcTagValue(OnLineTag, value, OpcQos.Good);
-                if (wasonline && !value)
-                {
-                    foreach (OpcTag tag in OpcTagList)
-                    {
-                        if (tag != OnLineTag)
-                            OpcManager.Init.RefreshOpcTagValue(tag, tag.TagValue, OpcQos.NotConnect);
-                    }
-                }
+                if (OnLineTag != null)
+                    OpcManager.Init.RefreshOpcTagValue(OnLineTag, value, OpcQos.Good);
             }
         }
 
