@@ -7,11 +7,11 @@
  * be set before DeviceID, DevPassWord or VersionInfo are read. One shared instance is reached
  * through Init.
  */
-using SolvoTec.Business.ConfigDoc.Config21;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.Business.ConfigDoc
 {

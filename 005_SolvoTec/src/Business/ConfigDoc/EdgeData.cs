@@ -10,7 +10,7 @@
 using System;
 using System.Text;
 using System.Collections.ObjectModel;
-using SolvoTec.Business.Communication.DevCom.FileTransfer;
+using static SolvoTec.Business.Communication.DevCom.FileTransfer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

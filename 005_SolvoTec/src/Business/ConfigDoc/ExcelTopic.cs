@@ -8,7 +8,6 @@
  */
 using Newtonsoft.Json;
 using System;
-using BasePublicLib.ConfigDoc;
 
 namespace SolvoTec.Business.ConfigDoc
 {

@@ -4,7 +4,6 @@
  */
 using System;
 using System.Collections.Generic;
-using BasePublicLib.ConfigDoc;
 
 namespace SolvoTec.Business.ConfigDoc
 {

@@ -9,7 +9,6 @@
 using System.Windows;
 using System.Collections.ObjectModel;
 using SolvoTec.Business.ConfigDoc.DevConfig;
-using SolvoTec.Business.ConfigDoc.Config21;
 using Newtonsoft.Json.Linq;
 
 namespace SolvoTec.Business.ConfigDoc

@@ -16,11 +16,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using AboxInfo.Init;
-using AboxInfo.Init.XmlParam;
 using BasePublicLib.Data;
-using BasePublicLib.XmlParse;
-using MqttInfo.Init.MqttParse;
 
 namespace SolvoTec.Business.ConfigDoc
 {

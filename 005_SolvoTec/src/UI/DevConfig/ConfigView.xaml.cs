@@ -11,7 +11,7 @@
 using BasePublicLib.Comm;
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.DevComm;
+using static SolvoTec.Business.DevComm;
 using SolvoTec.UI.DevConfig.DevSetUI;
 using System;
 using System.ComponentModel;

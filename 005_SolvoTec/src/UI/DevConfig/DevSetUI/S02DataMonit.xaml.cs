@@ -11,10 +11,8 @@
  */
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.ConfigDoc.DeviceParamDoc;
 using SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit;
 using SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit;
-using SolvoTec.UI.DevConfig.DevSetUI.N05SysParamSet;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +21,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI
     {

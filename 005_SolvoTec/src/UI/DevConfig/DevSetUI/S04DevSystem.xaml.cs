@@ -8,7 +8,7 @@
  * time they are shown.
  */
 using SolvoTec.Business;
-using SolvoTec.Business.Communication.DevCom.FileTransfer;
+using static SolvoTec.Business.Communication.DevCom.FileTransfer;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.UI.MsgWin;
 using ICSharpCode.SharpZipLib.Zip;
@@ -22,6 +22,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml;
+using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI
 {

@@ -12,8 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.UI.DevConfig.DevSetUI.N04DataForwarding;
-using SolvoTec.UI.DevConfig.DevSetUI.DevModle;
 using Newtonsoft.Json;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit

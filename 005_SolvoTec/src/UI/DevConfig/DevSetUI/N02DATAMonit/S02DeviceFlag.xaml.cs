@@ -12,7 +12,6 @@ using SolvoTec.Business.ConfigDoc;
 using BasePublicLib.Comm;
 using SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S05SystemInfo;
 using SolvoTec.Business;
-using BasePublicLib.SqlLogger;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

@@ -7,7 +7,6 @@
  * import.
  */
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.ConfigDoc.Config21;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -9,10 +9,7 @@
 using BasePublicLib;
 using BasePublicLib.Data;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.ConfigDoc.AdminConfig;
 using SolvoTec.Business.ConfigDoc.DevConfig;
-using SolvoTec.Business.ConfigDoc.DevConfig.DevComPrompt;
-using SolvoTec.Business.Language;
 using SolvoTec.Resource.ControlSelf;
 using System;
 using System.Collections.Generic;

@@ -13,10 +13,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.ConfigDoc.AboxInfo;
-using SolvoTec.Business.ConfigDoc.PlcComm;
-using SolvoTec.Classify;
-using SolvoTec.Tools;
+using static SolvoTec.Business.ConfigDoc.AboxInfo;
+using static SolvoTec.Business.ConfigDoc.PlcComm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -19,11 +19,8 @@ using System.Xml;
 using BasePublicLib.Data;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business.ConfigDoc.DevConfig;
-using SolvoTec.Business.ConfigDoc.PlcComm;
-using SolvoTec.Business.ConfigDoc.TopicParam;
+using static SolvoTec.Business.ConfigDoc.PlcComm;
 using SolvoTec.Resource.ControlSelf;
-using SolvoTec.Resource.HintExtern;
-using SolvoTec.Resource.LanguageResource;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

@@ -14,13 +14,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.ConfigDoc.AboxInfo;
-using SolvoTec.Business.ConfigDoc.AboxInfo.Topic;
-using SolvoTec.Classify;
-using SolvoTec.Tools;
+using static SolvoTec.Business.ConfigDoc.AboxInfo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SolvoTec.Business.ConfigDoc.PlcComm;
+using static SolvoTec.Business.ConfigDoc.PlcComm;
 using ICSharpCode.SharpZipLib.Zip;
 
 

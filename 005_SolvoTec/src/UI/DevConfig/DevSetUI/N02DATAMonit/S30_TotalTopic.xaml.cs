@@ -13,7 +13,6 @@ using SolvoTec.Business.Communication.DevCom21;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business.ConfigDoc.DevConfig;
 using SolvoTec.Resource.ControlSelf;
-using SolvoTec.Resource.HelpForm;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

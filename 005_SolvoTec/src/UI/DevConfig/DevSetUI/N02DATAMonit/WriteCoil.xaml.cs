@@ -7,7 +7,7 @@ using System;
 using System.Windows;
 using BasePublicLib.Comm;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.DevComm;
+using static SolvoTec.Business.DevComm;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

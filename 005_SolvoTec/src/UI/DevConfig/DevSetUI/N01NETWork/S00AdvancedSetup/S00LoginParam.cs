@@ -8,9 +8,6 @@
  */
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.Dtu;
-using SolvoTec.Business.Serial;
-using SolvoTec.Properties;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -20,6 +17,7 @@ using System.Management;
 using System.Net.Security;
 using System.Windows;
 using System.Windows.Controls;
+using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
 {

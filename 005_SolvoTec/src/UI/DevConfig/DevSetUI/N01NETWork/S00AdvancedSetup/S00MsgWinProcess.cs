@@ -5,9 +5,6 @@
  */
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using SolvoTec.Business.Dtu;
-using SolvoTec.Business.Serial;
-using SolvoTec.Properties;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;

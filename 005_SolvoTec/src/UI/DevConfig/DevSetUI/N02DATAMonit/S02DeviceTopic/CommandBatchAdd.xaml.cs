@@ -13,8 +13,6 @@ using System.Text.RegularExpressions;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business.ConfigDoc.DevConfig;
 using System.Xml;
-using SolvoTec.Business.ConfigDoc.MqttConfig;
-using SolvoTec.Business.ConfigDoc.DataMeasure;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
 {

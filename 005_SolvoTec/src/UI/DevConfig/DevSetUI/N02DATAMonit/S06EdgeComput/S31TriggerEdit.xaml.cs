@@ -12,13 +12,8 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using SolvoTec.Resource.MyResource;
-using SolvoTec.Auxiliary;
-using SolvoTec.Business.AccessModel;
 using SolvoTec.Resource.ControlSelf;
-using SolvoTec.Business.ProtoChannel;
 using SolvoTec.Resource;
-using SolvoTec.Business.SliceOper;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business;
 

@@ -7,7 +7,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SolvoTec.Resource.MyResource;
 using SolvoTec.Resource.ControlSelf;
 using SolvoTec.Business.ConfigDoc;
 
