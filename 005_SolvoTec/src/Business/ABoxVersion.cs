@@ -19,6 +19,8 @@ namespace SolvoTec.Business
         MQTT2_2_0 = 0x0E,
         MQTT2_3_0 = 0x0F,
         MQTT2_2_Aiot=0x10,
+        MQTT2_4_0 = 0x11,
+        MQTT2_5_0 = 0x12,
         ABoxFuture=0x64
     }
 }

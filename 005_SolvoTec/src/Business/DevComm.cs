@@ -292,6 +292,57 @@ namespace SolvoTec.Business
         }
 
         /// <summary>
+        /// 读取线圈到 coils（个数为 coils 的长度，值为0或1）
+        /// </summary>
+        public void ReadCoils(XNetType coiltype, int offest, ushort[] coils)
+        {
+            if (IsRemote)
+            {
+                FMTaskObj rtask = new FMTaskObj();
+                rtask.Action = "Read";
+                rtask.Type = coiltype.ToString();
+                rtask.Offest = offest;
+                rtask.Count = coils.Length;
+                rtask.Value = new ushort[coils.Length];
+                MqttFreeMonit(new List<FMTaskObj>() { rtask });
+                if (rtask.Result != "OK")
+                    throw new Exception(MLanguage.Switch("读线圈内容失败！", "Failed to read the coil content!"));
+                Array.Copy(rtask.Value, coils, Math.Min(coils.Length, rtask.Value.Length));
+            }
+            else
+            {
+                TcpCheckAndReConnect();
+                var res = MtcpObj.ReadCoil(BitArea(coiltype), offest, (ushort)coils.Length);
+                if (!res.IsSuccess) throw new Exception(res.Message);
+                for (int i = 0; i < coils.Length && i < res.Content.Length; i++)
+                {
+                    coils[i] = (ushort)(res.Content[i] ? 1 : 0);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 通信出错后重建连接：isforce 为真或连接已断开时重连
+        /// </summary>
+        public void RefreshComHandle(bool isforce)
+        {
+            try
+            {
+                if (IsRemote)
+                {
+                    if (isforce) mqttComObj.Dispose();
+                    MqttCheckAndReConnect();
+                }
+                else
+                {
+                    if (isforce) Dispose();
+                    TcpCheckAndReConnect();
+                }
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>
         /// 写入寄存器
         /// </summary>
         public void WriteRegs(XNetType regtype, int offest, ushort[] regs)
@@ -679,5 +730,20 @@ namespace SolvoTec.Business
             }
         }
         #endregion
+    }
+}
+
+namespace SolvoTec.Business
+{
+    /// <summary>
+    /// Lets this part's XNetType pick the area of an MTcpExtend register write, as the status
+    /// write of ConfigView does.
+    /// </summary>
+    public static class MTcpExtendArea
+    {
+        public static ModbusResult WriteRegsUShort(this MTcpExtend mtcp, XNetType mobjtype, int startaddr, ushort[] writeushort)
+        {
+            return mtcp.WriteRegsUShort((BasePublicLib.Comm.XNetType)(int)mobjtype, startaddr, writeushort);
+        }
     }
 }

@@ -206,7 +206,7 @@ namespace SolvoTec.Business.ConfigDoc
         /// </summary>
         public string CreateNewTopicCmdId()
         {
-            string cmdId = AboxInfo21.Init.DeviceID + StringFormat.GetRandString(1) + MaxOffset.ToString();
+            string cmdId = AboxInfo.Init.DeviceID + StringFormat.GetRandString(1) + MaxOffset.ToString();
             MaxOffset = MaxOffset + 1;
             return cmdId;
         }
@@ -294,11 +294,11 @@ namespace SolvoTec.Business.ConfigDoc
                 // The extra fields depend on the version. MQTT2_2_0 reads only ALiID. MQTT2_5_0
                 // and later read AliType, AliTypeID and AliItemID. Any other version reads none of
                 // them and leaves them at the defaults of ComTopic.
-                if (AboxInfo21.Init.VersionInfo == ABoxVersion.MQTT2_2_0)
+                if (AboxInfo.Init.VersionInfo == ABoxVersion.MQTT2_2_0)
                 {
                     comdevTopic.ALiID = jsontopic["ALiID"].ToString();
                 }
-                else if (AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_5_0)
+                else if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_5_0)
                 {
                     comdevTopic.AliType = jsontopic["AliType"].ToString();
                     comdevTopic.AliTypeID = jsontopic["AliTypeID"].ToString();
@@ -342,7 +342,7 @@ namespace SolvoTec.Business.ConfigDoc
 
             // For versions below MQTT2_5_0, ALiIotTopic is not cleared here, so it keeps whatever
             // it held before this load.
-            if (AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_5_0)
+            if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_5_0)
             {
                 // 加载阿里云监控列表
                 JArray aliTopicArry = jsobj["AliDevModel"]["MonitorList"]["Topic"] as JArray;
@@ -400,7 +400,7 @@ namespace SolvoTec.Business.ConfigDoc
         {
             // For versions below MQTT2_5_0 this returns null, which tells CreatConfigJson to leave
             // MonitorList out of the model entirely.
-            if (AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_5_0)
+            if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_5_0)
             {
                 JArray topiclist = new JArray();
                 foreach (ComTopic tp in ALiIotTopic)

@@ -41,7 +41,7 @@ namespace SolvoTec.Business.ConfigDoc
             // template must already hold a row with cells 0 to 16 for every exported command.
             IWorkbook myworkbook = WorkbookFactory.Create(info.Stream);
             ISheet newhsheet = myworkbook.GetSheetAt(0);
-            List<ComTopic> topiclist = TopicParam.GetTotalMonitorTopic();
+            List<ComTopic> topiclist = AboxInfo.Init.TopicParam.GetTotalMonitorTopic();
             // ii is the sheet row and ii - 1 the list index, so command 0 lands in row 1 beneath
             // the header.
             for (int ii = 1; ii <= topiclist.Count; ii++)
@@ -458,7 +458,7 @@ namespace SolvoTec.Business.ConfigDoc
                 if (rs == UI.DevConfig.DevSetUI.N02DATAMonit.S03TotalTopic.MsgResult.CanCel) return false;
             }
 
-            List<ComDevice> totaldev= TopicParam.GetTotalDevice();
+            List<ComDevice> totaldev= AboxInfo.Init.TopicParam.GetTotalDevice();
             Dictionary<string, ComDevice> myDict = new Dictionary<string, ComDevice>();
             // Every device's command group is cleared, not only devices named in the file, so the
             // import replaces the whole configuration. Dictionary.Add throws if two devices share
@@ -478,7 +478,7 @@ namespace SolvoTec.Business.ConfigDoc
             {
                 // New commands take a freshly created ID, given only now so that rows dropped
                 // earlier consume none.
-                topic.ABoxTopic.CmdID = TopicParam.CreateNewTopicCmdId();
+                topic.ABoxTopic.CmdID = AboxInfo.Init.TopicParam.CreateNewTopicCmdId();
                 myDict[topic.DevName].MonitTopicAdd(topic.ABoxTopic);
             }
             MsgHint.Show(MLanguage.Switch("导入指令文件成功，启动数据监控后生效！", "The topic file is imported successfully, and it will take effect after starting the data monitoring!"));
@@ -530,8 +530,8 @@ namespace SolvoTec.Business.ConfigDoc
         {
             // Snapshots of the current configuration; existing commands are used only for name
             // matching and CmdID reuse, never for address collisions.
-            List<ComDevice> alldevice = TopicParam.GetTotalDevice();
-            List<ComTopic> alltopic = TopicParam.GetTotalMonitorTopic();
+            List<ComDevice> alldevice = AboxInfo.Init.TopicParam.GetTotalDevice();
+            List<ComTopic> alltopic = AboxInfo.Init.TopicParam.GetTotalMonitorTopic();
             // Holds the commands accepted so far in this import. Address assignment and overlap
             // checks work only against this list, because the import replaces the existing
             // commands.
@@ -572,7 +572,7 @@ namespace SolvoTec.Business.ConfigDoc
                     PlcObjFormat objformat = null;
                     // Data formats come from the device's protocol file; the row's format name
                     // must match one of them exactly.
-                    PlcComProtocol plcprotocol = AboxInfo.PlcComm.Init.GetPlcComProtocol(device.ProtocolFileName);
+                    PlcComProtocol plcprotocol = PlcComm.Init.GetPlcComProtocol(device.ProtocolFileName);
                     foreach (PlcObjFormat format in plcprotocol.DataFormat)
                     {
                         if (format.FormatName == mytopic.ObjFormat)

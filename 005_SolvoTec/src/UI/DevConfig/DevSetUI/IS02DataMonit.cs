@@ -19,8 +19,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
     public interface IS02DataMonit
     {
         bool IsAliDevice { get; set; }
-        string ProtocolCom0 { get; }
-        string ProtocolCom1 { get; }
+        string ProtocolCom0 { get; set; }
+        string ProtocolCom1 { get; set; }
         string ProtocolEthernet { get; set; }
         DevPort InterfaceSelect { get; }
         string ProtocolSelect { get; }

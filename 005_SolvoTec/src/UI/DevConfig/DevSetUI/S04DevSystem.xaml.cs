@@ -8,7 +8,7 @@
  * time they are shown.
  */
 using SolvoTec.Business;
-using static SolvoTec.Business.Communication.DevCom.FileTransfer;
+using SolvoTec.Business.Communication.DevCom;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.UI.MsgWin;
 using ICSharpCode.SharpZipLib.Zip;

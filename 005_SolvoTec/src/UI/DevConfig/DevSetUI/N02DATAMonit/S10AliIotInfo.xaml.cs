@@ -7,6 +7,7 @@
  * import.
  */
 using SolvoTec.Business.ConfigDoc;
+using SolvoTec.Business.ConfigDoc.DevConfig;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,10 +1,10 @@
 /*
  * Edits the four serial settings of one monitoring port, COM0 or COM1, which is fixed in the
- * constructor. The combo boxes mirror string fields of the shared AboxInfo21.Init.TopicParam
+ * constructor. The combo boxes mirror string fields of the shared AboxInfo.Init.TopicParam
  * object. InitWinShow copies those fields into the boxes, and the write paths copy the boxes back.
- * Reading goes the other way: DevComm21.Init.ReadConfig fills the same shared object from the
+ * Reading goes the other way: DevComm.Init.ReadConfig fills the same shared object from the
  * device, and InitWinShow then redraws the boxes. In btnWrite_Click the shared fields are assigned
- * before WriteConfig is called, because the device write takes the whole AboxInfo21.Init object as
+ * before WriteConfig is called, because the device write takes the whole AboxInfo.Init object as
  * its source.
  */
 using System;
@@ -50,17 +50,17 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         {
             if (devName == DevPort.SerialCom0)
             {
-                cmbxBaud.Text = AboxInfo21.Init.TopicParam.Com0BaudRate;
-                cmbxDataBit.Text = AboxInfo21.Init.TopicParam.Com0DataBit;
-                cmbxCheckBit.Text = AboxInfo21.Init.TopicParam.Com0CheckBit;
-                cmbxStopBit.Text = AboxInfo21.Init.TopicParam.Com0StopBit;
+                cmbxBaud.Text = AboxInfo.Init.TopicParam.Com0BaudRate;
+                cmbxDataBit.Text = AboxInfo.Init.TopicParam.Com0DataBit;
+                cmbxCheckBit.Text = AboxInfo.Init.TopicParam.Com0CheckBit;
+                cmbxStopBit.Text = AboxInfo.Init.TopicParam.Com0StopBit;
             }
             if(devName == DevPort.SerialCom1)
             {
-                cmbxBaud.Text = AboxInfo21.Init.TopicParam.Com1BaudRate;
-                cmbxDataBit.Text = AboxInfo21.Init.TopicParam.Com1DataBit;
-                cmbxCheckBit.Text = AboxInfo21.Init.TopicParam.Com1CheckBit;
-                cmbxStopBit.Text = AboxInfo21.Init.TopicParam.Com1StopBit;
+                cmbxBaud.Text = AboxInfo.Init.TopicParam.Com1BaudRate;
+                cmbxDataBit.Text = AboxInfo.Init.TopicParam.Com1DataBit;
+                cmbxCheckBit.Text = AboxInfo.Init.TopicParam.Com1CheckBit;
+                cmbxStopBit.Text = AboxInfo.Init.TopicParam.Com1StopBit;
             }
         }
         /// <summary>
@@ -71,17 +71,17 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         {
             if (devName == DevPort.SerialCom0)
             {
-                AboxInfo21.Init.TopicParam.Com0BaudRate = cmbxBaud.Text;
-                AboxInfo21.Init.TopicParam.Com0DataBit = cmbxDataBit.Text;
-                AboxInfo21.Init.TopicParam.Com0CheckBit = cmbxCheckBit.Text;
-                AboxInfo21.Init.TopicParam.Com0StopBit = cmbxStopBit.Text;
+                AboxInfo.Init.TopicParam.Com0BaudRate = cmbxBaud.Text;
+                AboxInfo.Init.TopicParam.Com0DataBit = cmbxDataBit.Text;
+                AboxInfo.Init.TopicParam.Com0CheckBit = cmbxCheckBit.Text;
+                AboxInfo.Init.TopicParam.Com0StopBit = cmbxStopBit.Text;
             }
             if (devName == DevPort.SerialCom1)
             {
-                AboxInfo21.Init.TopicParam.Com1BaudRate = cmbxBaud.Text;
-                AboxInfo21.Init.TopicParam.Com1DataBit = cmbxDataBit.Text;
-                AboxInfo21.Init.TopicParam.Com1CheckBit = cmbxCheckBit.Text;
-                AboxInfo21.Init.TopicParam.Com1StopBit = cmbxStopBit.Text;
+                AboxInfo.Init.TopicParam.Com1BaudRate = cmbxBaud.Text;
+                AboxInfo.Init.TopicParam.Com1DataBit = cmbxDataBit.Text;
+                AboxInfo.Init.TopicParam.Com1CheckBit = cmbxCheckBit.Text;
+                AboxInfo.Init.TopicParam.Com1StopBit = cmbxStopBit.Text;
             }
         }
         /// <summary>
@@ -147,7 +147,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 
         /// <summary>
         /// Asks the device for the chosen port's monitor configuration, which fills
-        /// AboxInfo21.Init, then redisplays it. If the read throws, InitWinShow is skipped, so the
+        /// AboxInfo.Init, then redisplays it. If the read throws, InitWinShow is skipped, so the
         /// boxes keep their previous text and the error message is shown.
         /// </summary>
         private void btnRead_Click(object sender, RoutedEventArgs e)
@@ -155,9 +155,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             try
             {
                 if (devName == DevPort.SerialCom0)
-                    DevComm21.Init.ReadConfig(ConfigType.MonitorCom0, AboxInfo21.Init);
+                    DevComm.Init.ReadConfig(ConfigType.MonitorCom0, AboxInfo.Init);
                 if (devName == DevPort.SerialCom1)
-                    DevComm21.Init.ReadConfig(ConfigType.MonitorCom1, AboxInfo21.Init);
+                    DevComm.Init.ReadConfig(ConfigType.MonitorCom1, AboxInfo.Init);
                 InitWinShow();
                 MsgHint.Show(MLanguage.Switch("读取成功！", "Read Success！"));
             }
@@ -178,21 +178,21 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 if (devName == DevPort.SerialCom0)
                 {
                     // These assignments must come before WriteConfig, which reads the values from
-                    // AboxInfo21.Init rather than from the boxes.
-                    AboxInfo21.Init.TopicParam.Com0BaudRate = cmbxBaud.Text;
-                    AboxInfo21.Init.TopicParam.Com0DataBit = cmbxDataBit.Text;
-                    AboxInfo21.Init.TopicParam.Com0CheckBit = cmbxCheckBit.Text;
-                    AboxInfo21.Init.TopicParam.Com0StopBit = cmbxStopBit.Text;
-                    DevComm21.Init.WriteConfig(ConfigType.MonitorCom0, AboxInfo21.Init);
+                    // AboxInfo.Init rather than from the boxes.
+                    AboxInfo.Init.TopicParam.Com0BaudRate = cmbxBaud.Text;
+                    AboxInfo.Init.TopicParam.Com0DataBit = cmbxDataBit.Text;
+                    AboxInfo.Init.TopicParam.Com0CheckBit = cmbxCheckBit.Text;
+                    AboxInfo.Init.TopicParam.Com0StopBit = cmbxStopBit.Text;
+                    DevComm.Init.WriteConfig(ConfigType.MonitorCom0, AboxInfo.Init);
                 }
 
                 if (devName == DevPort.SerialCom1)
                 {
-                    AboxInfo21.Init.TopicParam.Com1BaudRate = cmbxBaud.Text;
-                    AboxInfo21.Init.TopicParam.Com1DataBit = cmbxDataBit.Text;
-                    AboxInfo21.Init.TopicParam.Com1CheckBit = cmbxCheckBit.Text;
-                    AboxInfo21.Init.TopicParam.Com1StopBit = cmbxStopBit.Text;
-                    DevComm21.Init.WriteConfig(ConfigType.MonitorCom1, AboxInfo21.Init);
+                    AboxInfo.Init.TopicParam.Com1BaudRate = cmbxBaud.Text;
+                    AboxInfo.Init.TopicParam.Com1DataBit = cmbxDataBit.Text;
+                    AboxInfo.Init.TopicParam.Com1CheckBit = cmbxCheckBit.Text;
+                    AboxInfo.Init.TopicParam.Com1StopBit = cmbxStopBit.Text;
+                    DevComm.Init.WriteConfig(ConfigType.MonitorCom1, AboxInfo.Init);
                 }
                 MsgHint.Show(MLanguage.Switch("写入成功，启动数据监控生效！", "Write Success，Start data monitoring to take effect！"));
             }

@@ -85,7 +85,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 // A protocol qualifies only for the Serial interface and only when the box's
                 // VersionInfo lies inside its inclusive bounds. For example, with bounds 2 and 5,
                 // version 5 qualifies and version 6 does not.
-                if (pcp.Interface == "Serial" && pcp.MinVersionInfo <= AboxInfo21.Init.VersionInfo && pcp.MaxVersionInfo >= AboxInfo21.Init.VersionInfo)
+                if (pcp.Interface == "Serial" && pcp.MinVersionInfo <= AboxInfo.Init.VersionInfo && pcp.MaxVersionInfo >= AboxInfo.Init.VersionInfo)
                 {
                     filenames.Add(pcp.FileName);
                 }

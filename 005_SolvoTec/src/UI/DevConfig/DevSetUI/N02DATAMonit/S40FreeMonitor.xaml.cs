@@ -58,7 +58,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 btnMonit.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
 
                 if (FreeMonitDoc.Init.IsRead == false)
-                    FreeMonitDoc.Init.DocLoadAboxObj(AboxInfo21.Init.DeviceID);
+                    FreeMonitDoc.Init.DocLoadAboxObj(AboxInfo.Init.DeviceID);
             }
             catch
             {
@@ -103,32 +103,32 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                         FreeMonitDoc.Init.RefrushMonitOrder();
                         foreach (FMOrder item in FreeMonitDoc.Init.FMOrderList)
                         {
-                            XNetType devnettype = XNetType.DATA; bool IsReg = false;
+                            XNetType devnettype = XNetType.XNetCOM; bool IsReg = false;
                             switch (item.ObjType)
                             {
                                 case "M":
-                                    devnettype = XNetType.M;
+                                    devnettype = XNetType.XNetCOM;
                                     break;
                                 case "D":
-                                    devnettype = XNetType.DATA;
+                                    devnettype = XNetType.XNetCOM;
                                     IsReg = true;
                                     break;
                                 case "SD":
-                                    devnettype = XNetType.SD;
+                                    devnettype = XNetType.XNetSDNode;
                                     IsReg = true;
                                     break;
                             }
                             if (GlbObj.Init.IsRemote)
                                 Thread.Sleep(900);
                             else Thread.Sleep(100);
-                            if (IsReg) DevComm21.Init.ReadRegs(devnettype, item.StartAddr, item.ReadValue);
-                            else DevComm21.Init.ReadCoils(devnettype, item.StartAddr, item.ReadValue);
+                            if (IsReg) DevComm.Init.ReadRegs(devnettype, item.StartAddr, item.ReadValue);
+                            else DevComm.Init.ReadCoils(devnettype, item.StartAddr, item.ReadValue);
                         }
                         FreeMonitDoc.Init.RefrushMonitObjValue();
                     }
                     catch
                     {
-                        DevComm21.Init.RefreshComHandle(false);
+                        DevComm.Init.RefreshComHandle(false);
                     }
                 }
             }
@@ -184,7 +184,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             {
                 AddFreeMonit addobj = new AddFreeMonit();
                 addobj.ShowDialog();
-                FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo21.Init.DeviceID);
+                FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo.Init.DeviceID);
             }
             catch { }
         }
@@ -199,7 +199,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     FMObject mvObj = cellinfo.Item as FMObject;
                     ModifyFMObj ed = new ModifyFMObj(mvObj);
                     ed.ShowDialog();
-                    FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo21.Init.DeviceID);
+                    FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo.Init.DeviceID);
                 }
             }
             catch { }
@@ -222,7 +222,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                         try { FreeMonitDoc.Init.FMObjList.Remove(delitem); }
                         catch { }
                     }
-                    FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo21.Init.DeviceID);
+                    FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo.Init.DeviceID);
                 }
             }
             catch (Exception ee) { MsgHint.Show(ee.Message); }
@@ -233,7 +233,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             try
             {
                 FreeMonitDoc.Init.FMObjList.Clear();
-                FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo21.Init.DeviceID);
+                FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo.Init.DeviceID);
             }
             catch { }
         }
@@ -393,7 +393,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                             FMObject mvObj = cellinfo.Item as FMObject;
                             ModifyFMObj ed = new ModifyFMObj(mvObj);
                             ed.ShowDialog();
-                            FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo21.Init.DeviceID);
+                            FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo.Init.DeviceID);
                         }
                     }
                 }
@@ -405,7 +405,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         {
             try
             {
-                FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo21.Init.DeviceID);
+                FreeMonitDoc.Init.AboxObjSaveDoc(AboxInfo.Init.DeviceID);
                 MsgHint.Show(MLanguage.Switch("保存成功", "Succeed"), 1000);
             }
             catch(Exception ee) { MsgHint.Show(ee.Message); }
