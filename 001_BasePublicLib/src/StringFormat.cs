@@ -38,5 +38,61 @@ namespace BasePublicLib
                     return value.ToString();
             }
         }
+            /// <summary>
+        /// 数字前面补0
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public static string FormatNum09(Int64 value)
+        {
+            try
+            {
+                string tmp = value.ToString();
+                switch (tmp.Length)
+                {
+                    case 1:
+                        return "00000000" + tmp;
+                    case 2:
+                        return "0000000" + tmp;
+                    case 3:
+                        return "000000" + tmp;
+                    case 4:
+                        return "00000" + tmp;
+                    case 5:
+                        return "0000" + tmp;
+                    case 6:
+                        return "000" + tmp;
+                    case 7:
+                        return "00" + tmp;
+                    case 8:
+                        return "0" + tmp;
+                    case 9:
+                        return tmp;
+                    default:
+                        return "";
+                }
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
+        private static readonly Random RandObj = new Random();
+
+        /// <summary>
+        /// 生成指定长度的随机字母串
+        /// </summary>
+        public static string GetRandString(int length)
+        {
+            const string letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+            char[] chars = new char[length];
+            lock (RandObj)
+            {
+                for (int i = 0; i < length; i++)
+                    chars[i] = letters[RandObj.Next(letters.Length)];
+            }
+            return new string(chars);
+        }
     }
 }

@@ -350,6 +350,22 @@ namespace BasePublicLib.DevConfig.BoxV2._00
             }
             set { _deviceList = value; }
         }
+        private List<AliTopic> _alitopicList;
+        public List<AliTopic> ALiTopicList
+        {
+            get
+            {
+                if (_alitopicList == null)
+                {
+                    _alitopicList = new List<AliTopic>();
+                }
+                return _alitopicList;
+            }
+            set
+            {
+                _alitopicList = value;
+            }
+        }
         #endregion
         #region 构造方法
 
