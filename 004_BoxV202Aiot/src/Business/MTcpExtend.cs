@@ -9,7 +9,9 @@
 namespace BoxV2_02_Aiot.Business
 {
     using BoxV2_02_Aiot.Business;
+    using BasePublicLib.Comm;
     using System;
+    using ErrorType = BasePublicLib.Comm.ModbusErrorType;
     using System.Linq;
     using System.Net;
     using System.Net.Sockets;

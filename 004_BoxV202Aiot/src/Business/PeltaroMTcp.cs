@@ -8,7 +8,9 @@
  * helpers share one send-then-receive step under ComObjLock, tagged with a fresh SerialNum, and
  * report outcomes through Result objects instead of throwing.
  */
+using BasePublicLib.Comm;
 using System;
+using ErrorType = BasePublicLib.Comm.ModbusErrorType;
 using System.Linq;
 using System.Text;
 using System.IO;

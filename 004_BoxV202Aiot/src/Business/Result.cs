@@ -2,6 +2,8 @@
  * Reports an operation's outcome. TcpCom.ModbusError fills IsSuccess, ErrorCode and Message, and
  * Result<T> adds a Content value.
  */
+using ErrorType = BasePublicLib.Comm.ModbusErrorType;
+
 namespace BoxV2_02_Aiot.Business
 {
     /// <summary>

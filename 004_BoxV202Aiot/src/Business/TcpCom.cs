@@ -6,7 +6,9 @@
  * picking bytes from BitConverter's little-endian output, and only byte 5 of the length field is
  * ever written.
  */
+using BasePublicLib.Comm;
 using System;
+using ErrorType = BasePublicLib.Comm.ModbusErrorType;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;

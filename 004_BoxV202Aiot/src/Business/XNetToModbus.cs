@@ -6,6 +6,8 @@
  * request. No block reaches that value, since the highest block end is 0xFC2F, so callers can test
  * for it unambiguously.
  */
+using BasePublicLib.Comm;
+
 namespace BoxV2_02_Aiot.Business
 {
     /// <summary>

@@ -7,6 +7,7 @@
  * shows, picking the row layout from AboxInfo.Init.Basinfo.DeviceType. The clock button sends an
  * RTC configuration write through DevComm.
  */
+using BasePublicLib.Comm;
 using System;
 using System.Threading;
 using System.Windows;

@@ -1,0 +1,22 @@
+/*
+ * This part's own language switch. BoxUser copies its language flag into IsChinese before it
+ * opens this part's windows, and every text of the part picks its Chinese or English form here.
+ */
+namespace BoxV2_02_Aiot
+{
+    public static class MLanguage
+    {
+        /// <summary>
+        /// 是否中文显示
+        /// </summary>
+        public static bool IsChinese { get; set; } = true;
+
+        /// <summary>
+        /// 按当前语言选择文本
+        /// </summary>
+        public static string Switch(string cn, string en)
+        {
+            return IsChinese ? cn : en;
+        }
+    }
+}
