@@ -2,7 +2,7 @@
  * Models one field device's link settings and its monitoring and write command lists, converting
  * them to and from Newtonsoft JSON. Loading clears a list and rebuilds it through the Add methods,
  * so each loaded command gets the same count cap and Parent link as one added by hand. The caps
- * and the version-dependent cloud fields read shared gateway state from AboxInfo21.Init, so that
+ * and the version-dependent cloud fields read shared gateway state from AboxInfo.Init, so that
  * state must be set up before any load or save. SaveDevTopicInfo writes the monitor and write
  * command entries under the same key names the two loaders read back.
  */
@@ -205,12 +205,12 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         public List<ComTopic> MonitorTopicGroup = new List<ComTopic>();
 
         /// <summary>
-        /// The cap is checked against the count reported by AboxInfo21.Init.TopicParam, not against
+        /// The cap is checked against the count reported by AboxInfo.Init.TopicParam, not against
         /// this device's own list, and the check runs before the add.
         /// </summary>
         public void MonitTopicAdd(ComTopic topic)
         {
-            if (AboxInfo21.Init.TopicParam.GetTopicNum() > LoadParam.Init.TopcMaxNum)
+            if (AboxInfo.Init.TopicParam.GetTopicNum() > LoadParam.Init.TopcMaxNum)
                 throw new Exception("监控指令条数不得大于500条");
 
             // Links the command back to its owning device before it joins the list.
@@ -227,7 +227,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         {
             // Throws once the shared write command total is already 100 or more: with 99 present
             // the 100th is accepted, and with 100 present the next one throws.
-            if (AboxInfo21.Init.TopicParam.GetTotalWriteTopic().Count > 99)
+            if (AboxInfo.Init.TopicParam.GetTotalWriteTopic().Count > 99)
                 throw new Exception("写数据指令条数不得大于100条");
 
             topic.Parent = this;
@@ -272,18 +272,26 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                 // reads back.
                 topic.IsCache = Convert.ToBoolean(jo["Cache"].ToString());
 
-                // Extra cloud fields depend on the gateway version: MQTT2_2_0 reads ALiID only,
-                // MQTT2_4_0 and later read the three Ali type fields, and any other version reads
-                // none of them.
-                if (AboxInfo21.Init.VersionInfo == ABoxVersion.MQTT2_2_0)
-                {
-                    topic.ALiID = jo["ALiID"].ToString();
-                }
-                else if (AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_4_0)
+                // The Aiot firmware carries the Ali and TianYi fields; a topic without AliType or
+                // TianYiType keeps the defaults of a new ComTopic for that group.
+                if (jo["AliType"] != null)
                 {
                     topic.AliType = jo["AliType"].ToString();
                     topic.AliTypeID = jo["AliTypeID"].ToString();
                     topic.AliItemID = jo["AliItemID"].ToString();
+                }
+                if (jo["TianYiType"] != null)
+                {
+                    topic.TianYiType = jo["TianYiType"].ToString();
+                    topic.TianYiId = jo["TianYiId"].ToString();
+                    topic.TianYiIdentifier = jo["TianYiIdentifier"].ToString();
+                    topic.TianYiServiceId = jo["TianYiServiceId"].ToString();
+                    topic.TianYiServeType = jo["TianYiServeType"].ToString();
+                    topic.TianYiServeIdentifier = jo["TianYiServeIdentifier"].ToString();
+                    topic.TianYiPropertyId = jo["TianYiPropertyId"].ToString();
+                    topic.TianYiPropertyIdentifier = jo["TianYiPropertyIdentifier"].ToString();
+                    topic.TianYiParameterId = jo["TianYiParameterId"].ToString();
+                    topic.TianYiParameterIdentifier = jo["TianYiParameterIdentifier"].ToString();
                 }
 
                 // Going through MonitTopicAdd means the count cap can throw partway through a
@@ -410,18 +418,20 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                     Note,
                     Cache
                     );
-                // Uses the same version test as the loader, so each version only writes keys that
-                // it reads back.
-                if (AboxInfo21.Init.VersionInfo == ABoxVersion.MQTT2_2_0)
-                {
-                    jo.Add(ALID);
-                }
-                else if (AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_4_0)
-                {
-                    jo.Add(AliType);
-                    jo.Add(AliTypeID);
-                    jo.Add(AliItemID);
-                }
+                // Written for every topic, as the loader reads them back when present.
+                jo.Add(AliType);
+                jo.Add(AliTypeID);
+                jo.Add(AliItemID);
+                jo.Add(new JProperty("TianYiType", topic.TianYiType));
+                jo.Add(new JProperty("TianYiId", topic.TianYiId));
+                jo.Add(new JProperty("TianYiIdentifier", topic.TianYiIdentifier));
+                jo.Add(new JProperty("TianYiServiceId", topic.TianYiServiceId));
+                jo.Add(new JProperty("TianYiServeType", topic.TianYiServeType));
+                jo.Add(new JProperty("TianYiServeIdentifier", topic.TianYiServeIdentifier));
+                jo.Add(new JProperty("TianYiPropertyId", topic.TianYiPropertyId));
+                jo.Add(new JProperty("TianYiPropertyIdentifier", topic.TianYiPropertyIdentifier));
+                jo.Add(new JProperty("TianYiParameterId", topic.TianYiParameterId));
+                jo.Add(new JProperty("TianYiParameterIdentifier", topic.TianYiParameterIdentifier));
                 Monijarray.Add(jo);
             }
             JProperty Topic = new JProperty("Topic", Monijarray);

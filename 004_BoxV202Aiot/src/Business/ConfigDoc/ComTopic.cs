@@ -378,5 +378,35 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         private string _aliitemid;
 
 
+
+        #region 天翼物模型
+        /// <summary>
+        /// The TianYi thing-model identity of the topic: the service it belongs to (id, kind such
+        /// as DataReport, identifier), the property or parameter it maps (id and identifier), and
+        /// the common key columns TianYiId, TianYiIdentifier and TianYiType ("Property", "Event",
+        /// "Parameters" or "CommandResponse"). Every getter gives "" rather than null.
+        /// </summary>
+        public string TianYiServiceId { get { return _tyServiceId ?? ""; } set { _tyServiceId = value; } }
+        public string TianYiServeType { get { return _tyServeType ?? ""; } set { _tyServeType = value; } }
+        public string TianYiServeIdentifier { get { return _tyServeIdentifier ?? ""; } set { _tyServeIdentifier = value; } }
+        public string TianYiPropertyId { get { return _tyPropertyId ?? ""; } set { _tyPropertyId = value; } }
+        public string TianYiPropertyIdentifier { get { return _tyPropertyIdentifier ?? ""; } set { _tyPropertyIdentifier = value; } }
+        public string TianYiParameterId { get { return _tyParameterId ?? ""; } set { _tyParameterId = value; } }
+        public string TianYiParameterIdentifier { get { return _tyParameterIdentifier ?? ""; } set { _tyParameterIdentifier = value; } }
+        public string TianYiId { get { return _tyId ?? ""; } set { _tyId = value; } }
+        public string TianYiIdentifier { get { return _tyIdentifier ?? ""; } set { _tyIdentifier = value; } }
+        public string TianYiType { get { return _tyType ?? ""; } set { _tyType = value; } }
+
+        private string _tyServiceId;
+        private string _tyServeType;
+        private string _tyServeIdentifier;
+        private string _tyPropertyId;
+        private string _tyPropertyIdentifier;
+        private string _tyParameterId;
+        private string _tyParameterIdentifier;
+        private string _tyId;
+        private string _tyIdentifier;
+        private string _tyType;
+        #endregion
     }
 }

@@ -10,7 +10,7 @@
 using System;
 using System.Text;
 using System.Collections.ObjectModel;
-using BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer;
+using static BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

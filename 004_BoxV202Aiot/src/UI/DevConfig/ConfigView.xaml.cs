@@ -11,7 +11,7 @@
 using BasePublicLib.Comm;
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
-using BoxV2_02_Aiot.Business.DevComm;
+using static BoxV2_02_Aiot.Business.DevComm;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI;
 using System;
 using System.ComponentModel;

@@ -14,11 +14,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using BoxV2_02_Aiot.Business.HmiBasicDev;
-using BoxV2_02_Aiot.Business.HmiCommDev;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using Newtonsoft.Json.Linq;
-using BoxV2_02_Aiot.Business.DevComm21;
+using static BoxV2_02_Aiot.Business.DevComm;
 
 namespace BoxV2_02_Aiot.UI.MsgWin
 {

@@ -7,10 +7,8 @@
  */
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
-using BoxV2_02_Aiot.Business.GlbObj;
+using static BoxV2_02_Aiot.Business.GlbObj;
 using BoxV2_02_Aiot.Business.VirtualTrans;
-using BoxV2_02_Aiot.Business.VirtualTrans.Vpn.VpnExe;
-using BoxV2_02_Aiot.Business.VirtualTrans.Vpn.VpnInfo;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans;
 using System;
 using System.Windows;

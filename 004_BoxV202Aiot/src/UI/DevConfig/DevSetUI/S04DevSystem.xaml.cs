@@ -8,7 +8,7 @@
  * PackageNow and PackageTotal to drive a progress window.
  */
 using BoxV2_02_Aiot.Business;
-using BoxV2_02_Aiot.Business.GlbObj;
+using static BoxV2_02_Aiot.Business.GlbObj;
 using System;
 using System.IO;
 using System.Threading;
@@ -19,9 +19,8 @@ using Microsoft.Win32;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using BoxV2_02_Aiot.Business.VirtualTrans;
-using MsgHint = BoxV2_02_Aiot.Business.GlbObj.MsgHint;
+using MsgHint = BoxV2_02_Aiot.MsgHint;
 using BoxV2_02_Aiot.UI.MsgWin;
-using BoxV2_02_Aiot.Business.Battery;
 
 namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
 {

@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BoxV2_02_Aiot.IntegrateM2Dev;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup;
 
 namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork

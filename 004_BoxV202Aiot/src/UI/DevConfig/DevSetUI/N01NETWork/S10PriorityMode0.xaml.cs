@@ -8,8 +8,6 @@
  * wanParam1 before S30LocalParam replaces this page; exceptions surface through MsgHint.Show.
  */
 using BoxV2_02_Aiot.Business.ConfigDoc;
-using BoxV2_02_Aiot.Resource.ControlSelf.GridExtend;
-using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N07System;
 using BoxV2_02_Aiot.UI.MsgWin;
 using System;
 using System.Collections.Generic;

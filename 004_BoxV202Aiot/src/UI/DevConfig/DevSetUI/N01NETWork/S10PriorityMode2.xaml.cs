@@ -34,7 +34,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
         /// Saved network settings, used only as the source of initial and restored field values;
         /// edits are written to wanParam2, never back to this object.
         /// </summary>
-        private BoxV2_02_Aiot.Business.ConfigDoc.Config21.NetWork NetParamObj;
+        private BoxV2_02_Aiot.Business.ConfigDoc.NetWork NetParamObj;
 
         /// <summary>
         /// Display texts depend on the language, so every comparison against the mode list uses

@@ -14,7 +14,6 @@ using BoxV2_02_Aiot.Resource.ControlSelf;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic;
 using Microsoft.Win32;
 using System;
-using System.Business.WinHsl485DataMoudle.Protocol;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;

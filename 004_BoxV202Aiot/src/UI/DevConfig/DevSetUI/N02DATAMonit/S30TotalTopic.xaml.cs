@@ -24,7 +24,6 @@ using Microsoft.Win32;
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using BoxV2_02_Aiot.Business.Communication.DevCom21;
-using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N04DataUpdata;
 
 namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
 {

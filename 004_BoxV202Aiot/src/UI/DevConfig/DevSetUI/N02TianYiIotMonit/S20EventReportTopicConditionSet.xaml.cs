@@ -9,7 +9,7 @@
  * adds it to the selected device.
  */
 using BoxV2_02_Aiot.Business.ConfigDoc;
-using BoxV2_02_Aiot.Business.LoadParam;
+using static BoxV2_02_Aiot.Business.LoadParam;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic;
 using System;
 using System.Collections.Generic;

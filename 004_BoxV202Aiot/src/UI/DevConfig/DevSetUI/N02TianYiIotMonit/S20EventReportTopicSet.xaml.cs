@@ -10,8 +10,7 @@
 using BasePublicLib;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using BoxV2_02_Aiot.Business.ConfigDoc.DevConfig;
-using BoxV2_02_Aiot.Business.LoadParam;
-using BoxV2_02_Aiot.Business.PLC;
+using static BoxV2_02_Aiot.Business.LoadParam;
 using BoxV2_02_Aiot.Resource.ControlSelf;
 using System;
 using System.Collections.Generic;

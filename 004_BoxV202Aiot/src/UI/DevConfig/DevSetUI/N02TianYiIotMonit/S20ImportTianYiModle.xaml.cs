@@ -16,8 +16,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Shapes;
 
-using BoxV2_02_Aiot.MainWindow;
-using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.M00PubSetWin;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 
 namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit

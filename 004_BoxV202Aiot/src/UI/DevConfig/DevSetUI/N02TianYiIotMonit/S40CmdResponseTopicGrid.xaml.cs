@@ -5,7 +5,6 @@
  * construction and again whenever an editor reports IsEdit. The back rectangle swaps the host
  * frame's content for a new home page, and clicks on the empty background clear the selection.
  */
-using BasePublicLib.TopicCore.SiteCode;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using System;
 using System.Collections.Generic;

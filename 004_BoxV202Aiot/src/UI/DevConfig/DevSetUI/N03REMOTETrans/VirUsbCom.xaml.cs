@@ -11,8 +11,6 @@ using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using BoxV2_02_Aiot.Business.VirtualTrans;
 using BoxV2_02_Aiot.Resource.DependProperty;
-using BoxV2_02_Aiot.Resource.Languange;
-using BoxV2_02_Aiot.UI.MsgBox;
 using BoxV2_02_Aiot.UI.MsgWin;
 using System;
 using System.Collections.Generic;

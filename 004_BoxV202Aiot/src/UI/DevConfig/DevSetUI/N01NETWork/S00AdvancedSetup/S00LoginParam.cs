@@ -8,9 +8,6 @@
  */
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
-using BoxV2_02_Aiot.Business.Dtu;
-using BoxV2_02_Aiot.Business.Serial;
-using BoxV2_02_Aiot.Properties;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
