@@ -19,4 +19,15 @@ namespace BoxV2_02_Aiot
             return IsChinese ? cn : en;
         }
     }
+
+    /// <summary>
+    /// The same switch written on the Chinese text: "中文".Switch("English").
+    /// </summary>
+    public static class MLanguageExtend
+    {
+        public static string Switch(this string cn, string en)
+        {
+            return MLanguage.Switch(cn, en);
+        }
+    }
 }

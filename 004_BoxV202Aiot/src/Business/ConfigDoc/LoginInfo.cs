@@ -219,6 +219,11 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         /// without a null check. Both are always loaded and saved, whatever MqttMode selects.
         /// </summary>
         public PeltaroMode PeltaroMqtt = new PeltaroMode();
+        /// <summary>
+        /// TianYi (telecom) platform connection of an Aiot box, service type "11"; it has the same
+        /// fields as the Peltaro one and travels under "TianYiMode".
+        /// </summary>
+        public PeltaroMode TianYiMqtt = new PeltaroMode();
         public ALiMode ALiMqtt = new ALiMode();
 
         /// <summary>
@@ -250,7 +255,17 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
             ALiMqtt.ProductKey = jsobj["ALiMode"]["ProductKey"].ToString();
             ALiMqtt.ALiDeviceName = jsobj["ALiMode"]["ALiDeviceName"].ToString();
             ALiMqtt.DeviceSecret = jsobj["ALiMode"]["DeviceSecret"].ToString();
-            ALiMqtt.ALiGPS = Convert.ToBoolean( jsobj["ALiMode"]["ALiGPS"].ToString());            
+            ALiMqtt.ALiGPS = Convert.ToBoolean( jsobj["ALiMode"]["ALiGPS"].ToString());
+            if (jsobj["TianYiMode"] != null)
+            {
+                TianYiMqtt.HostName = jsobj["TianYiMode"]["HostName"].ToString();
+                TianYiMqtt.Port = jsobj["TianYiMode"]["Port"].ToString();
+                TianYiMqtt.ClientId = jsobj["TianYiMode"]["ClientId"].ToString();
+                TianYiMqtt.UserName = jsobj["TianYiMode"]["UserName"].ToString();
+                TianYiMqtt.PassWord = jsobj["TianYiMode"]["PassWord"].ToString();
+                TianYiMqtt.KeepAlive = jsobj["TianYiMode"]["KeepAlive"].ToString();
+                TianYiMqtt.QoS = jsobj["TianYiMode"]["QoS"].ToString();
+            }            
         }
 
         /// <summary>
@@ -330,6 +345,14 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
             JsContent.Add(ServiceInfo);
             JsContent.Add(PeltaroInfo);
             JsContent.Add(ALiInfo);
+            JsContent.Add(new JProperty("TianYiMode", new JObject(
+                new JProperty("HostName", TianYiMqtt.HostName),
+                new JProperty("Port", TianYiMqtt.Port),
+                new JProperty("ClientId", TianYiMqtt.ClientId),
+                new JProperty("UserName", TianYiMqtt.UserName),
+                new JProperty("PassWord", TianYiMqtt.PassWord),
+                new JProperty("KeepAlive", TianYiMqtt.KeepAlive),
+                new JProperty("QoS", TianYiMqtt.QoS))));
             return JsContent;
         }
 

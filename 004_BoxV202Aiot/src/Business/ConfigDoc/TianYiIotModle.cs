@@ -18,5 +18,10 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         public int EventReportServeNum { get; set; }
         public int CommandServeNum { get; set; }
         public int CommandResponseServeNum { get; set; }
+
+        /// <summary>
+        /// The home page checks this count before it opens a topic list.
+        /// </summary>
+        public int DataReportNum { get { return DataReportServeNum; } }
     }
 }

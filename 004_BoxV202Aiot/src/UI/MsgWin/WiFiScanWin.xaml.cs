@@ -47,11 +47,11 @@ namespace BoxV2_02_Aiot.UI.MsgWin
             }
             try
             {
-                // The scan result has to be loaded into AboxInfo21.Init before JObjWifiScan is
+                // The scan result has to be loaded into AboxInfo.Init before JObjWifiScan is
                 // read. If any step fails, the catch below shows its message and the list stays
                 // empty.
-                Init.ReadConfig(ConfigType.WifiScan, AboxInfo21.Init);
-                JArray jarr = AboxInfo21.Init.JObjWifiScan["Signal"] as JArray;
+                Init.ReadConfig(ConfigType.WifiScan, AboxInfo.Init);
+                JArray jarr = AboxInfo.Init.JObjWifiScan["Signal"] as JArray;
                 foreach (JToken jt in jarr)
                 {
                     JObject job = jt as JObject;

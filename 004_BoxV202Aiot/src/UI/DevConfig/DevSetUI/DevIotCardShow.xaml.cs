@@ -36,7 +36,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             {
                 if (IsRead == false)
                 {
-                    if (string.IsNullOrEmpty(AboxInfo21.Init.Basinfo.Iccid))
+                    if (string.IsNullOrEmpty(AboxInfo.Init.Basinfo.Iccid))
                     {
                         if (MLanguage.IsChinese)
                         {
@@ -54,11 +54,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                         // Sends a one-element set with this card's ICCID and reads the first entry
                         // of the returned dictionary. If the result is empty, ElementAt throws,
                         // and the catch shows the server-failure message with IsRead still false.
-                        HashSet<string> rhashset = new HashSet<string>() { AboxInfo21.Init.Basinfo.Iccid };
+                        HashSet<string> rhashset = new HashSet<string>() { AboxInfo.Init.Basinfo.Iccid };
                         Dictionary<string, Iotcard> iccidinfo = IotCardClient.QueryCardInfo(rhashset);
                         Iotcard icinfo = iccidinfo.ElementAt(0).Value;
                         IsRead = true;
-                        tbxIccid.Text = AboxInfo21.Init.Basinfo.Iccid;
+                        tbxIccid.Text = AboxInfo.Init.Basinfo.Iccid;
                         // When the card's IsPeltaro flag is false, only the message is shown and
                         // the figures stay hidden.
                         if (icinfo.IsPeltaro == false)
@@ -92,7 +92,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             {
                 // Any failure, including the service call, still shows the ICCID, hides the grid
                 // and shows a network hint. IsRead stays false, so the next call queries again.
-                tbxIccid.Text = AboxInfo21.Init.Basinfo.Iccid;
+                tbxIccid.Text = AboxInfo.Init.Basinfo.Iccid;
                 hlbMsg.Visibility = Visibility.Visible;
                 if (MLanguage.IsChinese)
                 {

@@ -10,6 +10,7 @@
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit;
+using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,6 +11,7 @@ using static BoxV2_02_Aiot.Business.GlbObj;
 using BoxV2_02_Aiot.Business.VirtualTrans;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans;
 using System;
+using ConfigDoc = BoxV2_02_Aiot.Business.ConfigDoc;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -10,6 +10,7 @@
 using BoxV2_02_Aiot.Business;
 using static BoxV2_02_Aiot.Business.GlbObj;
 using System;
+using ConfigDoc = BoxV2_02_Aiot.Business.ConfigDoc;
 using System.IO;
 using System.Threading;
 using System.Windows;

@@ -112,9 +112,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
             // to the display texts.
             cmbxMode.Items.Add(disableMode);
             //根据模块类型移除不支持的工作模式
-            if (AboxInfo21.Init.Basinfo.DeviceType == "2")
+            if (AboxInfo.Init.Basinfo.DeviceType == "2")
                 cmbxMode.Items.Remove("WiFi");
-            else if (AboxInfo21.Init.Basinfo.DeviceType == "3")
+            else if (AboxInfo.Init.Basinfo.DeviceType == "3")
                 cmbxMode.Items.Remove("4G");
             //已经是自身不可用的工作模式则移除
             if (S01NetWork.WinSelf.wanParam1.WorkMode == "4G")
@@ -633,7 +633,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
                 RefreshConfigInfo();
                 // The third-priority page is shown only for DeviceType "1" with a mode other than
                 // Disable; otherwise the wizard goes straight to S30LocalParam.
-                if (cmbxMode.SelectedItem.ToString() == disableMode || AboxInfo21.Init.Basinfo.DeviceType != "1")
+                if (cmbxMode.SelectedItem.ToString() == disableMode || AboxInfo.Init.Basinfo.DeviceType != "1")
                 {
                     S30LocalParam next = new S30LocalParam();
                     // The next page keeps a reference to this instance so Back can return to it

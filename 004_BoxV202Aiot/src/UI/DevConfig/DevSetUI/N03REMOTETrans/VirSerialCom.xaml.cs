@@ -48,7 +48,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// Captures the login's tunnel server and token at construction. BtnStaVcom_Click copies
         /// them in again before each start, so a later login change is picked up.
         /// </summary>
-        Frp FrpServerObj = new Frp(AboxInfo21.Init.Logininfo.FrpServer, AboxInfo21.Init.Logininfo.FrpToken);
+        Frp FrpServerObj = new Frp(AboxInfo.Init.Logininfo.FrpServer, AboxInfo.Init.Logininfo.FrpToken);
         /// <summary>
         /// InitWinShow runs first because it fills the combos and selects the mode. LanguangeHint
         /// only relabels controls that already exist.
@@ -98,16 +98,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     // Clears every existing VSPD pair before new pairs are created. A false result
                     // stops the whole start.
                     if (VSPD.DeleteAll() == false) throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常，请退出BoxManager重新安装！", "The virtual serial port driver is abnormal, please quit BoxManager and reinstall!"));
-                    // The settings are saved into AboxInfo21 first, because WriteConfig sends that
+                    // The settings are saved into AboxInfo first, because WriteConfig sends that
                     // object's SerialParam to the device. After that, the enable command switches
                     // the device into virtual serial mode.
                     SaveSerialParam();      //写串口配置参数到配置文件
 
-                    DevComm21.Init.WriteConfig(ConfigType.SerialTransmit, AboxInfo21.Init);//启动时写入串口参数                                                 
+                    DevComm.Init.WriteConfig(ConfigType.SerialTransmit, AboxInfo.Init);//启动时写入串口参数                                                 
                     DispatcherHelper.Delay(10);
-                    DevComm21.Init.SendCommand(ABoxCmdName.VirtualSerialEnable); //发送启动虚拟串口命令
+                    DevComm.Init.SendCommand(ABoxCmdName.VirtualSerialEnable); //发送启动虚拟串口命令
                     #region 新虚拟串口
-                    string ip = AboxInfo21.Init.Basinfo.DeviceIP;
+                    string ip = AboxInfo.Init.Basinfo.DeviceIP;
                     // In remote mode each enabled channel gets its own tunnel config file and
                     // process. The connect target is then loopback, because the bridges reach the
                     // device through these local tunnel endpoints.
@@ -116,18 +116,18 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                         // Any tunnel still running is closed first. The server address and token
                         // are then refreshed from the current login.
                         Frp.FrpClose();
-                        FrpServerObj.ServerAddr = AboxInfo21.Init.Logininfo.FrpServer;
-                        FrpServerObj.ServerToken = AboxInfo21.Init.Logininfo.FrpToken;
+                        FrpServerObj.ServerAddr = AboxInfo.Init.Logininfo.FrpServer;
+                        FrpServerObj.ServerToken = AboxInfo.Init.Logininfo.FrpToken;
                         mwp.ProScale = 45;
                         if (Coms[0].Length > 1)
                         {
-                            FrpServerObj.FrpConfigSerialttyS0(AboxInfo21.Init.DeviceID, AboxInfo21.Init.DevPassWord, "rscc_COMA.ini");
+                            FrpServerObj.FrpConfigSerialttyS0(AboxInfo.Init.DeviceID, AboxInfo.Init.DevPassWord, "rscc_COMA.ini");
                             Frp.FrpStart("rscc_COMA.ini");
                         }
                         mwp.ProScale = 50;
                         if (Coms[1].Length > 1)
                         {
-                            FrpServerObj.FrpConfigSerialttyS1(AboxInfo21.Init.DeviceID, AboxInfo21.Init.DevPassWord, "rscc_COMB.ini");
+                            FrpServerObj.FrpConfigSerialttyS1(AboxInfo.Init.DeviceID, AboxInfo.Init.DevPassWord, "rscc_COMB.ini");
                             Frp.FrpStart("rscc_COMB.ini");
                         }
                         // The two delays add up to 6.5 s, giving the tunnels time to come up
@@ -161,13 +161,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     #endregion
                     mwp.ProScale = 80;
                     //启动托盘菜单
-                    ConfigView21.Winself.CreatNotify();
+                    ConfigView.Winself.CreatNotify();
                     mwp.ProScale = 100;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = true;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = false;
-                    ConfigView21.Winself.IsVirtrulTrans = true; //文件传输窗口隐藏
-                    ConfigView21.Winself.Visibility = Visibility.Hidden;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = true;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = false;
+                    ConfigView.Winself.IsVirtrulTrans = true; //文件传输窗口隐藏
+                    ConfigView.Winself.Visibility = Visibility.Hidden;
                     mwp.Close();   //关闭进度条
                 }
                 else
@@ -196,29 +196,29 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     }
                     #endregion
                     SaveSerialParam();      //写串口配置参数到配置文件
-                    DevComm21.Init.WriteConfig(ConfigType.SerialTransmit, AboxInfo21.Init);//启动时写入串口参数                                                 
+                    DevComm.Init.WriteConfig(ConfigType.SerialTransmit, AboxInfo.Init);//启动时写入串口参数                                                 
                     DispatcherHelper.Delay(10);
-                    DevComm21.Init.SendCommand(ABoxCmdName.VirtualSerialEnable); //发送启动虚拟串口命令
+                    DevComm.Init.SendCommand(ABoxCmdName.VirtualSerialEnable); //发送启动虚拟串口命令
 
                     #region 旧虚拟串口
-                    string ip = AboxInfo21.Init.Basinfo.DeviceIP;
+                    string ip = AboxInfo.Init.Basinfo.DeviceIP;
                     // Same tunnel setup as the VSPD path: one config file and process per enabled
                     // channel, 6.5 s of waiting, then a loopback target.
                     if (GlbObj.Init.IsRemote)   //启动客户端
                     {
                         Frp.FrpClose();
-                        FrpServerObj.ServerAddr = AboxInfo21.Init.Logininfo.FrpServer;
-                        FrpServerObj.ServerToken = AboxInfo21.Init.Logininfo.FrpToken;
+                        FrpServerObj.ServerAddr = AboxInfo.Init.Logininfo.FrpServer;
+                        FrpServerObj.ServerToken = AboxInfo.Init.Logininfo.FrpToken;
                         mwp.ProScale = 45;
                         if (Coms[0].Length > 1)
                         {
-                            FrpServerObj.FrpConfigSerialttyS0(AboxInfo21.Init.DeviceID, AboxInfo21.Init.DevPassWord, "rscc_COMA.ini");
+                            FrpServerObj.FrpConfigSerialttyS0(AboxInfo.Init.DeviceID, AboxInfo.Init.DevPassWord, "rscc_COMA.ini");
                             Frp.FrpStart("rscc_COMA.ini");
                         }
                         mwp.ProScale = 50;
                         if (Coms[1].Length > 1)
                         {
-                            FrpServerObj.FrpConfigSerialttyS1(AboxInfo21.Init.DeviceID, AboxInfo21.Init.DevPassWord, "rscc_COMB.ini");
+                            FrpServerObj.FrpConfigSerialttyS1(AboxInfo.Init.DeviceID, AboxInfo.Init.DevPassWord, "rscc_COMB.ini");
                             Frp.FrpStart("rscc_COMB.ini");
                         }
                         DispatcherHelper.Delay(3000);
@@ -249,13 +249,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     #endregion
                     mwp.ProScale = 70;
                     //修改右键菜单
-                    ConfigView21.Winself.CreatNotify();
+                    ConfigView.Winself.CreatNotify();
                     mwp.ProScale = 100;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = true;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = false;
-                    ConfigView21.Winself.IsVirtrulTrans = true; //文件传输窗口隐藏
-                    ConfigView21.Winself.Visibility = Visibility.Hidden; //隐藏
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = true;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = false;
+                    ConfigView.Winself.IsVirtrulTrans = true; //文件传输窗口隐藏
+                    ConfigView.Winself.Visibility = Visibility.Hidden; //隐藏
                     mwp.Close();   //关闭进度条
                 }
                 // Locks the mode choice while the mode runs, so exit tears down the same mechanism
@@ -297,7 +297,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                         // If the device command fails, the user chooses whether to continue.
                         // Choosing Cancel returns false and leaves Coms and the mode lock as they
                         // are.
-                        DevComm21.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
+                        DevComm.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
                     }
                     catch
                     {
@@ -325,7 +325,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     bool dl;
                     try
                     {
-                        DevComm21.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
+                        DevComm.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
                     }
                     catch
                     {
@@ -418,25 +418,25 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
             try
             {
                 //串行口配置初始值
-                cmbxC0Baud.Text = AboxInfo21.Init.SerialParam.Com0BaudRate;                   //角标0为1200
+                cmbxC0Baud.Text = AboxInfo.Init.SerialParam.Com0BaudRate;                   //角标0为1200
                 // Selecting by Text picks the item whose content equals the stored string. A
                 // stored value that is not in the list leaves no item selected.
-                cmbxC0DataBit.Text = AboxInfo21.Init.SerialParam.Com0DataBit;
-                cmbxC0CheckBit.Text = AboxInfo21.Init.SerialParam.Com0CheckBit;
-                cmbxC0StopBit.Text = AboxInfo21.Init.SerialParam.Com0StopBit;
+                cmbxC0DataBit.Text = AboxInfo.Init.SerialParam.Com0DataBit;
+                cmbxC0CheckBit.Text = AboxInfo.Init.SerialParam.Com0CheckBit;
+                cmbxC0StopBit.Text = AboxInfo.Init.SerialParam.Com0StopBit;
                 // The port items have no content yet at this point. Index 0 and index 1 become
                 // COM1 and COM2 after RefreshComNum runs below.
                 cmbxC0SelectSNo.SelectedIndex = 0;
                 chbxC0Enable.IsChecked = false;
-                cmbxC1Baud.Text = AboxInfo21.Init.SerialParam.Com1BaudRate;                   //角标0为1200
-                cmbxC1DataBit.Text = AboxInfo21.Init.SerialParam.Com1DataBit;
-                cmbxC1CheckBit.Text = AboxInfo21.Init.SerialParam.Com1CheckBit;
-                cmbxC1StopBit.Text = AboxInfo21.Init.SerialParam.Com1StopBit;
+                cmbxC1Baud.Text = AboxInfo.Init.SerialParam.Com1BaudRate;                   //角标0为1200
+                cmbxC1DataBit.Text = AboxInfo.Init.SerialParam.Com1DataBit;
+                cmbxC1CheckBit.Text = AboxInfo.Init.SerialParam.Com1CheckBit;
+                cmbxC1StopBit.Text = AboxInfo.Init.SerialParam.Com1StopBit;
                 cmbxC1SelectSNo.SelectedIndex = 1;
                 chbxC1Enable.IsChecked = false;
                 // Device types "2" and "3" hide the COM0 panel. They move COM1 to left margin 275,
                 // the midpoint of the two panel positions 20 and 530.
-                if (AboxInfo21.Init.Basinfo.DeviceType == "2"|| AboxInfo21.Init.Basinfo.DeviceType == "3")
+                if (AboxInfo.Init.Basinfo.DeviceType == "2"|| AboxInfo.Init.Basinfo.DeviceType == "3")
                 {
                     //设备2不显示COM0
                     bordVcom0.Visibility=Visibility.Hidden;
@@ -965,15 +965,15 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
         {
             // Both channels are always copied, even a disabled one. The values are the combo
             // texts, such as "9600" or "Even".
-            AboxInfo21.Init.SerialParam.Com0BaudRate = cmbxC0Baud.Text;
-            AboxInfo21.Init.SerialParam.Com0DataBit = cmbxC0DataBit.Text;
-            AboxInfo21.Init.SerialParam.Com0CheckBit = cmbxC0CheckBit.Text;
-            AboxInfo21.Init.SerialParam.Com0StopBit = cmbxC0StopBit.Text;
+            AboxInfo.Init.SerialParam.Com0BaudRate = cmbxC0Baud.Text;
+            AboxInfo.Init.SerialParam.Com0DataBit = cmbxC0DataBit.Text;
+            AboxInfo.Init.SerialParam.Com0CheckBit = cmbxC0CheckBit.Text;
+            AboxInfo.Init.SerialParam.Com0StopBit = cmbxC0StopBit.Text;
 
-            AboxInfo21.Init.SerialParam.Com1BaudRate = cmbxC1Baud.Text;
-            AboxInfo21.Init.SerialParam.Com1DataBit = cmbxC1DataBit.Text;
-            AboxInfo21.Init.SerialParam.Com1CheckBit = cmbxC1CheckBit.Text;
-            AboxInfo21.Init.SerialParam.Com1StopBit = cmbxC1StopBit.Text;
+            AboxInfo.Init.SerialParam.Com1BaudRate = cmbxC1Baud.Text;
+            AboxInfo.Init.SerialParam.Com1DataBit = cmbxC1DataBit.Text;
+            AboxInfo.Init.SerialParam.Com1CheckBit = cmbxC1CheckBit.Text;
+            AboxInfo.Init.SerialParam.Com1StopBit = cmbxC1StopBit.Text;
         }
         #endregion
 

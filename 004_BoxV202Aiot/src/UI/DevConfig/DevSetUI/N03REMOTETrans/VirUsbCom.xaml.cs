@@ -45,7 +45,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// Built with the relay server and token known when the page is created; UsbVPNStart
         /// assigns both again before each use so that later values are picked up.
         /// </summary>
-        private Business.VirtualTrans.Frp FrpVpnServer = new Business.VirtualTrans.Frp(AboxInfo21.Init.Logininfo.FrpServer, AboxInfo21.Init.Logininfo.FrpToken);
+        private Business.VirtualTrans.Frp FrpVpnServer = new Business.VirtualTrans.Frp(AboxInfo.Init.Logininfo.FrpServer, AboxInfo.Init.Logininfo.FrpToken);
         /// <summary>
         /// Latest device list read by the polling thread; it starts as a single empty entry, so the
         /// first refresh shows one row with an empty name.
@@ -154,7 +154,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     timeThread.IsBackground = true;
                     // The thread pings the gateway's LAN address, the same address used as the VPN
                     // gateway in UsbVPNStart.
-                    timeThread.Start(AboxInfo21.Init.Network.IPLan);
+                    timeThread.Start(AboxInfo.Init.Network.IPLan);
                     hlbNetTime.Visibility = System.Windows.Visibility.Visible;
                     labNetTime.Visibility = System.Windows.Visibility.Visible;
                     btnNetTime.Content = MLanguage.Switch("停止网络测试", "Stop NetTest");
@@ -262,13 +262,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                         MsgProcessWin.ProScale = 85;
                         DispatcherHelper.Delay(300);
                     }
-                    ConfigView21.Winself.CreatNotify();
+                    ConfigView.Winself.CreatNotify();
                     // While the service runs, menu items 0 and 2 of the tray icon are disabled and
                     // item 1 is enabled; the stop branch hides the icon instead.
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = false;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = true;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = false;
-                    ConfigView21.Winself.IsVirtrulTrans = true;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = false;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = true;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = false;
+                    ConfigView.Winself.IsVirtrulTrans = true;
                     // listFlag must be true before the polling thread starts, or ResultRcive
                     // returns at once.
                     listFlag = true;
@@ -281,8 +281,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     // service is stopped, so the user cannot leave the page while it runs.
                     S03RemoteTrans.Winself.tabVCom.IsEnabled = false;
                     S03RemoteTrans.Winself.tabItemVPN.IsEnabled = false;
-                    ConfigView21.Winself.gridMenu.IsEnabled = false;
-                    ConfigView21.Winself.recSet.Visibility = System.Windows.Visibility.Hidden;
+                    ConfigView.Winself.gridMenu.IsEnabled = false;
+                    ConfigView.Winself.recSet.Visibility = System.Windows.Visibility.Hidden;
                     btnUsbStart.Content = MLanguage.Switch("退出服务", "Exit Service");
                     IsUsbStart = true;
                     btnNetTime.Visibility = System.Windows.Visibility.Visible;
@@ -302,7 +302,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                         try
                         {
                             OpenVPN.CloseVPN();
-                            DevComm21.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
+                            DevComm.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
                         }
                         catch
                         {
@@ -324,8 +324,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     IsUsbStart = false;
                     S03RemoteTrans.Winself.tabVCom.IsEnabled = true;
                     S03RemoteTrans.Winself.tabItemVPN.IsEnabled = true;
-                    ConfigView21.Winself.gridMenu.IsEnabled = true;
-                    ConfigView21.Winself.recSet.Visibility = System.Windows.Visibility.Visible;
+                    ConfigView.Winself.gridMenu.IsEnabled = true;
+                    ConfigView.Winself.recSet.Visibility = System.Windows.Visibility.Visible;
                     hlbNetTime.Visibility = System.Windows.Visibility.Hidden;
                     labNetTime.Visibility = System.Windows.Visibility.Hidden;
                     btnNetTime.Visibility = System.Windows.Visibility.Hidden;
@@ -333,8 +333,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     hlbNetTime.Visibility = System.Windows.Visibility.Hidden;
                     labNetTime.Visibility = System.Windows.Visibility.Hidden;
                     btnNetTime.Content = MLanguage.Switch("启动网络测试", "Start Net Test");
-                    ConfigView21.Winself.IsVirtrulTrans = false;
-                    ConfigView21.Winself.notifyIcon.Visible = false;
+                    ConfigView.Winself.IsVirtrulTrans = false;
+                    ConfigView.Winself.notifyIcon.Visible = false;
                 }
             }
             catch (Exception ee)
@@ -373,7 +373,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     btnDevImPower.IsEnabled = false;
                     btnImPowerQuery.IsEnabled = false;
                 }
-                if(AboxInfo21.Init.Basinfo.DeviceType=="2"|| AboxInfo21.Init.Basinfo.DeviceType == "3")
+                if(AboxInfo.Init.Basinfo.DeviceType=="2"|| AboxInfo.Init.Basinfo.DeviceType == "3")
                 {
                     S03RemoteTrans.Winself.tabUSB.Visibility = System.Windows.Visibility.Hidden;
                 }
@@ -608,18 +608,18 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
         private void UsbVPNStart()
         {
             OpenVPN.CloseVPN();
-            AboxInfo21.Init.VpnParam.VPNGate = AboxInfo21.Init.Network.IPLan;
-            AboxInfo21.Init.VpnParam.VPNMask = "255.255.255.0";
-            AboxInfo21.Init.VpnParam.StartIp = StrIPHandle(AboxInfo21.Init.Network.IPLan) + "240";
-            AboxInfo21.Init.VpnParam.EndIp = StrIPHandle(AboxInfo21.Init.Network.IPLan) + "253";
-            DevComm21.Init.WriteConfig(ConfigType.VPNParam,AboxInfo21.Init);
-            DevComm21.Init.SendCommand(ABoxCmdName.VPNEnable);
+            AboxInfo.Init.VpnParam.VPNGate = AboxInfo.Init.Network.IPLan;
+            AboxInfo.Init.VpnParam.VPNMask = "255.255.255.0";
+            AboxInfo.Init.VpnParam.StartIp = StrIPHandle(AboxInfo.Init.Network.IPLan) + "240";
+            AboxInfo.Init.VpnParam.EndIp = StrIPHandle(AboxInfo.Init.Network.IPLan) + "253";
+            DevComm.Init.WriteConfig(ConfigType.VPNParam,AboxInfo.Init);
+            DevComm.Init.SendCommand(ABoxCmdName.VPNEnable);
             MsgProcessWin.ProScale = 30;
             //设置内网穿透
             Frp.FrpClose();
-            FrpVpnServer.ServerAddr = AboxInfo21.Init.Logininfo.FrpServer;
-            FrpVpnServer.ServerToken = AboxInfo21.Init.Logininfo.FrpToken;
-            FrpVpnServer.FrpConfigVPN(AboxInfo21.Init.DeviceID, AboxInfo21.Init.DevPassWord, "rscc_VPN.ini");
+            FrpVpnServer.ServerAddr = AboxInfo.Init.Logininfo.FrpServer;
+            FrpVpnServer.ServerToken = AboxInfo.Init.Logininfo.FrpToken;
+            FrpVpnServer.FrpConfigVPN(AboxInfo.Init.DeviceID, AboxInfo.Init.DevPassWord, "rscc_VPN.ini");
             Frp.FrpStart("rscc_VPN.ini");
             MsgProcessWin.ProScale = 50;
             //实例化VPNCom,USBStart

@@ -12,6 +12,7 @@ using BoxV2_02_Aiot.Business.ConfigDoc;
 using BoxV2_02_Aiot.Business.VirtualTrans;
 using BoxV2_02_Aiot.UI.MsgWin;
 using System;
+using ConfigDoc = BoxV2_02_Aiot.Business.ConfigDoc;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -44,7 +45,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// Created with the login's frp server and token at construction; VPNStart copies both
         /// again before each use, so later login changes still apply.
         /// </summary>
-        Frp FrpVpnServer = new Frp(ConfigDoc.AboxInfo21.Init.Logininfo.FrpServer, ConfigDoc.AboxInfo21.Init.Logininfo.FrpToken);
+        Frp FrpVpnServer = new Frp(ConfigDoc.AboxInfo.Init.Logininfo.FrpServer, ConfigDoc.AboxInfo.Init.Logininfo.FrpToken);
 
         #endregion
 
@@ -99,31 +100,31 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     MsgProcessWin.Show();
                     MsgProcessWin.ProScale = 5;
                     //检测IP配置是否正确                    
-                    ConfigDoc.AboxInfo21.Init.VpnParam.VPNGate = ipbxVpnGate.IPAddress;
-                    ConfigDoc.AboxInfo21.Init.VpnParam.VPNMask = ipbxVpnMask.IPAddress;
-                    ConfigDoc.AboxInfo21.Init.VpnParam.StartIp = ipbxVpnStart.IPAddress;
-                    ConfigDoc.AboxInfo21.Init.VpnParam.EndIp = ipbxVpnStop.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.VPNGate = ipbxVpnGate.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.VPNMask = ipbxVpnMask.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.StartIp = ipbxVpnStart.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.EndIp = ipbxVpnStop.IPAddress;
 
-                    // VPNStart writes ConfigDoc.AboxInfo21.Init to the device, so the four values
+                    // VPNStart writes ConfigDoc.AboxInfo.Init to the device, so the four values
                     // copied above must be stored before this call.
                     VPNStart();
 
 
                     // With the VPN up, notify-menu items 0 and 1 are disabled and item 2 is
                     // enabled.
-                    ConfigView21.Winself.CreatNotify();
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = false;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
-                    ConfigView21.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = true;
+                    ConfigView.Winself.CreatNotify();
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = false;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
+                    ConfigView.Winself.notifyIcon.ContextMenu.MenuItems[2].Enabled = true;
 
-                    ConfigView21.Winself.IsVirtrulTrans = true;
+                    ConfigView.Winself.IsVirtrulTrans = true;
                     btnVpnStart.Content = MLanguage.Switch("停止VPN", "Exit VPN");
                     btnVpnScan.IsEnabled = true;
                     //禁用其他操作
                     S03RemoteTrans.Winself.tabVCom.IsEnabled = false;
                     S03RemoteTrans.Winself.tabUSB.IsEnabled = false;
-                    ConfigView21.Winself.gridMenu.IsEnabled = false;
-                    ConfigView21.Winself.recSet.Visibility = Visibility.Hidden;
+                    ConfigView.Winself.gridMenu.IsEnabled = false;
+                    ConfigView.Winself.recSet.Visibility = Visibility.Hidden;
 
                     VpnRunShow();
                     // isVPN is set before the wait, so if the 20 s timeout below throws, the page
@@ -162,7 +163,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                         // the page in VPN mode.
                         OpenVPN.CloseVPN();
                         //重新启动ABox连续显示
-                        DevComm21.Init.SendCommand(ABoxCmdName.DataMonitorEnable);//重启数据流监测
+                        DevComm.Init.SendCommand(ABoxCmdName.DataMonitorEnable);//重启数据流监测
                     }
                     catch
                     {
@@ -170,17 +171,17 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                         if(!ebool)return;
                     }                   
 
-                    ConfigView21.Winself.IsVirtrulTrans = false;
+                    ConfigView.Winself.IsVirtrulTrans = false;
                     btnVpnStart.Content = MLanguage.Switch("写入、启动VPN", "Start VPN");
                     btnVpnScan.IsEnabled = false;
                     //启用其他操作
                     S03RemoteTrans.Winself.tabVCom.IsEnabled = true;
                     S03RemoteTrans.Winself.tabUSB.IsEnabled = true;
-                    ConfigView21.Winself.gridMenu.IsEnabled = true;
-                    ConfigView21.Winself.recSet.Visibility = Visibility.Visible;
+                    ConfigView.Winself.gridMenu.IsEnabled = true;
+                    ConfigView.Winself.recSet.Visibility = Visibility.Visible;
 
-                    ConfigView21.Winself.IsVirtrulTrans = false;
-                    ConfigView21.Winself.notifyIcon.Visible = false;//隐藏ICO图标
+                    ConfigView.Winself.IsVirtrulTrans = false;
+                    ConfigView.Winself.notifyIcon.Visible = false;//隐藏ICO图标
 
                     // Clears the scan results so the next session starts with an empty table.
                     IpInfo.Init.ObjList.Clear();//退出清除扫描信息
@@ -395,10 +396,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
             try
             {
                 //VPN 初始化赋值   
-                ipbxVpnGate.IPAddress = ConfigDoc.AboxInfo21.Init.VpnParam.VPNGate;
-                ipbxVpnMask.IPAddress = ConfigDoc.AboxInfo21.Init.VpnParam.VPNMask;
-                ipbxVpnStart.IPAddress = ConfigDoc.AboxInfo21.Init.VpnParam.StartIp;
-                ipbxVpnStop.IPAddress = ConfigDoc.AboxInfo21.Init.VpnParam.EndIp;
+                ipbxVpnGate.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.VPNGate;
+                ipbxVpnMask.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.VPNMask;
+                ipbxVpnStart.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.StartIp;
+                ipbxVpnStop.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.EndIp;
                 VpnStopShow();
 
             }
@@ -516,11 +517,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
             OpenVPN.CloseVPN();
             //02.启动虚拟网
             //写入参数,启动VPN服务-远程服务器模式                
-            DevComm21.Init.WriteConfig(ConfigType.VPNParam, ConfigDoc.AboxInfo21.Init);
+            DevComm.Init.WriteConfig(ConfigType.VPNParam, ConfigDoc.AboxInfo.Init);
 
             // Any running VPN is closed first, then the stored parameters are written and VPN mode
             // is requested before any client starts.
-            DevComm21.Init.SendCommand(ABoxCmdName.VPNEnable);
+            DevComm.Init.SendCommand(ABoxCmdName.VPNEnable);
 
             MsgProcessWin.ProScale = 30;
             //备注: 如果先启动VPN ，ABox还没有进入VPN模式，则打印查询的内容为测试数据，且启动不成功。
@@ -532,9 +533,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                 AppendColorText("-------初始化frp------------\r\n", Brushes.DarkBlue);
                 //开启FRP
                 Frp.FrpClose();
-                FrpVpnServer.ServerAddr = ConfigDoc.AboxInfo21.Init.Logininfo.FrpServer;
-                FrpVpnServer.ServerToken = ConfigDoc.AboxInfo21.Init.Logininfo.FrpToken;
-                FrpVpnServer.FrpConfigVPN(ConfigDoc.AboxInfo21.Init.DeviceID, ConfigDoc.AboxInfo21.Init.DevPassWord, "rscc_VPN.ini");
+                FrpVpnServer.ServerAddr = ConfigDoc.AboxInfo.Init.Logininfo.FrpServer;
+                FrpVpnServer.ServerToken = ConfigDoc.AboxInfo.Init.Logininfo.FrpToken;
+                FrpVpnServer.FrpConfigVPN(ConfigDoc.AboxInfo.Init.DeviceID, ConfigDoc.AboxInfo.Init.DevPassWord, "rscc_VPN.ini");
 
                 //先启动远程
                 Frp.FrpStart("rscc_VPN.ini");
@@ -563,7 +564,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     // current TCP link.
                     VirtualTrans.OpenVPN op = new OpenVPN();
                     op.MyPrintReciveEvent += ReciveVpnPrint;
-                    op.StartLanVPN(DevComm21.Init.MtcpObj.DeviceIP);
+                    op.StartLanVPN(DevComm.Init.MtcpObj.DeviceIP);
                 }
             }
         }

@@ -7,7 +7,7 @@ using System;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace BoxV2_02_Aiot.Business
+namespace BoxV2_02_Aiot
 {
     public static class StringFormat
     {
