@@ -87,6 +87,55 @@ namespace BoxV2_02_Aiot
         }
 
         /// <summary>
+        /// 检查IP地址格式，不正确时抛出异常
+        /// </summary>
+        public static bool CheckIpAddre(string str)
+        {
+            if (!IsIPV4(str)) throw new Exception(MLanguage.Switch("IP地址格式不正确：", "The IP address format is incorrect: ") + str);
+            return true;
+        }
+
+        /// <summary>
+        /// 整数（可带负号）
+        /// </summary>
+        public static bool IsInteger(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^-?[0-9]+$");
+        }
+
+        /// <summary>
+        /// 小数（可带负号）
+        /// </summary>
+        public static bool IsFloat(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^-?[0-9]+(\.[0-9]+)?$");
+        }
+
+        /// <summary>
+        /// 二进制数
+        /// </summary>
+        public static bool Is2Scale(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^[01]+$");
+        }
+
+        /// <summary>
+        /// 八进制数
+        /// </summary>
+        public static bool Is8Scale(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^[0-7]+$");
+        }
+
+        /// <summary>
+        /// 十六进制数
+        /// </summary>
+        public static bool Is16Scale(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^[0-9A-Fa-f]+$");
+        }
+
+        /// <summary>
         /// 不含XML保留字符
         /// </summary>
         public static bool IsXMLDocStr(string str)

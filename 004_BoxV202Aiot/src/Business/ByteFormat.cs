@@ -1,5 +1,6 @@
 /*
- * Byte helpers of this part: comparing the echoed header bytes of a device reply with the request.
+ * Byte helpers of this part: comparing the echoed header bytes of a device reply with the request,
+ * and cutting a packet's content out of a received buffer.
  */
 namespace BoxV2_02_Aiot.Business
 {
@@ -17,6 +18,16 @@ namespace BoxV2_02_Aiot.Business
                 if (src[srcoffset + i] != dst[dstoffset + i]) return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// 截取字节段
+        /// </summary>
+        public static byte[] sub(this byte[] src, int start, int len)
+        {
+            byte[] result = new byte[len];
+            System.Array.Copy(src, start, result, 0, len);
+            return result;
         }
     }
 }

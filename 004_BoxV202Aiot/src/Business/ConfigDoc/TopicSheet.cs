@@ -455,7 +455,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                  // The user sees the failed rows before anything changes. Cancel aborts with the
                  // configuration untouched; accepting drops those rows and imports the rest.
                  var rs = UI.DevConfig.DevSetUI.N02DATAMonit.S03TotalTopic.ErrorMsgGrid.Show(newerrortopics);
-                if (rs == UI.DevConfig.DevSetUI.N02DATAMonit.S03TotalTopic.MsgResult.CanCel) return false;
+                if (rs == MsgResult.CanCel) return false;
             }
 
             List<ComDevice> totaldev= AboxInfo.Init.TopicParam.GetTotalDevice();

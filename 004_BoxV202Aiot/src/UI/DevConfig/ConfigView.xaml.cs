@@ -13,6 +13,7 @@ using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using static BoxV2_02_Aiot.Business.DevComm;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI;
+using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork;
 using System;
 using System.ComponentModel;
 using System.Runtime;
@@ -92,7 +93,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig
                         // Any failure while reconnecting or writing is swallowed, and the timer
                         // restarts anyway, so the next try comes about 5 seconds later.
                         Init.TcpCheckAndReConnect();
-                        Init.MtcpObj.WriteRegsUShort(XNetType.XBox, 105, wBuff);
+                        Init.MtcpObj.WriteRegsUShort(XNetType.SD, 105, wBuff);
                     }
                     catch { }
                     dtNow = DateTime.Now;

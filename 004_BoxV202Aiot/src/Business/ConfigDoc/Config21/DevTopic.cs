@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO.Ports;
 using System.Windows;
-using BoxV2_02_Aiot.Business.ConfigDoc.DevConfig;
 using System.Net.Sockets;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;

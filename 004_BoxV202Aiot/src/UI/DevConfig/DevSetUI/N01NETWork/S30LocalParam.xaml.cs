@@ -61,7 +61,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
             {
                 // Hidden keeps the panel's layout space, so the LAN border is moved by hand: (900
                 // − 380) / 2 = 260 centres it in the 900-wide grid.
-                if (AboxInfo21.Init.Basinfo.DeviceType == "2")       //该设备类型不需要热点
+                if (AboxInfo.Init.Basinfo.DeviceType == "2")       //该设备类型不需要热点
                 {
                     this.bordAP.Visibility =  Visibility.Hidden;
                     this.bordLanParam.Margin = new Thickness(260, 100, 0, 0);

@@ -602,7 +602,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                     // The service type code depends on the box version: versions at or above
                     // MQTTV2_2 get "10", older ones get "1". InitWinShow maps both codes to the
                     // Ali page.
-                    if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTTV2_2)
+                    if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_2_0)
                     {
                         mqttUserObj.ServiceType = "10";
                     }

@@ -27,6 +27,7 @@ using BoxV2_02_Aiot.Business.Communication.DevCom21;
 
 namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
 {
+    using DevConfig = BoxV2_02_Aiot.Business.ConfigDoc.DevConfig;
     /// <summary>
     /// S30TotalTopic.xaml 的交互逻辑
     /// </summary>

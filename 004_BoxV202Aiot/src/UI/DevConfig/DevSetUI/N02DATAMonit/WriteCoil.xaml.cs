@@ -61,7 +61,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                 }
                 // A failed write throws into the catch below, which shows the message and leaves
                 // the dialog open.
-                Init.WriteCoils(XNetType.XNetCOM, FreeObj.ObjOffAddr, tempvalue);
+                Init.WriteCoils(XNetType.M, FreeObj.ObjOffAddr, tempvalue);
                 MsgHint.Show(MLanguage.Switch("写入成功", "Succeed'"),500);
                 Close();
             }

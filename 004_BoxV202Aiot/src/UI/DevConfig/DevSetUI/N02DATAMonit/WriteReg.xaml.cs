@@ -108,12 +108,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
             try
             {
                 CheckInput();
-                XNetType WriteType = XNetType.XNetCOM;
+                XNetType WriteType = XNetType.D;
                 // Objects whose name type is "SD" are written over the SD node link, and all
                 // others use the serial link.
                 if (FreeObj.ObjNameType == "SD")
                 {
-                    WriteType = XNetType.XNetSDNode;
+                    WriteType = XNetType.SD;
                 }
                 // WriteValue is set before ObjWriteChar is read, and the write sends ObjWriteChar
                 // rather than the raw text.

@@ -552,7 +552,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
 
                 // A new OpenVPN object is made on each start, and its output events are routed to
                 // ReciveVpnPrint.
-                VirtualTrans.OpenVPN op = new OpenVPN();
+                OpenVPN op = new OpenVPN();
                 op.MyPrintReciveEvent += ReciveVpnPrint;
                 op.StartVPN();
             }
@@ -562,7 +562,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     MsgProcessWin.ProScale = 60;
                     // LAN mode skips frp and connects the client straight to the device IP of the
                     // current TCP link.
-                    VirtualTrans.OpenVPN op = new OpenVPN();
+                    OpenVPN op = new OpenVPN();
                     op.MyPrintReciveEvent += ReciveVpnPrint;
                     op.StartLanVPN(DevComm.Init.MtcpObj.DeviceIP);
                 }

@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace BoxV2_02_Aiot.Business.ConfigDoc.DevConfig
+namespace BoxV2_02_Aiot.Business.ConfigDoc
 {
     public class AliTopic
     {
