@@ -53,7 +53,12 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                     else if (Basinfo.SoftVerArry[1] == 1)
                         return ABoxVersion.MQTT2_1_0;
                     else if (Basinfo.SoftVerArry[1] == 2)
+                    {
+                        // The Aiot firmware is a 2.2 build whose third version part is 10000.
+                        if (Basinfo.SoftVerArry[2] == 10000)
+                            return ABoxVersion.MQTT2_2_Aiot;
                         return ABoxVersion.MQTT2_2_0;
+                    }
                     else if (Basinfo.SoftVerArry[1] == 3)
                         return ABoxVersion.MQTT2_3_0;
                 }
