@@ -4,6 +4,9 @@
  * application dispatcher and block the caller until the dialog closes. One shows a plain notice,
  * one closes itself after a delay, and one is a confirm dialog that reports whether Yes was
  * pressed.
+ * The Show methods sit in the plain static class MsgHint and the window itself is MsgHintWin, so
+ * that code which only may show a hint (the configuration documents) loads no WPF type until a
+ * hint is really shown.
  */
 using System;
 using System.Windows;
@@ -16,7 +19,7 @@ namespace BoxV2_02_Aiot
     /// <summary>
     /// MsgHint.xaml 的交互逻辑
     /// </summary>
-    public partial class MsgHint : Window
+    public partial class MsgHintWin : Window
     {
         /// <summary>
         /// Created only by the auto-close constructor; it fires once and its own callback disposes
@@ -40,8 +43,8 @@ namespace BoxV2_02_Aiot
         /// Set true only by the Yes button; Cancel, the close rectangle and the timer leave it
         /// false, so a confirm dialog closed any other way returns false.
         /// </summary>
-        bool IsOK = false;
-        public MsgHint(string message)
+        internal bool IsOK = false;
+        public MsgHintWin(string message)
         {
             InitializeComponent();
 
@@ -67,7 +70,7 @@ namespace BoxV2_02_Aiot
             }
             LanguangeHint();
         }
-        public MsgHint(string message, int closetime)
+        public MsgHintWin(string message, int closetime)
         {
             InitializeComponent();
             tbxMessage.Text = message;
@@ -124,6 +127,10 @@ namespace BoxV2_02_Aiot
             }));
         }
         //静态弹出窗口
+    }
+
+    public static class MsgHint
+    {
         public static void Show(string message)
         {
             try
@@ -132,7 +139,7 @@ namespace BoxV2_02_Aiot
                 // the modal window is closed; any failure is swallowed.
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    MsgHint msg = new MsgHint(message);
+                    MsgHintWin msg = new MsgHintWin(message);
                     // btnYes stays collapsed here, so Cancel is relabeled and serves as the single
                     // acknowledge button.
                     msg.btnCancel.Content = MLanguage.Switch("确认","OK");
@@ -149,7 +156,7 @@ namespace BoxV2_02_Aiot
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    MsgHint msg = new MsgHint(message, closetime);
+                    MsgHintWin msg = new MsgHintWin(message, closetime);
                     msg.btnCancel.Content = MLanguage.Switch("确认", "OK");
                     msg.btnCancel.Focus();
                     msg.ShowDialog();
@@ -165,7 +172,7 @@ namespace BoxV2_02_Aiot
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() => 
                 {
-                    MsgHint msg = new MsgHint(message);
+                    MsgHintWin msg = new MsgHintWin(message);
                     // The button argument is not read; the Yes button is always shown next to
                     // Cancel.
                     msg.lbHint.Content = hint;

@@ -1,7 +1,7 @@
 /*
  * The device link of this part: the same link as the other box parts, with this part's types.
  * Remote boxes are reached over MQTT through the broker at ParamLoad.MqttHost; every topic starts
- * with the device ID and password. A request goes to "<ID+pwd>/Setting" as JSON tagged with a
+ * with the device ID and password. A request goes to "<ID+pwd>/ConfigRequest" as JSON tagged with a
  * unique "Unix" value, and the box answers on "<ID+pwd>/Display" (or "<ID+pwd>/ErrorMessage" when
  * it refuses) with the same Unix value, which pairs the answer with its waiting MqttReturnTask.
  * "<ID+pwd>/Deviceinfo" carries the box's identity, "<ID+pwd>/FreeMonitRequest|Reply" the register
@@ -207,7 +207,7 @@ namespace BoxV2_02_Aiot.Business
                 {
                     MqttMsgTaskGroup[request["Unix"].ToString()] = mqttrt;
                 }
-                string topic = BoxBaseInfo.DeviceID + BoxBaseInfo.Password + "/Setting";
+                string topic = BoxBaseInfo.DeviceID + BoxBaseInfo.Password + "/ConfigRequest";
                 mqttComObj.Client.Publish(topic, Encoding.UTF8.GetBytes(request.ToString()), uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
                 JObject rcv;
                 try
@@ -222,7 +222,7 @@ namespace BoxV2_02_Aiot.Business
                     }
                 }
                 if (!mqttrt.IsSucceed)
-                    throw new Exception(MLanguage.Switch("设备执行失败：", "Device execution failed: ") + (rcv["Message"] ?? "").ToString());
+                    throw new Exception(MLanguage.Switch("设备执行失败：", "Device execution failed: ") + (rcv["ErrorMessage"] ?? "").ToString());
                 return rcv;
             }
             else

@@ -1,6 +1,6 @@
 /*
  * The byte cipher the box and the SIM-card service expect in a request header: each plain byte
- * becomes two bytes, the inverted byte xor a key byte and the key byte itself, so an 8-byte
+ * becomes two bytes, a key byte and the inverted byte xor that key, so an 8-byte
  * password becomes the 16 header bytes. The key bytes run from the caller's seed. ByteDecrypt is
  * the reverse and reads the key from the data.
  */
@@ -14,8 +14,8 @@ namespace BoxV2_02_Aiot.Business
             for (int i = 0; i < data.Length; i++)
             {
                 byte key = (byte)(seed * 31 + i * 17 + 0x5A);
-                result[2 * i] = (byte)(~data[i] ^ key);
-                result[2 * i + 1] = key;
+                result[2 * i] = key;
+                result[2 * i + 1] = (byte)(~data[i] ^ key);
             }
             return result;
         }
