@@ -29,7 +29,7 @@ namespace SolvoTec.Business.ConfigDoc
             configTypes.Add(ConfigType.EdgeComputer);
             configTypes.Add(ConfigType.Log);
 
-            JProperty prop = BasePublicLib.DevConfig.BoxV2._03.AboxInfo.Init.SaveConfigInfo(configTypes);
+            JProperty prop = AboxInfo.Init.SaveConfigInfo(configTypes);
             // The indexing below expects SaveConfigInfo to return a property named DeviceParam
             // whose value holds an EdgeComputer object; otherwise the cast gives null and the Add
             // call throws.
