@@ -1,31 +1,31 @@
 /*
- * Byte scrambling used in link headers (device password block, SIM-card service handshake).
- * Each source byte becomes a pair: the inverted byte XORed with a key byte, then that key byte;
- * the key starts from the given seed and steps by one a byte. So n bytes encode to 2n bytes:
- * a 5-byte handshake gives the 10-byte header, an 8-byte password the 16-byte block.
+ * The byte cipher the box and the SIM-card service expect in a request header: each plain byte
+ * becomes two bytes, a key byte and the inverted byte xor that key, so an 8-byte
+ * password becomes the 16 header bytes. The key bytes run from the caller's seed. ByteDecrypt is
+ * the reverse and reads the key from the data.
  */
 namespace SolvoTec.Business
 {
     public static class PeltaroEncode
     {
-        public static byte[] ByteEncrypt(byte[] source, int seed)
+        public static byte[] ByteEncrypt(byte[] data, int seed)
         {
-            byte[] result = new byte[source.Length * 2];
-            for (int i = 0; i < source.Length; i++)
+            byte[] result = new byte[data.Length * 2];
+            for (int i = 0; i < data.Length; i++)
             {
-                byte key = (byte)(seed + i);
-                result[2 * i] = (byte)(~source[i] ^ key);
-                result[2 * i + 1] = key;
+                byte key = (byte)(seed * 31 + i * 17 + 0x5A);
+                result[2 * i] = key;
+                result[2 * i + 1] = (byte)(~data[i] ^ key);
             }
             return result;
         }
 
-        public static byte[] ByteDecrypt(byte[] source)
+        public static byte[] ByteDecrypt(byte[] data)
         {
-            byte[] result = new byte[source.Length / 2];
+            byte[] result = new byte[data.Length / 2];
             for (int i = 0; i < result.Length; i++)
             {
-                result[i] = (byte)~(source[2 * i] ^ source[2 * i + 1]);
+                result[i] = (byte)~(data[2 * i] ^ data[2 * i + 1]);
             }
             return result;
         }
