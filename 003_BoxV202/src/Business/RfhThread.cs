@@ -1,5 +1,4 @@
 using BoxV2_02.Resource.Style.TreeViewStyle;
-using HmiCommunication.CommunicationPro;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@
  * SoftVerArry parses SoftVersion into three numbers on each read, and the per-device config uses
  * these numbers to choose a version level.
  */
-using BoxV2_02.BaseClass;
 using System;
 
 namespace BoxV2_02.Business.ConfigDoc

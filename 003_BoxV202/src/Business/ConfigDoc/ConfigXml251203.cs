@@ -8,12 +8,7 @@
  */
 using System;
 
-using BoxV2_02.Business.Mqtt;
-using BoxV2_02.Business.Modbus;
-using BoxV2_02.Business.S7Comm;
-using BoxV2_02.Business.GJ;
 using BasePublicLib;
-using BoxV2_02.Business.SendEmail;
 
 namespace BoxV2_02.Business.ConfigDoc
 {

@@ -9,7 +9,6 @@
  * anything is saved or sent. PrtolNode holds protocol field settings and radix conversion helpers.
  */
 using BasePublicLib;
-using BoxV2_02.ConfigHelper.XmlFactory;
 using HmiCommunication;
 using Newtonsoft.Json;
 using System;

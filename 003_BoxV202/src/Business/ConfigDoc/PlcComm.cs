@@ -6,7 +6,6 @@
  * protocol, so an object's increment and decimal limit fall back to the format's values when the
  * object sets none. GetPlcComProtocol looks a protocol up by the key it was loaded under.
  */
-using BoxV2_02.BaseClass;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@
  * new round of reads.
  */
 using System.Collections.ObjectModel;
-using static BoxV2_02.Business.ConfigDoc.DevConfig;
+using BoxV2_02.Business.ConfigDoc.DevConfig;
 
 namespace BoxV2_02.Business.ConfigDoc
 {

@@ -8,7 +8,6 @@
  * address through AboxObjOffParse or AboxObjOffCheck. Only after the user accepts any errors does
  * import clear every device's monitored commands and reload them from the sheet.
  */
-using AboxInfo21.Init;
 using BoxV2_02.Business.ConfigDoc.Config21;
 using NPOI.SS.UserModel;
 using System;
@@ -25,6 +24,7 @@ namespace BoxV2_02.Business.ConfigDoc
     /// </summary>
     public class TopicSheet21
     {
+        private static DevTopic TopicParam { get { return AboxInfo21.Init.TopicParam; } }
         /// <summary>
         /// 导出Excel数据
         /// </summary>

@@ -6,7 +6,6 @@
  * reads replies until the receive timeout ends the loop, checking each reply's layout and parsing
  * its JSON. Replies are deduplicated by device ID plus sender address.
  */
-using BoxV2_02.BaseClass;
 using HmiCommunication;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -7,8 +7,6 @@
  * VPN client, or rewrites the client config to reach a device directly. IpInfo holds one shared
  * observable list of IpInfoObj rows whose changes notify WPF bindings.
  */
-using M2Mqtt;
-using M2Mqtt.Messages;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

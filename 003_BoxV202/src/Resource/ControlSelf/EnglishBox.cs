@@ -4,7 +4,6 @@
  */
 using System.Windows.Controls;
 using System.Windows.Input;
-using ICSharpCode.AvalonEdit;
 
 namespace BoxV2_02.Resource.ControlSelf {
     class EnglishBox: TextBox {

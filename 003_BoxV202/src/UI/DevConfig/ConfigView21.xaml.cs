@@ -8,10 +8,9 @@
  * shared AboxInfo21 and FreeMonitDoc instances are replaced and the static Winself reference is
  * cleared.
  */
-using BasePublicWidget;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.DevComm21;
+using static BoxV2_02.Business.DevComm21;
 using BoxV2_02.UI.DevConfig.DevSet21;
 using Microsoft.Win32;
 using System;

@@ -83,7 +83,7 @@ namespace BoxV2_02.UI.MsgWin
 					xmlDocument.Save(text);
 					if (XNetComm.Init.MainCom != null)
 					{
-						XNetComm.Init.MainCom.ReSetServer(isChange: true);
+						XNetComm.Init.MainCom.ReSetServer(true);
 					}
 				}
 				MsgHint.Show(MLanguage.Switch("设置成功", "Configuration is saved successfully"));

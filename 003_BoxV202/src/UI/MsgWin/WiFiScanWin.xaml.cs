@@ -14,11 +14,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using BoxV2_02.Business.HmiBasicDev;
-using BoxV2_02.Business.HmiCommDev;
 using BoxV2_02.Business.ConfigDoc;
 using Newtonsoft.Json.Linq;
-using BoxV2_02.Business.DevComm21;
+using static BoxV2_02.Business.DevComm21;
 
 namespace BoxV2_02.UI.MsgWin
 {

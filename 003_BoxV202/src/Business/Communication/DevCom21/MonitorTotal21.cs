@@ -6,13 +6,11 @@
  * ConvertShowValue. Every method swallows exceptions, so a failed cycle leaves the values
  * unchanged.
  */
-using BoxV2_02.Business.Config;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Properties;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using BoxV2_02.GeneralCrl;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 

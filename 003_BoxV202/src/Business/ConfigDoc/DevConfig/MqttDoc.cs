@@ -8,8 +8,6 @@
  * plus an XML copy, and SendJsonObject pushes those bytes to the gateway, locally or remotely,
  * once the gateway reports it is not already writing a configuration.
  */
-using BoxV2_02.JsonHelper;
-using BoxV2_02.Reg;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
