@@ -61,7 +61,7 @@ namespace BoxV2_02.Business.ConfigDoc
 		/// version other than 2, or minor 4 and above, gives Other. Each test re-parses SoftVersion
 		/// through SoftVerArry.
 		/// </summary>
-		public ABoxVersion VersionInfo
+		public VersionInfo VersionInfo
 		{
 			get
 			{
