@@ -37,8 +37,8 @@ namespace BoxV2_02.Tests
         }
 
         /// <summary>
-        /// The Modbus side of the device stand-in on 127.0.0.1:502, the port the LAN link uses;
-        /// another test run may hold it for a moment.
+        /// The Modbus side of the device stand-in on 127.0.0.1:502, the port the LAN link uses
+        /// (its information port is 10000); another test run may hold them for a moment.
         /// </summary>
         public static ModbusDevice Modbus502()
         {
@@ -126,7 +126,12 @@ namespace BoxV2_02.Tests
         public DevComm21LanTests()
         {
             device = new MqttDevice(Seed.DeviceId, Seed.Password, memory);
-            device.ListenLan(10000);
+            DateTime start = DateTime.Now;
+            while (true)
+            {
+                try { device.ListenLan(10000); break; }
+                catch (SocketException) when ((DateTime.Now - start).TotalSeconds < 20) { Thread.Sleep(200); }
+            }
             GlbObj.Init.IsRemote = false;
             DevComm21.Init = null;
         }
