@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BoxV2_02.Business;
 using BoxV2_02.UI.DevConfig.DevSet.S01NetSet;
-using BasePublicLib.MyMsg;
 using BoxV2_02.Business.ConfigDoc;
 
 namespace BoxV2_02.UI.DevConfig.DevSet

@@ -11,7 +11,6 @@
  */
 using BoxV2_02.Business;
 using BoxV2_02.Business.VirtualTrans;
-using BoxV2_02.Helper;
 using BoxV2_02.Resource;
 using BoxV2_02.Resource.ControlSelf;
 using BoxV2_02.Resource.DependProperty;

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using ConfigDoc = BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S01NetSet
 {

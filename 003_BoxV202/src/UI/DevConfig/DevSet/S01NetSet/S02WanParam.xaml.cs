@@ -8,9 +8,6 @@
  */
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.f_ShareCode;
-using BoxV2_02.f_ShareCode.DevShare;
-using BoxV2_02.f_ShareCode.NetProBase;
 using BoxV2_02.Resource.ControlSelf;
 using System;
 using System.Windows;

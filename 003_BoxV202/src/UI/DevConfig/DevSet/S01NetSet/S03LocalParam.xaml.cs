@@ -7,7 +7,6 @@
  */
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.f_ShareCode;
 using System;
 using System.Windows;
 using System.Windows.Controls;

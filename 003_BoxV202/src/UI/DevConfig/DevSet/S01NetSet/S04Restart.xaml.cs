@@ -2,7 +2,6 @@
  * Shows one centred notice that the changes take effect after the device restarts, with the
  * Chinese or English text picked through MLanguage.Switch.
  */
-using BoxV2_02.f_ShareCode;
 using System.Windows;
 using System.Windows.Controls;
 

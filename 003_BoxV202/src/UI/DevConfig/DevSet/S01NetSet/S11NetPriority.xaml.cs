@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ConfigDoc = BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S01NetSet
 {

@@ -21,7 +21,6 @@ using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using System.Windows.Controls.Primitives;
-using BoxV2_02.Communications;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 {

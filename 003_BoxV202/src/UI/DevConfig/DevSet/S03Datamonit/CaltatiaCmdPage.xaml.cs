@@ -20,8 +20,6 @@ using System.Windows.Media;
 using BoxV2_02.Business;
 using System.Xml;
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.UI.DevConfig.DevSet.S01DevPage;
-using BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S03DevOrder;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using BoxV2_02.UI.DevConfig.DevSet;
 using BoxV2_02.UI;

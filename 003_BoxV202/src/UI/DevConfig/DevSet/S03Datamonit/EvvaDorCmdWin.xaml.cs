@@ -23,8 +23,7 @@ using System.Windows.Shapes;
 using System.Xml;
 using BoxV2_02.Resource.ControlSelf;
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.LoadParam;
-using BoxV2_02.Model;
+using static BoxV2_02.Business.LoadParam;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit

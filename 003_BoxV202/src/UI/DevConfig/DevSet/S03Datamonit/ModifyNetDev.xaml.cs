@@ -7,7 +7,6 @@
  * that matched the old name on the Ethernet port, and then the monitoring window's tree and grid
  * are updated.
  */
-using BasePublicLib.S02_SoftWare;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.DevConfig;

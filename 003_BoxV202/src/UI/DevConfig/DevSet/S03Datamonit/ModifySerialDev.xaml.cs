@@ -11,7 +11,6 @@ using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using BoxV2_02.Resource;
-using BoxV2_02.Resource.FilterWin;
 using System;
 using System.Windows;
 using System.Windows.Controls;

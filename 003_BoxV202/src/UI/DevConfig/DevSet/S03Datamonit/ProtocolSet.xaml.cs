@@ -17,7 +17,7 @@ using System.Windows.Shapes;
 
 using HmiCommunication;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit

@@ -5,23 +5,16 @@
  * the flag rows from whichever device list the active software version uses, and exposes a shared
  * instance that is created on first access.
  */
-using BasePublicLib.S01_NetCore.S04_MqttNet;
-using BasePublicLib.S02_SoftWare;
-using BasePublicLib.S05_Zip.S00_Zip;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.Model.S02_Queue;
-using BoxV2_02.Model.S03_Device;
 using BoxV2_02.Resource.ControlSelf;
-using BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01MqttMonit;
 using NPOI.OpenXmlFormats;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using BoxV2_02.Resource.ControlForWindows;
 using System.Runtime.CompilerServices;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit

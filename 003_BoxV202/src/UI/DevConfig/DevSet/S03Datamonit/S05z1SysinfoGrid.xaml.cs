@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using BoxV2_02.Business;
-using ModernUI.Controls;
 using XNetClient;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit

@@ -13,8 +13,6 @@
  */
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.CommonTools;
-using BoxV2_02.Resource.JsonCtrl;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -22,7 +20,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
-using BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S02OrderFile;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Threading;
 using BoxV2_02.Business;
-using BoxV2_02.UI.ABOXCLOUD;
 using BoxV2_02.Business.VirtualTrans;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S04RemoTrans

@@ -16,7 +16,6 @@ using System.Timers;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business;
-using BoxV2_02.Business.NetWork;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
 {

@@ -6,7 +6,6 @@
  * stored until OK succeeds.
  */
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Resource.DataFormat;
 using System;
 using System.Windows;
 using System.Windows.Controls;

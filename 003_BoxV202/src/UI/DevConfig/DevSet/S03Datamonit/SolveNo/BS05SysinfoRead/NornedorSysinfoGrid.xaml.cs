@@ -8,7 +8,6 @@
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Resource.ControlSelf;
-using BoxV2_02.Resource.DataFormat;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
