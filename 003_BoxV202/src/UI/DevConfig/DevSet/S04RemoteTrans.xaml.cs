@@ -11,6 +11,8 @@
  */
 using BoxV2_02.Business;
 using BoxV2_02.Business.VirtualTrans;
+using ConfigDoc = BoxV2_02.Business.ConfigDoc;
+using ExtendFunction = BoxV2_02.Business.ExtendFunction;
 using BoxV2_02.Resource;
 using BoxV2_02.Resource.ControlSelf;
 using BoxV2_02.Resource.DependProperty;

@@ -13,6 +13,7 @@ using System.Windows.Shapes;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
+using BoxV2_02.Business;
 using static BoxV2_02.Business.GlbObj;
 using BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList;
 using BoxV2_02.Business.ConfigDoc;

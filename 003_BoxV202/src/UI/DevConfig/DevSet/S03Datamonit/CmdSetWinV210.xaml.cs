@@ -6,6 +6,7 @@
  * handlers go through it. The same page objects are reused on every switch.
  */
 using BoxV2_02.Business.ConfigDoc.DevConfig;
+using BoxV2_02.Business;
 using static BoxV2_02.Business.GlbObj;
 using BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList;
 using System.Windows;

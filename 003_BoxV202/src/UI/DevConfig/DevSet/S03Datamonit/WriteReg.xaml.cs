@@ -8,6 +8,7 @@
  */
 using System;
 using BoxV2_02.Business.ConfigDoc;
+using BoxV2_02.Business;
 using static BoxV2_02.Business.GlbObj;
 
 using System.Windows.Controls;

@@ -20,6 +20,7 @@ using BoxV2_02.Resource.ControlSelf;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static BoxV2_02.Business.GlbObj;
 
 namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
 {
