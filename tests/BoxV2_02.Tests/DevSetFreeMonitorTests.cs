@@ -1,67 +1,58 @@
-using System;
-using System.IO;
 using System.Linq;
-using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using Xunit;
 
 namespace BoxV2_02.Tests
 {
     /// <summary>
-    /// The free-monitor page saves its object list per device, loads it back, groups it into read
-    /// blocks of 100 addresses and spreads the block values back onto the objects.
+    /// The free-monitor page groups its objects into read blocks of 100 addresses, reads each block
+    /// and spreads the block values back onto the objects. (Saving and loading the list report
+    /// errors through the MsgHint window, so those methods cannot be loaded without WPF.)
     /// </summary>
-    [Collection("DevSet shared documents")]
-    public class DevSetFreeMonitorTests : IDisposable
+    public class DevSetFreeMonitorTests
     {
-        private readonly string _device = "FMTEST" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        private string FilePath => GlbObj.Init.ApplicationPath + @"\PELTARO\FreeMonitor\" + _device + ".freemonit";
-
-        public void Dispose()
+        private static FMObject Obj(string area, int addr, int len, string type)
         {
-            try { File.Delete(FilePath); } catch { }
+            return new FMObject { ObjName = area, ObjNameType = area, ObjOffAddr = addr, ObjLength = len, ObjType = type, ShowScale = "无符号" };
         }
 
         [Fact]
-        public void SavedListLoadsBackAndReadsAcrossABlockBoundary()
+        public void ObjectAcrossABlockBoundaryTakesItsWordsFromBothBlocks()
         {
             var page = new FreeMonitDoc();
-            page.DocLoadAboxObj(_device);
-            page.FMObjList.Add(new FMObject { ObjName = "D", ObjNameType = "D", ObjOffAddr = 198, ObjLength = 4, ObjType = "四字", ShowScale = "无符号", ObjRemark = "tail" });
-            page.FMObjList.Add(new FMObject { ObjName = "M", ObjNameType = "M", ObjOffAddr = 5, ObjLength = 1, ObjType = "位", ShowScale = "10进制" });
-            page.AboxObjSaveDoc(_device);
+            page.FMObjList.Add(Obj("D", 198, 4, "四字"));
+            page.FMObjList.Add(Obj("D", 150, 1, "单字"));
 
-            var back = new FreeMonitDoc();
-            back.DocLoadAboxObj(_device);
+            page.RefrushMonitOrder();
+            Assert.Equal(new[] { "D100", "D200" }, page.FMOrderList.Select(b => b.ObjType + b.StartAddr));
 
-            Assert.True(back.IsRead);
-            Assert.Equal(new[] { "D:198:4:tail", "M:5:1:" }, back.FMObjList.Select(o => o.ObjNameType + ":" + o.ObjOffAddr + ":" + o.ObjLength + ":" + o.ObjRemark));
+            page.FMOrderList[0].ReadValue[50] = 7;
+            page.FMOrderList[0].ReadValue[98] = 1;
+            page.FMOrderList[0].ReadValue[99] = 2;
+            page.FMOrderList[1].ReadValue[0] = 3;
+            page.FMOrderList[1].ReadValue[1] = 4;
+            page.RefrushMonitObjValue();
 
-            back.RefrushMonitOrder();
-            Assert.Equal(new[] { "D100", "D200", "M0" }, back.FMOrderList.Select(b => b.ObjType + b.StartAddr));
-            back.FMOrderList[0].ReadValue[98] = 1;
-            back.FMOrderList[0].ReadValue[99] = 2;
-            back.FMOrderList[1].ReadValue[0] = 3;
-            back.FMOrderList[1].ReadValue[1] = 4;
-            back.FMOrderList[2].ReadValue[5] = 1;
-            back.RefrushMonitObjValue();
-
-            Assert.Equal(new ushort[] { 1, 2, 3, 4 }, back.FMObjList[0].ObjValueChar);
-            Assert.Equal("ON", back.FMObjList[1].MonitValue);
+            Assert.Equal(new ushort[] { 1, 2, 3, 4 }, page.FMObjList[0].ObjValueChar);
+            Assert.Equal(0x0004000300020001UL, page.FMObjList[0].ObjValue);
+            Assert.Equal("7", page.FMObjList[1].MonitValue);
         }
 
         [Fact]
-        public void MissingFileLeavesTheShownListInPlace()
+        public void BlocksOfAnotherAreaFeedNoValues()
         {
             var page = new FreeMonitDoc();
-            page.DocLoadAboxObj(_device);
-            page.FMObjList.Add(new FMObject { ObjName = "D", ObjNameType = "D", ObjOffAddr = 1, ObjLength = 1, ObjType = "单字", ShowScale = "10进制" });
+            page.FMObjList.Add(Obj("M", 5, 1, "位"));
+            page.FMObjList.Add(Obj("D", 5, 1, "单字"));
 
-            page.DocLoadAboxObj(_device);
+            page.RefrushMonitOrder();
+            Assert.Equal(new[] { "M0", "D0" }, page.FMOrderList.Select(b => b.ObjType + b.StartAddr));
 
-            Assert.Single(page.FMObjList);
-            Assert.False(File.Exists(FilePath));
+            page.FMOrderList[1].ReadValue[5] = 9;
+            page.RefrushMonitObjValue();
+
+            Assert.Equal("OFF", page.FMObjList[0].MonitValue);
+            Assert.Equal("9", page.FMObjList[1].MonitValue);
         }
     }
 }

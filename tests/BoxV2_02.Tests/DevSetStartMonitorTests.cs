@@ -25,12 +25,17 @@ namespace BoxV2_02.Tests
             return new MTopic { DeviceName = device, SerialNo = "ttyS1", CmdType = cmdType, ObjName = "D", DataFormat = "Word", DeviceOffset = "0", Num = "2", ABoxObj = "D", ABoxOffset = offset };
         }
 
+        private static MqttDoc Service()
+        {
+            return new MqttDoc { ServiceType = "0", HostName = "127.0.0.1", PortNumber = "1883", KeepAlive = "60", QOS = "0", MqttUser = "user", MqttPassword = "pwd", MqttEnable = "1" };
+        }
+
         [Fact]
         public void StartDocumentCarriesDevicesAndCommandsLinkedByFlag()
         {
             GlbObj.Init.DeviceID = "ABOX0001";
             GlbObj.Init.DevType = 1;
-            var doc = new MqttDoc { ServiceType = "0" };
+            var doc = Service();
             doc.DeviceList.Add(Device("PLC1", "ttyS1", "0"));
             doc.DeviceList.Add(Device("PLC2", "Ethernet", "0"));
             doc.TopicList.Add(Command("PLC1", "R", "1000"));
@@ -51,7 +56,7 @@ namespace BoxV2_02.Tests
         [Fact]
         public void RepeatedLinkFlagsAreRenumberedAndBrokenTextIsRefused()
         {
-            var doc = new MqttDoc { ServiceType = "0" };
+            var doc = Service();
             doc.DeviceList.Add(Device("PLC1", "ttyS1", "1000"));
             doc.DeviceList.Add(Device("PLC2", "ttyS1", "1000"));
             doc.DeviceList.Add(Device("PLC3", "Ethernet", "0"));
