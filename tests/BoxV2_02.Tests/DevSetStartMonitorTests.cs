@@ -34,7 +34,6 @@ namespace BoxV2_02.Tests
         public void StartDocumentCarriesDevicesAndCommandsLinkedByFlag()
         {
             GlbObj.Init.DeviceID = "ABOX0001";
-            GlbObj.Init.DevType = 1;
             var doc = Service();
             doc.DeviceList.Add(Device("PLC1", "ttyS1", "0"));
             doc.DeviceList.Add(Device("PLC2", "Ethernet", "0"));
