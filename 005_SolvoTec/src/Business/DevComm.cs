@@ -61,11 +61,6 @@ namespace SolvoTec.Business
         /// </summary>
         public int LanSocketTimeout = 5000;
 
-        /// <summary>
-        /// Mqtt配置读写等待时间
-        /// </summary>
-        public int MqttTimeout = 10000;
-
         private static object rcvlock = new object();
 
         public static DevComm Init
@@ -126,7 +121,7 @@ namespace SolvoTec.Business
         {
             JObject jsread;
             CreatReadJson(configlist, out jsread);
-            JObject rcv = Exchange(jsread);
+            JObject rcv = Exchange(jsread, ParamLoad.Init.MqttReadConfigRcvTimout);
             foreach (ConfigType type in configlist)
             {
                 string name = (type == ConfigType.MonitorCom0 || type == ConfigType.MonitorCom1) ? ConfigType.DeviceTopic.ToString() : type.ToString();
@@ -152,7 +147,7 @@ namespace SolvoTec.Business
             JObject jswrite = new JObject(new JProperty("Unix", StringFormat.CreateOnlyUnix()));
             jswrite.Add(new JProperty("Type", "Write"));
             jswrite.Add(boxInfo.SaveConfigInfo(configlist));
-            Exchange(jswrite);
+            Exchange(jswrite, ParamLoad.Init.MqttWriteConfigRcvTimout);
         }
 
         /// <summary>
@@ -162,7 +157,7 @@ namespace SolvoTec.Business
         {
             JObject command = new JObject(new JProperty("Unix", StringFormat.CreateOnlyUnix()));
             command.Add(new JProperty("Type", cmdName.ToString()));
-            Exchange(command);
+            Exchange(command, ParamLoad.Init.MqttWriteConfigRcvTimout);
         }
 
         /// <summary>
@@ -199,11 +194,11 @@ namespace SolvoTec.Business
         }
 
         /// <summary>
-        /// 发送一个请求并等待回复
+        /// 发送一个请求并等待回复（远程时最多等待 mqtttimeout 毫秒）
         /// </summary>
-        private JObject Exchange(JObject request)
+        private JObject Exchange(JObject request, int mqtttimeout)
         {
-            if (IsRemote) return MqttExchange(request);
+            if (IsRemote) return MqttRequest("/ConfigRequest", request, mqtttimeout);
             TcpCheckAndReConnect();
             var sendbyts = CreatSendbyts(request);
             lock (rcvlock)
@@ -665,11 +660,6 @@ namespace SolvoTec.Business
             }
         }
 
-        private JObject MqttExchange(JObject request)
-        {
-            return MqttRequest("/ConfigRequest", request, MqttTimeout);
-        }
-
         private JObject CreatFreeMonitJson(List<FMTaskObj> monittask)
         {
             JArray AWT1 = new JArray();
@@ -709,7 +699,7 @@ namespace SolvoTec.Business
                 matchlist[obj.Type + obj.Offest] = obj;
             }
             var json = CreatFreeMonitJson(monittask);
-            JObject rcv = MqttRequest("/FreeMonitRequest", json, 5000);
+            JObject rcv = MqttRequest("/FreeMonitRequest", json, ParamLoad.Init.MqttOrderRcvTimout);
             var cvw = rcv["FreeMonitorReply"]["WriteData"] as JArray;
             var cva = rcv["FreeMonitorReply"]["ReadData"] as JArray;
             foreach (JToken jt in cvw)

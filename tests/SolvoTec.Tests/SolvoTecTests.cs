@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ABoxDevice;
+using BasePublicLib.Data;
+using Newtonsoft.Json.Linq;
+using SolvoTec.Business;
+using SolvoTec.Business.Communication.DevCom;
+using SolvoTec.Business.ConfigDoc;
+using Xunit;
+using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
+
+// The part keeps its state in static singletons (AboxInfo.Init, DevComm.Init, GlbObj.Init).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SolvoTec.Tests
+{
+    internal static class Net
+    {
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static bool Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                if (done()) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public static bool CanConnect(int port)
+        {
+            try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }
+            catch { return false; }
+        }
+    }
+
+    /// <summary>
+    /// The device link of a remote V2.03 box: mosquitto on 127.0.0.1 and the ABox stand-in on it.
+    /// </summary>
+    public class DevCommTests : IDisposable
+    {
+        private const string Id = "20300000000000051";
+        private const string Pwd = "87654321";
+        private readonly Process broker;
+        private readonly string dir;
+        private readonly ModbusDevice memory;
+        private readonly MqttDevice device;
+
+        public DevCommTests()
+        {
+            int port = Net.FreePort();
+            dir = Path.Combine(Path.GetTempPath(), "solvotec-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string conf = Path.Combine(dir, "mosquitto.conf");
+            File.WriteAllText(conf, "listener " + port + " 127.0.0.1\nallow_anonymous true\n");
+            broker = Process.Start(new ProcessStartInfo("/usr/sbin/mosquitto", "-c " + conf) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+            if (!Net.Wait(() => Net.CanConnect(port))) throw new Exception("mosquitto did not start");
+
+            ParamLoad.Init.MqttHost = "127.0.0.1";
+            ParamLoad.Init.MqttPort = port;
+            ParamLoad.Init.MqttReadConfigRcvTimout = 5000;
+            ParamLoad.Init.MqttWriteConfigRcvTimout = 5000;
+            ParamLoad.Init.MqttOrderRcvTimout = 5000;
+
+            memory = new ModbusDevice(0);
+            device = new MqttDevice(Id, Pwd, memory) { SoftVersion = "V2.3.5" };
+            device.Config["LocalName"] = new JObject(new JProperty("DeviceName", "Line1"));
+            device.Config["Log"] = new JObject(new JProperty("RecordLevel", "3"));
+            device.ConnectBroker("127.0.0.1", port);
+
+            AboxInfo.Init = new AboxInfo();
+            AboxInfo.Init.Basinfo = new ABoxBase { DeviceID = Id, Password = Pwd };
+            DevComm.Init = new DevComm();
+            GlbObj.Init.IsRemote = true;
+        }
+
+        [Fact]
+        public void ReadsTheConfigAndWritesAChangeBack()
+        {
+            DevComm.Init.Connect();
+            DevComm.Init.ReadConfig(new List<ConfigType> { ConfigType.LocalName, ConfigType.Log }, AboxInfo.Init);
+            Assert.Equal("Line1", AboxInfo.Init.LocalName);
+            Assert.Equal("3", AboxInfo.Init.LogLevel);
+
+            AboxInfo.Init.LocalName = "Line2";
+            DevComm.Init.WriteConfig(ConfigType.LocalName, AboxInfo.Init);
+            Assert.Equal("Line2", (string)device.Config["LocalName"]["DeviceName"]);
+        }
+
+        [Fact]
+        public void ASectionTheBoxRefusesThrowsWithItsMessage()
+        {
+            DevComm.Init.Connect();
+            Exception ex = Assert.ThrowsAny<Exception>(() => DevComm.Init.ReadConfig(ConfigType.VPNParam, AboxInfo.Init));
+            Assert.Contains("VPNParam", ex.Message);
+        }
+
+        public void Dispose()
+        {
+            try { DevComm.Init.Dispose(); } catch { }
+            device.Dispose();
+            memory.Dispose();
+            try { broker.Kill(); broker.WaitForExit(3000); } catch { }
+            try { Directory.Delete(dir, true); } catch { }
+            GlbObj.Init.IsRemote = false;
+            AboxInfo.Init = new AboxInfo();
+        }
+    }
+
+    /// <summary>
+    /// Files over the LAN: the box's file service on 127.0.0.1:10010, the port FileTransfer uses.
+    /// </summary>
+    public class FileTransferTests : IDisposable
+    {
+        private readonly FileService service;
+
+        public FileTransferTests()
+        {
+            service = new FileService(IPAddress.Loopback, 10010);
+            AboxInfo.Init = new AboxInfo();
+            AboxInfo.Init.Basinfo = new ABoxBase { DeviceID = "20300000000000052", Password = "11112222", DeviceIP = "127.0.0.1" };
+            GlbObj.Init.IsRemote = false;
+            FileTransfer.Init = new FileTransfer();
+        }
+
+        [Fact]
+        public void WritesAFileInChunksAndReadsItBack()
+        {
+            // Larger than three TCP chunks, so the write and the read both go chunk by chunk.
+            byte[] file = Enumerable.Range(0, 25000).Select(i => (byte)(i * 7)).ToArray();
+            FileTransfer.Init.WriteFile("peltaro/edgecomputer/configdata.json", file);
+            Assert.Equal(file, service.Files["peltaro/edgecomputer/configdata.json"]);
+
+            byte[] back = FileTransfer.Init.ReadFile("peltaro/edgecomputer/configdata.json");
+            Assert.Equal(file, back);
+            Assert.Equal(3, FileTransfer.Init.PackageTotal);
+
+            FolderInfo folder = FileTransfer.Init.ReadFolderInfo("peltaro");
+            Assert.Equal(new[] { "edgecomputer" }, folder.FolderList);
+        }
+
+        [Fact]
+        public void AMissingFileGivesTheBoxErrorCode()
+        {
+            Exception ex = Assert.ThrowsAny<Exception>(() => FileTransfer.Init.ReadFile("peltaro/none.log"));
+            Assert.Equal("ErrorCode:" + FileService.NotFound, ex.Message);
+        }
+
+        public void Dispose()
+        {
+            try { FileTransfer.Init.ComSocket.Dispose(); } catch { }
+            FileTransfer.Init = null;
+            service.Dispose();
+            AboxInfo.Init = new AboxInfo();
+        }
+    }
+}
