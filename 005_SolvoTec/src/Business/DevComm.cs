@@ -2,11 +2,12 @@
  * The link to one V2.03 box, built on BoxUser's DevComm21. Remote: MQTT through the broker in
  * ParamLoad, topics prefixed by device ID + password: requests go to <P>/ConfigRequest and
  * <P>/FreeMonitRequest, answers come on <P>/Display, <P>/FreeMonitReply or <P>/ErrorMessage and
- * are matched to the request by its "Unix" value. LAN: JSON requests over TCP port 10000 of the
- * device (4-byte big-endian length, 2 random bytes, 8 bytes of ticks, 16-byte password block,
- * JSON; the answer echoes bytes 4-13, then a 2-byte result code, then JSON), and registers and
- * coils through MTcpExtend on port 502, the area byte being this part's XNetType (bit areas use
- * the value less 0x80). One shared instance is reached through Init.
+ * are matched to the request by its "Unix" value; <P>/FileManager/Reply goes on to FileTransfer.
+ * LAN: JSON requests over TCP port 10000 of the device (4-byte big-endian length, 2 random bytes,
+ * 8 bytes of ticks, 16-byte password block, JSON; the answer echoes bytes 4-13, then a 2-byte
+ * result code, then JSON), and registers and coils through MTcpExtend on port 502, the area byte
+ * being this part's XNetType (bit areas use the value less 0x80). The box is AboxInfo's Basinfo
+ * unless InitParam names another. One shared instance is reached through Init.
  */
 using BasePublicLib.Comm;
 using BasePublicLib.Data;
@@ -573,7 +574,6 @@ namespace SolvoTec.Business
             mqttComObj.Dispose();
             mqttComObj.Client = new uPLibrary.Networking.M2Mqtt.MqttClient(ParamLoad.Init.MqttHost, ParamLoad.Init.MqttPort, false, null, null, uPLibrary.Networking.M2Mqtt.MqttSslProtocols.None);
             mqttComObj.Client.MqttMsgPublishReceived += MqttReciveMsg;
-            mqttComObj.Client.MqttMsgPublishReceived += Communication.DevCom.FileTransfer.Init.ReciveMqttMsg;
             mqttComObj.Client.Connect(Guid.NewGuid().ToString("N"));
             byte[] comQos = new byte[] { uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE };
             foreach (string sub in new string[] { "/Display", "/ErrorMessage", "/FreeMonitReply", "/FileManager/Reply" })
@@ -607,7 +607,11 @@ namespace SolvoTec.Business
             try
             {
                 if (!e.Topic.StartsWith(TopicHead)) return;
-                if (e.Topic.Contains("FileManager/Reply")) return;
+                if (e.Topic.Contains("FileManager/Reply"))
+                {
+                    Communication.DevCom.FileTransfer.Init.ReciveMqttMsg(sender, e);
+                    return;
+                }
                 string msg = Encoding.UTF8.GetString(e.Message);
                 JObject rcvjson = JsonConvert.DeserializeObject<JObject>(msg);
                 string unix = rcvjson["Unix"].ToString();
