@@ -294,7 +294,7 @@ namespace BoxV2_02.Business.ConfigDoc
                                 abox.LocalName = jsob["HmiInfo"]["LocalName"].ToString();
                                 abox.Iccid = jsob["HmiInfo"]["ICCID"].ToString();
                                 abox.DeviceType = jsob["HmiInfo"]["DeviceType"].ToString();
-                                abox.DevTypeStr = HmiCommunication.HmiDevice.ParshDeviceType(abox.DeviceType);
+                                abox.DevTypeStr = HmiDevice.ParshDeviceType(abox.DeviceType);
                                 abox.WorkMode = jsob["HmiInfo"]["Workmode"].ToString();
                                 abox.DeviceID = jsob["HmiInfo"]["DeviceID"].ToString();
                                 abox.DeviceIP = (remotepoint as IPEndPoint).Address.ToString();
