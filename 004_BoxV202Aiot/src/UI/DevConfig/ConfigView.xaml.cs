@@ -265,6 +265,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig
             if (!MLanguage.IsChinese)
             {
                 menuReStartXnet.Header = "Refresh Communication";
+                menuExportSet.Header = "Export configuration";
+                menuImportSet.Header = "Import configuration";
 
                 lbtipBaseset.Content = "Device Internet access Settings";
                 lbBasesetCn.Content = "Base\r\nSetUp";
@@ -589,6 +591,65 @@ namespace BoxV2_02_Aiot.UI.DevConfig
             catch (Exception ex)
             {
                 MsgHint.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region --------------- 配置文件的导入导出 ---------------
+        /// <summary>
+        /// 右键菜单项，导出配置
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void menuExportSet_Click(object sender, RoutedEventArgs e)
+        {
+            // When the edge computing configuration has not been loaded, the export continues only
+            // if the user answers Yes to the prompt.
+            if(!AboxInfo.Init.EdgeInfo.IsLoad)
+            {
+                if (!MsgHint.Show("当前未加载边缘计算配置信息，是否忽略继续?", "提示", MessageBoxButton.YesNo)) return;
+            }
+            // Export writes only the .dcfg format, while import also accepts the two other
+            // extensions listed below.
+            var saveFileDialog = new Microsoft.Win32.SaveFileDialog { Filter = "工程文件|*.dcfg" };
+            if (saveFileDialog.ShowDialog() == true)
+            {
+                try
+                {
+                    ImportExportConfig.ExportConfig(saveFileDialog.FileName);
+                    MsgHint.Show(MLanguage.Switch("导出用户工程文件成功", "Exported user project file successfully"));
+                }
+                catch (Exception ex)
+                {
+                    MsgHint.Show(ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 右键菜单项，导入配置
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void menuImportSet_Click(object sender, RoutedEventArgs e)
+        {
+            // Any failure while parsing the chosen file is reported as a damaged configuration,
+            // and the current pages stay as they were.
+            var openFileDialog = new Microsoft.Win32.OpenFileDialog { Filter = "工程文件|*.dcfg;*.ajcfg;*.macfg" };
+            if (openFileDialog.ShowDialog() == true)
+            {
+                try
+                {
+                    ImportExportConfig.ImportConfig(openFileDialog.FileName);
+                    MsgHint.Show(MLanguage.Switch("打开配置文件成功，\r\n若需要保存配置文件信息到Abox ，需要重启ABox生效", "Open configuration file successfully, \r\n if you want to save configuration file information to Abox, you need to restart Abox to take effect"));
+                    // After a good import the view switches to the first tab and the network page
+                    // is built again, so it is created after the new configuration has loaded.
+                    TopMenuSelectID = 1;
+                    this.setMenuPageContent.Content = new S01NetWork();
+                }
+                catch (Exception ex)
+                {
+                    MsgHint.Show(MLanguage.Switch("配置文件解析失败：\r\n", "Configuration file damaged: \r\n") + ex.Message);
+                }
             }
         }
         #endregion
