@@ -20,9 +20,9 @@ using Microsoft.Win32;
 using System.IO.Ports;
 using BoxV2_02.UI.MsgWin;
 using BoxV2_02.Business.VirtualTrans;
-using BoxV2_02.Business.HmiCommV1;
+using static BoxV2_02.Business.HmiCommV1;
 using HmiCommunication;
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 
 namespace BoxV2_02.UI.Hmi.HmiV1
 {

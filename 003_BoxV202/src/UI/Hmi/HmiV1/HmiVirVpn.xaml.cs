@@ -8,12 +8,10 @@
  * The static isVPN flag decides whether the same button starts or stops the tunnel, and stopping
  * restores the window and tray menu.
  */
-using BasePublicLib.FormControl;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ExtendFunction;
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 using BoxV2_02.Business.VirtualTrans;
-using BoxV2_02.Resource.CommClass;
 using BoxV2_02.UI.MsgWin;
 using HmiCommunication;
 using System;

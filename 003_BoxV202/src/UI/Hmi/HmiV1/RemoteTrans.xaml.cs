@@ -4,7 +4,7 @@
  * when the session is not remote. On each load, new page instances are created and placed in the
  * frames.
  */
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 using BoxV2_02.UI.MsgWin;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@
  * runs, and VncClosing shows it again and stops the session.
  */
 using BoxV2_02.Business;
-using BoxV2_02.Business.GlbObj;
+using static BoxV2_02.Business.GlbObj;
 using BoxV2_02.UI.MsgWin;
 using System;
 using System.Windows;

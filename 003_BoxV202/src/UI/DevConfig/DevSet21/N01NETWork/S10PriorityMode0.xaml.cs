@@ -14,11 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.HMIDoc;
-using BoxV2_02.Business.MqttDoc;
-using BoxV2_02.Business.XNetDoc;
-using BoxV2_02.UI.DevConfig.DevSet21.Other;
-using Basic;
 using BoxV2_02.Resource;
 using BoxV2_02.UI.DevConfig.DevSet21.N01NETWork;
 namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using HmiCommunication.DevConfig;
 
 namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
 {

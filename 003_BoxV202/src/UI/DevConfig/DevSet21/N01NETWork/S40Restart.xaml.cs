@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using HmiCommunication.DevConfig;
 
 namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
 {

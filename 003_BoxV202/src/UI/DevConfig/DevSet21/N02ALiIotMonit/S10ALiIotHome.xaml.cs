@@ -8,8 +8,6 @@
  * WinSelf.
  */
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.ConfigDoc.DevMobus;
-using BoxV2_02.Business.ConfigDoc.Language;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,11 +5,8 @@
  * construction and after each saved edit. The back marker returns the frame to a new home page.
  */
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21;
+using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.ConfigDoc.ConfigInfoProce;
-using BoxV2_02.Business.ConfigDoc.DevMobus;
-using BoxV2_02.Business.ConfigDoc.Language;
 using BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit;
 using System;
 using System.Collections.Generic;

@@ -5,10 +5,7 @@
  * after a saved edit, and the back marker puts a new home page into the main frame.
  */
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21;
-using BoxV2_02.Business.ConfigDoc.ConfigInfoProce;
-using BoxV2_02.Business.ConfigDoc.DevMobus;
-using BoxV2_02.Business.ConfigDoc.Language;
+using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 using BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit;
 using System;
 using System.Collections.Generic;

@@ -6,9 +6,8 @@
  * reported as a JSON format error.
  */
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21;
+using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.ConfigDoc.Language;
 using Microsoft.Win32;
 using System;
 using System.Windows;

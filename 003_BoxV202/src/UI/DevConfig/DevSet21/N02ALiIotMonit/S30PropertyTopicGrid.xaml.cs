@@ -5,13 +5,11 @@
  * and the double-click handler calls it again after an edit. The back button puts a new
  * S10ALiIotHome page into the host frame, and clicking empty space clears the row selection.
  */
-using AliIoTBoxSDK;
 using BasePublicLib;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
 using BoxV2_02.Resource.Style;
 using BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit;
-using HmiCommunicationLib.Connect;
 using Microsoft.Win32;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;

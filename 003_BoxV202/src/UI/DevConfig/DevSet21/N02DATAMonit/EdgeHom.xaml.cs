@@ -6,16 +6,12 @@
  * Compiling runs CrossCompile over the list and only then writes the configuration.
  */
 using BasePublicLib.Comm;
-using BasePublicLib.DevParam;
 using BoxV2_02.Business;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21;
+using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 using BoxV2_02.Business.ConfigDoc.AboxInfo21.ABoxDevStandards_Calvito_0222_json;
 using BoxV2_02.Business.ConfigDoc.Config21.EdgeCompute;
-using BoxV2_02.Explorer;
 using BoxV2_02.Resource.ControlSelf;
-using BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S03DemandData;
 using BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S06EdgeComput;
-using HslCommunication.Algorithms.ConnectPool;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -13,9 +13,9 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Input;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.ConfigDoc.PlcComm;
+using static BoxV2_02.Business.ConfigDoc.PlcComm;
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21;
+using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 
 namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 {

@@ -7,10 +7,8 @@
  * depends on Basinfo.DeviceType, because the three device types lay out the list differently.
  */
 using BasePublicLib.Comm;
-using BasePublicLib.DevParam;
 using BoxV2_02.Business;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21;
-using HslCommunication.Algorithms.ConnectPool;
+using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 using System;
 using System.Threading;
 using System.Windows;

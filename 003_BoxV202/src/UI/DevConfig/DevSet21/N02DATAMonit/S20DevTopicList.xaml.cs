@@ -10,7 +10,6 @@
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Resource.ControlSelf.ControlHandle01;
 using BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic;
 using System;
 using System.Collections.Generic;

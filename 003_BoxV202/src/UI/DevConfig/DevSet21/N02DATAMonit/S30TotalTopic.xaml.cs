@@ -14,7 +14,6 @@ using BoxV2_02.Business.Communication.DevCom21;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
-using BoxV2_02.Business.Mqtt;
 using BoxV2_02.Resource.ControlSelf;
 using Microsoft.Win32;
 using System;

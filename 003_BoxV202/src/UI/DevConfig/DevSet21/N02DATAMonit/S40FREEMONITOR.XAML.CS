@@ -1,5 +1,4 @@
 using BasePublicLib.Comm;
-using BasePublicLib.Manage;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using System;

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BasePublicLib.Comm;
 using BoxV2_02.Business.ConfigDoc;
-using BoxV2_02.Business.DevComm21;
+using static BoxV2_02.Business.DevComm21;
 
 namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 {

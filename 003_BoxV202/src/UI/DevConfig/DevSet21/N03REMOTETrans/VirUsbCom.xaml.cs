@@ -11,8 +11,6 @@ using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.VirtualTrans;
 using BoxV2_02.Resource.DependProperty;
-using BoxV2_02.Resource.Languange;
-using BoxV2_02.UI.MsgBox;
 using BoxV2_02.UI.MsgWin;
 using System;
 using System.Collections.Generic;

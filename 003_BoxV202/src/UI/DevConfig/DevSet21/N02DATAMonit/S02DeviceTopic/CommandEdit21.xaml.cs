@@ -24,9 +24,6 @@ using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.ConfigDoc.CFGTool;
-using BoxV2_02.UI.DevConfig.DevSet21.FormComponet;
-using BoxV2_02.UI.WinResource;
 
 namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
 {

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.BasicClsLib;
 
 namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S06EdgeComput
 {

@@ -8,7 +8,6 @@
  * refreshed in the trigger list on S30FuncTrigger.WinSelf. Cancel returns the frame to the last
  * shown trigger page.
  */
-using ICSharpCode.AvalonEdit.Folding;
 using System;
 using System.Linq;
 using System.Windows;
