@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
+using Config21 = BoxV2_02.Business.ConfigDoc.Config21;
 namespace BoxV2_02.UI.DevConfig.DevSet21
 {
     /// <summary>

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using BoxV2_02.Business.ConfigDoc;
+using Config21 = BoxV2_02.Business.ConfigDoc.Config21;
 using BoxV2_02.Resource;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
 using BoxV2_02.Business;
