@@ -57,6 +57,7 @@ namespace BasePublicLib.Comm
         /// </summary>
         DataRegs = D,
         CPU = D,
+        DATA = D,
         /// <summary>
         /// PLC 的 SD 特殊寄存器
         /// </summary>

@@ -7,6 +7,7 @@
 namespace BoxV2_02.UI.DevConfig.DevSet21
 {
 	using BoxV2_02.Business;
+	using ConfigDoc = BoxV2_02.Business.ConfigDoc;
 	using BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans;
 	using System;
 	using System.Windows;

@@ -11,6 +11,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 {
 	using BoxV2_02.Business;
 	using BoxV2_02.Business.ConfigDoc;
+	using ConfigDoc = BoxV2_02.Business.ConfigDoc;
 	using BoxV2_02.Business.VirtualTrans;
 	using BoxV2_02.UI.MsgWin;
 	using ICSharpCode.SharpZipLib.Zip;

@@ -40,7 +40,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
         /// comboBox_SelectionChanged and RefreshConfigInfo, so the wired branch matches in either
         /// language.
         /// </summary>
-        private string cableMode = Basic.MLanguage.Switch("有线", "Wired");
+        private string cableMode = MLanguage.Switch("有线", "Wired");
 
         public S10PriorityMode0()
         {
@@ -61,7 +61,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
         /// </summary>
         private void LanguangeHint()
         {
-            if (Basic.MLanguage.IsChinese)
+            if (MLanguage.IsChinese)
             {
                 lbWantitle.Content = "广域网";
                 lbProtocol.Content = "协议：";

@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
 using BoxV2_02.Business.ConfigDoc.Config21;
+using BoxV2_02.Business.ConfigDoc;
 using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
 using BoxV2_02.UI.MsgWin;
 

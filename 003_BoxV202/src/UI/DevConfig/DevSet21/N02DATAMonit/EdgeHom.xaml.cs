@@ -8,7 +8,6 @@
 using BasePublicLib.Comm;
 using BoxV2_02.Business;
 using static BoxV2_02.Business.ConfigDoc.AboxInfo21;
-using BoxV2_02.Business.ConfigDoc.AboxInfo21.ABoxDevStandards_Calvito_0222_json;
 using BoxV2_02.Business.ConfigDoc.Config21.EdgeCompute;
 using BoxV2_02.Resource.ControlSelf;
 using BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S06EdgeComput;

@@ -10,6 +10,8 @@
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.VirtualTrans;
+using VirtualTrans = BoxV2_02.Business.VirtualTrans;
+using ConfigDoc = BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.UI.MsgWin;
 using System;
 using System.Windows;
