@@ -142,7 +142,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                 // CompileLibFile runs before WriteEdgeConfig, so a compile exception skips the
                 // save and goes to the hint; the success text appears only when both calls return.
                 byte[] data = CrossCompile.CompileLibFile(Business.ConfigDoc.AboxInfo21.Init.EdgeInfo.FunctionList);
-                Business.ConfigDoc.AboxInfo21.Init.EdgeInfo.WriteEdgeConfig();
+                Business.ConfigDoc.AboxInfo21.Init.EdgeInfo.WriteEdgeConfig(data);
                 MsgHint.Show("编译成功！");
             }
             catch (Exception ex) { MsgHint.Show(ex.Message); }
