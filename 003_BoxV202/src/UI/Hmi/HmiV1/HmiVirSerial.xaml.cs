@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
+using BoxV2_02.Business;
 using BoxV2_02.Business.ExtendFunction;
 using Microsoft.Win32;
 using System.IO.Ports;
