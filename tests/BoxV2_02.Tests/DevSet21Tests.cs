@@ -1,0 +1,190 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using BoxV2_02.Business;
+using BoxV2_02.Business.ConfigDoc;
+using BoxV2_02.Business.ConfigDoc.Config21;
+using Xunit;
+
+namespace BoxV2_02.Tests
+{
+    /// <summary>
+    /// The non-WPF models behind the V2.1 pages (DevSet21) are internal: reached by name.
+    /// </summary>
+    internal static class DevSet21Types
+    {
+        public static object New(string typeName)
+        {
+            return Activator.CreateInstance(typeof(AboxInfo21).Assembly.GetType(typeName, true), true);
+        }
+
+        public static object Get(object obj, string member)
+        {
+            Type t = obj as Type ?? obj.GetType();
+            object target = obj is Type ? null : obj;
+            var p = t.GetProperty(member);
+            if (p != null) return p.GetValue(target);
+            return t.GetField(member).GetValue(target);
+        }
+
+        public static object Call(object obj, string method, params object[] args)
+        {
+            return obj.GetType().GetMethod(method).Invoke(obj, args);
+        }
+
+        public static List<string> Column(object list, string member)
+        {
+            return ((IEnumerable)list).Cast<object>().Select(o => Convert.ToString(Get(o, member))).ToList();
+        }
+    }
+
+    /// <summary>
+    /// Adding a serial device (S12AddSerialDevice: port group + RefushDevFlag) and the device-flag
+    /// page (S02DeviceFlag over SysDevFlagData) that lists each device's link register.
+    /// </summary>
+    [Collection("DevSet21")]
+    public class DevSet21DeviceFlagTests
+    {
+        private const string FlagData = "BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S05SystemInfo.SysDevFlagData";
+
+        [Fact]
+        public void NewSerialDeviceGetsTheNextLinkRegister()
+        {
+            AboxInfo21.Init = new AboxInfo21();
+            DevTopic topic = AboxInfo21.Init.TopicParam;
+            topic.Com0DeviceGroup.Add(new ComDevice { DeviceName = "PLC1", SerialNo = "ttyS0", LinkFlag = "1000" });
+            topic.Com1DeviceGroup.Add(new ComDevice { DeviceName = "PLC2", SerialNo = "ttyS1", LinkFlag = "1005" });
+            topic.Com0DeviceGroup.Add(new ComDevice { DeviceName = "PLC3", SerialNo = "ttyS0" });
+            topic.RefushDevFlag();
+
+            object flags = DevSet21Types.Get(DevSet21Types.New(FlagData), "DevFlagList");
+            Assert.Equal(new[] { "PLC1", "PLC3", "PLC2" }, DevSet21Types.Column(flags, "DevName"));
+            Assert.Equal(new[] { "SD1000", "SD1006", "SD1005" }, DevSet21Types.Column(flags, "LinkRegist"));
+            Assert.Equal(new[] { "1000", "1006", "1005" }, DevSet21Types.Column(flags, "LinkIndex"));
+        }
+
+        [Fact]
+        public void RepeatedOrOutOfRangeFlagsRenumberEveryDevice()
+        {
+            AboxInfo21.Init = new AboxInfo21();
+            DevTopic topic = AboxInfo21.Init.TopicParam;
+            topic.Com0DeviceGroup.Add(new ComDevice { DeviceName = "A", LinkFlag = "1003" });
+            topic.Com1DeviceGroup.Add(new ComDevice { DeviceName = "B", LinkFlag = "1003" });
+            topic.NetDeviceGroup.Add(new ComDevice { DeviceName = "C", LinkFlag = "2500" });
+            topic.RefushDevFlag();
+            Assert.Equal(new[] { "1000", "1001", "1002" }, topic.GetTotalDevice().Select(d => d.LinkFlag));
+
+            // A flag that is no number lists no link register for its device.
+            topic.NetDeviceGroup[0].LinkFlag = "x";
+            object flags = DevSet21Types.Get(DevSet21Types.New(FlagData), "DevFlagList");
+            Assert.Equal(new[] { "A", "B", "C" }, DevSet21Types.Column(flags, "DevName"));
+            Assert.Equal("0", DevSet21Types.Column(flags, "LinkIndex")[2]);
+        }
+    }
+
+    /// <summary>
+    /// The system-info page (S01SystemInfo over SysInfoData): the register table follows the model.
+    /// </summary>
+    [Collection("DevSet21")]
+    public class DevSet21SystemInfoTests
+    {
+        private const string InfoData = "BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.SysInfoData";
+
+        private static List<string> Registers(string deviceType, object data)
+        {
+            AboxInfo21.Init = new AboxInfo21();
+            AboxInfo21.Init.Basinfo = new ABoxBase { DeviceType = deviceType };
+            DevSet21Types.Call(data, "RefushSysInfo");
+            object list = DevSet21Types.Get(data, "ObjectList");
+            return list == null ? null : DevSet21Types.Column(list, "ObjRegist");
+        }
+
+        [Fact]
+        public void TheRegisterTableFollowsTheModel()
+        {
+            object data = DevSet21Types.New(InfoData);
+            List<string> full = Registers("1", data);
+            Assert.Equal(32, full.Count);
+            Assert.Contains("SD33", full);
+            Assert.Contains("SD34", full);
+
+            List<string> g4 = Registers("2", data);
+            Assert.Contains("SD33", g4);
+            Assert.DoesNotContain("SD34", g4);
+
+            List<string> wifi = Registers("3", data);
+            Assert.Contains("SD34", wifi);
+            Assert.DoesNotContain("SD33", wifi);
+            Assert.DoesNotContain("SD0", wifi);
+            object before = DevSet21Types.Get(data, "ObjectList");
+
+            // An unknown model builds nothing and leaves the table as it was.
+            Assert.Equal(wifi, Registers("9", data));
+            Assert.Same(before, DevSet21Types.Get(data, "ObjectList"));
+            Assert.Null(Registers("9", DevSet21Types.New(InfoData)));
+        }
+    }
+
+    /// <summary>
+    /// The free-monitor page (S40FreeMonitor): its objects are read in blocks of 100 addresses of
+    /// their area and the block values copied back into the objects. (Its per-device file is
+    /// loaded and saved by methods that show errors in a WPF window, which Mono cannot load.)
+    /// </summary>
+    [Collection("DevSet21")]
+    public class DevSet21FreeMonitorTests
+    {
+        private const string Doc = "BoxV2_02.Business.ConfigDoc.FreeMonitDoc";
+
+        private static object NewDoc(params FMObject[] objects)
+        {
+            Type t = typeof(AboxInfo21).Assembly.GetType(Doc, true);
+            t.GetProperty("Init").SetValue(null, null);
+            object doc = t.GetProperty("Init").GetValue(null);
+            var list = (IList<FMObject>)DevSet21Types.Get(doc, "FMObjList");
+            foreach (FMObject o in objects) list.Add(o);
+            DevSet21Types.Call(doc, "RefrushMonitOrder");
+            return doc;
+        }
+
+        private static FMObject Obj(string name, string area, int addr, int len, string type)
+        {
+            return new FMObject { ObjName = name, ObjNameType = area, ObjOffAddr = addr, ObjLength = len, ObjType = type, ShowScale = "10进制" };
+        }
+
+        private static List<object> Blocks(object doc)
+        {
+            return ((IEnumerable)DevSet21Types.Get(doc, "FMOrderList")).Cast<object>().ToList();
+        }
+
+        [Fact]
+        public void ObjectsAreReadInBlocksOfTheirArea()
+        {
+            FMObject speed = Obj("speed", "D", 198, 2, "双字"), run = Obj("run", "M", 5, 1, "位"), more = Obj("more", "D", 150, 1, "单字");
+            object doc = NewDoc(speed, run, more);
+            List<object> blocks = Blocks(doc);
+            Assert.Equal(new[] { "D:100", "M:0" }, blocks.Select(o => DevSet21Types.Get(o, "ObjType") + ":" + DevSet21Types.Get(o, "StartAddr")));
+
+            ushort[] d = (ushort[])DevSet21Types.Get(blocks[0], "ReadValue");
+            d[98] = 1; d[99] = 2; d[50] = 7;
+            ((ushort[])DevSet21Types.Get(blocks[1], "ReadValue"))[5] = 1;
+            DevSet21Types.Call(doc, "RefrushMonitObjValue");
+            Assert.Equal("131073", speed.MonitValue);
+            Assert.Equal("ON", run.MonitValue);
+            Assert.Equal("7", more.MonitValue);
+        }
+
+        [Fact]
+        public void ObjectAcrossAHundredTakesItsTailFromTheNextBlock()
+        {
+            FMObject total = Obj("total", "D", 199, 2, "双字");
+            object doc = NewDoc(total);
+            List<object> blocks = Blocks(doc);
+            Assert.Equal(new[] { "100", "200" }, blocks.Select(o => DevSet21Types.Get(o, "StartAddr").ToString()));
+            ((ushort[])DevSet21Types.Get(blocks[0], "ReadValue"))[99] = 3;
+            ((ushort[])DevSet21Types.Get(blocks[1], "ReadValue"))[0] = 1;
+            DevSet21Types.Call(doc, "RefrushMonitObjValue");
+            Assert.Equal((ulong)(3 + 0x10000), total.ObjValue);
+        }
+    }
+}
