@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using ABoxDevice;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
@@ -185,6 +186,64 @@ namespace BoxV2_02.Tests
             ((ushort[])DevSet21Types.Get(blocks[1], "ReadValue"))[0] = 1;
             DevSet21Types.Call(doc, "RefrushMonitObjValue");
             Assert.Equal((ulong)(3 + 0x10000), total.ObjValue);
+        }
+    }
+
+    /// <summary>
+    /// The enable button of the data-monitoring page (S02DataMonit / S02DataMonit2022): it writes
+    /// the MQTT server and the device topics in one request, then sends DataMonitorEnable. The
+    /// page itself is WPF, so its two calls are made here as its handler makes them, over the LAN
+    /// link to the device stand-in.
+    /// </summary>
+    [Collection("DevSet21")]
+    public class DevSet21EnableMonitoringTests : IDisposable
+    {
+        private readonly ModbusDevice memory = Seed.Modbus502();
+        private readonly MqttDevice device;
+
+        public DevSet21EnableMonitoringTests()
+        {
+            device = new MqttDevice(Seed.DeviceId, Seed.Password, memory);
+            device.ListenLan(10000);
+            GlbObj.Init.IsRemote = false;
+            DevComm21.Init = null;
+            AboxInfo21.Init = new AboxInfo21();
+            AboxInfo21.Init.Basinfo = new ABoxBase { DeviceID = Seed.DeviceId, Password = Seed.Password, SoftVersion = "V2.2.0" };
+            AboxInfo21.Init.TopicParam.Com0DeviceGroup.Add(new ComDevice { DeviceName = "PLC1", SerialNo = "ttyS0", Protocol = "Modbus", DeviceStation = "1" });
+            AboxInfo21.Init.TopicParam.RefushDevFlag();
+        }
+
+        public void Dispose()
+        {
+            DevComm21.Init.Dispose();
+            device.Dispose();
+            memory.Dispose();
+        }
+
+        private static void EnableMonitoring(string password)
+        {
+            DevComm21.Init.InitParam(new ABoxBase { DeviceID = Seed.DeviceId, DeviceIP = "127.0.0.1", Password = password, SoftVersion = "V2.2.0" });
+            DevComm21.Init.Connect();
+            DevComm21.Init.WriteConfig(new List<ConfigType> { ConfigType.MqttUserService, ConfigType.DeviceTopic }, AboxInfo21.Init);
+            DevComm21.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
+        }
+
+        [Fact]
+        public void EnableWritesServerAndDeviceTopicsThenStartsMonitoring()
+        {
+            EnableMonitoring(Seed.Password);
+            Assert.NotNull(device.Config["MqttUserService"]);
+            Assert.Contains("PLC1", device.Config["DeviceTopic"].ToString());
+            Assert.Equal(new[] { "1001" }, device.Config["DeviceTopic"].SelectTokens("..LinkFlag").Select(t => t.ToString()));
+            Assert.Equal(new[] { "DataMonitorEnable" }, device.Commands);
+        }
+
+        [Fact]
+        public void RefusedWriteStartsNothing()
+        {
+            Assert.ThrowsAny<Exception>(() => EnableMonitoring("87654321"));
+            Assert.Null(device.Config["DeviceTopic"]);
+            Assert.Empty(device.Commands);
         }
     }
 }
