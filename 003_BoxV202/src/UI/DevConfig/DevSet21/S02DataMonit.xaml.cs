@@ -115,7 +115,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
             IsAliDevice = false;
             // Both conditions must hold: the version is at least Ver_190_V1_02 and
             // UserMqtt.ServiceType is "1". Otherwise the node stays hidden.
-            if ((VersionInfo)AboxInfo21.Init.VersionInfo >= Ver_Enum.Ver_190_V1_02 && AboxInfo21.Init.UserMqtt.ServiceType == "1")
+            if (AboxInfo21.Init.VersionInfo >= Ver_Enum.Ver_190_V1_02 && AboxInfo21.Init.UserMqtt.ServiceType == "1")
                 IsAliDevice = true;
         }
         /// <summary>

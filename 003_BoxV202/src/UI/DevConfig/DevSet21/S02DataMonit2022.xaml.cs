@@ -106,7 +106,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
             // Reset to false first so the Ali node is dropped unless this call finds version V15
             // or later with MQTT service type "10".
             IsAliDevice = false;
-            if ((VersionInfo)AboxInfo21.Init.VersionInfo >= DeviceVersion.V15 &&AboxInfo21.Init.UserMqtt.ServiceType == "10")
+            if (AboxInfo21.Init.VersionInfo >= DeviceVersion.V15 &&AboxInfo21.Init.UserMqtt.ServiceType == "10")
                 IsAliDevice = true;
         }
         public ComDevice SelectDevice { get; set; }

@@ -110,7 +110,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 
             // For service type "10" on versions from the V23 flag upward the template box is
             // disabled, so the user cannot pick a template to copy from.
-            if (AboxInfo21.Init.UserMqtt.ServiceType == "10" && (VersionInfo)AboxInfo21.Init.VersionInfo >= EnumABoxVersion2.V23_VersionFlag)
+            if (AboxInfo21.Init.UserMqtt.ServiceType == "10" && AboxInfo21.Init.VersionInfo >= EnumABoxVersion2.V23_VersionFlag)
             {
                 cmbxDevModule.IsEnabled = false;
             }

@@ -99,7 +99,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             }
             // Disabling the list leaves it with no selection, so BtnOK_Click sees empty Text and
             // copies no template topics.
-            if (AboxInfo21.Init.UserMqtt.ServiceType == "10" && (VersionInfo)AboxInfo21.Init.VersionInfo >= Version.V3_0_0)
+            if (AboxInfo21.Init.UserMqtt.ServiceType == "10" && AboxInfo21.Init.VersionInfo >= Version.V3_0_0)
             {
                 cmbxDevModule.IsEnabled = false;
             }
