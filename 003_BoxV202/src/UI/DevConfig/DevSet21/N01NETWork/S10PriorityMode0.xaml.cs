@@ -14,11 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
-using BoxV2_02.Business.HMIDoc;
-using BoxV2_02.Business.MqttDoc;
-using BoxV2_02.Business.XNetDoc;
-using BoxV2_02.UI.DevConfig.DevSet21.Other;
-using Basic;
 using BoxV2_02.Resource;
 using BoxV2_02.UI.DevConfig.DevSet21.N01NETWork;
 namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
@@ -45,7 +40,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
         /// comboBox_SelectionChanged and RefreshConfigInfo, so the wired branch matches in either
         /// language.
         /// </summary>
-        private string cableMode = Basic.MLanguage.Switch("有线", "Wired");
+        private string cableMode = MLanguage.Switch("有线", "Wired");
 
         public S10PriorityMode0()
         {
@@ -66,7 +61,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
         /// </summary>
         private void LanguangeHint()
         {
-            if (Basic.MLanguage.IsChinese)
+            if (MLanguage.IsChinese)
             {
                 lbWantitle.Content = "广域网";
                 lbProtocol.Content = "协议：";
