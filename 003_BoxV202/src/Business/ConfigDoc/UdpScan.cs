@@ -6,7 +6,6 @@
  * reads replies until the receive timeout ends the loop, checking each reply's layout and parsing
  * its JSON. Replies are deduplicated by device ID plus sender address.
  */
-using BoxV2_02.BaseClass;
 using HmiCommunication;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -295,7 +294,7 @@ namespace BoxV2_02.Business.ConfigDoc
                                 abox.LocalName = jsob["HmiInfo"]["LocalName"].ToString();
                                 abox.Iccid = jsob["HmiInfo"]["ICCID"].ToString();
                                 abox.DeviceType = jsob["HmiInfo"]["DeviceType"].ToString();
-                                abox.DevTypeStr = HmiCommunication.HmiDevice.ParshDeviceType(abox.DeviceType);
+                                abox.DevTypeStr = HmiDevice.ParshDeviceType(abox.DeviceType);
                                 abox.WorkMode = jsob["HmiInfo"]["Workmode"].ToString();
                                 abox.DeviceID = jsob["HmiInfo"]["DeviceID"].ToString();
                                 abox.DeviceIP = (remotepoint as IPEndPoint).Address.ToString();

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO.Ports;
 using System.Windows;
-using MQTTLib;
 using System.Net.Sockets;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;

@@ -7,12 +7,11 @@
  */
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
-using BoxV2_02_Aiot.Business.GlbObj;
+using static BoxV2_02_Aiot.Business.GlbObj;
 using BoxV2_02_Aiot.Business.VirtualTrans;
-using BoxV2_02_Aiot.Business.VirtualTrans.Vpn.VpnExe;
-using BoxV2_02_Aiot.Business.VirtualTrans.Vpn.VpnInfo;
 using BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans;
 using System;
+using ConfigDoc = BoxV2_02_Aiot.Business.ConfigDoc;
 using System.Windows;
 using System.Windows.Controls;
 
