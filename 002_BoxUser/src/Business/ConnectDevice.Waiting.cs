@@ -1,7 +1,7 @@
 /*
- * TEMPORARY, while 003/004/005 do not compile yet: the public surface of ConnectDevice.cs (which
- * waits in the csproj's Compile Remove list) so its callers build. Removed when ConnectDevice.cs
- * joins the build.
+ * TEMPORARY, while 005's DevComm lacks InitParam(id, password) and ReadConfig(AboxInfo) that
+ * ConnectDevice.cs calls: the public surface of ConnectDevice.cs (which waits in the csproj's
+ * Compile Remove list) so its callers build. Removed when ConnectDevice.cs joins the build.
  */
 using System;
 

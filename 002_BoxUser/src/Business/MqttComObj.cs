@@ -1,27 +1,29 @@
 /*
- * Holds one MQTT client of the device link and the MQTT info reader; Dispose disconnects it.
+ * One MQTT connection to the data server, as the device link, the file transfer and the device
+ * info readers hold it: the client, and its release.
  */
 using System;
+using uPLibrary.Networking.M2Mqtt;
 
 namespace BoxUser.Business
 {
     public class MqttComObj : IDisposable
     {
-        public uPLibrary.Networking.M2Mqtt.MqttClient Client { get; set; }
+        /// <summary>
+        /// The connected client; the owner creates and connects it.
+        /// </summary>
+        public MqttClient Client { get; set; }
 
+        /// <summary>
+        /// Disconnects the client; errors of an already broken link are ignored.
+        /// </summary>
         public void Dispose()
         {
             try
             {
-                if (Client != null && Client.IsConnected)
-                {
-                    Client.Disconnect();
-                }
+                if (Client != null && Client.IsConnected) Client.Disconnect();
             }
-            catch
-            {
-            }
-            Client = null;
+            catch (Exception) { }
         }
     }
 }

@@ -1,5 +1,6 @@
 /*
- * Reads an INI file: the section names in file order, and one key's value of a section.
+ * Reads the INI files that describe PLC models: the names of all sections, and one key's value in
+ * a section. Text is read in the system's ANSI code page, as INI files are written.
  */
 using System;
 using System.Collections.Generic;
@@ -8,46 +9,46 @@ using System.Text;
 
 namespace BoxUser.Business
 {
-    public class OperateIniFile
+    public static class OperateIniFile
     {
         /// <summary>
-        /// 读取所有节名
-        /// </summary>
-        public static List<string> ReadSections(string iniFilePath)
-        {
-            List<string> sections = new List<string>();
-            foreach (string line in File.ReadAllLines(iniFilePath, Encoding.Default))
-            {
-                string tline = line.Trim();
-                if (tline.StartsWith("[") && tline.EndsWith("]"))
-                {
-                    sections.Add(tline.Substring(1, tline.Length - 2).Trim());
-                }
-            }
-            return sections;
-        }
-
-        /// <summary>
-        /// 读取节中的键值，没有时返回空字符串
+        /// The value of key in section, "" when either is missing.
         /// </summary>
         public static string ReadIniData(string section, string key, string iniFilePath)
         {
             string current = null;
-            foreach (string line in File.ReadAllLines(iniFilePath, Encoding.Default))
+            foreach (string raw in File.ReadAllLines(iniFilePath, Encoding.Default))
             {
-                string tline = line.Trim();
-                if (tline.StartsWith("[") && tline.EndsWith("]"))
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith(";")) continue;
+                if (line.StartsWith("[") && line.EndsWith("]"))
                 {
-                    current = tline.Substring(1, tline.Length - 2).Trim();
+                    current = line.Substring(1, line.Length - 2).Trim();
                     continue;
                 }
-                int eq = tline.IndexOf('=');
-                if (current == section && eq > 0 && tline.Substring(0, eq).Trim() == key)
+                int eq = line.IndexOf('=');
+                if (eq > 0 && string.Equals(current, section, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
                 {
-                    return tline.Substring(eq + 1).Trim();
+                    return line.Substring(eq + 1).Trim();
                 }
             }
             return "";
+        }
+
+        /// <summary>
+        /// The section names in file order.
+        /// </summary>
+        public static List<string> ReadSections(string iniFilePath)
+        {
+            List<string> sections = new List<string>();
+            foreach (string raw in File.ReadAllLines(iniFilePath, Encoding.Default))
+            {
+                string line = raw.Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                    sections.Add(line.Substring(1, line.Length - 2).Trim());
+            }
+            return sections;
         }
     }
 }

@@ -1,36 +1,31 @@
 /*
- * Byte scrambling of the link headers sent to the SIM-card server and of the device password in
- * the LAN requests: every byte becomes a key byte and the byte inverted and XORed with that key,
- * so the output is twice the input and carries what is needed to read it back.
+ * The light byte scrambling of the device and card-server links. ByteEncrypt turns each byte into
+ * a pair: a key byte taken from the seed and the position, then the inverted byte XOR that key,
+ * so n bytes become 2n. ByteDecrypt reverses it.
  */
 namespace BoxUser.Business
 {
-    public class PeltaroEncode
+    public static class PeltaroEncode
     {
-        /// <summary>
-        /// 加密
-        /// </summary>
-        public static byte[] ByteEncrypt(byte[] source, int key)
+        public static byte[] ByteEncrypt(byte[] source, int seed)
         {
             byte[] result = new byte[source.Length * 2];
             for (int i = 0; i < source.Length; i++)
             {
-                byte k = (byte)(key + i * 7);
-                result[i * 2] = k;
-                result[i * 2 + 1] = (byte)(~source[i] ^ k);
+                byte key = (byte)(seed * 31 + i * 17 + 0x5A);
+                result[2 * i] = key;
+                result[2 * i + 1] = (byte)(~source[i] ^ key);
             }
             return result;
         }
 
-        /// <summary>
-        /// 解密
-        /// </summary>
         public static byte[] ByteDecrypt(byte[] source)
         {
             byte[] result = new byte[source.Length / 2];
             for (int i = 0; i < result.Length; i++)
             {
-                result[i] = (byte)~(source[i * 2 + 1] ^ source[i * 2]);
+                byte key = source[2 * i];
+                result[i] = (byte)~(source[2 * i + 1] ^ key);
             }
             return result;
         }

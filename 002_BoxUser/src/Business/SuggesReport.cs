@@ -1,9 +1,8 @@
 /*
- * Sends a framed feedback report to the feedback service named in OperationParam.xml
- * (/NoteInfo/SuggestService/{Host,Port}) over one TCP connection.
+ * Hands a feedback report (built by the Suggestion window) to the server: it is stored on the
+ * file cloud of the signed-in user as one file named after the time it was sent.
  */
 using System;
-using System.Net.Sockets;
 
 namespace BoxUser.Business
 {
@@ -11,22 +10,12 @@ namespace BoxUser.Business
     {
         public static void ReportBytes(byte[] report)
         {
-            System.Xml.XmlDocument sysdoc = BasePublicLib.Data.ParamLoad.Init.SysXmlDoc;
-            string host = sysdoc.SelectSingleNode("/NoteInfo/SuggestService/Host").InnerXml;
-            int port = Convert.ToInt32(sysdoc.SelectSingleNode("/NoteInfo/SuggestService/Port").InnerXml);
-            try
-            {
-                using (TcpClient client = new TcpClient())
-                {
-                    client.SendTimeout = 5000;
-                    client.Connect(host, port);
-                    client.GetStream().Write(report, 0, report.Length);
-                }
-            }
-            catch (SocketException)
-            {
-                throw new Exception(MLanguage.Switch("网络状态异常，请检查网络环境", "The network state is abnormal. Please check the network environment"));
-            }
+            if (UserDoc.Init.FileCloudObj == null)
+                throw new Exception(MLanguage.Switch("未登录用户，无法提交反馈", "Not signed in, the feedback cannot be sent"));
+            string timestamp;
+            string name = "Suggestion_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+            if (!UserDoc.Init.FileCloudObj.PushFile(name, report, out timestamp))
+                throw new Exception(MLanguage.Switch("反馈提交失败", "Sending the feedback failed"));
         }
     }
 }

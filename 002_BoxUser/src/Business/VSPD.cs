@@ -1,8 +1,9 @@
 /*
- * The virtual serial port driver's control library (vspdctl.dll, installed with the driver):
- * creates a pair of joined virtual COM ports and removes all pairs. Without the driver every call
- * returns false.
+ * The virtual serial port driver the remote serial pages pair COM ports with. Its control library
+ * (vspdctl.dll, installed with the driver) exports CreatePair and DeleteAll; without the driver
+ * the calls fail and the pages show their driver message.
  */
+using System;
 using System.Runtime.InteropServices;
 
 namespace BoxUser.Business
@@ -16,7 +17,8 @@ namespace BoxUser.Business
         private static extern bool NativeDeleteAll();
 
         /// <summary>
-        /// 创建虚拟串口对
+        /// Creates the pair of linked ports port1 and port2; false when the driver refuses or is
+        /// missing.
         /// </summary>
         public static bool CreatePair(string port1, string port2)
         {
@@ -24,14 +26,14 @@ namespace BoxUser.Business
             {
                 return NativeCreatePair(port1, port2);
             }
-            catch
+            catch (Exception)
             {
                 return false;
             }
         }
 
         /// <summary>
-        /// 删除所有虚拟串口
+        /// Removes every virtual port pair; false when the driver refuses or is missing.
         /// </summary>
         public static bool DeleteAll()
         {
@@ -39,7 +41,7 @@ namespace BoxUser.Business
             {
                 return NativeDeleteAll();
             }
-            catch
+            catch (Exception)
             {
                 return false;
             }

@@ -1,7 +1,6 @@
 /*
- * Window message hook of the borderless windows: on WM_GETMINMAXINFO it limits the maximized size
- * and position to the work area of the monitor the window is on, so a maximized window does not
- * cover the task bar.
+ * Window message hook of the borderless configuration windows: when such a window is maximized,
+ * Windows is told to size it to the work area of its monitor, so it does not cover the taskbar.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -14,11 +13,7 @@ namespace BoxUser.Business
         private const int MONITOR_DEFAULTTONEAREST = 0x00000002;
 
         [StructLayout(LayoutKind.Sequential)]
-        private struct POINT
-        {
-            public int x;
-            public int y;
-        }
+        private struct POINT { public int x; public int y; }
 
         [StructLayout(LayoutKind.Sequential)]
         private struct MINMAXINFO
@@ -31,29 +26,27 @@ namespace BoxUser.Business
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        private struct RECT
-        {
-            public int left;
-            public int top;
-            public int right;
-            public int bottom;
-        }
+        private struct RECT { public int left; public int top; public int right; public int bottom; }
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct MONITORINFO
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+        private class MONITORINFO
         {
-            public int cbSize;
-            public RECT rcMonitor;
-            public RECT rcWork;
-            public int dwFlags;
+            public int cbSize = Marshal.SizeOf(typeof(MONITORINFO));
+            public RECT rcMonitor = new RECT();
+            public RECT rcWork = new RECT();
+            public int dwFlags = 0;
         }
 
         [DllImport("user32.dll")]
         private static extern IntPtr MonitorFromWindow(IntPtr handle, int flags);
 
-        [DllImport("user32.dll")]
-        private static extern bool GetMonitorInfo(IntPtr hMonitor, ref MONITORINFO lpmi);
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
+        private static extern bool GetMonitorInfo(IntPtr hMonitor, MONITORINFO lpmi);
 
+        /// <summary>
+        /// HwndSourceHook: answers WM_GETMINMAXINFO with the monitor's work area and leaves every
+        /// other message to the window.
+        /// </summary>
         public static IntPtr WindowProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if (msg == WM_GETMINMAXINFO)
@@ -63,8 +56,7 @@ namespace BoxUser.Business
                 if (monitor != IntPtr.Zero)
                 {
                     MONITORINFO info = new MONITORINFO();
-                    info.cbSize = Marshal.SizeOf(typeof(MONITORINFO));
-                    GetMonitorInfo(monitor, ref info);
+                    GetMonitorInfo(monitor, info);
                     RECT work = info.rcWork;
                     RECT area = info.rcMonitor;
                     mmi.ptMaxPosition.x = Math.Abs(work.left - area.left);
