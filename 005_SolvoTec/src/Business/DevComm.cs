@@ -89,6 +89,16 @@ namespace SolvoTec.Business
         }
 
         /// <summary>
+        /// 初始化远程连接信息
+        /// </summary>
+        public void InitParam(string deviceid, string password)
+        {
+            BoxBaseInfo = new ABoxBase();
+            BoxBaseInfo.DeviceID = deviceid.ToUpper();
+            BoxBaseInfo.Password = password;
+        }
+
+        /// <summary>
         /// 根据设置的参数进行连接操作
         /// </summary>
         public void Connect()
@@ -107,6 +117,18 @@ namespace SolvoTec.Business
         }
 
         #region 配置读写
+        /// <summary>
+        /// 读取全部配置到 boxInfo
+        /// </summary>
+        public void ReadConfig(AboxInfo boxInfo)
+        {
+            ReadConfig(new List<ConfigType>
+            {
+                ConfigType.InternetParam, ConfigType.LoginService, ConfigType.SerialTransmit, ConfigType.VPNParam,
+                ConfigType.MqttUserService, ConfigType.DeviceTopic, ConfigType.LocalName, ConfigType.EdgeComputer, ConfigType.Log
+            }, boxInfo);
+        }
+
         /// <summary>
         /// 读取一项配置到 boxInfo
         /// </summary>
