@@ -193,7 +193,7 @@ namespace FileCloudServer
                         case "PullRequest":
                             {
                                 if (!files.TryGetValue(u.Name + "/" + Node(req, "XmlField/CF/Message/FileName"), out var file))
-                                    throw new Exception("文件不存在");
+                                    throw new Exception("Error[0107]:文件不存在");
                                 msg.Add(new KeyValuePair<string, string>("FileTimestamp", file.Key));
                                 outData = file.Value;
                                 return "OK";

@@ -50,7 +50,7 @@ namespace BoxUser.Tests
             if (!UserDoc.Init.GetUserInfoXml(out errorinfo))
             {
                 // a user without a stored file gets a new one
-                Assert.False(string.IsNullOrEmpty(errorinfo));
+                Assert.Contains("Error[0107]", errorinfo);
                 UserDoc.Init = new UserDoc();
                 UserDoc.Init.LoginName = logonname;
                 UserDoc.Init.UserPassWord = password;
