@@ -14,7 +14,6 @@ using SolvoTec.Business;
 using SolvoTec.Business.Communication.DevCom;
 using SolvoTec.Business.ConfigDoc;
 using Xunit;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 // The part keeps its state in static singletons (AboxInfo.Init, DevComm.Init, GlbObj.Init).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

@@ -23,7 +23,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 using XNetType = SolvoTec.XNetType;
 
 namespace SolvoTec.Business

@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.Business.ConfigDoc
 {

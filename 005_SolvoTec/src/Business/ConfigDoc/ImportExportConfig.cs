@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ServiceProcess;
 using BasePublicLib.DevConfig.BoxV2._03;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.Business.ConfigDoc
 {

@@ -17,7 +17,6 @@ using System.Windows.Input;
 using SolvoTec.Business.ConfigDoc;
 using Newtonsoft.Json.Linq;
 using static SolvoTec.Business.DevComm;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.MsgWin
 {

@@ -16,7 +16,6 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI
 {
@@ -373,7 +372,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
                     // type. When the level is unchanged, nothing is written and no message is
                     // shown.
                     Business.ConfigDoc.AboxInfo.Init.LogLevel = cmbxLevel.Text;
-                    Business.DevComm.Init.WriteConfig(ConfigType.Log, Business.ConfigDoc.AboxInfo.Init);
+                    Business.DevComm.Init.WriteConfig(Business.ConfigDoc.ConfigType.Log, Business.ConfigDoc.AboxInfo.Init);
                     MsgHint.Show(MLanguage.Switch("设定成功","Set success"));                
                 }
             }

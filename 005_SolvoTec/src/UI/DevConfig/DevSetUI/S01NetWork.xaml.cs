@@ -8,7 +8,6 @@ using SolvoTec.Business.Communication;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI
 {
@@ -62,7 +61,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
                     // connection disposed. A throw at any step skips the rest and leaves the
                     // window open.
                     Business.ConfigDoc.AboxInfo.Init.Network = NetworkObj;
-                    Business.DevComm.Init.WriteConfig(ConfigType.InternetParam, Business.ConfigDoc.AboxInfo.Init);
+                    Business.DevComm.Init.WriteConfig(Business.ConfigDoc.ConfigType.InternetParam, Business.ConfigDoc.AboxInfo.Init);
                     //终端重启
                     Business.DevComm.Init.SendCommand(Business.ABoxCmdName.ConfigEnable);
                     MsgHint.Show(MLanguage.Switch("保存成功", "Save successfully"),1000);

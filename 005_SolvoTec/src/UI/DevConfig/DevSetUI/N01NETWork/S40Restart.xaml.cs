@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork
 {

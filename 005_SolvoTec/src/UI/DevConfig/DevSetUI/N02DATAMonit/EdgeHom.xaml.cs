@@ -17,7 +17,6 @@ using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business.ConfigDoc.EdgeCompute;
 using SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S06EdgeComput;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

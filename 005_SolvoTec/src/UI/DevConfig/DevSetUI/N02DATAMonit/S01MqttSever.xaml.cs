@@ -25,7 +25,6 @@ using Newtonsoft.Json.Linq;
 
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

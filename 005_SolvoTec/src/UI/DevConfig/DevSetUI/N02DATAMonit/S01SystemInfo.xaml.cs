@@ -16,7 +16,6 @@ using SolvoTec.Business;
 using SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit;
 using SolvoTec.Business.ConfigDoc;
 using BasePublicLib.Comm;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

@@ -15,7 +15,6 @@ using System.Windows.Shapes;
 
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 {

@@ -27,7 +27,6 @@ using System.ServiceProcess;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using SolvoTec.Business.ExtendFunction;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
 {

@@ -12,6 +12,7 @@ using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business.VirtualTrans;
 using SolvoTec.UI.MsgWin;
 using System;
+using ConfigDoc = SolvoTec.Business.ConfigDoc;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -19,7 +20,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Net.NetworkInformation;
 using SolvoTec.Business.ExtendFunction;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
 {
@@ -45,7 +45,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// Created with the login's frp server and token at construction; VPNStart copies both
         /// again before each use, so later login changes still apply.
         /// </summary>
-        Frp FrpVpnServer = new Frp(AboxInfo.Init.Logininfo.FrpServer, AboxInfo.Init.Logininfo.FrpToken);
+        Frp FrpVpnServer = new Frp(ConfigDoc.AboxInfo.Init.Logininfo.FrpServer, ConfigDoc.AboxInfo.Init.Logininfo.FrpToken);
 
         #endregion
 
@@ -100,12 +100,12 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     MsgProcessWin.Show();
                     MsgProcessWin.ProScale = 5;
                     //检测IP配置是否正确                    
-                    AboxInfo.Init.VpnParam.VPNGate = ipbxVpnGate.IPAddress;
-                    AboxInfo.Init.VpnParam.VPNMask = ipbxVpnMask.IPAddress;
-                    AboxInfo.Init.VpnParam.StartIp = ipbxVpnStart.IPAddress;
-                    AboxInfo.Init.VpnParam.EndIp = ipbxVpnStop.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.VPNGate = ipbxVpnGate.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.VPNMask = ipbxVpnMask.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.StartIp = ipbxVpnStart.IPAddress;
+                    ConfigDoc.AboxInfo.Init.VpnParam.EndIp = ipbxVpnStop.IPAddress;
 
-                    // VPNStart writes AboxInfo.Init to the device, so the four values
+                    // VPNStart writes ConfigDoc.AboxInfo.Init to the device, so the four values
                     // copied above must be stored before this call.
                     VPNStart();
 
@@ -396,10 +396,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             try
             {
                 //VPN 初始化赋值   
-                ipbxVpnGate.IPAddress = AboxInfo.Init.VpnParam.VPNGate;
-                ipbxVpnMask.IPAddress = AboxInfo.Init.VpnParam.VPNMask;
-                ipbxVpnStart.IPAddress = AboxInfo.Init.VpnParam.StartIp;
-                ipbxVpnStop.IPAddress = AboxInfo.Init.VpnParam.EndIp;
+                ipbxVpnGate.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.VPNGate;
+                ipbxVpnMask.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.VPNMask;
+                ipbxVpnStart.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.StartIp;
+                ipbxVpnStop.IPAddress = ConfigDoc.AboxInfo.Init.VpnParam.EndIp;
                 VpnStopShow();
 
             }
@@ -517,7 +517,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             OpenVPN.CloseVPN();
             //02.启动虚拟网
             //写入参数,启动VPN服务-远程服务器模式                
-            DevComm.Init.WriteConfig(ConfigType.VPNParam, AboxInfo.Init);
+            DevComm.Init.WriteConfig(ConfigType.VPNParam, ConfigDoc.AboxInfo.Init);
 
             // Any running VPN is closed first, then the stored parameters are written and VPN mode
             // is requested before any client starts.
@@ -533,9 +533,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                 AppendColorText("-------初始化frp------------\r\n", Brushes.DarkBlue);
                 //开启FRP
                 Frp.FrpClose();
-                FrpVpnServer.ServerAddr = AboxInfo.Init.Logininfo.FrpServer;
-                FrpVpnServer.ServerToken = AboxInfo.Init.Logininfo.FrpToken;
-                FrpVpnServer.FrpConfigVPN(AboxInfo.Init.DeviceID, AboxInfo.Init.DevPassWord, "rscc_VPN.ini");
+                FrpVpnServer.ServerAddr = ConfigDoc.AboxInfo.Init.Logininfo.FrpServer;
+                FrpVpnServer.ServerToken = ConfigDoc.AboxInfo.Init.Logininfo.FrpToken;
+                FrpVpnServer.FrpConfigVPN(ConfigDoc.AboxInfo.Init.DeviceID, ConfigDoc.AboxInfo.Init.DevPassWord, "rscc_VPN.ini");
 
                 //先启动远程
                 Frp.FrpStart("rscc_VPN.ini");

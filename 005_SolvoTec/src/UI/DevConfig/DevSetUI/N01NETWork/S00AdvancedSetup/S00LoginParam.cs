@@ -17,7 +17,6 @@ using System.Management;
 using System.Net.Security;
 using System.Windows;
 using System.Windows.Controls;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
 {
