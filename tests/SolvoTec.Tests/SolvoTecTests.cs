@@ -109,6 +109,19 @@ namespace SolvoTec.Tests
             Assert.Contains("VPNParam", ex.Message);
         }
 
+        [Fact]
+        public void LinkKindsReachTheDeviceAreasTheyName()
+        {
+            // System info sits in the box's own registers; a free-monitor write goes to the D area.
+            memory.WordArea(0x90)[500] = 42;
+            ushort[] flags = new ushort[1];
+            DevComm.Init.ReadRegs(XNetType.TCP, 500, flags);
+            Assert.Equal(42, flags[0]);
+
+            DevComm.Init.WriteRegs(XNetType.XNetCOM, 10, new ushort[] { 7, 8 });
+            Assert.Equal(new ushort[] { 7, 8 }, memory.WordArea(0x80).Skip(10).Take(2).ToArray());
+        }
+
         public void Dispose()
         {
             try { DevComm.Init.Dispose(); } catch { }

@@ -5,9 +5,9 @@
  * are matched to the request by its "Unix" value; <P>/FileManager/Reply goes on to FileTransfer.
  * LAN: JSON requests over TCP port 10000 of the device (4-byte big-endian length, 2 random bytes,
  * 8 bytes of ticks, 16-byte password block, JSON; the answer echoes bytes 4-13, then a 2-byte
- * result code, then JSON), and registers and coils through MTcpExtend on port 502, the area byte
- * being this part's XNetType (bit areas use the value less 0x80). The box is AboxInfo's Basinfo
- * unless InitParam names another. One shared instance is reached through Init.
+ * result code, then JSON), and registers and coils through MTcpExtend on port 502. A read or write
+ * through one of this part's XNetType link kinds goes to the device area RegArea names, by that name
+ * remotely and by its code on the LAN. The box is AboxInfo's Basinfo unless InitParam names another. One shared instance is reached through Init.
  */
 using BasePublicLib.Comm;
 using BasePublicLib.Data;
@@ -256,7 +256,7 @@ namespace SolvoTec.Business
                 {
                     if (obj.Type == "M")
                     {
-                        var res = MtcpObj.ReadCoil(BitArea(XNetType.XNetCOM), obj.Offest, (ushort)obj.Count);
+                        var res = MtcpObj.ReadCoil(Area(obj.Type), obj.Offest, (ushort)obj.Count);
                         if (!res.IsSuccess) throw new Exception(obj.Type + obj.Offest + MLanguage.Switch("读值失败:\r\n", "Read value failed:\r\n") + res.Message);
                         obj.Result = "OK";
                         for (int i = 0; i < res.Content.Length; i++)
@@ -266,8 +266,7 @@ namespace SolvoTec.Business
                     }
                     else if (obj.Type == "D" || obj.Type == "SD")
                     {
-                        XNetType area = obj.Type == "D" ? XNetType.XNetCOM : XNetType.XNetSDNode;
-                        var res = MtcpObj.ReadRegsUshort(RegArea(area), obj.Offest, (ushort)obj.Count);
+                        var res = MtcpObj.ReadRegsUshort(Area(obj.Type), obj.Offest, (ushort)obj.Count);
                         if (!res.IsSuccess) throw new Exception(obj.Type + obj.Offest + MLanguage.Switch("读值失败:\r\n", "Read value failed:\r\n") + res.Message);
                         obj.Result = "OK";
                         for (int i = 0; i < res.Content.Length; i++)
@@ -290,7 +289,7 @@ namespace SolvoTec.Business
             {
                 FMTaskObj rtask = new FMTaskObj();
                 rtask.Action = "Read";
-                rtask.Type = regtype.ToString();
+                rtask.Type = RegArea(regtype);
                 rtask.Offest = offest;
                 rtask.Count = regs.Length;
                 rtask.Value = new ushort[regs.Length];
@@ -302,7 +301,7 @@ namespace SolvoTec.Business
             else
             {
                 TcpCheckAndReConnect();
-                var res = MtcpObj.ReadRegsUshort(RegArea(regtype), offest, (ushort)regs.Length);
+                var res = MtcpObj.ReadRegsUshort(Area(RegArea(regtype)), offest, (ushort)regs.Length);
                 if (!res.IsSuccess) throw new Exception(res.Message);
                 Array.Copy(res.Content, regs, Math.Min(regs.Length, res.Content.Length));
             }
@@ -317,7 +316,7 @@ namespace SolvoTec.Business
             {
                 FMTaskObj rtask = new FMTaskObj();
                 rtask.Action = "Read";
-                rtask.Type = coiltype.ToString();
+                rtask.Type = CoilArea;
                 rtask.Offest = offest;
                 rtask.Count = coils.Length;
                 rtask.Value = new ushort[coils.Length];
@@ -329,7 +328,7 @@ namespace SolvoTec.Business
             else
             {
                 TcpCheckAndReConnect();
-                var res = MtcpObj.ReadCoil(BitArea(coiltype), offest, (ushort)coils.Length);
+                var res = MtcpObj.ReadCoil(Area(CoilArea), offest, (ushort)coils.Length);
                 if (!res.IsSuccess) throw new Exception(res.Message);
                 for (int i = 0; i < coils.Length && i < res.Content.Length; i++)
                 {
@@ -368,7 +367,7 @@ namespace SolvoTec.Business
             {
                 FMTaskObj wtask = new FMTaskObj();
                 wtask.Action = "Write";
-                wtask.Type = regtype.ToString();
+                wtask.Type = RegArea(regtype);
                 wtask.Offest = offest;
                 wtask.Value = regs;
                 MqttFreeMonit(new List<FMTaskObj>() { wtask });
@@ -378,7 +377,7 @@ namespace SolvoTec.Business
             else
             {
                 TcpCheckAndReConnect();
-                var res = MtcpObj.WriteRegsUShort(RegArea(regtype), offest, regs);
+                var res = MtcpObj.WriteRegsUShort(Area(RegArea(regtype)), offest, regs);
                 if (!res.IsSuccess) throw new Exception(res.Message);
             }
         }
@@ -392,7 +391,7 @@ namespace SolvoTec.Business
             {
                 FMTaskObj wtask = new FMTaskObj();
                 wtask.Action = "Write";
-                wtask.Type = coiltype.ToString();
+                wtask.Type = CoilArea;
                 wtask.Offest = offest;
                 wtask.Value = coils;
                 MqttFreeMonit(new List<FMTaskObj>() { wtask });
@@ -407,19 +406,37 @@ namespace SolvoTec.Business
                 {
                     if (coils[i] != 0) vs[i] = true;
                 }
-                var res = MtcpObj.WriteCoil(BitArea(coiltype), offest, vs);
+                var res = MtcpObj.WriteCoil(Area(CoilArea), offest, vs);
                 if (!res.IsSuccess) throw new Exception(res.Message);
             }
         }
 
-        private static BasePublicLib.Comm.XNetType RegArea(XNetType type)
+        /// <summary>
+        /// The device's name of the register area behind a link kind, as 003's DevComm21 addresses
+        /// the same pages: the serial devices' data (D) and special (SD) registers, else the box's
+        /// own registers (UDP: system info, device flags, the status word).
+        /// </summary>
+        internal static string RegArea(XNetType type)
         {
-            return (BasePublicLib.Comm.XNetType)(int)type;
+            switch (type)
+            {
+                case XNetType.XNetCOM: return "D";
+                case XNetType.XNetSDNode: return "SD";
+                default: return "UDP";
+            }
         }
 
-        private static BasePublicLib.Comm.XNetType BitArea(XNetType type)
+        /// <summary>
+        /// The coils the pages read and write: the serial devices' M area.
+        /// </summary>
+        private const string CoilArea = "M";
+
+        /// <summary>
+        /// The area code of a device area name, for the LAN requests.
+        /// </summary>
+        internal static BasePublicLib.Comm.XNetType Area(string name)
         {
-            return (BasePublicLib.Comm.XNetType)((int)type - 0x80);
+            return (BasePublicLib.Comm.XNetType)Enum.Parse(typeof(BasePublicLib.Comm.XNetType), name);
         }
         #endregion
 
@@ -758,7 +775,7 @@ namespace SolvoTec.Business
     {
         public static ModbusResult WriteRegsUShort(this MTcpExtend mtcp, XNetType mobjtype, int startaddr, ushort[] writeushort)
         {
-            return mtcp.WriteRegsUShort((BasePublicLib.Comm.XNetType)(int)mobjtype, startaddr, writeushort);
+            return mtcp.WriteRegsUShort(DevComm.Area(DevComm.RegArea(mobjtype)), startaddr, writeushort);
         }
     }
 }
