@@ -1,6 +1,7 @@
 /*
- * Text checks and formats used by this part's pages: name and number checks for the input
- * boxes, IPv4 checks, byte length of UTF-8 text, and small helpers for ids and splitting.
+ * This part's text checks and formats, as its pages and documents call them: name rules for
+ * topics, devices and MQTT users, IPv4 text, byte lengths counted the way the box stores names
+ * (a non-ASCII character takes two bytes), and the unique Unix stamps that tag device requests.
  */
 using System;
 using System.Text;
@@ -10,70 +11,71 @@ namespace SolvoTec
 {
     public static class StringFormat
     {
-        private static readonly Random rnd = new Random();
+        private static readonly object unixLock = new object();
+        private static long lastUnix = 0;
+        private static readonly Random rand = new Random();
 
         /// <summary>
-        /// 是否为IPV4地址，例如 192.168.1.10
+        /// IPv4地址格式检查
         /// </summary>
-        public static bool IsIPV4(string ip)
+        public static bool IsIPV4(string str)
         {
-            if (string.IsNullOrEmpty(ip)) return false;
-            string[] parts = ip.Trim().Split('.');
-            if (parts.Length != 4) return false;
-            foreach (string part in parts)
+            if (string.IsNullOrEmpty(str)) return false;
+            return Regex.IsMatch(str, @"^((25[0-5]|2[0-4]\d|1\d\d|[1-9]?\d)\.){3}(25[0-5]|2[0-4]\d|1\d\d|[1-9]?\d)$");
+        }
+
+        /// <summary>
+        /// 字节长度（非ASCII字符按两个字节计）
+        /// </summary>
+        public static int GetByteLength(string str)
+        {
+            if (string.IsNullOrEmpty(str)) return 0;
+            int len = 0;
+            foreach (char c in str)
             {
-                if (!Regex.IsMatch(part, @"^\d{1,3}$")) return false;
-                if (Convert.ToInt32(part) > 255) return false;
+                len += c > 0x7F ? 2 : 1;
             }
-            return true;
+            return len;
         }
 
         /// <summary>
-        /// 检查IP地址格式，不正确时抛出异常
-        /// </summary>
-        public static void CheckIpAddre(string ip)
-        {
-            if (!IsIPV4(ip)) throw new Exception(MLanguage.Switch("IP地址格式不正确：", "Incorrect IP address format: ") + ip);
-        }
-
-        /// <summary>
-        /// 汉字、字母、数字、下划线
+        /// 数字、字母、下划线和汉字
         /// </summary>
         public static bool IsChineseName01(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[\u4e00-\u9fa5A-Za-z0-9_]+$");
+            return str != null && Regex.IsMatch(str, @"^[A-Za-z0-9_\u4e00-\u9fa5]+$");
         }
 
         /// <summary>
-        /// 汉字、字母、数字、下划线、中划线
+        /// 数字、字母和汉字
         /// </summary>
         public static bool IsChineseName02(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[\u4e00-\u9fa5A-Za-z0-9_\-]+$");
+            return str != null && Regex.IsMatch(str, @"^[A-Za-z0-9\u4e00-\u9fa5]+$");
         }
 
         /// <summary>
-        /// 汉字、字母、数字、下划线、中划线、点
+        /// 数字、花括号、字母、下划线和汉字
         /// </summary>
         public static bool IsChineseName03(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[\u4e00-\u9fa5A-Za-z0-9_\-\.]+$");
+            return str != null && Regex.IsMatch(str, @"^[A-Za-z0-9_{}\u4e00-\u9fa5]+$");
         }
 
         /// <summary>
-        /// 字母开头，字母、数字、下划线
+        /// 数字和英文字母
         /// </summary>
         public static bool IsEnglishName01(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[A-Za-z][A-Za-z0-9_]*$");
+            return str != null && Regex.IsMatch(str, @"^[A-Za-z0-9]+$");
         }
 
         /// <summary>
-        /// 可见ASCII字符（密码）
+        /// 数字、英文字母和点
         /// </summary>
         public static bool IsEnglishName02(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[\x21-\x7E]+$");
+            return str != null && Regex.IsMatch(str, @"^[A-Za-z0-9.]+$");
         }
 
         /// <summary>
@@ -81,7 +83,16 @@ namespace SolvoTec
         /// </summary>
         public static bool IsNumber(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^\d+$");
+            return str != null && Regex.IsMatch(str, @"^[0-9]+$");
+        }
+
+        /// <summary>
+        /// 检查IP地址格式，不正确时抛出异常
+        /// </summary>
+        public static bool CheckIpAddre(string str)
+        {
+            if (!IsIPV4(str)) throw new Exception(MLanguage.Switch("IP地址格式不正确：", "The IP address format is incorrect: ") + str);
+            return true;
         }
 
         /// <summary>
@@ -89,52 +100,51 @@ namespace SolvoTec
         /// </summary>
         public static bool IsInteger(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^-?\d+$");
+            return str != null && Regex.IsMatch(str, @"^-?[0-9]+$");
         }
 
         /// <summary>
-        /// 浮点数（可带负号）
+        /// 小数（可带负号）
         /// </summary>
         public static bool IsFloat(string str)
         {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^-?\d+(\.\d+)?$");
-        }
-
-        public static bool Is2Scale(string str)
-        {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[01]+$");
-        }
-
-        public static bool Is8Scale(string str)
-        {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[0-7]+$");
-        }
-
-        public static bool Is16Scale(string str)
-        {
-            return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[0-9A-Fa-f]+$");
+            return str != null && Regex.IsMatch(str, @"^-?[0-9]+(\.[0-9]+)?$");
         }
 
         /// <summary>
-        /// 不含XML保留字符 &lt; &gt; &amp; ' "
+        /// 二进制数
+        /// </summary>
+        public static bool Is2Scale(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^[01]+$");
+        }
+
+        /// <summary>
+        /// 八进制数
+        /// </summary>
+        public static bool Is8Scale(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^[0-7]+$");
+        }
+
+        /// <summary>
+        /// 十六进制数
+        /// </summary>
+        public static bool Is16Scale(string str)
+        {
+            return str != null && Regex.IsMatch(str, @"^[0-9A-Fa-f]+$");
+        }
+
+        /// <summary>
+        /// 不含XML保留字符
         /// </summary>
         public static bool IsXMLDocStr(string str)
         {
-            if (str == null) return false;
-            return str.IndexOfAny(new char[] { '<', '>', '&', '\'', '"' }) < 0;
+            return str != null && str.IndexOfAny(new char[] { '<', '>', '&', '\'', '"' }) < 0;
         }
 
         /// <summary>
-        /// 按UTF-8编码计算的字节长度
-        /// </summary>
-        public static int GetByteLength(string str)
-        {
-            if (string.IsNullOrEmpty(str)) return 0;
-            return Encoding.UTF8.GetByteCount(str);
-        }
-
-        /// <summary>
-        /// 数字补零为9位，例如 42 得 000000042
+        /// 九位数字编号
         /// </summary>
         public static string FormatNum09(long num)
         {
@@ -142,20 +152,24 @@ namespace SolvoTec
         }
 
         /// <summary>
-        /// 指定长度的随机大写字母串
+        /// 随机字母数字串
         /// </summary>
         public static string GetRandString(int len)
         {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             StringBuilder sb = new StringBuilder();
-            lock (rnd)
+            lock (rand)
             {
-                for (int i = 0; i < len; i++) sb.Append((char)('A' + rnd.Next(0, 26)));
+                for (int i = 0; i < len; i++)
+                {
+                    sb.Append(chars[rand.Next(chars.Length)]);
+                }
             }
             return sb.ToString();
         }
 
         /// <summary>
-        /// 以字符串为分隔符拆分
+        /// 按字符串分割
         /// </summary>
         public static string[] Split(string str, string separator)
         {
@@ -163,11 +177,11 @@ namespace SolvoTec
         }
 
         /// <summary>
-        /// 唯一的Unix时间标记（毫秒），用于匹配请求与回复
+        /// 唯一的Unix毫秒时间戳，用于请求与回复的匹配
         /// </summary>
         public static string CreateOnlyUnix()
         {
-            lock (rnd)
+            lock (unixLock)
             {
                 long now = (DateTime.UtcNow.Ticks - 621355968000000000L) / 10000;
                 if (now <= lastUnix) now = lastUnix + 1;
@@ -175,6 +189,5 @@ namespace SolvoTec
                 return now.ToString();
             }
         }
-        private static long lastUnix = 0;
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Checks a command (topic) name the way the Excel import does: not empty, only the allowed
- * characters, at most 20 bytes. Throws with the reason otherwise.
+ * The naming rule a command name must meet before the box takes it: letters, digits, underscores,
+ * braces and Chinese characters only, at most 20 bytes. CheckTopicName throws with the reason.
  */
 using System;
 
@@ -10,9 +10,12 @@ namespace SolvoTec.Business
     {
         public static void CheckTopicName(string name)
         {
-            if (string.IsNullOrEmpty(name)) throw new Exception(MLanguage.Switch("指令名称为空", "Command name is empty"));
-            if (!StringFormat.IsChineseName03(name)) throw new Exception(MLanguage.Switch("指令名称有非法字符", "Command name has illegal characters"));
-            if (StringFormat.GetByteLength(name) > 20) throw new Exception(MLanguage.Switch("指令名称过长", "Command name is too long"));
+            if (string.IsNullOrEmpty(name))
+                throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
+            if (!StringFormat.IsChineseName03(name))
+                throw new Exception(MLanguage.Switch("指令名称只允许数字、花括号、字母和汉字", "Only Numbers, letters and characters are allowed in order names"));
+            if (StringFormat.GetByteLength(name) > 20)
+                throw new Exception(MLanguage.Switch("指令名称过长，请重新编辑", " is too long, please edit again"));
         }
     }
 }
