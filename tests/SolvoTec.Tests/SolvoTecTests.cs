@@ -139,11 +139,13 @@ namespace SolvoTec.Tests
     /// </summary>
     public class FileTransferTests : IDisposable
     {
-        private readonly FileService service;
+        private FileService service;
 
         public FileTransferTests()
         {
-            service = new FileService(IPAddress.Loopback, 10010);
+            // The port is fixed: wait for it should the previous test's listener still hold it.
+            Net.Wait(() => { try { service = new FileService(IPAddress.Loopback, 10010); return true; } catch (SocketException) { return false; } });
+            if (service == null) throw new Exception("port 10010 stays busy");
             AboxInfo.Init = new AboxInfo();
             AboxInfo.Init.Basinfo = new ABoxBase { DeviceID = "20300000000000052", Password = "11112222", DeviceIP = "127.0.0.1" };
             GlbObj.Init.IsRemote = false;
