@@ -14,7 +14,6 @@ using SolvoTec.Business;
 using SolvoTec.Business.Communication.DevCom;
 using SolvoTec.Business.ConfigDoc;
 using Xunit;
-using ConfigType = BasePublicLib.DevConfig.BoxV2._02.ConfigType;
 
 // The part keeps its state in static singletons (AboxInfo.Init, DevComm.Init, GlbObj.Init).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -110,6 +109,19 @@ namespace SolvoTec.Tests
             Assert.Contains("VPNParam", ex.Message);
         }
 
+        [Fact]
+        public void LinkKindsReachTheDeviceAreasTheyName()
+        {
+            // System info sits in the box's own registers; a free-monitor write goes to the D area.
+            memory.WordArea(0x90)[500] = 42;
+            ushort[] flags = new ushort[1];
+            DevComm.Init.ReadRegs(XNetType.TCP, 500, flags);
+            Assert.Equal(42, flags[0]);
+
+            DevComm.Init.WriteRegs(XNetType.XNetCOM, 10, new ushort[] { 7, 8 });
+            Assert.Equal(new ushort[] { 7, 8 }, memory.WordArea(0x80).Skip(10).Take(2).ToArray());
+        }
+
         public void Dispose()
         {
             try { DevComm.Init.Dispose(); } catch { }
@@ -127,11 +139,13 @@ namespace SolvoTec.Tests
     /// </summary>
     public class FileTransferTests : IDisposable
     {
-        private readonly FileService service;
+        private FileService service;
 
         public FileTransferTests()
         {
-            service = new FileService(IPAddress.Loopback, 10010);
+            // The port is fixed: wait for it should the previous test's listener still hold it.
+            Net.Wait(() => { try { service = new FileService(IPAddress.Loopback, 10010); return true; } catch (SocketException) { return false; } });
+            if (service == null) throw new Exception("port 10010 stays busy");
             AboxInfo.Init = new AboxInfo();
             AboxInfo.Init.Basinfo = new ABoxBase { DeviceID = "20300000000000052", Password = "11112222", DeviceIP = "127.0.0.1" };
             GlbObj.Init.IsRemote = false;
