@@ -1,13 +1,14 @@
 /*
- * Which ports a tunnel client opens: serial port 0, serial port 1, both, or the VPN port.
+ * VirComAll's 0x03 equals VirCom0 | VirCom1, and VpnCom skips 0x04.
  */
 namespace BoxV2_02_Aiot.Business.VirtualTrans
 {
     public enum FrpFunc
     {
-        VirCom0 = 0x01,
-        VirCom1 = 0x02,
-        VirComAll = 0x03,
+        VirCom0=0x01,
+        VirCom1=0x02,
+        VirComAll=0x03,
         VpnCom = 0x05
     }
+
 }
