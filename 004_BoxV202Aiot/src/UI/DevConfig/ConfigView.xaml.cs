@@ -93,7 +93,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig
                         // Any failure while reconnecting or writing is swallowed, and the timer
                         // restarts anyway, so the next try comes about 5 seconds later.
                         Init.TcpCheckAndReConnect();
-                        Init.MtcpObj.WriteRegsUShort(XNetType.SD, 105, wBuff);
+                        Init.MtcpObj.WriteRegsUShort(XNetType.UDP, 105, wBuff);
                     }
                     catch { }
                     dtNow = DateTime.Now;
