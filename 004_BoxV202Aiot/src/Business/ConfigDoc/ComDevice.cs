@@ -272,16 +272,18 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                 // reads back.
                 topic.IsCache = Convert.ToBoolean(jo["Cache"].ToString());
 
-                // The Aiot firmware carries the Ali and TianYi fields; a topic without AliType or
-                // TianYiType keeps the defaults of a new ComTopic for that group.
-                if (jo["AliType"] != null)
+                // Extra cloud fields depend on the gateway version: MQTT2_2_0 reads ALiID only,
+                // MQTT2_2_Aiot and later read the three Ali type fields and the TianYi fields, and
+                // any other version reads none of them.
+                if (AboxInfo.Init.VersionInfo == ABoxVersion.MQTT2_2_0)
+                {
+                    topic.ALiID = jo["ALiID"].ToString();
+                }
+                else if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_2_Aiot)
                 {
                     topic.AliType = jo["AliType"].ToString();
                     topic.AliTypeID = jo["AliTypeID"].ToString();
                     topic.AliItemID = jo["AliItemID"].ToString();
-                }
-                if (jo["TianYiType"] != null)
-                {
                     topic.TianYiType = jo["TianYiType"].ToString();
                     topic.TianYiId = jo["TianYiId"].ToString();
                     topic.TianYiIdentifier = jo["TianYiIdentifier"].ToString();
@@ -418,20 +420,28 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                     Note,
                     Cache
                     );
-                // Written for every topic, as the loader reads them back when present.
-                jo.Add(AliType);
-                jo.Add(AliTypeID);
-                jo.Add(AliItemID);
-                jo.Add(new JProperty("TianYiType", topic.TianYiType));
-                jo.Add(new JProperty("TianYiId", topic.TianYiId));
-                jo.Add(new JProperty("TianYiIdentifier", topic.TianYiIdentifier));
-                jo.Add(new JProperty("TianYiServiceId", topic.TianYiServiceId));
-                jo.Add(new JProperty("TianYiServeType", topic.TianYiServeType));
-                jo.Add(new JProperty("TianYiServeIdentifier", topic.TianYiServeIdentifier));
-                jo.Add(new JProperty("TianYiPropertyId", topic.TianYiPropertyId));
-                jo.Add(new JProperty("TianYiPropertyIdentifier", topic.TianYiPropertyIdentifier));
-                jo.Add(new JProperty("TianYiParameterId", topic.TianYiParameterId));
-                jo.Add(new JProperty("TianYiParameterIdentifier", topic.TianYiParameterIdentifier));
+                // Uses the same version test as the loader, so each version only writes keys that
+                // it reads back.
+                if (AboxInfo.Init.VersionInfo == ABoxVersion.MQTT2_2_0)
+                {
+                    jo.Add(ALID);
+                }
+                else if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_2_Aiot)
+                {
+                    jo.Add(AliType);
+                    jo.Add(AliTypeID);
+                    jo.Add(AliItemID);
+                    jo.Add(new JProperty("TianYiType", topic.TianYiType));
+                    jo.Add(new JProperty("TianYiId", topic.TianYiId));
+                    jo.Add(new JProperty("TianYiIdentifier", topic.TianYiIdentifier));
+                    jo.Add(new JProperty("TianYiServiceId", topic.TianYiServiceId));
+                    jo.Add(new JProperty("TianYiServeType", topic.TianYiServeType));
+                    jo.Add(new JProperty("TianYiServeIdentifier", topic.TianYiServeIdentifier));
+                    jo.Add(new JProperty("TianYiPropertyId", topic.TianYiPropertyId));
+                    jo.Add(new JProperty("TianYiPropertyIdentifier", topic.TianYiPropertyIdentifier));
+                    jo.Add(new JProperty("TianYiParameterId", topic.TianYiParameterId));
+                    jo.Add(new JProperty("TianYiParameterIdentifier", topic.TianYiParameterIdentifier));
+                }
                 Monijarray.Add(jo);
             }
             JProperty Topic = new JProperty("Topic", Monijarray);
