@@ -197,6 +197,20 @@ namespace BoxV2_02_Aiot.Tests
         }
 
         [Fact]
+        public void ReadsTheSystemInfoRegistersOfTheSdArea()
+        {
+            // What the system info page reads: SD registers through the box's free monitor.
+            memory.WordArea(0x83)[500] = 7;
+            memory.WordArea(0x83)[501] = 9;
+            DevComm.Init.InitParam(Id, Pwd);
+            DevComm.Init.Connect();
+
+            ushort[] regs = new ushort[2];
+            DevComm.Init.ReadRegs(BasePublicLib.Comm.XNetType.SD, 500, regs);
+            Assert.Equal(new ushort[] { 7, 9 }, regs);
+        }
+
+        [Fact]
         public void ARefusedRequestThrowsWithTheBoxMessage()
         {
             DevComm.Init.InitParam(Id, Pwd);

@@ -288,7 +288,7 @@ namespace BoxV2_02_Aiot.Business
         {
             FMTaskObj rtask = new FMTaskObj();
             rtask.Action = "Read";
-            rtask.Type = regtype.ToString();
+            rtask.Type = AreaName(regtype);
             rtask.Offest = offest;
             rtask.Count = regs.Length;
             ReadTaskValue(new List<FMTaskObj> { rtask });
@@ -304,7 +304,7 @@ namespace BoxV2_02_Aiot.Business
             {
                 FMTaskObj wtask = new FMTaskObj();
                 wtask.Action = "Write";
-                wtask.Type = regtype.ToString();
+                wtask.Type = AreaName(regtype);
                 wtask.Offest = offest;
                 wtask.Value = regs;
                 MqttFreeMonit(new List<FMTaskObj> { wtask });
@@ -327,7 +327,7 @@ namespace BoxV2_02_Aiot.Business
             {
                 FMTaskObj wtask = new FMTaskObj();
                 wtask.Action = "Write";
-                wtask.Type = coiltype.ToString();
+                wtask.Type = AreaName(coiltype);
                 wtask.Offest = offest;
                 wtask.Value = coils;
                 MqttFreeMonit(new List<FMTaskObj> { wtask });
@@ -344,6 +344,17 @@ namespace BoxV2_02_Aiot.Business
                 var res = MtcpObj.WriteCoil(coiltype, offest, vs);
                 if (!res.IsSuccess) throw new Exception(res.Message);
             }
+        }
+
+        /// <summary>
+        /// 区域在任务中的名称：M、D、SD 有别名（YX、DATA、StatusRegs...），ToString 不一定给出这三个名称
+        /// </summary>
+        private static string AreaName(XNetType area)
+        {
+            if (area == XNetType.M) return "M";
+            if (area == XNetType.D) return "D";
+            if (area == XNetType.SD) return "SD";
+            return area.ToString();
         }
         #endregion
 
