@@ -1,8 +1,8 @@
 /*
  * The program's start: runs from the exe's folder (the parameter files are read from the working
- * folder), loads OperationParam.xml and UserParam.xml, hands the language choice to every part,
- * builds the online-check client from the settings, starts the wake-up listener and shows the
- * login window.
+ * folder), loads OperationParam.xml and UserParam.xml, copies the language choice into this
+ * program's switch, builds the online-check client from the settings, starts the wake-up listener
+ * and shows the login window.
  */
 using System;
 using System.IO;
@@ -17,7 +17,6 @@ namespace BoxUser
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             StartWindow.SoftConfigDocInit();
             MLanguage.IsChinese = BasePublicLib.MLanguage.IsChinese;
-            XNetClient.Language.IsChinese = MLanguage.IsChinese;
             System.Xml.XmlDocument sysdoc = BasePublicLib.Data.ParamLoad.Init.SysXmlDoc;
             Business.GlbObj.Init.OnlineCheckObj = new OnlineCheckClient.OnlineClient(sysdoc.SelectSingleNode("/NoteInfo/OnlineCheck/Host").InnerXml,
                 Convert.ToInt32(sysdoc.SelectSingleNode("/NoteInfo/OnlineCheck/Port").InnerXml));

@@ -1,8 +1,9 @@
 /*
  * Holds the program-wide state the windows share: the version registers read from the device that
  * is being configured, whether it is reached remotely, whether the user window (not the single
- * mode) is running, the online-check client, and the paths of the local XNet configuration.
- * the data and install folders, the 32-bit flag of the frp client. App fills OnlineCheckObj at start from OperationParam.xml (/NoteInfo/OnlineCheck/{Host,Port}).
+ * mode) is running, the online-check client, the paths of the local XNet configuration, of the
+ * data and of the install folder, and the 32-bit flag of the frp client. App fills OnlineCheckObj
+ * at start from OperationParam.xml (/NoteInfo/OnlineCheck/{Host,Port}).
  */
 using System;
 using System.IO;
