@@ -25,14 +25,12 @@ namespace BoxUser.Business
         }
 
         /// <summary>
-        /// 检验IP地址格式，返回地址数值
+        /// 检验IP地址格式，不正确时抛出异常
         /// </summary>
-        public static Int64 CheckIpAddre(string Ipaddre)
+        public static void CheckIpAddre(string Ipaddre)
         {
             if (!IsIPV4(Ipaddre))
                 throw new Exception(MLanguage.Switch("IP地址格式不符合规范", "The IP address format is invalid"));
-            string[] parts = Ipaddre.Split('.');
-            return (long.Parse(parts[0]) << 24) + (long.Parse(parts[1]) << 16) + (long.Parse(parts[2]) << 8) + long.Parse(parts[3]);
         }
 
         /// <summary>
