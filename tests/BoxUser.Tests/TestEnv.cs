@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 
 namespace BoxUser.Tests
 {
@@ -23,15 +21,6 @@ namespace BoxUser.Tests
                 BasePublicLib.Data.ParamLoad.Init.LoadConfigParam();
                 loaded = true;
             }
-        }
-
-        public static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
     }
 }
