@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using System.Xml;
 
 namespace BasePublicLib
 {
@@ -24,11 +22,6 @@ namespace BasePublicLib
             return Convert.ToBase64String(resultArray, 0, resultArray.Length);//对字节数组进行base64编码并返回
         }
 
-        public static string AesEncrypt(XmlDocument xmlDoc)
-        {
-            return AesEncrypt(ConvertXmlToString(xmlDoc));
-        }
-
         public static string Decrypt(string str)
         {
             if (string.IsNullOrEmpty(str)) return null;
@@ -42,20 +35,6 @@ namespace BasePublicLib
             ICryptoTransform cTransform = rm.CreateDecryptor();
             Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
             return Encoding.UTF8.GetString(resultArray);
-        }
-
-        public static string ConvertXmlToString(XmlDocument xmlDoc)
-        {
-            MemoryStream stream = new MemoryStream();
-            XmlTextWriter writer = new XmlTextWriter(stream, null);
-            writer.Formatting = Formatting.Indented;
-            xmlDoc.Save(writer);
-            StreamReader sr = new StreamReader(stream, Encoding.UTF8);
-            stream.Position = 0;
-            string xmlString = sr.ReadToEnd();
-            sr.Close();
-            stream.Close();
-            return xmlString;
         }
     }
 }
