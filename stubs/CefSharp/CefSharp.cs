@@ -9,37 +9,28 @@ namespace CefSharp
 {
     public enum KeyType
     {
-        RawKeyDown,
-        KeyUp,
-        Char
+        KeyUp
     }
 
     [System.Flags]
     public enum CefEventFlags
     {
-        None = 0,
-        CapsLockOn = 1 << 0,
-        ShiftDown = 1 << 1,
-        ControlDown = 1 << 2,
-        AltDown = 1 << 3
+        ControlDown = 1 << 2
     }
 
     public enum CefReturnValue
     {
         Cancel = 0,
-        Continue,
-        ContinueAsync
+        Continue
     }
 
     public enum CefMenuCommand
     {
-        NotFound = -1
     }
 
     /// <summary>The browser control as the handlers see it.</summary>
     public interface IWebBrowser
     {
-        string Address { get; }
         void Load(string url);
     }
 
@@ -52,7 +43,6 @@ namespace CefSharp
 
     public interface IFrame
     {
-        string Url { get; }
     }
 
     public interface IRequest
