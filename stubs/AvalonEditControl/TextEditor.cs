@@ -72,17 +72,6 @@ namespace AvalonEditControl
         public string Text
         {
             get { return editor.Text ?? ""; }
-            set { editor.Text = value; }
-        }
-
-        public int TextLength
-        {
-            get { return Text.Length; }
-        }
-
-        public char GetCharAt(int offset)
-        {
-            return Text[offset];
         }
     }
 }

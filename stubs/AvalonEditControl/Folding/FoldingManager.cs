@@ -18,28 +18,15 @@ namespace AvalonEditControl.Folding
 
         public int StartOffset { get; set; }
         public int EndOffset { get; set; }
-        public string Name { get; set; }
     }
 
     public class FoldingManager
     {
         readonly List<NewFolding> foldings = new List<NewFolding>();
 
-        FoldingManager(TextArea textArea)
-        {
-            TextArea = textArea;
-        }
-
-        public TextArea TextArea { get; private set; }
-
-        public IEnumerable<NewFolding> AllFoldings
-        {
-            get { return foldings; }
-        }
-
         public static FoldingManager Install(TextArea textArea)
         {
-            return new FoldingManager(textArea);
+            return new FoldingManager();
         }
 
         /// <summary>
