@@ -1,6 +1,6 @@
 /*
  * Stand-in for MqttClient of the M2Mqtt client library (not served by any registry): a small MQTT
- * 3.1.1 client over TCP (optionally TLS) with the members the program calls. Connect sends CONNECT
+ * 3.1.1 client over plain TCP with the members the program calls. Connect sends CONNECT
  * and returns the broker's CONNACK code; a reader thread takes the packets the broker sends, answers
  * PUBLISH (PUBACK, or PUBREC/PUBCOMP for QoS 2) and completes the waits for SUBACK and the QoS 2
  * handshake of outgoing messages; received messages are raised as MqttMsgPublishReceived on a
@@ -11,9 +11,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -22,38 +20,25 @@ using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace uPLibrary.Networking.M2Mqtt
 {
-    /// <summary>TLS version for a secure connection; None lets the system choose.</summary>
+    /// <summary>TLS version of a secure connection; the callers use only None (plain TCP).</summary>
     public enum MqttSslProtocols
     {
-        None,
-        SSLv3,
-        TLSv1_0,
-        TLSv1_1,
-        TLSv1_2
+        None
     }
 
     public class MqttClient
     {
         public delegate void MqttMsgPublishEventHandler(object sender, MqttMsgPublishEventArgs e);
-        public delegate void ConnectionClosedEventHandler(object sender, EventArgs e);
 
         /// <summary>A message arrived on a subscribed topic.</summary>
         public event MqttMsgPublishEventHandler MqttMsgPublishReceived;
-        /// <summary>The connection to the broker ended (Disconnect, broker or network).</summary>
-        public event ConnectionClosedEventHandler ConnectionClosed;
 
-        public const int MQTT_BROKER_DEFAULT_PORT = 1883;
-        public const int MQTT_BROKER_DEFAULT_SSL_PORT = 8883;
-        public const ushort MQTT_DEFAULT_KEEP_ALIVE = 60;
+        const ushort MQTT_DEFAULT_KEEP_ALIVE = 60;
         /// <summary>Milliseconds to wait for the TCP connection, CONNACK or SUBACK.</summary>
         const int TIMEOUT = 10000;
 
         readonly string brokerHostName;
         readonly int brokerPort;
-        readonly bool secure;
-        readonly X509Certificate caCert;
-        readonly X509Certificate clientCert;
-        readonly MqttSslProtocols sslProtocol;
 
         readonly object writeLock = new object();
         readonly object idLock = new object();
@@ -69,27 +54,16 @@ namespace uPLibrary.Networking.M2Mqtt
         int lastSent, lastReceived, pingSentAt;
         bool pingPending;
 
-        public MqttClient(string brokerHostName)
-            : this(brokerHostName, MQTT_BROKER_DEFAULT_PORT, false, null, null, MqttSslProtocols.None)
-        {
-        }
-
         public MqttClient(string brokerHostName, int brokerPort, bool secure, X509Certificate caCert, X509Certificate clientCert, MqttSslProtocols sslProtocol)
         {
             this.brokerHostName = brokerHostName;
             this.brokerPort = brokerPort;
-            this.secure = secure;
-            this.caCert = caCert;
-            this.clientCert = clientCert;
-            this.sslProtocol = sslProtocol;
         }
 
         public bool IsConnected
         {
             get { return isConnected; }
         }
-
-        public string ClientId { get; private set; }
 
         public byte Connect(string clientId)
         {
@@ -106,10 +80,9 @@ namespace uPLibrary.Networking.M2Mqtt
         /// A refused connection is closed again. Throws MqttCommunicationException when the broker
         /// cannot be reached or does not answer in time.
         /// </summary>
-        public byte Connect(string clientId, string username, string password, bool cleanSession, ushort keepAlivePeriod)
+        byte Connect(string clientId, string username, string password, bool cleanSession, ushort keepAlivePeriod)
         {
             Close();
-            ClientId = clientId;
             TcpClient tcp = new TcpClient();
             Stream netStream;
             try
@@ -121,15 +94,6 @@ namespace uPLibrary.Networking.M2Mqtt
                 tcp.NoDelay = true;
                 tcp.ReceiveTimeout = TIMEOUT;
                 netStream = tcp.GetStream();
-                if (secure)
-                {
-                    SslStream ssl = new SslStream(netStream, false, ValidateServerCertificate);
-                    X509CertificateCollection clientCerts = new X509CertificateCollection();
-                    if (clientCert != null)
-                        clientCerts.Add(clientCert);
-                    ssl.AuthenticateAsClient(brokerHostName, clientCerts, ToSslProtocols(sslProtocol), false);
-                    netStream = ssl;
-                }
             }
             catch (Exception e)
             {
@@ -236,11 +200,6 @@ namespace uPLibrary.Networking.M2Mqtt
             return id;
         }
 
-        public ushort Publish(string topic, byte[] message)
-        {
-            return Publish(topic, message, MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE, false);
-        }
-
         /// <summary>
         /// Sends PUBLISH. QoS 0 and 1 return once the packet is written (the reader takes the PUBACK);
         /// QoS 2 waits for the PUBREC/PUBREL/PUBCOMP handshake. Returns the message id (0 for QoS 0).
@@ -277,7 +236,7 @@ namespace uPLibrary.Networking.M2Mqtt
             t.Start();
         }
 
-        /// <summary>Closes the socket and stops the threads; ConnectionClosed follows once for an open connection.</summary>
+        /// <summary>Closes the socket and stops the threads.</summary>
         void Close()
         {
             TcpClient tcp;
@@ -298,32 +257,6 @@ namespace uPLibrary.Networking.M2Mqtt
                 pendingAcks.Clear();
             }
             dispatchQueue.CompleteAdding();
-        }
-
-        bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
-        {
-            if (errors == SslPolicyErrors.None)
-                return true;
-            // A certificate signed by the given CA is accepted even when the system does not trust that CA.
-            if (caCert != null && errors == SslPolicyErrors.RemoteCertificateChainErrors && chain != null)
-            {
-                foreach (X509ChainElement element in chain.ChainElements)
-                    if (element.Certificate.Thumbprint == new X509Certificate2(caCert).Thumbprint)
-                        return true;
-            }
-            return false;
-        }
-
-        static SslProtocols ToSslProtocols(MqttSslProtocols protocol)
-        {
-            switch (protocol)
-            {
-                case MqttSslProtocols.SSLv3: return SslProtocols.Ssl3;
-                case MqttSslProtocols.TLSv1_0: return SslProtocols.Tls;
-                case MqttSslProtocols.TLSv1_1: return SslProtocols.Tls11;
-                case MqttSslProtocols.TLSv1_2: return SslProtocols.Tls12;
-                default: return SslProtocols.None;
-            }
         }
 
         #endregion
@@ -396,7 +329,7 @@ namespace uPLibrary.Networking.M2Mqtt
                 Send(BuildPacket(MqttMsgBase.MQTT_MSG_PUBREC_TYPE << 4, new List<byte> { (byte)(id >> 8), (byte)id }));
             }
             if (isNew)
-                dispatchQueue.Add(new MqttMsgPublishEventArgs(topic, message, (header & 0x08) != 0, qos, (header & 0x01) != 0));
+                dispatchQueue.Add(new MqttMsgPublishEventArgs(topic, message));
         }
 
         void DispatchLoop()
@@ -413,7 +346,6 @@ namespace uPLibrary.Networking.M2Mqtt
                     // A failing handler must not stop the delivery of later messages.
                 }
             }
-            ConnectionClosed?.Invoke(this, EventArgs.Empty);
         }
 
         void KeepAliveLoop()
