@@ -63,11 +63,6 @@ namespace FileCloudServer
             lock (sync) return lastCodes.TryGetValue(phone, out string c) ? c : null;
         }
 
-        public bool HasUser(string name, string password)
-        {
-            lock (sync) return users.Exists(u => u.Name == name && u.Password == password);
-        }
-
         void StartAccept(TcpListener listener, bool isDispatch)
         {
             Thread t = new Thread(() =>
