@@ -1,6 +1,7 @@
 /*
- * The program's language switch (same code as BasePublicLib's): IsChinese is read from UserParam.xml
- * at start and copied into every part's own switch; Switch picks the Chinese or English text.
+ * The program's language switch: IsChinese is read from UserParam.xml at start and copied into every
+ * part's own switch; Switch picks the Chinese or English text, FileCloudInfoTranslate gives the English
+ * text of a file-cloud error code.
  */
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
