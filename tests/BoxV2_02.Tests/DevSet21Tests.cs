@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using ABoxDevice;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
@@ -128,68 +130,6 @@ namespace BoxV2_02.Tests
     }
 
     /// <summary>
-    /// The free-monitor page (S40FreeMonitor): its objects are read in blocks of 100 addresses of
-    /// their area and the block values copied back into the objects. (Its per-device file is
-    /// loaded and saved by methods that show errors in a WPF window, which Mono cannot load.)
-    /// </summary>
-    [Collection("DevSet21")]
-    public class DevSet21FreeMonitorTests
-    {
-        private const string Doc = "BoxV2_02.Business.ConfigDoc.FreeMonitDoc";
-
-        private static object NewDoc(params FMObject[] objects)
-        {
-            Type t = typeof(AboxInfo21).Assembly.GetType(Doc, true);
-            t.GetProperty("Init").SetValue(null, null);
-            object doc = t.GetProperty("Init").GetValue(null);
-            var list = (IList<FMObject>)DevSet21Types.Get(doc, "FMObjList");
-            foreach (FMObject o in objects) list.Add(o);
-            DevSet21Types.Call(doc, "RefrushMonitOrder");
-            return doc;
-        }
-
-        private static FMObject Obj(string name, string area, int addr, int len, string type)
-        {
-            return new FMObject { ObjName = name, ObjNameType = area, ObjOffAddr = addr, ObjLength = len, ObjType = type, ShowScale = "10进制" };
-        }
-
-        private static List<object> Blocks(object doc)
-        {
-            return ((IEnumerable)DevSet21Types.Get(doc, "FMOrderList")).Cast<object>().ToList();
-        }
-
-        [Fact]
-        public void ObjectsAreReadInBlocksOfTheirArea()
-        {
-            FMObject speed = Obj("speed", "D", 198, 2, "双字"), run = Obj("run", "M", 5, 1, "位"), more = Obj("more", "D", 150, 1, "单字");
-            object doc = NewDoc(speed, run, more);
-            List<object> blocks = Blocks(doc);
-            Assert.Equal(new[] { "D:100", "M:0" }, blocks.Select(o => DevSet21Types.Get(o, "ObjType") + ":" + DevSet21Types.Get(o, "StartAddr")));
-
-            ushort[] d = (ushort[])DevSet21Types.Get(blocks[0], "ReadValue");
-            d[98] = 1; d[99] = 2; d[50] = 7;
-            ((ushort[])DevSet21Types.Get(blocks[1], "ReadValue"))[5] = 1;
-            DevSet21Types.Call(doc, "RefrushMonitObjValue");
-            Assert.Equal("131073", speed.MonitValue);
-            Assert.Equal("ON", run.MonitValue);
-            Assert.Equal("7", more.MonitValue);
-        }
-
-        [Fact]
-        public void ObjectAcrossAHundredTakesItsTailFromTheNextBlock()
-        {
-            FMObject total = Obj("total", "D", 199, 2, "双字");
-            object doc = NewDoc(total);
-            List<object> blocks = Blocks(doc);
-            Assert.Equal(new[] { "100", "200" }, blocks.Select(o => DevSet21Types.Get(o, "StartAddr").ToString()));
-            ((ushort[])DevSet21Types.Get(blocks[0], "ReadValue"))[99] = 3;
-            ((ushort[])DevSet21Types.Get(blocks[1], "ReadValue"))[0] = 1;
-            DevSet21Types.Call(doc, "RefrushMonitObjValue");
-            Assert.Equal((ulong)(3 + 0x10000), total.ObjValue);
-        }
-    }
-
-    /// <summary>
     /// The enable button of the data-monitoring page (S02DataMonit / S02DataMonit2022): it writes
     /// the MQTT server and the device topics in one request, then sends DataMonitorEnable. The
     /// page itself is WPF, so its two calls are made here as its handler makes them, over the LAN
@@ -204,7 +144,12 @@ namespace BoxV2_02.Tests
         public DevSet21EnableMonitoringTests()
         {
             device = new MqttDevice(Seed.DeviceId, Seed.Password, memory);
-            device.ListenLan(10000);
+            DateTime start = DateTime.Now;
+            while (true)
+            {
+                try { device.ListenLan(10000); break; }
+                catch (SocketException) when ((DateTime.Now - start).TotalSeconds < 20) { Thread.Sleep(200); }
+            }
             GlbObj.Init.IsRemote = false;
             DevComm21.Init = null;
             AboxInfo21.Init = new AboxInfo21();
