@@ -607,7 +607,7 @@ namespace BoxV2_02.Business {
                     return AboxInfo21.Init.Basinfo;
                 }
             }
-            throw new Exception(MLanguage.Switch("设备不在线或设备密码错误！", "The device is offline or the device password is wrong!"));
+            return null;
         }
 
         /// <summary>
