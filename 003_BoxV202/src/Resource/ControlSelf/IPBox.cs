@@ -3,7 +3,6 @@
  * value) reads the four parts joined by dots and writes them from such a text; each part takes
  * only digits, at most three, and a typed '.' moves on to the next part.
  */
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -32,8 +31,6 @@ namespace BoxV2_02.Resource.ControlSelf
                 };
                 int index = i;
                 box.PreviewTextInput += (s, e) => Part_PreviewTextInput(index, e);
-                box.TextChanged += (s, e) => RaiseTextChanged();
-                DataObject.AddPastingHandler(box, (s, e) => e.CancelCommand());
                 Grid.SetColumn(box, i * 2);
                 grid.Children.Add(box);
                 parts[i] = box;
@@ -52,16 +49,6 @@ namespace BoxV2_02.Resource.ControlSelf
                 Child = grid
             };
             Content = border;
-        }
-
-        /// <summary>
-        /// Raised whenever one of the four parts changes.
-        /// </summary>
-        public event EventHandler TextChanged;
-
-        private void RaiseTextChanged()
-        {
-            TextChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void Part_PreviewTextInput(int index, TextCompositionEventArgs e)
