@@ -58,12 +58,9 @@ namespace ABoxDevice
 
         public string DeviceID { get; }
         public string Password { get; }
-        public string SoftVersion { get; set; } = "V2.2.0";
-        public string HardVersion { get; set; } = "1";
-        public string LocalName { get; set; } = "ABox";
-
-        /// <summary>The LAN port it listens on, 0 when it has none.</summary>
-        public int LanPort { get { return lan == null ? 0 : ((IPEndPoint)lan.LocalEndpoint).Port; } }
+        public string SoftVersion { get; } = "V2.2.0";
+        public string HardVersion { get; } = "1";
+        public string LocalName { get; } = "ABox";
 
         public MqttDevice(string deviceId, string password, ModbusDevice memory)
         {
