@@ -9,7 +9,7 @@ using System;
 
 namespace BoxV2_02.Business
 {
-    public struct VersionInfo : IComparable<VersionInfo>, IEquatable<VersionInfo>
+    public struct VersionInfo : IEquatable<VersionInfo>
     {
         private readonly int level;
 
@@ -38,7 +38,6 @@ namespace BoxV2_02.Business
         public static implicit operator VersionInfo(GlbObj.EVersonInfo v) { return new VersionInfo((int)v); }
         public static implicit operator VersionInfo(GlbObj.EnumVersionInfo v) { return new VersionInfo((int)v); }
         public static explicit operator int(VersionInfo v) { return v.level; }
-        public static explicit operator ABoxVersion(VersionInfo v) { return (ABoxVersion)v.level; }
 
         public static bool operator ==(VersionInfo a, VersionInfo b) { return a.level == b.level; }
         public static bool operator !=(VersionInfo a, VersionInfo b) { return a.level != b.level; }
@@ -47,14 +46,9 @@ namespace BoxV2_02.Business
         public static bool operator <=(VersionInfo a, VersionInfo b) { return a.level <= b.level; }
         public static bool operator >=(VersionInfo a, VersionInfo b) { return a.level >= b.level; }
 
-        public int CompareTo(VersionInfo other) { return level.CompareTo(other.level); }
         public bool Equals(VersionInfo other) { return level == other.level; }
         public override bool Equals(object obj) { return obj is VersionInfo && Equals((VersionInfo)obj); }
         public override int GetHashCode() { return level; }
-        public override string ToString()
-        {
-            return Enum.IsDefined(typeof(ABoxVersion), level) ? ((ABoxVersion)level).ToString() : level.ToString();
-        }
     }
 
     /// <summary>
