@@ -58,9 +58,9 @@ namespace ABoxDevice
 
         public string DeviceID { get; }
         public string Password { get; }
-        public string SoftVersion { get; } = "V2.2.0";
+        public string SoftVersion { get; set; } = "V2.2.0";
         public string HardVersion { get; } = "1";
-        public string LocalName { get; } = "ABox";
+        public string LocalName { get; set; } = "ABox";
 
         public MqttDevice(string deviceId, string password, ModbusDevice memory)
         {
