@@ -296,6 +296,41 @@ namespace BoxV2_02_Aiot.Business
         }
 
         /// <summary>
+        /// 读取线圈，结果（0或1）填入coils
+        /// </summary>
+        public void ReadCoils(XNetType coiltype, int offest, ushort[] coils)
+        {
+            FMTaskObj rtask = new FMTaskObj();
+            rtask.Action = "Read";
+            rtask.Type = AreaName(coiltype);
+            rtask.Offest = offest;
+            rtask.Count = coils.Length;
+            ReadTaskValue(new List<FMTaskObj> { rtask });
+            Array.Copy(rtask.Value, coils, Math.Min(coils.Length, rtask.Value.Length));
+        }
+
+        /// <summary>
+        /// 通信出错后重建连接：isforce 为真或连接已断开时重连
+        /// </summary>
+        public void RefreshComHandle(bool isforce)
+        {
+            try
+            {
+                if (IsRemote)
+                {
+                    if (isforce) mqttComObj.Dispose();
+                    MqttCheckAndReConnect();
+                }
+                else
+                {
+                    if (isforce) Dispose();
+                    TcpCheckAndReConnect();
+                }
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>
         /// 写入操作
         /// </summary>
         public void WriteRegs(XNetType regtype, int offest, ushort[] regs)

@@ -1,11 +1,14 @@
 /*
  * Builds the device tree from the shared AboxInfo.Init configuration and swaps the right-hand
  * Frame between views: the cloud model home (Ali or TianYi, whichever the MQTT service uses), the
- * device order list, total orders, system info and edge computing. InitWinShow fills the COM0,
- * COM1 and Ethernet nodes from the device groups, and FrameDataSelect picks which page the Frame
- * shows. Device nodes are linked to ComDevice objects only by their header text. The MQTT service
- * dialog receives this page and switches the Ali or TianYi branch. BtnStartDataMonit_Click writes
- * the edited configuration to the box and then enables data monitoring.
+ * device order list, total orders, free monitor, system info and edge computing. InitWinShow fills
+ * the COM0, COM1 and Ethernet nodes from the device groups, and FrameDataSelect picks which page
+ * the Frame shows. Device nodes are linked to ComDevice objects only by their header text, so
+ * every lookup, rename or delete matches on DeviceName within the group whose Tag matches the
+ * parent node. The add, protocol and serial dialogs receive this page, and InterfaceSelect and
+ * ProtocolSelect are set just before each one opens. The MQTT service dialog receives this page
+ * and switches the Ali or TianYi branch. BtnStartDataMonit_Click writes the edited configuration
+ * to the box and then enables data monitoring.
  */
 using BoxV2_02_Aiot.Business;
 using BoxV2_02_Aiot.Business.ConfigDoc;
@@ -184,6 +187,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                             S30TotalTopic sttopic = new S30TotalTopic();
                             FramePage.Content = sttopic;
                             break;
+                        case 4:
+                            S40FreeMonitor sfre = new S40FreeMonitor();
+                            FramePage.Content = sfre;
+                            break;
                         case 5:
                             S01SystemInfo ssys = new S01SystemInfo();
                             FramePage.Content = ssys;
@@ -219,11 +226,19 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             btnStartDataMonit.Content = "Start data monitoring";
             hlbSysInfo.Content = "Tip: the \"SD\" in the list refers to ABox's own system register";
 
+            cmenuAddDevCom0.Header = "Add Device";
+            cmenuPrtcolCom0.Header = "Protocol Set";
+            cmenuSerialCom0.Header = "Serial port setting";
+            cmenuAddDevCom1.Header = "Add Device";
+            cmenuPrtcolCom1.Header = "Protocol Set";
+            cmenuSerialCom1.Header = "Serial port setting";
             lbTreeAliYun.Content = "ALi IOT";
             lbTreeTianYi.Content = "TianYi IOT";
             lbTreeNet.Content = "Ethernet";
+            cmenuAddDevNet.Header = "Add Device";
             lbtopictotal.Content = "Order Total";
             lbEdgeComputer.Content = "Edge calculation";
+            lbTreeData.Content = "Free Monit";
             lbTreeSys.Content = "System Info";
             }
 
@@ -440,12 +455,17 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             MenuItem devdel = new MenuItem();
             devdel.Header = MLanguage.Switch("删除设备", "Delete Device");
             devdel.Click += DeleteComDev_Click;
+            MenuItem devset = new MenuItem();
+            devset.Header = MLanguage.Switch("配置设备", "Device Config");
+            devset.Click += ConfigComDev_Click;
             cmenu.Items.Add(devdel);
+            cmenu.Items.Add(devset);
 
             devitem.ContextMenu = cmenu;
             // Selecting the node refreshes the order view for it, and a double click opens its
             // configuration dialog.
             devitem.Selected += new RoutedEventHandler(this.ComDevOrder_Selected);
+            devitem.MouseDoubleClick += new MouseButtonEventHandler(this.ConfigComDev_Click);
             // The tooltip drops the first two characters of ProtocolFileName, so the name must
             // have at least two characters or Substring throws.
             devitem.ToolTip = comdev.ProtocolFileName.Substring(2);
@@ -581,9 +601,118 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 }
             }
 
+        private void cmenuSerialCom0_Click(object sender, RoutedEventArgs e)
+            {
+            try
+                {
+                InterfaceSelect = DevPort.SerialCom0;
+                SerialParamSet win = new SerialParamSet(InterfaceSelect);
+                win.ShowDialog();
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
 
+        private void cmenuSerialCom1_Click(object sender, RoutedEventArgs e)
+            {
+            try
+                {
+                InterfaceSelect = DevPort.SerialCom1;
+                SerialParamSet win = new SerialParamSet(InterfaceSelect);
+                win.ShowDialog();
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
+        /// <summary>
+        /// 打开设置串口协议窗口
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void CmenuProtocol_Click(object sender, RoutedEventArgs e)
+            {
+            try
+                {
+                TreeViewItem item = treMonitData.SelectedItem as TreeViewItem;
+                // Tags other than COM0 and COM1 leave InterfaceSelect and ProtocolSelect as they
+                // were.
+                switch (item.Tag as string)
+                    {
+                    case "COM0":
+                        InterfaceSelect = DevPort.SerialCom0;
+                        ProtocolSelect = ProtocolCom0;
+                        break;
+                    case "COM1":
+                        InterfaceSelect = DevPort.SerialCom1;
+                        ProtocolSelect = ProtocolCom1;
+                        break;
+                    default: break;
+                    }
+                // A protocol longer than two characters counts as already set. When the port still
+                // has devices, changing it is refused until they are deleted.
+                if (ProtocolSelect.Length > 2 && item.Items.Count > 0)//重设协议前如果没删除
+                    {
+                    MsgHint.Show(MLanguage.Switch("修改通信协议前请先删除该串口的通讯设备","Please delete the communication device of the serial port before modifying the communication protocol"));
+                    return;
+                    }
+                SerialProtocol win1 = new SerialProtocol(this);
+                win1.ShowDialog();
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
 
+        private void CmenuAddDev_Click(object sender, RoutedEventArgs e)
+            {
+            try
+                {
+                // Cleared first so that a node that is neither COM0 nor COM1 leaves an empty
+                // protocol and hits the check below.
+                ProtocolSelect = "";
+                TreeViewItem item = treMonitData.SelectedItem as TreeViewItem;
+                if (item.Tag.ToString() == "COM0")
+                    {
+                    InterfaceSelect = DevPort.SerialCom0;
+                    ProtocolSelect = ProtocolCom0;
+                    }
+                if (item.Tag.ToString() == "COM1")
+                    {
+                    InterfaceSelect = DevPort.SerialCom1;
+                    ProtocolSelect = ProtocolCom1;
+                    }
+                // Adding a device needs a protocol of at least two characters on the port.
+                if (ProtocolSelect.Length < 2)
+                    throw new Exception(MLanguage.Switch("请先选择串口通信协议，再添加设备。","Please select serial protocol before adding device."));
+                AddSerialDevice win = new AddSerialDevice(this);
+                win.ShowDialog();
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
 
+        private void CmenuAddDevNet_Click(object sender, RoutedEventArgs e)
+            {
+            try
+                {
+                // Ethernet devices are added without the protocol check used for the serial ports.
+                InterfaceSelect = DevPort.Ethernet;
+                ProtocolSelect = ProtocolEthernet;
+                AddNetDevice win = new AddNetDevice(this);
+                win.ShowDialog();
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
         /// <summary>
         /// 删除设备菜单
         /// </summary>
@@ -656,6 +785,72 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 }
             }
 
+        /// <summary>
+        /// 新建树设备事件
+        /// 模拟点击 用于自动打开修改界面
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void ConfigComDev_Click(object sender, RoutedEventArgs e)
+            {
+            try
+                {
+                // Works from the tree's SelectedItem, not from sender, so the context menu and the
+                // double click both act on the selected node.
+                TreeViewItem item = treMonitData.SelectedItem as TreeViewItem;
+                string port = (item.Parent as TreeViewItem).Tag.ToString();
+                string devname = item.Header.ToString();
+                ComDevice shangquan = null;
+                if (port == "COM0")
+                    {
+                    foreach (ComDevice dev in AboxInfo.Init.TopicParam.Com0DeviceGroup)
+                        {
+                        if (dev.DeviceName == devname)
+                            {
+                            shangquan = dev;
+                            break;
+                            }
+                        }
+                    }
+                if (port == "COM1")
+                    {
+                    foreach (ComDevice dev in AboxInfo.Init.TopicParam.Com1DeviceGroup)
+                        {
+                        if (dev.DeviceName == devname)
+                            {
+                            shangquan = dev;
+                            break;
+                            }
+                        }
+                    }
+                // Ethernet devices open ModifyNetDev and return early. Serial devices fall through
+                // to ModifySerialDev.
+                if (port == "以太网" || port == "Ethernet")
+                    {
+                    foreach (ComDevice dev in AboxInfo.Init.TopicParam.NetDeviceGroup)
+                        {
+                        if (dev.DeviceName == devname)
+                            {
+                            shangquan = dev;
+                            break;
+                            }
+                        }
+                    if (shangquan == null)//选择不正确
+                        throw new Exception("选择通信设备异常！");
+                    ModifyNetDev win1 = new ModifyNetDev(shangquan, this);
+                    win1.ShowDialog();
+                    return;
+                    }
+                if (shangquan == null)//选择不正确
+                    throw new Exception("选择通信设备异常！");
+                ModifySerialDev win = new ModifySerialDev(shangquan, this);
+                win.ShowDialog();
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
 
         /// <summary>
         /// Raised when a device node is selected. It reloads SelectDevice and the order view for
@@ -686,6 +881,19 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 }
             }
 
+        private void StckDataMonit_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+            {
+            try
+                {
+                // Opens the free monitor view (4). It runs on the header's preview mouse down, so
+                // it works without a Selected handler on the node.
+                FrameDataSelect = 4;
+                }
+            catch (Exception ex)
+                {
+                MsgHint.Show(ex.Message);
+                }
+            }
 
         private void StckSysInfo_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
             {
