@@ -211,6 +211,32 @@ namespace BoxV2_02_Aiot.Tests
         }
 
         [Fact]
+        public void TheFreeMonitorReadsItsCoilAndRegisterBlocksFromTheBox()
+        {
+            memory.BitArea(0x03)[105] = true;
+            memory.WordArea(0x80)[199] = 3;
+            memory.WordArea(0x80)[200] = 4;
+            DevComm.Init.InitParam(Id, Pwd);
+            DevComm.Init.Connect();
+
+            // What the free monitor page does each round: group the objects into blocks of 100,
+            // read each block (M as coils, D and SD as registers), spread the values back.
+            FreeMonitDoc doc = new FreeMonitDoc();
+            doc.FMObjList.Add(new FMObject { ObjName = "M", ObjNameType = "M", ObjOffAddr = 105, ObjLength = 1, ObjType = "位", ShowScale = "无符号" });
+            doc.FMObjList.Add(new FMObject { ObjName = "D", ObjNameType = "D", ObjOffAddr = 199, ObjLength = 2, ObjType = "双字", ShowScale = "无符号" });
+            doc.RefrushMonitOrder();
+            foreach (FMOrder block in doc.FMOrderList)
+            {
+                if (block.ObjType == "M") DevComm.Init.ReadCoils(BasePublicLib.Comm.XNetType.M, block.StartAddr, block.ReadValue);
+                else DevComm.Init.ReadRegs(block.ObjType == "SD" ? BasePublicLib.Comm.XNetType.SD : BasePublicLib.Comm.XNetType.D, block.StartAddr, block.ReadValue);
+            }
+            doc.RefrushMonitObjValue();
+
+            Assert.Equal("ON", doc.FMObjList[0].MonitValue);
+            Assert.Equal(0x00040003UL, doc.FMObjList[1].ObjValue);
+        }
+
+        [Fact]
         public void ARefusedRequestThrowsWithTheBoxMessage()
         {
             DevComm.Init.InitParam(Id, Pwd);
