@@ -10,6 +10,7 @@
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
 using SolvoTec.Business.VirtualTrans;
+using VirtualTrans = SolvoTec.Business.VirtualTrans;
 using SolvoTec.UI.MsgWin;
 using System;
 using ConfigDoc = SolvoTec.Business.ConfigDoc;
@@ -552,7 +553,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
 
                 // A new OpenVPN object is made on each start, and its output events are routed to
                 // ReciveVpnPrint.
-                OpenVPN op = new OpenVPN();
+                VirtualTrans.OpenVPN op = new OpenVPN();
                 op.MyPrintReciveEvent += ReciveVpnPrint;
                 op.StartVPN();
             }
@@ -562,7 +563,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     MsgProcessWin.ProScale = 60;
                     // LAN mode skips frp and connects the client straight to the device IP of the
                     // current TCP link.
-                    OpenVPN op = new OpenVPN();
+                    VirtualTrans.OpenVPN op = new OpenVPN();
                     op.MyPrintReciveEvent += ReciveVpnPrint;
                     op.StartLanVPN(DevComm.Init.MtcpObj.DeviceIP);
                 }
