@@ -1,5 +1,6 @@
 /*
- * A text box for an IPv4 address: takes only digits and dots; IPAddress is its text.
+ * Text box for an IPv4 address: only digit and dot keys pass, and IPAddress reads or writes the
+ * trimmed text, which the pages check with StringFormat.IsIPV4 before they use it.
  */
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -11,22 +12,24 @@ namespace BoxUser.Resource.ControlSelf
         public IPBox()
         {
             InputMethod.SetIsInputMethodEnabled(this, false);
-            VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             this.PreviewTextInput += IPBox_PreviewTextInput;
         }
 
         /// <summary>
-        /// IP地址
+        /// IP地址文本
         /// </summary>
         public string IPAddress
         {
             get { return Text.Trim(); }
-            set { Text = value; }
+            set { Text = value ?? string.Empty; }
         }
 
         private void IPBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = System.Text.RegularExpressions.Regex.IsMatch(e.Text, @"[^0-9.]");
+            foreach (char c in e.Text)
+            {
+                if (!char.IsDigit(c) && c != '.') e.Handled = true;
+            }
         }
     }
 }

@@ -1,41 +1,34 @@
 /*
- * Text box for an IPv4 address: KeyDown lets only digit, dot and editing keys through, and
- * IPAddress reads the trimmed text or writes an address back as text. Written for this part: the
- * pages that add and modify network devices use it, and no sibling part holds it.
+ * Text box for an IPv4 address: only digit and dot keys pass, and IPAddress reads or writes the
+ * trimmed text, which the pages check with StringFormat.IsIPV4 before they use it.
  */
 using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace SolvoTec.Resource.ControlSelf
 {
-    class IPBox : TextBox
+    public class IPBox : TextBox
     {
         public IPBox()
         {
             InputMethod.SetIsInputMethodEnabled(this, false);
-            this.PreviewKeyDown += new KeyEventHandler(Tbxip_KeyDown);
+            this.PreviewTextInput += IPBox_PreviewTextInput;
         }
 
         /// <summary>
-        /// 设备IP地址
+        /// IP地址文本
         /// </summary>
         public string IPAddress
         {
             get { return Text.Trim(); }
-            set { Text = value ?? ""; }
+            set { Text = value ?? string.Empty; }
         }
 
-        private void Tbxip_KeyDown(object sender, KeyEventArgs e)
+        private void IPBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if ((Key.D0 <= e.Key && e.Key <= Key.D9) || (Key.NumPad0 <= e.Key && e.Key <= Key.NumPad9)
-                || e.Key == Key.OemPeriod || e.Key == Key.Decimal || e.Key == Key.Back || e.Key == Key.Delete
-                || e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Tab || e.Key == Key.Home || e.Key == Key.End)
+            foreach (char c in e.Text)
             {
-                //允许用户
-            }
-            else
-            {
-                e.Handled = true;
+                if (!char.IsDigit(c) && c != '.') e.Handled = true;
             }
         }
     }
