@@ -1,8 +1,10 @@
 /*
  * Stand-in for the file cloud server that FileCloudClient (FCMClient, FCMRegister) talks to; for
  * tests and tries on 127.0.0.1 only. It keeps users, pending verify codes and pushed files in
- * memory. Two listeners: the dispatch port (public key, user init, register, reset password) and
- * the business port that user init hands back (logon, push, pull, file list).
+ * memory. Two listeners: the dispatch port (public key, user init, register, reset password,
+ * change phone, delete account) and the business port that user init hands back (logon, push,
+ * pull, file list). A change of phone sends a code to the old phone, then one to the new phone;
+ * deleting an account sends one to the phone and removes the user and its files.
  * Frame, one request per connection: 4-byte big-endian length, UTF-8 XML, a 0 byte, file bytes.
  * The SF block (u, p, t) comes RSA-encrypted as upper-case hex, except in UserInitRequest.
  * The SMS a real server would send is replaced by VerifyCodeOf(phone).
@@ -22,7 +24,7 @@ namespace FileCloudServer
     public class FileCloudServer : IDisposable
     {
         class User { public string Name; public string Phone; public string Password; }
-        class Pending { public string Name; public string Phone; public string Password; public string Code; }
+        class Pending { public string Name; public string Phone; public string Password; public string NewPhone; public string Code; public string Kind; }
 
         readonly string token;
         readonly RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024);
@@ -146,34 +148,70 @@ namespace FileCloudServer
                                 string phone = Node(req, "XmlField/CF/Message/TelPhone");
                                 if (users.Exists(x => x.Name == f[0])) throw new Exception("用户名已存在");
                                 if (users.Exists(x => x.Phone == phone)) throw new Exception("手机号码已注册");
-                                SetCode(new Pending { Name = f[0], Phone = phone, Password = f[1] });
+                                SetCode(new Pending { Name = f[0], Phone = phone, Password = f[1], Kind = cmd });
                                 return "OK";
                             }
                         case "RegisterVCodeRequest":
                             {
-                                Pending p = TakeCode(Node(req, "XmlField/CF/Message/TelPhone"), Node(req, "XmlField/CF/Message/VerifyCode"));
+                                Pending p = TakeCode(Node(req, "XmlField/CF/Message/TelPhone"), Node(req, "XmlField/CF/Message/VerifyCode"), "RegisterRequest");
                                 users.Add(new User { Name = p.Name, Phone = p.Phone, Password = p.Password });
                                 return "OK";
                             }
                         case "ResetPasswordRequest":
                             {
                                 User u = FindUser(f[0]);
-                                SetCode(new Pending { Name = u.Name, Phone = u.Phone, Password = Node(req, "XmlField/CF/Message/ModifyContent") });
+                                SetCode(new Pending { Name = u.Name, Phone = u.Phone, Password = Node(req, "XmlField/CF/Message/ModifyContent"), Kind = cmd });
                                 return "OK";
                             }
                         case "ResetPasswordVCodeRequest":
                             {
                                 User u = FindUser(f[0]);
-                                Pending p = TakeCode(u.Phone, Node(req, "XmlField/CF/Message/VerifyCode"));
+                                Pending p = TakeCode(u.Phone, Node(req, "XmlField/CF/Message/VerifyCode"), "ResetPasswordRequest");
                                 u.Password = p.Password;
+                                return "OK";
+                            }
+                        case "ResetPhoneRequest":
+                            {
+                                User u = LogonUser(f);
+                                string phone = Node(req, "XmlField/CF/Message/ModifyContent");
+                                if (users.Exists(x => x.Phone == phone)) throw new Exception("手机号码已注册");
+                                SetCode(new Pending { Name = u.Name, Phone = u.Phone, NewPhone = phone, Kind = cmd });
+                                return "OK";
+                            }
+                        case "ResetPhoneOldVCodeRequest":
+                            {
+                                User u = LogonUser(f);
+                                Pending p = TakeCode(u.Phone, Node(req, "XmlField/CF/Message/VerifyCode"), "ResetPhoneRequest");
+                                SetCode(new Pending { Name = u.Name, Phone = p.NewPhone, Kind = cmd });
+                                return "OK";
+                            }
+                        case "ResetPhoneNewVCodeRequest":
+                            {
+                                User u = LogonUser(f);
+                                Pending p = TakeCode(Node(req, "XmlField/CF/Message/ModifyContent"), Node(req, "XmlField/CF/Message/VerifyCode"), "ResetPhoneOldVCodeRequest");
+                                u.Phone = p.Phone;
+                                return "OK";
+                            }
+                        case "LogoutRequest":
+                            {
+                                User u = LogonUser(f);
+                                SetCode(new Pending { Name = u.Name, Phone = u.Phone, Kind = cmd });
+                                return "OK";
+                            }
+                        case "LogoutVCodeRequest":
+                            {
+                                User u = LogonUser(f);
+                                TakeCode(u.Phone, Node(req, "XmlField/CF/Message/VerifyCode"), "LogoutRequest");
+                                users.Remove(u);
+                                foreach (string key in new List<string>(files.Keys))
+                                    if (key.StartsWith(u.Name + "/")) files.Remove(key);
                                 return "OK";
                             }
                     }
                 }
                 else
                 {
-                    User u = FindUser(f[0]);
-                    if (u.Password != f[1]) throw new Exception("用户名或密码错误");
+                    User u = LogonUser(f);
                     switch (cmd)
                     {
                         case "LogonRequest":
@@ -218,6 +256,14 @@ namespace FileCloudServer
             }
         }
 
+        /// <summary>The user of u, p; throws when the password does not match.</summary>
+        User LogonUser(string[] f)
+        {
+            User u = FindUser(f[0]);
+            if (u.Password != f[1]) throw new Exception("用户名或密码错误");
+            return u;
+        }
+
         void SetCode(Pending p)
         {
             p.Code = random.Next(100000, 999999).ToString();
@@ -225,9 +271,10 @@ namespace FileCloudServer
             lastCodes[p.Phone] = p.Code;
         }
 
-        Pending TakeCode(string phone, string code)
+        /// <summary>Takes the code sent to phone by the request kind; throws when it does not match.</summary>
+        Pending TakeCode(string phone, string code, string kind)
         {
-            if (phone == null || !pendings.TryGetValue(phone, out Pending p) || p.Code != code)
+            if (phone == null || !pendings.TryGetValue(phone, out Pending p) || p.Code != code || p.Kind != kind)
                 throw new Exception("验证码错误");
             pendings.Remove(phone);
             return p;

@@ -49,6 +49,44 @@ namespace FileCloudClient.Tests
         }
 
         [Fact]
+        public void ChangePhoneWithCodesToOldAndNewPhoneThenLogonWithNewPhone()
+        {
+            FCMClient client = new FCMClient("127.0.0.1", server.DispatchPort, Token, "alice", "pwd123");
+            Assert.True(client.ResetPhone("13700000003"));
+            string oldCode = server.VerifyCodeOf("13800000001");
+
+            Exception wrong = Assert.Throws<Exception>(() => client.ResetPhoneOldVCode("1111111"));
+            Assert.Equal("验证码错误", wrong.Message);
+            Assert.True(client.ResetPhoneOldVCode(oldCode));
+            Assert.True(client.ResetPhoneNewVCode(server.VerifyCodeOf("13700000003")));
+
+            Assert.True(client.Logon(out string name, out string phone));
+            Assert.Equal("13700000003", phone);
+            Assert.True(new FCMClient("127.0.0.1", server.DispatchPort, Token, "13700000003", "pwd123").Logon(out name, out phone));
+            Assert.Equal("alice", name);
+            Assert.Equal("13700000003", phone);
+        }
+
+        [Fact]
+        public void DeleteAccountRemovesUserAndFilesOnlyWithTheCode()
+        {
+            FCMClient client = new FCMClient("127.0.0.1", server.DispatchPort, Token, "alice", "pwd123");
+            Assert.True(client.PushFile("user.cfg", Encoding.UTF8.GetBytes("<UserConfig/>"), out string stamp));
+            Assert.True(client.Logout());
+
+            Exception wrong = Assert.Throws<Exception>(() => client.LogoutVCode("1111111"));
+            Assert.Equal("验证码错误", wrong.Message);
+            Assert.True(client.Logon());
+            Assert.True(client.LogoutVCode(server.VerifyCodeOf("13800000001")));
+
+            Exception gone = Assert.Throws<Exception>(() => new FCMClient("127.0.0.1", server.DispatchPort, Token, "alice", "pwd123"));
+            Assert.Equal("用户不存在", gone.Message);
+            server.AddUser("alice", "13800000001", "pwd123");
+            Exception noFile = Assert.Throws<Exception>(() => new FCMClient("127.0.0.1", server.DispatchPort, Token, "alice", "pwd123").PullFile("user.cfg", out byte[] data, out stamp));
+            Assert.StartsWith("Error[0107]", noFile.Message);
+        }
+
+        [Fact]
         public void WrongPasswordRefusedWithServerMessage()
         {
             FCMClient client = new FCMClient("127.0.0.1", server.DispatchPort, Token, "alice", "wrong1");
