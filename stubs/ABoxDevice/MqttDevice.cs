@@ -16,6 +16,8 @@
  *     [JSON request as above]; answer [length u32 BE][the 10 bytes after the length][result u16 BE:
  *     0 done, 1 wrong password, 2 unknown format, 3 refused][JSON answer]. The password block is
  *     the 8 password bytes, each as a pair (key byte, inverted byte XOR key).
+ *     The device-info request [00 00 00 0A][00 01]["XINJETCP"] (connect by IP) is answered
+ *     [length u32 BE][00 01]["XINJETCP"][{"DeviceInfo":{"Sort":"ABox", the ABoxInfo fields}}].
  * A section the store does not hold cannot be read; a write merges into the stored sections.
  */
 using System;
@@ -78,12 +80,17 @@ namespace ABoxDevice
             client.Connect("abox-" + DeviceID, "", "");
             client.Subscribe(new[] { prefix + "/ConfigRequest", prefix + "/FreeMonitRequest" },
                 new[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE });
-            JObject info = new JObject(new JProperty("ABoxInfo", new JObject(
+            JObject info = new JObject(new JProperty("ABoxInfo", BoxInfo()));
+            client.Publish(prefix + "/Deviceinfo", Encoding.UTF8.GetBytes(info.ToString()), MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, true);
+        }
+
+        JObject BoxInfo()
+        {
+            return new JObject(
                 new JProperty("LocalName", LocalName), new JProperty("ICCID", ""), new JProperty("DeviceType", "1"),
                 new JProperty("Workmode", "有线"), new JProperty("Priority", "1"), new JProperty("DeviceID", DeviceID),
                 new JProperty("HardVersion", HardVersion), new JProperty("SoftVersion", SoftVersion),
-                new JProperty("CustomerID", ""), new JProperty("CustomerVersion", ""))));
-            client.Publish(prefix + "/Deviceinfo", Encoding.UTF8.GetBytes(info.ToString()), MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, true);
+                new JProperty("CustomerID", ""), new JProperty("CustomerVersion", ""));
         }
 
         /// <summary>Listens for LAN requests on 127.0.0.1 at port (0 picks a free one).</summary>
@@ -226,6 +233,19 @@ namespace ABoxDevice
                         byte[] lenb = ReadExact(ns, 4);
                         int len = (lenb[0] << 24) | (lenb[1] << 16) | (lenb[2] << 8) | lenb[3];
                         byte[] body = ReadExact(ns, len);
+                        if (len == 10 && body[0] == 0 && body[1] == 1 && Encoding.ASCII.GetString(body, 2, 8) == "XINJETCP")
+                        {
+                            JObject info = BoxInfo();
+                            info.AddFirst(new JProperty("Sort", "ABox"));
+                            byte[] infoJson = Encoding.UTF8.GetBytes(new JObject(new JProperty("DeviceInfo", info)).ToString());
+                            byte[] infoFrame = new byte[14 + infoJson.Length];
+                            int infoLength = 10 + infoJson.Length;
+                            infoFrame[0] = (byte)(infoLength >> 24); infoFrame[1] = (byte)(infoLength >> 16); infoFrame[2] = (byte)(infoLength >> 8); infoFrame[3] = (byte)infoLength;
+                            Array.Copy(body, 0, infoFrame, 4, 10);
+                            Array.Copy(infoJson, 0, infoFrame, 14, infoJson.Length);
+                            ns.Write(infoFrame, 0, infoFrame.Length);
+                            continue;
+                        }
                         ushort code = 0;
                         JObject answer = new JObject();
                         if (!PasswordMatches(body))
