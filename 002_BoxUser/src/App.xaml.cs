@@ -1,8 +1,7 @@
 /*
  * The program's start: runs from the exe's folder (the parameter files are read from the working
- * folder), loads OperationParam.xml and UserParam.xml, copies the language choice into this
- * program's switch, builds the online-check client from the settings, starts the wake-up listener
- * and shows the login window.
+ * folder), loads OperationParam.xml and UserParam.xml (with the language choice), builds the
+ * online-check client from the settings, starts the wake-up listener and shows the login window.
  */
 using System;
 using System.IO;
@@ -16,7 +15,6 @@ namespace BoxUser
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             StartWindow.SoftConfigDocInit();
-            MLanguage.IsChinese = BasePublicLib.MLanguage.IsChinese;
             System.Xml.XmlDocument sysdoc = BasePublicLib.Data.ParamLoad.Init.SysXmlDoc;
             Business.GlbObj.Init.OnlineCheckObj = new OnlineCheckClient.OnlineClient(sysdoc.SelectSingleNode("/NoteInfo/OnlineCheck/Host").InnerXml,
                 Convert.ToInt32(sysdoc.SelectSingleNode("/NoteInfo/OnlineCheck/Port").InnerXml));

@@ -1,7 +1,7 @@
 /*
- * The program's language switch: IsChinese is read from UserParam.xml at start and copied into every
- * part's own switch; Switch picks the Chinese or English text, FileCloudInfoTranslate gives the English
- * text of a file-cloud error code.
+ * The program's language switch: IsChinese is BasePublicLib's switch (read from UserParam.xml at
+ * start), copied into every other part's own switch; Switch picks the Chinese or English text,
+ * FileCloudInfoTranslate gives the English text of a file-cloud error code.
  */
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -13,7 +13,11 @@ namespace BoxUser
     /// </summary>
     public static class MLanguage
     {
-        public static bool IsChinese { get; set; } = true;
+        public static bool IsChinese
+        {
+            get { return BasePublicLib.MLanguage.IsChinese; }
+            set { BasePublicLib.MLanguage.IsChinese = value; }
+        }
 
         public static string Switch(string cn, string en)
         {

@@ -375,6 +375,7 @@ namespace BoxUser
                             BoxUser.Business.UserDoc.Init.LoginName = logonname;
                             BoxUser.Business.UserDoc.Init.UserPassWord = pwdboxInput.Password;
                             BoxUser.Business.UserDoc.Init.Contract = contract;
+                            BoxUser.Business.UserDoc.Init.FileCloudObj = fcmclient;
                             BoxUser.Business.UserDoc.Init.SaveUserInfoXml();
                             
                         }
