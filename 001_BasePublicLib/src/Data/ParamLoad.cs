@@ -95,6 +95,18 @@ namespace BasePublicLib.Data
         public int IotCardPort { get; set; }
 
         /// <summary>
+        /// 意见反馈服务器的IP地址与服务端口（提交反馈时读取）
+        /// </summary>
+        public string FeedbackHost
+        {
+            get { return SysXmlDoc.SelectSingleNode("/NoteInfo/FeedbackService/Host").InnerXml; }
+        }
+        public int FeedbackPort
+        {
+            get { return Convert.ToInt32(SysXmlDoc.SelectSingleNode("/NoteInfo/FeedbackService/Port").InnerXml); }
+        }
+
+        /// <summary>
         /// MQTT服务器IP地址
         /// </summary>
         public string MqttHost { get; set; }

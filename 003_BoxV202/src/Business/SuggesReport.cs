@@ -1,8 +1,13 @@
 /*
- * Hands a feedback report (built by the Suggestion window) to the server: it is stored on the
- * file cloud of the signed-in user as one file named after the time it was sent.
+ * Hands a feedback report (framed by the Suggestion window: XML length, XML, file length, file;
+ * lengths int32 little-endian) to the feedback server named in OperationParam.xml
+ * (/NoteInfo/FeedbackService/{Host,Port}) over TCP. The server answers "OK" once it has kept the
+ * report; no answer, another answer or no connection raises the error text the window shows.
  */
 using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
 
 namespace BoxV2_02.Business
 {
@@ -10,11 +15,21 @@ namespace BoxV2_02.Business
     {
         public static void ReportBytes(byte[] report)
         {
-            if (UserDoc.Init.FileCloudObj == null)
-                throw new Exception(MLanguage.Switch("未登录用户，无法提交反馈", "Not signed in, the feedback cannot be sent"));
-            string timestamp;
-            string name = "Suggestion_" + DateTime.Now.ToString("yyyyMMddHHmmss");
-            if (!UserDoc.Init.FileCloudObj.PushFile(name, report, out timestamp))
+            string reply = null;
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect(BasePublicLib.Data.ParamLoad.Init.FeedbackHost, BasePublicLib.Data.ParamLoad.Init.FeedbackPort);
+                    client.ReceiveTimeout = 10000;
+                    NetworkStream stream = client.GetStream();
+                    stream.Write(report, 0, report.Length);
+                    using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
+                        reply = reader.ReadToEnd();
+                }
+            }
+            catch (Exception) { }
+            if (reply != "OK")
                 throw new Exception(MLanguage.Switch("反馈提交失败", "Sending the feedback failed"));
         }
     }
