@@ -63,6 +63,8 @@ namespace ABoxDevice
         public string SoftVersion { get; set; } = "V2.2.0";
         public string HardVersion { get; } = "1";
         public string LocalName { get; set; } = "ABox";
+        /// <summary>The ICCID of the box's SIM card, as its device info reports it.</summary>
+        public string Iccid { get; set; } = "";
 
         public MqttDevice(string deviceId, string password, ModbusDevice memory)
         {
@@ -87,7 +89,7 @@ namespace ABoxDevice
         JObject BoxInfo()
         {
             return new JObject(
-                new JProperty("LocalName", LocalName), new JProperty("ICCID", ""), new JProperty("DeviceType", "1"),
+                new JProperty("LocalName", LocalName), new JProperty("ICCID", Iccid), new JProperty("DeviceType", "1"),
                 new JProperty("Workmode", "有线"), new JProperty("Priority", "1"), new JProperty("DeviceID", DeviceID),
                 new JProperty("HardVersion", HardVersion), new JProperty("SoftVersion", SoftVersion),
                 new JProperty("CustomerID", ""), new JProperty("CustomerVersion", ""));

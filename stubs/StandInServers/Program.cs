@@ -1,0 +1,81 @@
+/*
+ * Stand-in servers for a try on this machine only: starts the server stand-ins of stubs/ on the
+ * ports that the shipped OperationParam.xml (BoxUser) and OpcConfig.xml (ZenriFen) name, all on
+ * 127.0.0.1, with one ABox device, and runs until stopped. It adds to the file cloud the user that
+ * OpcConfig.xml signs ZenriFen in with; the device is known to the online check and the XNet
+ * service and has one SIM card.
+ *   mono StandInServers.exe <device ID> <device password> <version, e.g. V2.2.0>
+ */
+using System;
+using System.Net;
+using System.Threading;
+using System.Xml;
+
+namespace StandInServers
+{
+    class Program
+    {
+        static int Main(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                Console.WriteLine("usage: StandInServers <device ID> <device password> <version, e.g. V2.2.0>");
+                return 1;
+            }
+            string id = args[0], password = args[1], version = args[2];
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            XmlDocument param = new XmlDocument();
+            param.Load(dir + "OperationParam.xml");
+            XmlDocument opc = new XmlDocument();
+            opc.Load(dir + "OpcConfig.xml");
+
+            FileCloudServer.FileCloudServer cloud = new FileCloudServer.FileCloudServer(Port(param, "/NoteInfo/FileServiceInfo/SevPort"),
+                Text(param, "/NoteInfo/FileServiceInfo/SevToken"));
+            string user = Text(opc, "/OpcConfig/StartInfo/UserInfo/UserName");
+            cloud.AddUser(user, "", Text(opc, "/OpcConfig/StartInfo/UserInfo/Password"));
+            Console.WriteLine("file cloud: dispatch 127.0.0.1:{0}, business 127.0.0.1:{1}, user '{2}' of OpcConfig.xml", cloud.DispatchPort, cloud.BusinessPort, user);
+
+            IotCardServer.IotCardServer cards = new IotCardServer.IotCardServer(Port(param, "/NoteInfo/IotCardService/Port"));
+            IotCardServer.IotCard card = new IotCardServer.IotCard { Iccid = "898" + id, CardNumber = "1440" + id.Substring(Math.Max(0, id.Length - 9)) };
+            cards.AddCard(card);
+            Console.WriteLine("SIM-card service: 127.0.0.1:{0}, card ICCID {1}, number {2}", cards.Port, card.Iccid, card.CardNumber);
+
+            // Type 0 is a V2.0 box (XNet), 1 a later one (MQTT), as the device list reads it.
+            int type = version.TrimStart('V', 'v').StartsWith("2.0") ? 0 : 1;
+            OnlineCheckServer.OnlineCheckServer online = new OnlineCheckServer.OnlineCheckServer(Port(param, "/NoteInfo/OnlineCheck/Port"));
+            online.AddDevice(id, type, 1, password, "127.0.0.1", DateTime.Now, DateTime.Now);
+            Console.WriteLine("online check: 127.0.0.1:{0}, device {1} online (type {2})", online.Port, id, type);
+
+            FeedbackServer.FeedbackServer feedback = new FeedbackServer.FeedbackServer(Port(param, "/NoteInfo/FeedbackService/Port"));
+            Console.WriteLine("feedback server: 127.0.0.1:{0}", feedback.Port);
+
+            XNetService.XNetService xnet = new XNetService.XNetService(2323);
+            xnet.AddDevice(id, password);
+            Console.WriteLine("XNet service: 127.0.0.1:{0}, device {1}", xnet.Port, id);
+
+            ABoxDevice.ModbusDevice modbus = new ABoxDevice.ModbusDevice(502);
+            ABoxDevice.MqttDevice device = new ABoxDevice.MqttDevice(id, password, modbus) { SoftVersion = version, Iccid = card.Iccid };
+            string broker = Text(param, "/NoteInfo/MQTT/Host");
+            int brokerPort = Port(param, "/NoteInfo/MQTT/ServicePort");
+            device.ConnectBroker(broker, brokerPort);
+            device.ListenLan(10000);
+            ABoxDevice.FileService files = new ABoxDevice.FileService(IPAddress.Loopback, 10010);
+            Console.WriteLine("ABox device {0} ({1}): MQTT on {2}:{3}, Modbus TCP 127.0.0.1:{4}, LAN 127.0.0.1:10000, files 127.0.0.1:{5}",
+                id, version, broker, brokerPort, modbus.Port, files.Port);
+
+            Console.WriteLine("running; Ctrl+C stops");
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        static string Text(XmlDocument doc, string path)
+        {
+            return doc.SelectSingleNode(path).InnerText;
+        }
+
+        static int Port(XmlDocument doc, string path)
+        {
+            return Convert.ToInt32(Text(doc, path));
+        }
+    }
+}
