@@ -1,9 +1,9 @@
 /*
- * One row of the "all commands" monitor grid: which command and device it shows, where its value
- * sits in the box (AboxObjType, ObjOffAddr, NumABox) and, after each poll, the raw registers in
- * ObjValueChar. ConvertShowValue turns those registers into MonitValue by the row's MQTT data type
- * (box names such as INT32S or the cloud names such as Int32); values of two or four registers
- * take the low word first.
+ * One row of the 2.1 monitor table: a monitored command (or one element of an array command),
+ * where it lives on the gateway, and the value last read. The raw words read from the gateway go
+ * into ObjValueChar; ConvertShowValue joins them by the object format (BIT, BYTE: one byte a
+ * word, WORD/DWORD: 16 bits a word, low part first) and shows them as the MQTT type says.
+ * Here the type may also be the TianYi name S30TotalTopic gives it (Int32, enum, date, string[n]).
  */
 using System;
 using System.ComponentModel;
@@ -15,27 +15,63 @@ namespace BoxV2_02_Aiot.Business.Communication.DevCom21
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public string OrderName { get; set; }
-        public string DevName { get; set; }
-        public string ObjAddre { get; set; }
-        public string DataFormat { get; set; }
-        public string MqttType { get; set; }
-        public string AboxObjType { get; set; }
-        public int NumABox { get; set; }
-        public int ObjOffAddr { get; set; }
-        public int ObjLength { get; set; }
-        public string ObjType { get; set; }
-        public string ObjNameType { get; set; }
-        public string ShowScale { get; set; }
-
-        /// <summary>
-        /// 读取到的原始寄存器值
-        /// </summary>
-        public UInt16[] ObjValueChar { get; set; } = new UInt16[8];
-
         private string _monitvalue = "";
+        private ushort[] _objvaluechar;
+
+        public string OrderName { get; set; }
+
+        public string DevName { get; set; }
+
         /// <summary>
-        /// 监控显示值
+        /// The device address as shown, e.g. "D100" or "DB1-20".
+        /// </summary>
+        public string ObjAddre { get; set; }
+
+        /// <summary>
+        /// The MQTT value type: BOOL, INT8S/U, INT16S/U, INT32S/U, INT64S, Float, Double or Char[n].
+        /// </summary>
+        public string MqttType { get; set; }
+
+        /// <summary>
+        /// The gateway memory area the value is mirrored in (the FMTaskObj type, e.g. "D").
+        /// </summary>
+        public string AboxObjType { get; set; }
+
+        /// <summary>
+        /// Gateway words (or bits) the value takes.
+        /// </summary>
+        public int NumABox { get; set; }
+
+        /// <summary>
+        /// Offset of the value in the gateway area.
+        /// </summary>
+        public int ObjOffAddr { get; set; }
+
+        /// <summary>
+        /// The object format: BIT, BYTE, WORD or DWORD.
+        /// </summary>
+        public string DataFormat { get; set; }
+
+        /// <summary>
+        /// The words of one value, at most 8.
+        /// </summary>
+        public int ObjLength { get { return Math.Min(NumABox, 8); } }
+
+        /// <summary>
+        /// The raw words last read, 8 long.
+        /// </summary>
+        public ushort[] ObjValueChar
+        {
+            get
+            {
+                if (_objvaluechar == null) _objvaluechar = new ushort[8];
+                return _objvaluechar;
+            }
+            set { _objvaluechar = value; }
+        }
+
+        /// <summary>
+        /// The value as shown in the table.
         /// </summary>
         public string MonitValue
         {
@@ -48,62 +84,84 @@ namespace BoxV2_02_Aiot.Business.Communication.DevCom21
         }
 
         /// <summary>
-        /// 按数据类型转换显示值
+        /// The value's bytes, low byte first, as the object format packs them into the words.
+        /// </summary>
+        private byte[] GetValueBytes()
+        {
+            int count = ObjLength;
+            string format = (DataFormat ?? "").ToUpper();
+            if (format == "BYTE" || format == "BIT")
+            {
+                byte[] bytes = new byte[count];
+                for (int i = 0; i < count; i++) bytes[i] = (byte)(ObjValueChar[i] & 0xFF);
+                return bytes;
+            }
+            byte[] wbytes = new byte[count * 2];
+            for (int i = 0; i < count; i++)
+            {
+                wbytes[2 * i] = (byte)(ObjValueChar[i] & 0xFF);
+                wbytes[2 * i + 1] = (byte)(ObjValueChar[i] >> 8);
+            }
+            return wbytes;
+        }
+
+        /// <summary>
+        /// Sets MonitValue from ObjValueChar; a type it cannot read shows the first word.
         /// </summary>
         public void ConvertShowValue()
         {
-            string type = (MqttType ?? "").Replace("[]", "");
-            UInt16[] v = ObjValueChar;
-            long dword = v[0] | ((long)v[1] << 16);
-            long qword = dword | ((long)v[2] << 32) | ((long)v[3] << 48);
-            switch (type)
+            try
             {
-                case "BOOL":
-                case "bool":
-                    MonitValue = v[0] != 0 ? "1" : "0";
-                    break;
-                case "INT8S":
-                case "INT16S":
-                case "enum":
-                    MonitValue = ((short)v[0]).ToString();
-                    break;
-                case "INT8U":
-                case "INT16U":
-                    MonitValue = v[0].ToString();
-                    break;
-                case "INT32S":
-                case "Int32":
-                    MonitValue = ((int)dword).ToString();
-                    break;
-                case "INT32U":
-                    MonitValue = ((uint)dword).ToString();
-                    break;
-                case "Float":
-                case "float":
-                    MonitValue = BitConverter.ToSingle(BitConverter.GetBytes((int)dword), 0).ToString();
-                    break;
-                case "INT64S":
-                case "date":
-                    MonitValue = qword.ToString();
-                    break;
-                case "Double":
-                case "double":
-                    MonitValue = BitConverter.Int64BitsToDouble(qword).ToString();
-                    break;
-                default:
-                    if (type.StartsWith("Char[") || type.StartsWith("string["))
-                    {
-                        byte[] bytes = new byte[v.Length * 2];
-                        for (int i = 0; i < v.Length; i++)
-                        {
-                            bytes[2 * i] = (byte)(v[i] >> 8);
-                            bytes[2 * i + 1] = (byte)(v[i] & 0xFF);
-                        }
-                        MonitValue = Encoding.UTF8.GetString(bytes).TrimEnd('\0');
-                    }
-                    else
+                byte[] b = GetValueBytes();
+                byte[] v = new byte[8];
+                Array.Copy(b, v, Math.Min(b.Length, 8));
+                string type = (MqttType ?? "").Replace("[]", "").ToUpper();
+                switch (type)
+                {
+                    case "BOOL":
+                        MonitValue = ObjValueChar[0] != 0 ? "ON" : "OFF";
+                        break;
+                    case "INT8S":
+                        MonitValue = ((sbyte)v[0]).ToString();
+                        break;
+                    case "INT8U":
                         MonitValue = v[0].ToString();
-                    break;
+                        break;
+                    case "INT16S":
+                    case "ENUM":
+                        MonitValue = BitConverter.ToInt16(v, 0).ToString();
+                        break;
+                    case "INT16U":
+                        MonitValue = BitConverter.ToUInt16(v, 0).ToString();
+                        break;
+                    case "INT32S":
+                    case "INT32":
+                        MonitValue = BitConverter.ToInt32(v, 0).ToString();
+                        break;
+                    case "INT32U":
+                        MonitValue = BitConverter.ToUInt32(v, 0).ToString();
+                        break;
+                    case "INT64S":
+                    case "DATE":
+                        MonitValue = BitConverter.ToInt64(v, 0).ToString();
+                        break;
+                    case "FLOAT":
+                        MonitValue = BitConverter.ToSingle(v, 0).ToString();
+                        break;
+                    case "DOUBLE":
+                        MonitValue = BitConverter.ToDouble(v, 0).ToString();
+                        break;
+                    default:
+                        if (type.StartsWith("CHAR[") || type.StartsWith("STRING["))
+                            MonitValue = Encoding.UTF8.GetString(b).TrimEnd('\0');
+                        else
+                            MonitValue = ObjValueChar[0].ToString();
+                        break;
+                }
+            }
+            catch (Exception)
+            {
+                MonitValue = "";
             }
         }
     }
