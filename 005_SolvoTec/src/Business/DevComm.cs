@@ -2,7 +2,9 @@
  * The link to one V2.03 box, built on BoxUser's DevComm21. Remote: MQTT through the broker in
  * ParamLoad, topics prefixed by device ID + password: requests go to <P>/ConfigRequest and
  * <P>/FreeMonitRequest, answers come on <P>/Display, <P>/FreeMonitReply or <P>/ErrorMessage and
- * are matched to the request by its "Unix" value; <P>/FileManager/Reply goes on to FileTransfer.
+ * are matched to the request by its "Unix" value; <P>/Deviceinfo carries the box's identity, which
+ * a remote connect waits for and keeps as AboxInfo's Basinfo; <P>/FileManager/Reply goes on to
+ * FileTransfer.
  * LAN: JSON requests over TCP port 10000 of the device (4-byte big-endian length, 2 random bytes,
  * 8 bytes of ticks, 16-byte password block, JSON; the answer echoes bytes 4-13, then a 2-byte
  * result code, then JSON), and registers and coils through MTcpExtend on port 502. A read or write
@@ -102,7 +104,11 @@ namespace SolvoTec.Business
         /// </summary>
         public void Connect()
         {
-            if (IsRemote) ConnectRemote();
+            if (IsRemote)
+            {
+                if (ConnectRemote() == null)
+                    throw new Exception(MLanguage.Switch("设备不在线或设备ID、密码错误", "The device is offline or the device ID or password is wrong"));
+            }
             else ConnectInLan();
         }
 
@@ -144,6 +150,7 @@ namespace SolvoTec.Business
             JObject jsread;
             CreatReadJson(configlist, out jsread);
             JObject rcv = Exchange(jsread, ParamLoad.Init.MqttReadConfigRcvTimout);
+            if (boxInfo.Basinfo == null) boxInfo.Basinfo = BoxBaseInfo;
             foreach (ConfigType type in configlist)
             {
                 string name = (type == ConfigType.MonitorCom0 || type == ConfigType.MonitorCom1) ? ConfigType.DeviceTopic.ToString() : type.ToString();
@@ -609,16 +616,31 @@ namespace SolvoTec.Business
         /// <returns>设备信息</returns>
         public ABoxBase ConnectRemote()
         {
+            // The box named so far keeps the topics while AboxInfo waits for the box's own identity.
+            _boxbaseinfo = BoxBaseInfo;
+            AboxInfo.Init.Basinfo = null;
             mqttComObj.Dispose();
             mqttComObj.Client = new uPLibrary.Networking.M2Mqtt.MqttClient(ParamLoad.Init.MqttHost, ParamLoad.Init.MqttPort, false, null, null, uPLibrary.Networking.M2Mqtt.MqttSslProtocols.None);
             mqttComObj.Client.MqttMsgPublishReceived += MqttReciveMsg;
             mqttComObj.Client.Connect(Guid.NewGuid().ToString("N"));
             byte[] comQos = new byte[] { uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE };
-            foreach (string sub in new string[] { "/Display", "/ErrorMessage", "/FreeMonitReply", "/FileManager/Reply" })
+            foreach (string sub in new string[] { "/Display", "/ErrorMessage", "/FreeMonitReply", "/FileManager/Reply", "/Deviceinfo" })
             {
                 mqttComObj.Client.Subscribe(new string[] { TopicHead + sub }, comQos);
             }
-            return BoxBaseInfo;
+            DateTime now = DateTime.Now;
+            while ((DateTime.Now - now).TotalSeconds < 10)
+            {
+                System.Threading.Thread.Sleep(200);
+                if (AboxInfo.Init.Basinfo != null)
+                {
+                    if (AboxInfo.Init.Basinfo.SoftVerArry[0] > 2) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
+                    if (AboxInfo.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
+                    BoxBaseInfo = AboxInfo.Init.Basinfo;
+                    return AboxInfo.Init.Basinfo;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -629,7 +651,8 @@ namespace SolvoTec.Business
             if (mqttComObj.Client != null && mqttComObj.Client.IsConnected) return;
             try
             {
-                ConnectRemote();
+                if (ConnectRemote() == null)
+                    throw new Exception(MLanguage.Switch("设备不在线", "The device is offline"));
             }
             catch (Exception dex)
             {
@@ -652,6 +675,25 @@ namespace SolvoTec.Business
                 }
                 string msg = Encoding.UTF8.GetString(e.Message);
                 JObject rcvjson = JsonConvert.DeserializeObject<JObject>(msg);
+                if (e.Topic.Contains("Deviceinfo"))
+                {
+                    ABoxBase basinfo = new ABoxBase();
+                    basinfo.Password = BoxBaseInfo.Password;
+                    basinfo.LocalName = rcvjson["ABoxInfo"]["LocalName"].ToString();
+                    basinfo.Iccid = rcvjson["ABoxInfo"]["ICCID"].ToString();
+                    basinfo.DeviceType = rcvjson["ABoxInfo"]["DeviceType"].ToString();
+                    basinfo.WorkMode = rcvjson["ABoxInfo"]["Workmode"].ToString();
+                    basinfo.Priority = rcvjson["ABoxInfo"]["Priority"].ToString();
+                    basinfo.DeviceID = rcvjson["ABoxInfo"]["DeviceID"].ToString();
+                    basinfo.DeviceIP = "";
+                    basinfo.HardVersion = rcvjson["ABoxInfo"]["HardVersion"].ToString();
+                    basinfo.SoftVersion = rcvjson["ABoxInfo"]["SoftVersion"].ToString();
+                    basinfo.CustomerID = rcvjson["ABoxInfo"]["CustomerID"].ToString();
+                    basinfo.CustomerVersion = rcvjson["ABoxInfo"]["CustomerVersion"].ToString();
+                    basinfo.RefreshShowInfo();
+                    AboxInfo.Init.Basinfo = basinfo;
+                    return;
+                }
                 string unix = rcvjson["Unix"].ToString();
                 MqttReturnTask task = null;
                 lock (tasklock)
