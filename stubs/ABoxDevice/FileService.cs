@@ -1,7 +1,9 @@
 /*
- * Stand-in for an ABox gateway's file service on TCP port 10010 (what SolvoTec's FileTransfer
- * talks to over the LAN), for tests and tries on 127.0.0.1 only. Files live in the Files map, by
- * the path the client names. All numbers are little-endian.
+ * Stand-in for an ABox gateway's file service on TCP port 10010 (what the FileTransfer of 004 and
+ * 005 talks to over the LAN) and, once ConnectBroker is called, over MQTT: each frame below is one
+ * message, the client's on {ID}{pwd}/FileManager/Request, the gateway's on {ID}{pwd}/FileManager/Reply.
+ * For tests and tries on 127.0.0.1 only. Files live in the Files map, by the path the client names,
+ * whichever way they come. All numbers are little-endian.
  *   Write, chunk by chunk: [01 01][task u64][chunk count u16][payload length u32][chunk no u16]
  *     [chunk length u32][01][data]; each chunk is answered [01 02][task][chunk no u16][status 0]
  *     [error u16]. The joined payload is [01][path length u16][path][file length u32][file].
@@ -23,6 +25,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using uPLibrary.Networking.M2Mqtt;
+using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace ABoxDevice
 {
@@ -37,6 +41,11 @@ namespace ABoxDevice
         readonly object sync = new object();
         readonly TcpListener listener;
         volatile bool stopped;
+        MqttClient client;
+        string topicHead;
+        /// <summary>MQTT writes being joined and the chunks of MQTT reads not yet sent, by task number.</summary>
+        readonly Dictionary<long, MemoryStream> mqttWrites = new Dictionary<long, MemoryStream>();
+        readonly Dictionary<long, Queue<byte[]>> mqttReads = new Dictionary<long, Queue<byte[]>>();
 
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
@@ -74,34 +83,86 @@ namespace ABoxDevice
                         if (head[1] == 0x01)
                         {
                             byte[] rest = ReadExact(ns, 21);
-                            int count = BitConverter.ToUInt16(rest, 8);
-                            int chunkNo = BitConverter.ToUInt16(rest, 14);
-                            int chunkLen = BitConverter.ToInt32(rest, 16);
-                            byte[] data = ReadExact(ns, chunkLen);
-                            if (chunkNo == 1) payload = new MemoryStream();
-                            payload.Write(data, 0, data.Length);
-                            byte[] ack = new byte[15];
-                            ack[0] = 0x01; ack[1] = 0x02;
-                            Array.Copy(rest, 0, ack, 2, 8);
-                            ack[10] = rest[14]; ack[11] = rest[15];
-                            if (chunkNo == count) StoreWrite(payload.ToArray());
+                            byte[] data = ReadExact(ns, BitConverter.ToInt32(rest, 16));
+                            if (BitConverter.ToUInt16(rest, 14) == 1) payload = new MemoryStream();
+                            byte[] ack = WriteChunk(rest, data, payload);
                             ns.Write(ack, 0, ack.Length);
                         }
                         else if (head[1] == 0x03)
                         {
                             byte[] rest = ReadExact(ns, 17);
-                            int maxChunk = BitConverter.ToInt32(rest, 8);
-                            byte kind = rest[12];
                             byte[] content = ReadExact(ns, BitConverter.ToInt32(rest, 13));
-                            string path = Encoding.UTF8.GetString(content, 3, BitConverter.ToUInt16(content, 1));
-                            byte[] found = kind == 0x04 ? Folder(path) : FileOf(path);
-                            AnswerRead(ns, rest, kind, maxChunk, found);
+                            foreach (byte[] frame in AnswerRead(rest, content))
+                            {
+                                ns.Write(frame, 0, frame.Length);
+                                if (BitConverter.ToUInt16(frame, 23) != 0) break;
+                                ReadExact(ns, 14);
+                            }
                         }
                         else return;
                     }
                 }
                 catch { }
             }
+        }
+
+        /// <summary>
+        /// Connects to the broker and serves the same requests over MQTT for the box deviceId with
+        /// password.
+        /// </summary>
+        public void ConnectBroker(string host, int port, string deviceId, string password)
+        {
+            topicHead = deviceId + password + "/FileManager/";
+            client = new MqttClient(host, port, false, null, null, MqttSslProtocols.None);
+            client.MqttMsgPublishReceived += OnMessage;
+            client.Connect("abox-files-" + deviceId, "", "");
+            client.Subscribe(new[] { topicHead + "Request" }, new[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE });
+        }
+
+        void OnMessage(object sender, MqttMsgPublishEventArgs e)
+        {
+            byte[] m = e.Message;
+            if (m.Length < 14 || m[0] != 0x01) return;
+            long task = BitConverter.ToInt64(m, 2);
+            byte[] reply = null;
+            lock (mqttReads)
+            {
+                if (m[1] == 0x01 && m.Length >= 23)
+                {
+                    byte[] rest = m.Skip(2).Take(21).ToArray();
+                    if (BitConverter.ToUInt16(rest, 14) == 1) mqttWrites[task] = new MemoryStream();
+                    if (!mqttWrites.TryGetValue(task, out MemoryStream payload)) return;
+                    reply = WriteChunk(rest, m.Skip(23).ToArray(), payload);
+                    if (BitConverter.ToUInt16(rest, 14) == BitConverter.ToUInt16(rest, 8)) mqttWrites.Remove(task);
+                }
+                else if (m[1] == 0x03 && m.Length >= 19)
+                {
+                    Queue<byte[]> frames = new Queue<byte[]>(AnswerRead(m.Skip(2).Take(17).ToArray(), m.Skip(19).ToArray()));
+                    reply = frames.Dequeue();
+                    if (frames.Count > 0) mqttReads[task] = frames;
+                }
+                else if (m[1] == 0x05 && mqttReads.TryGetValue(task, out Queue<byte[]> left))
+                {
+                    reply = left.Dequeue();
+                    if (left.Count == 0) mqttReads.Remove(task);
+                }
+            }
+            if (reply != null) client.Publish(topicHead + "Reply", reply, MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
+        }
+
+        /// <summary>
+        /// Adds one write chunk ([task][chunk count][payload length][chunk no][chunk length][01])
+        /// to payload, stores the file after the last one and gives the acknowledgment.
+        /// </summary>
+        byte[] WriteChunk(byte[] rest, byte[] data, MemoryStream payload)
+        {
+            payload.Write(data, 0, data.Length);
+            if (BitConverter.ToUInt16(rest, 14) == BitConverter.ToUInt16(rest, 8)) StoreWrite(payload.ToArray());
+            byte[] ack = new byte[15];
+            ack[0] = 0x01; ack[1] = 0x02;
+            Array.Copy(rest, 0, ack, 2, 8);
+            ack[10] = rest[14]; ack[11] = rest[15];
+            return ack;
         }
 
         void StoreWrite(byte[] payload)
@@ -140,8 +201,17 @@ namespace ABoxDevice
             return Encoding.UTF8.GetBytes(info.ToString());
         }
 
-        void AnswerRead(NetworkStream ns, byte[] request, byte kind, int maxChunk, byte[] content)
+        /// <summary>
+        /// The answer chunks of a read request ([request][largest chunk][kind][content length]
+        /// followed by content); a missing file or folder gives one empty chunk with NotFound.
+        /// </summary>
+        List<byte[]> AnswerRead(byte[] request, byte[] requestContent)
         {
+            int maxChunk = BitConverter.ToInt32(request, 8);
+            byte kind = request[12];
+            string path = Encoding.UTF8.GetString(requestContent, 3, BitConverter.ToUInt16(requestContent, 1));
+            byte[] content = kind == 0x04 ? Folder(path) : FileOf(path);
+            var frames = new List<byte[]>();
             byte[] payload = new byte[0];
             ushort result = NotFound;
             if (content != null)
@@ -167,10 +237,9 @@ namespace ABoxDevice
                 frame[22] = kind;
                 Array.Copy(BitConverter.GetBytes(result), 0, frame, 23, 2);
                 Array.Copy(payload, offset, frame, 25, len);
-                ns.Write(frame, 0, frame.Length);
-                if (result != 0) return;
-                ReadExact(ns, 14);
+                frames.Add(frame);
             }
+            return frames;
         }
 
         static byte[] ReadExact(Stream s, int n)
@@ -190,6 +259,7 @@ namespace ABoxDevice
         {
             stopped = true;
             try { listener.Stop(); } catch { }
+            try { if (client != null && client.IsConnected) client.Disconnect(); } catch { }
         }
     }
 }
