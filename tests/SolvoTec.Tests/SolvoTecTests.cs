@@ -12,6 +12,7 @@ using BasePublicLib.Data;
 using Newtonsoft.Json.Linq;
 using SolvoTec.Business;
 using SolvoTec.Business.Communication.DevCom;
+using SolvoTec.Business.Communication.DevCom21;
 using SolvoTec.Business.ConfigDoc;
 using Xunit;
 
@@ -59,10 +60,11 @@ namespace SolvoTec.Tests
         private readonly string dir;
         private readonly ModbusDevice memory;
         private readonly MqttDevice device;
+        private readonly int port;
 
         public DevCommTests()
         {
-            int port = Net.FreePort();
+            port = Net.FreePort();
             dir = Path.Combine(Path.GetTempPath(), "solvotec-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string conf = Path.Combine(dir, "mosquitto.conf");
@@ -75,6 +77,7 @@ namespace SolvoTec.Tests
             ParamLoad.Init.MqttReadConfigRcvTimout = 5000;
             ParamLoad.Init.MqttWriteConfigRcvTimout = 5000;
             ParamLoad.Init.MqttOrderRcvTimout = 5000;
+            ParamLoad.Init.DeviceTypeMap = new Dictionary<string, string> { { "1", "ABox" } };
 
             memory = new ModbusDevice(0);
             device = new MqttDevice(Id, Pwd, memory) { SoftVersion = "V2.3.5" };
@@ -99,6 +102,92 @@ namespace SolvoTec.Tests
             AboxInfo.Init.LocalName = "Line2";
             DevComm.Init.WriteConfig(ConfigType.LocalName, AboxInfo.Init);
             Assert.Equal("Line2", (string)device.Config["LocalName"]["DeviceName"]);
+        }
+
+        [Fact]
+        public void ARemoteConnectTakesTheBoxIdentityAsBasinfo()
+        {
+            // A box with one command, its whole configuration as this part writes it.
+            AboxInfo.Init.Basinfo.SoftVersion = "V2.3.5";
+            ComDevice dev = new ComDevice { DeviceName = "Meter", Protocol = "ModbusTcp", ProtocolFileName = "0_ModbusTcp", DeviceStation = "1", NetIP = "127.0.0.1", NetPort = "502", SerialNo = "Ethernet", LinkFlag = "1000" };
+            AboxInfo.Init.TopicParam.NetDeviceGroup.Add(dev);
+            dev.MonitTopicAdd(Topic("Level", "INT16S", "1", "60"));
+            var all = new List<ConfigType> { ConfigType.InternetParam, ConfigType.LoginService, ConfigType.SerialTransmit, ConfigType.VPNParam,
+                ConfigType.MqttUserService, ConfigType.DeviceTopic, ConfigType.LocalName, ConfigType.EdgeComputer, ConfigType.Log };
+            foreach (JProperty section in ((JObject)AboxInfo.Init.SaveConfigInfo(all).Value).Properties()) device.Config[section.Name] = section.Value.DeepClone();
+
+            // ConnectDevice's sequence for a remote V2.03 box, from a fresh start.
+            AboxInfo.Init = new AboxInfo();
+            DevComm.Init.InitParam(Id, Pwd);
+            DevComm.Init.Connect();
+            DevComm.Init.ReadConfig(AboxInfo.Init);
+
+            Assert.Equal(Id, AboxInfo.Init.Basinfo.DeviceID);
+            Assert.Equal(Pwd, AboxInfo.Init.Basinfo.Password);
+            Assert.Equal(ABoxVersion.MQTT2_3_0, AboxInfo.Init.VersionInfo);
+            Assert.Equal("Level", Assert.Single(Assert.Single(AboxInfo.Init.TopicParam.NetDeviceGroup).MonitorTopicGroup).CmdName);
+        }
+
+        [Fact]
+        public void TheAllCommandsMonitorShowsANegativeWordAndAFloatArray()
+        {
+            memory.WordArea(0x80)[60] = unchecked((ushort)-7);
+            ushort[] floats = new[] { 2.5f, 1.1f }.SelectMany(f => { int b = BitConverter.ToInt32(BitConverter.GetBytes(f), 0); return new[] { (ushort)b, (ushort)(b >> 16) }; }).ToArray();
+            Array.Copy(floats, 0, memory.WordArea(0x80), 62, 4);
+            DevComm.Init.Connect();
+
+            // The rows S30_TotalTopic makes of the monitor commands, polled as it polls them.
+            MonitorTotal21.Init = new MonitorTotal21();
+            List<TMObj21> rows = Rows(Topic("Level", "INT16S", "1", "60")).Concat(Rows(Topic("Temps", "Float", "2", "62"))).ToList();
+            foreach (TMObj21 row in rows) MonitorTotal21.Init.TMObjList.Add(row);
+            MonitorTotal21.Init.InitMonitObjValue();
+            MonitorTotal21.Init.RefrushMonitOrder(rows);
+            MonitorTotal21.Init.CommReadValue();
+
+            Assert.Equal(new[] { "-7", "2.5", "1.1" }, rows.Select(r => r.MonitValue).ToArray());
+        }
+
+        [Fact]
+        public void WritesAFileOverMqttAndReadsItBack()
+        {
+            using (FileService files = new FileService(IPAddress.Loopback, 0))
+            {
+                files.ConnectBroker("127.0.0.1", port, Id, Pwd);
+                DevComm.Init.Connect();
+                FileTransfer.Init = new FileTransfer();
+                // Larger than two MQTT chunks, so both ways go chunk by chunk.
+                byte[] file = Enumerable.Range(0, 250000).Select(i => (byte)(i * 7)).ToArray();
+                try
+                {
+                    FileTransfer.Init.WriteFile("peltaro/edgecomputer/configdata.json", file);
+                    Assert.Equal(file, files.Files["peltaro/edgecomputer/configdata.json"]);
+                    Assert.Equal(file, FileTransfer.Init.ReadFile("peltaro/edgecomputer/configdata.json"));
+                    Assert.Equal(3, FileTransfer.Init.PackageTotal);
+                }
+                finally { FileTransfer.Init = null; }
+            }
+        }
+
+        private static ComTopic Topic(string name, string type, string count, string offset)
+        {
+            return new ComTopic { CmdID = "C" + offset, CmdName = name, CmdType = "RO", ObjName = "D", ObjFormat = "WORD", ObjOffset = offset, ShowObj = "D-" + offset, ABoxObj = "D", ABoxOffset = offset, MqttType = type, MqttNum = count };
+        }
+
+        /// <summary>S30_TotalTopic's rows of one command: one, or one per element of an array.</summary>
+        private static IEnumerable<TMObj21> Rows(ComTopic topic)
+        {
+            int count = Convert.ToInt32(topic.MqttNum);
+            if (count <= 1)
+            {
+                yield return new TMObj21 { DataFormat = topic.ObjFormat, MqttType = topic.MqttType, AboxObjType = topic.ABoxObj, NumABox = topic.NumABox, ObjOffAddr = Convert.ToInt32(topic.ABoxOffset) };
+                yield break;
+            }
+            for (int z = 0; z < count; z++)
+            {
+                TMObj21 row = new TMObj21 { DataFormat = topic.ObjFormat, MqttType = topic.MqttType, AboxObjType = topic.ABoxObj, NumABox = topic.NumABox / count };
+                row.ObjOffAddr = Convert.ToInt32(topic.ABoxOffset) + row.ObjLength * z;
+                yield return row;
+            }
         }
 
         [Fact]
