@@ -11,6 +11,7 @@ using System.Threading;
 using ABoxDevice;
 using BasePublicLib.Data;
 using BoxV2_02_Aiot.Business;
+using BoxV2_02_Aiot.Business.Communication.DevCom21;
 using BoxV2_02_Aiot.Business.ConfigDoc;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -234,6 +235,51 @@ namespace BoxV2_02_Aiot.Tests
 
             Assert.Equal("ON", doc.FMObjList[0].MonitValue);
             Assert.Equal(0x00040003UL, doc.FMObjList[1].ObjValue);
+        }
+
+        [Fact]
+        public void TheAllCommandsMonitorShowsANegativeWordAndAFloatArray()
+        {
+            memory.WordArea(0x80)[60] = unchecked((ushort)-7);
+            ushort[] floats = new[] { 2.5f, 1.1f }.SelectMany(f => { int b = BitConverter.ToInt32(BitConverter.GetBytes(f), 0); return new[] { (ushort)b, (ushort)(b >> 16) }; }).ToArray();
+            Array.Copy(floats, 0, memory.WordArea(0x80), 62, 4);
+            DevComm.Init.InitParam(Id, Pwd);
+            DevComm.Init.Connect();
+
+            // The rows S30TotalTopic makes of the monitor commands, polled as it polls them.
+            MonitorTotal21.Init = new MonitorTotal21();
+            List<TMObj21> rows = Rows(MonitorTopic("INT16S", "1", "60")).Concat(Rows(MonitorTopic("Float", "2", "62"))).ToList();
+            foreach (TMObj21 row in rows) MonitorTotal21.Init.TMObjList.Add(row);
+            MonitorTotal21.Init.InitMonitObjValue();
+            MonitorTotal21.Init.RefrushMonitOrder(rows);
+            MonitorTotal21.Init.CommReadValue();
+
+            Assert.Equal(new[] { "-7", "2.5", "1.1" }, rows.Select(r => r.MonitValue).ToArray());
+        }
+
+        private static ComTopic MonitorTopic(string type, string count, string offset)
+        {
+            ComTopic t = Seed.Topic("C" + offset, "Property", offset, "c" + offset, offset);
+            t.MqttType = type;
+            t.MqttNum = count;
+            return t;
+        }
+
+        /// <summary>S30TotalTopic's rows of one command: one, or one per element of an array.</summary>
+        private static IEnumerable<TMObj21> Rows(ComTopic topic)
+        {
+            int count = Convert.ToInt32(topic.MqttNum);
+            if (count <= 1)
+            {
+                yield return new TMObj21 { DataFormat = topic.ObjFormat, MqttType = topic.MqttType, AboxObjType = topic.ABoxObj, NumABox = topic.NumABox, ObjOffAddr = Convert.ToInt32(topic.ABoxOffset) };
+                yield break;
+            }
+            for (int z = 0; z < count; z++)
+            {
+                TMObj21 row = new TMObj21 { DataFormat = topic.ObjFormat, MqttType = topic.MqttType, AboxObjType = topic.ABoxObj, NumABox = topic.NumABox / count };
+                row.ObjOffAddr = Convert.ToInt32(topic.ABoxOffset) + row.ObjLength * z;
+                yield return row;
+            }
         }
 
         [Fact]
