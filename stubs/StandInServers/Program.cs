@@ -60,7 +60,8 @@ namespace StandInServers
             device.ConnectBroker(broker, brokerPort);
             device.ListenLan(10000);
             ABoxDevice.FileService files = new ABoxDevice.FileService(IPAddress.Loopback, 10010);
-            Console.WriteLine("ABox device {0} ({1}): MQTT on {2}:{3}, Modbus TCP 127.0.0.1:{4}, LAN 127.0.0.1:10000, files 127.0.0.1:{5}",
+            files.ConnectBroker(broker, brokerPort, id, password);
+            Console.WriteLine("ABox device {0} ({1}): MQTT on {2}:{3}, Modbus TCP 127.0.0.1:{4}, LAN 127.0.0.1:10000, files 127.0.0.1:{5} and over MQTT",
                 id, version, broker, brokerPort, modbus.Port, files.Port);
 
             Console.WriteLine("running; Ctrl+C stops");
