@@ -18,8 +18,8 @@ namespace XNetClient
         /// </summary>
         public static class ComPortNo
         {
-            public const byte UsbComPort = 0x80;
-            public const byte DeviceUsePort = 0x81;
+            public const byte UsbComPort = 0x81;
+            public const byte DeviceUsePort = 0xF0;
         }
 
         Semaphore sema;

@@ -78,7 +78,7 @@ namespace XNetClient
         /// <summary>
         /// ABox 保持寄存器（型号、版本、忙状态、虚拟串口状态）
         /// </summary>
-        D_32 = 0x91,
+        D_32 = SD,
         REGP = D_32,
         ABoxReg = D_32,
         BA = D_32,
