@@ -2,7 +2,9 @@ using System;
 using System.Text;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc.DevConfig;
+using BoxV2_02.UI.DevConfig.DevSet.S03Datamonit;
 using Newtonsoft.Json.Linq;
+using XNetClient;
 using Xunit;
 
 namespace BoxV2_02.Tests
@@ -65,6 +67,63 @@ namespace BoxV2_02.Tests
             Configdoc.Init = null;
             Exception ex = Assert.ThrowsAny<Exception>(() => Configdoc.Init.JsonByteLoadAboxObj(DeviceConfig(false)));
             Assert.StartsWith(MLanguage.Switch("解析配置文件失败", "Parse configuration file failed"), ex.Message);
+        }
+
+        /// <summary>
+        /// The V2.0 remote path as BoxUser's connect opens it: log on through the XNet service,
+        /// find the box on the remote port, then the configuration pages read the box's config
+        /// stream object, and write the command document and read it back.
+        /// </summary>
+        [Fact]
+        public void RemoteXNetBoxConfigIsReadAndWrittenBack()
+        {
+            const string id = "100200150ABCD1234";
+            GlbObj.Init.SoftVersion2 = 0;
+            GlbObj.Init.SoftVersion3 = 20;
+            using (var service = new XNetService.XNetService(0))
+            {
+                service.AddDevice(id, "pw1234");
+                XNet xnet = null;
+                for (int i = 0; xnet == null; i++)
+                {
+                    // "localhost": XNet starts the Windows service program only for 127.0.0.1; the
+                    // retry covers Mono's process listing failing when a process ends meanwhile.
+                    try { xnet = new XNet("localhost", service.Port); }
+                    catch (InvalidOperationException) when (i < 50) { System.Threading.Thread.Sleep(20); }
+                }
+                XNetComm.Init.MainCom = xnet;
+                GlbObj.Init.IsRemote = true;
+                GlbObj.Init.DeviceID = id;
+                try
+                {
+                    Language.IsChinese = false;
+                    Assert.Equal("Password error.", Assert.Throws<Exception>(() => xnet.ButldRemoteLink(id, "bad", 1500)).Message);
+                    Assert.ThrowsAny<Exception>(() => Configdoc.Init.ReciveByteToABoxObj(id));
+
+                    xnet.ButldRemoteLink(id, "pw1234", 1500);
+                    xnet.SetComPort(XNet.ComPortNo.DeviceUsePort);
+                    Assert.Equal("ABox", xnet.FindDevice(XNet.ComPortNo.DeviceUsePort, id).DevType);
+                    // The box's own config, as the box holds it.
+                    xnet.WriteStreamObject_Remote(id, 1, 1, new byte[32], new byte[1], DeviceConfig(true));
+
+                    Configdoc.Init = null;
+                    Configdoc.Init.ReciveByteToABoxObj(id);
+                    Assert.Equal("Plant", Configdoc.Init.StaSSID);
+
+                    var sent = new MqttDoc { ServiceType = "0", HostName = "127.0.0.1", PortNumber = "1883", KeepAlive = "60", QOS = "0", MqttUser = "user", MqttPassword = "pwd", MqttEnable = "1" };
+                    sent.DeviceList.Add(new MTopic { DeviceName = "PLC1", Protocol = "Modbus", ProtocolFileName = "ModbusRTU", SerialNo = "ttyS1", DeviceStation = "1", LinkFlag = "0" });
+                    sent.SendJsonObject();
+                    var read = new MqttDoc();
+                    read.JsonByteLoadAboxObj(id);
+                    Assert.Equal("PLC1", Assert.Single(read.DeviceList).DeviceName);
+                    Assert.Equal("127.0.0.1", read.HostName);
+                }
+                finally
+                {
+                    xnet.CloseXNet();
+                    XNetComm.Init.MainCom = null;
+                }
+            }
         }
     }
 }

@@ -52,6 +52,24 @@ namespace XNetClient.Tests
             Assert.Equal(7, service.Registers(DevId, (byte)XNetRegs.D)[21]);
         }
 
+        /// <summary>
+        /// The LAN search finds the box by its kind (CNetLan's call); the older boxes' config goes
+        /// through the config commands, where a type-1 config also carries its port number.
+        /// </summary>
+        [Fact]
+        public void FindByTypeAndConfigWrittenThenReadBack()
+        {
+            xnet.SetComPort(XNet.ComPortNo.UsbComPort);
+            Assert.Equal("127.0.0.1", xnet.FindDevice(XNet.ComPortNo.UsbComPort, 20, 3, 0));
+
+            xnet.ButldRemoteLink(DevId, "pw1234", 1000);
+            byte[] config = System.Text.Encoding.UTF8.GetBytes("<Config/>");
+            xnet.WriteConfig_Remote(DevId, 6, 0, config, config.Length);
+            xnet.WriteConfig_Remote(DevId, 1, 2, new byte[] { 9 }, 1);
+            Assert.Equal("<Config/>", System.Text.Encoding.UTF8.GetString(xnet.ReadConfig_Remote(DevId, 6, 0)).TrimEnd('\0'));
+            Assert.Equal(9, xnet.ReadConfig_Remote(DevId, 1, 2)[0]);
+        }
+
         [Fact]
         public void RemoteLoginWithWrongPasswordRefused()
         {
