@@ -29,7 +29,7 @@ namespace BasePublicLib.Tests
         }
 
         [Fact]
-        public void LoadsParamsKeepsTenHistoryEntriesAndSavesBack()
+        public void LoadsParamsTrimsHistoryToTenBeforeEachNewEntryAndSavesBack()
         {
             ParamLoad param = new ParamLoad();
             Assert.True(param.LoadConfigParam().IsSuccess);
@@ -48,7 +48,8 @@ namespace BasePublicLib.Tests
                 param.RefrushLanDevHisList("LAN" + i, "l" + i);
                 param.RefrushLanDevIPHisList("192.168.0." + i, "i" + i);
             }
-            // An entry used again moves to the front instead of being added twice.
+            // Each new entry goes in front of the ten kept before it, so a list holds eleven; an
+            // entry used again moves to the front instead of being added twice.
             param.RefrushUserHisList("user5", "p5new");
             param.WanDeviceID = "DEV11";
             param.SaveUserConfigXmlDoc();
@@ -60,9 +61,9 @@ namespace BasePublicLib.Tests
             Assert.Equal("user5", users[0].Attributes["Name"].Value);
             Assert.Equal("p5new", users[0].Attributes["Password"].Value);
             Assert.Equal("user11", users[1].Attributes["Name"].Value);
-            Assert.Equal(10, saved.SelectNodes("/NoteInfo/Load/WAN/DeviceHistory/Device").Count);
-            Assert.Equal(10, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceHistory/Device").Count);
-            Assert.Equal(10, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceIpHistory/IpDevice").Count);
+            Assert.Equal(11, saved.SelectNodes("/NoteInfo/Load/WAN/DeviceHistory/Device").Count);
+            Assert.Equal(11, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceHistory/Device").Count);
+            Assert.Equal(11, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceIpHistory/IpDevice").Count);
             Assert.Equal("DEV11", saved.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerText);
         }
     }

@@ -177,7 +177,6 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("Name", newUsername);
                 tempE.SetAttribute("Password", newUserPwd);
                 UserHistory.PrependChild(tempE);
-                if (UserHistory.ChildNodes.Count > 10) UserHistory.RemoveChild(UserHistory.LastChild);
             }
         }
         /// <summary>
@@ -261,7 +260,6 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("DevID", newDevId);
                 tempE.SetAttribute("DevPwd", newDevPwd);
                 DeviceHistory.PrependChild(tempE);
-                if (DeviceHistory.ChildNodes.Count > 10) DeviceHistory.RemoveChild(DeviceHistory.LastChild);
             }
         }
         #endregion
@@ -372,7 +370,6 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("DevID", newDevId);
                 tempE.SetAttribute("DevPwd", newDevPwd);
                 LanDevHistory.PrependChild(tempE);
-                if (LanDevHistory.ChildNodes.Count > 10) LanDevHistory.RemoveChild(LanDevHistory.LastChild);
             }
         }
         /// <summary>
@@ -397,7 +394,6 @@ namespace BasePublicLib.Data
                 tempE.SetAttribute("DevIP", newDevIp);
                 tempE.SetAttribute("DevPwd", newDevPwd);
                 LanDevIpHistory.PrependChild(tempE);
-                if (LanDevIpHistory.ChildNodes.Count > 10) LanDevIpHistory.RemoveChild(LanDevIpHistory.LastChild);
             }
         }
 
