@@ -452,7 +452,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
                     tbxStaSSID.Text = res.ESSID;
                     // The order of the tests matters: "mixed" is checked first, and WPA2 before
                     // WPA because "WPA2" also contains "WPA". For example, "WPA2PSK" gives index
-                    // 1, matching the XAML item order WPA-PSK, WPA2-PSK, mixed, NONE. An unmatched
+                    // 1, matching the XAML item order WPA-PSK, WPA2-PSK, WPA/WPA2 Mixed, None. An unmatched
                     // value keeps the previous choice.
                     if (res.Encryption.ToLower().Contains("mixed"))
                     {
