@@ -8,6 +8,7 @@ using ABoxDevice;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using BoxV2_02.Business.ConfigDoc.Config21;
+using BoxV2_02.Business.ConfigDoc.DevConfig;
 using Xunit;
 
 namespace BoxV2_02.Tests
@@ -43,8 +44,9 @@ namespace BoxV2_02.Tests
     }
 
     /// <summary>
-    /// Adding a serial device (S12AddSerialDevice: port group + RefushDevFlag) and the device-flag
-    /// page (S02DeviceFlag over SysDevFlagData) that lists each device's link register.
+    /// Adding a serial device (the protocols S11SerialProtocol and AddNetDevice list, S12AddSerialDevice:
+    /// port group + RefushDevFlag) and the device-flag page (S02DeviceFlag over SysDevFlagData) that
+    /// lists each device's link register.
     /// </summary>
     [Collection("DevSet21")]
     public class DevSet21DeviceFlagTests
@@ -83,6 +85,24 @@ namespace BoxV2_02.Tests
             object flags = DevSet21Types.Get(DevSet21Types.New(FlagData), "DevFlagList");
             Assert.Equal(new[] { "A", "B", "C" }, DevSet21Types.Column(flags, "DevName"));
             Assert.Equal("0", DevSet21Types.Column(flags, "LinkIndex")[2]);
+        }
+
+        /// <summary>
+        /// The protocol files shipped with the program (002_BoxUser/src/ProtocolInfo, copied beside
+        /// the tests) give the add pages one serial and one Ethernet protocol for a 2.1 box.
+        /// </summary>
+        [Fact]
+        public void ShippedProtocolFilesListASerialAndAnEthernetProtocol()
+        {
+            DevComProtocol.ProtocolPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProtocolInfo") + System.IO.Path.DirectorySeparatorChar;
+            DevComProtocol.Init = null;
+            PlcComm.Init = null;
+            List<PlcComProtocol> usable = PlcComm.Init.ProtocolList
+                .Where(p => p.MinVersionInfo <= ABoxVersion.MQTT2_1_0 && p.MaxVersionInfo >= ABoxVersion.MQTT2_1_0).ToList();
+            Assert.Equal("ModbusRtu", Assert.Single(usable, p => p.Interface == "Serial").ProtocolName);
+            PlcComProtocol net = Assert.Single(usable, p => p.Interface == "Ethernet");
+            Assert.Equal(new[] { "Bit", "Word" }, net.DataFormat.Select(f => f.FormatName));
+            Assert.Equal("502", DevComProtocol.GetProtocolXmlObj("E-MODBUS-ModbusTcp").SelectSingleNode("/Info/DefaultNetPort").InnerXml);
         }
     }
 
