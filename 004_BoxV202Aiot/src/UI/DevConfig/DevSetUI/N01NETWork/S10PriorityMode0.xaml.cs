@@ -300,7 +300,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
 
             //信道配置
             this.cmbxChanel.Text = NetParamObj.StaChannel;
-            // Text is matched against the XAML items wpa, wpa2, wpa/wpa2 and none; the stored
+            // Text is matched against the XAML items WPA-PSK, WPA2-PSK, WPA/WPA2 Mixed and None; the stored
             // display string must use one of these spellings to select an item.
             this.cmbxSecretMode.Text = NetParamObj.StaEncryptShow;
             this.tbxStaSSID.Text = NetParamObj.StaName;
@@ -400,7 +400,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
                 else
                     currentWanParam.IsDhcpWan = false;
 
-                // Channel and encryption are taken as display text, e.g. "6" and "wpa2", not as
+                // Channel and encryption are taken as display text, e.g. "6" and "WPA2-PSK", not as
                 // indices.
                 currentWanParam.StaChannel = this.cmbxChanel.Text;
                 currentWanParam.StaEncryptShow = this.cmbxSecretMode.Text;
@@ -663,7 +663,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
                     this.tbxStaSSID.Text = wifiObj.ESSID;
                     // The order of tests matters: "mixed" is checked first, and WPA2 is checked
                     // before WPA because any WPA2 string also contains WPA. For example,
-                    // "WPA2-PSK" selects index 1 (wpa2), and a string containing none of the four
+                    // "WPA2-PSK" selects index 1 (WPA2-PSK), and a string containing none of the four
                     // keys leaves the selection as it was.
                     if (wifiObj.Encryption.ToLower().Contains("mixed"))
                     {
