@@ -51,6 +51,13 @@ namespace StandInServers
 
             XNetService.XNetService xnet = new XNetService.XNetService(2323);
             xnet.AddDevice(id, password);
+            // The version and kind registers (area SD) that a V2.0 connect reads: hardware, the three
+            // software parts, and the box kind 1.
+            ushort[] system = xnet.Registers(id, 0x83);
+            string[] parts = version.TrimStart('V', 'v').Split('.');
+            system[105] = 1;
+            for (int i = 0; i < 3 && i < parts.Length; i++) system[106 + i] = Convert.ToUInt16(parts[i]);
+            system[10] = 1;
             Console.WriteLine("XNet service: 127.0.0.1:{0}, device {1}", xnet.Port, id);
 
             ABoxDevice.ModbusDevice modbus = new ABoxDevice.ModbusDevice(502);
