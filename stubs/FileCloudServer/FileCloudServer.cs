@@ -7,7 +7,8 @@
  * deleting an account sends one to the phone and removes the user and its files.
  * Frame, one request per connection: 4-byte big-endian length, UTF-8 XML, a 0 byte, file bytes.
  * The SF block (u, p, t) comes RSA-encrypted as upper-case hex, except in UserInitRequest.
- * The SMS a real server would send is replaced by VerifyCodeOf(phone).
+ * The SMS a real server would send is replaced by VerifyCodeOf(phone) and a console line
+ * "verify code for <phone>: <code>".
  */
 using System;
 using System.Collections.Generic;
@@ -269,6 +270,7 @@ namespace FileCloudServer
             p.Code = random.Next(100000, 999999).ToString();
             pendings[p.Phone] = p;
             lastCodes[p.Phone] = p.Code;
+            Console.WriteLine("verify code for {0}: {1}", p.Phone, p.Code);
         }
 
         /// <summary>Takes the code sent to phone by the request kind; throws when it does not match.</summary>

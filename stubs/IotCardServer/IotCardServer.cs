@@ -8,6 +8,11 @@
  *   type 0 QueryCard: the cards whose ICCID or card number was asked for (unknown ones left out);
  *   type 1 QueryServerHost: this server's web address, app id and app key (body scrambled);
  *   type 2 ReviveNet: a known card is set to state 2 (normal) with a "成功" message; else an error.
+ * ListenIccidQuery also answers the ICCID lookup by device (EmqQueryIccid, port 1801), any number
+ * of requests a connection: [1][length int32 LE][1][data], where length counts the byte before the
+ * data and data is "ID+password;..." with each byte inverted, XOR a key byte that follows it; the
+ * reply is [length int32 LE][0][data] with data "ID+password:ICCID;..." for the devices added with
+ * AddDevice (unknown ones left out), framed and inverted the same way.
  */
 using System;
 using System.Collections.Generic;
@@ -43,6 +48,8 @@ namespace IotCardServer
     {
         readonly TcpListener listener;
         readonly List<IotCard> cards = new List<IotCard>();
+        readonly Dictionary<string, string> deviceIccids = new Dictionary<string, string>();
+        TcpListener iccidListener;
         readonly Random random = new Random();
         volatile bool stopped;
 
@@ -58,8 +65,23 @@ namespace IotCardServer
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            Thread t = new Thread(AcceptLoop) { IsBackground = true };
+            Thread t = new Thread(() => AcceptLoop(listener, Serve)) { IsBackground = true };
             t.Start();
+        }
+
+        /// <summary>Answers the ICCID lookup by device on 127.0.0.1:port; returns the port (0 picks a free one).</summary>
+        public int ListenIccidQuery(int port)
+        {
+            iccidListener = new TcpListener(IPAddress.Loopback, port);
+            iccidListener.Start();
+            new Thread(() => AcceptLoop(iccidListener, ServeIccid)) { IsBackground = true }.Start();
+            return ((IPEndPoint)iccidListener.LocalEndpoint).Port;
+        }
+
+        /// <summary>Links a device's ID + password to the ICCID of its card, for the lookup by device.</summary>
+        public void AddDevice(string idPassword, string iccid)
+        {
+            lock (cards) deviceIccids[idPassword] = iccid;
         }
 
         public void AddCard(IotCard card)
@@ -73,14 +95,14 @@ namespace IotCardServer
                 return cards.Find(c => c.Iccid == id || c.CardNumber == id);
         }
 
-        void AcceptLoop()
+        void AcceptLoop(TcpListener from, Action<TcpClient> serve)
         {
             while (!stopped)
             {
                 TcpClient c;
-                try { c = listener.AcceptTcpClient(); }
+                try { c = from.AcceptTcpClient(); }
                 catch { return; }
-                Thread h = new Thread(() => Serve(c)) { IsBackground = true };
+                Thread h = new Thread(() => serve(c)) { IsBackground = true };
                 h.Start();
             }
         }
@@ -122,6 +144,37 @@ namespace IotCardServer
                     Array.Copy(BitConverter.GetBytes(body.Length), 0, reply, 2, 4);
                     Array.Copy(body, 0, reply, 6, body.Length);
                     ns.Write(reply, 0, reply.Length);
+                }
+                catch { }
+            }
+        }
+
+        void ServeIccid(TcpClient client)
+        {
+            using (client)
+            {
+                try
+                {
+                    NetworkStream ns = client.GetStream();
+                    while (!stopped)
+                    {
+                        byte[] head = ReadExact(ns, 5);
+                        byte[] data = ReadExact(ns, BitConverter.ToInt32(head, 1));
+                        byte key = data[data.Length - 1];
+                        byte[] plain = new byte[data.Length - 2];
+                        for (int i = 0; i < plain.Length; i++) plain[i] = (byte)~(data[1 + i] ^ key);
+                        List<string> found = new List<string>();
+                        lock (cards)
+                            foreach (string device in Encoding.UTF8.GetString(plain).Split(';'))
+                                if (deviceIccids.TryGetValue(device, out string iccid)) found.Add(device + ":" + iccid);
+                        byte[] answer = Encoding.UTF8.GetBytes(string.Join(";", found));
+                        byte[] reply = new byte[5 + answer.Length + 1];
+                        Array.Copy(BitConverter.GetBytes(answer.Length + 2), 0, reply, 0, 4);
+                        lock (random) key = (byte)random.Next(0, 255);
+                        for (int i = 0; i < answer.Length; i++) reply[5 + i] = (byte)(~answer[i] ^ key);
+                        reply[reply.Length - 1] = key;
+                        ns.Write(reply, 0, reply.Length);
+                    }
                 }
                 catch { }
             }
@@ -209,6 +262,7 @@ namespace IotCardServer
         {
             stopped = true;
             try { listener.Stop(); } catch { }
+            try { iccidListener?.Stop(); } catch { }
         }
     }
 }

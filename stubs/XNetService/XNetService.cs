@@ -98,6 +98,12 @@ namespace XNetService
             }
         }
 
+        /// <summary>Sets what the device holds in stream object (class, number), as if written there.</summary>
+        public void SetStreamObject(string id, byte cls, uint number, byte[] content)
+        {
+            lock (devices) devices[id].Objects[((uint)cls << 24) | number] = new StreamObject { Content = content };
+        }
+
         /// <summary>A device's coil area (XNetCoils value), for seeding and checking.</summary>
         public bool[] Coils(string id, byte area)
         {

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using BoxUser.Business;
+using BoxUser.Resource.Style.TreeViewStyle;
 using Xunit;
 
 namespace BoxUser.Tests
 {
     /// <summary>
     /// The SIM-card pages' requests through IotCardClient / IotCardRead against the SIM-card
-    /// service stand-in: card list by ICCID, server host of the web pages, reactivation.
+    /// service stand-in: card list by ICCID, server host of the web pages, reactivation, and the
+    /// refresh of the user's devices through the ICCID lookup by device.
     /// </summary>
     public class IotCardTests : IDisposable
     {
@@ -42,6 +45,25 @@ namespace BoxUser.Tests
             SimCardShow unknown = list.Find(c => c.ICCID == UnknownIccid);
             Assert.Equal("否", unknown.PeltaroCard);
             Assert.Equal("--", unknown.Statue);
+        }
+
+        [Fact]
+        public void RefreshFindsADevicesCardThroughItsIccid()
+        {
+            server.AddDevice("10000000000000001pw01", KnownIccid);
+            EmqQueryIccid._queryhost = "127.0.0.1";
+            EmqQueryIccid.QueryPort = server.ListenIccidQuery(0);
+            UserDoc.Init = new UserDoc();
+            DevListMode team = new DevListMode { IsTeam = true, TeamName = "Line1", DeviceList = new ObservableCollection<DevListMode>() };
+            team.DeviceList.Add(new DevListMode { DevID = "10000000000000001", DevName = "Pump", DevPassWord = "pw01" });
+            team.DeviceList.Add(new DevListMode { DevID = "10000000000000002", DevName = "Fan", DevPassWord = "pw02" });
+            UserDoc.Init.DefaultList.Add(team);
+
+            IotCardRead.Init.RefreshCardInfo();
+
+            SimCardShow shown = Assert.Single(IotCardRead.Init.QueryCardInfoById(new List<string> { "10000000000000001" }));
+            Assert.Equal("Pump", shown.BoxName);
+            Assert.Equal("1440012345678", shown.CardNumber);
         }
 
         [Fact]
