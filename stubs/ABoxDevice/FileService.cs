@@ -78,25 +78,25 @@ namespace ABoxDevice
                     MemoryStream payload = null;
                     while (!stopped)
                     {
-                        byte[] head = ReadExact(ns, 2);
+                        byte[] head = ModbusDevice.ReadExact(ns, 2);
                         if (head[0] != 0x01) return;
                         if (head[1] == 0x01)
                         {
-                            byte[] rest = ReadExact(ns, 21);
-                            byte[] data = ReadExact(ns, BitConverter.ToInt32(rest, 16));
+                            byte[] rest = ModbusDevice.ReadExact(ns, 21);
+                            byte[] data = ModbusDevice.ReadExact(ns, BitConverter.ToInt32(rest, 16));
                             if (BitConverter.ToUInt16(rest, 14) == 1) payload = new MemoryStream();
                             byte[] ack = WriteChunk(rest, data, payload);
                             ns.Write(ack, 0, ack.Length);
                         }
                         else if (head[1] == 0x03)
                         {
-                            byte[] rest = ReadExact(ns, 17);
-                            byte[] content = ReadExact(ns, BitConverter.ToInt32(rest, 13));
+                            byte[] rest = ModbusDevice.ReadExact(ns, 17);
+                            byte[] content = ModbusDevice.ReadExact(ns, BitConverter.ToInt32(rest, 13));
                             foreach (byte[] frame in AnswerRead(rest, content))
                             {
                                 ns.Write(frame, 0, frame.Length);
                                 if (BitConverter.ToUInt16(frame, 23) != 0) break;
-                                ReadExact(ns, 14);
+                                ModbusDevice.ReadExact(ns, 14);
                             }
                         }
                         else return;
@@ -240,19 +240,6 @@ namespace ABoxDevice
                 frames.Add(frame);
             }
             return frames;
-        }
-
-        static byte[] ReadExact(Stream s, int n)
-        {
-            byte[] buf = new byte[n];
-            int got = 0;
-            while (got < n)
-            {
-                int r = s.Read(buf, got, n - got);
-                if (r <= 0) throw new IOException("closed");
-                got += r;
-            }
-            return buf;
         }
 
         public void Dispose()

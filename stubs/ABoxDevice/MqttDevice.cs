@@ -232,9 +232,9 @@ namespace ABoxDevice
                     NetworkStream ns = c.GetStream();
                     while (!stopped)
                     {
-                        byte[] lenb = ReadExact(ns, 4);
+                        byte[] lenb = ModbusDevice.ReadExact(ns, 4);
                         int len = (lenb[0] << 24) | (lenb[1] << 16) | (lenb[2] << 8) | lenb[3];
-                        byte[] body = ReadExact(ns, len);
+                        byte[] body = ModbusDevice.ReadExact(ns, len);
                         if (len == 10 && body[0] == 0 && body[1] == 1 && Encoding.ASCII.GetString(body, 2, 8) == "XINJETCP")
                         {
                             JObject info = BoxInfo();
@@ -290,19 +290,6 @@ namespace ABoxDevice
                 if (plain != expected[i]) return false;
             }
             return true;
-        }
-
-        static byte[] ReadExact(Stream s, int n)
-        {
-            byte[] buf = new byte[n];
-            int got = 0;
-            while (got < n)
-            {
-                int r = s.Read(buf, got, n - got);
-                if (r <= 0) throw new IOException("closed");
-                got += r;
-            }
-            return buf;
         }
 
         public void Dispose()
