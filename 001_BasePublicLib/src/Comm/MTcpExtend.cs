@@ -85,6 +85,7 @@ namespace BasePublicLib.Comm
                 this.ComSocket.Disconnect(false);
             }
             catch { }
+            if (this.ComSocket != null) this.ComSocket.Dispose();
         }
         /// <summary>连接Tcp</summary>
         /// <returns>连接的结果</returns>
