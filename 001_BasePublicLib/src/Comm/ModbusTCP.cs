@@ -103,6 +103,10 @@ namespace BasePublicLib.Comm
             {
                 ComSocket.Disconnect(false);
             }catch { }            
+            try
+            {
+                ComSocket.Close();
+            }catch { }
         }
         /// <summary>
         ///  连接Modbus服务器
@@ -115,6 +119,10 @@ namespace BasePublicLib.Comm
             {
                 // Each call replaces ComSocket with a new socket. IPAddress.Parse accepts only an
                 // address literal, so a host name fails here and is reported as TcpConnectError.
+                if (ComSocket != null)
+                {
+                    try { ComSocket.Close(); } catch { }
+                }
                 ComSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint remoteep = new IPEndPoint(IPAddress.Parse(this.DeviceIP), this.Port);
                 IAsyncResult connresult = ComSocket.BeginConnect(remoteep, null, null);
@@ -136,6 +144,10 @@ namespace BasePublicLib.Comm
             }
             catch (Exception ex)
             {
+                if (ComSocket != null)
+                {
+                    try { ComSocket.Close(); } catch { }
+                }
                 nresult.IsSuccess = false;
                 nresult.ErrorCode = ModbusErrorType.TcpConnectError;
                 nresult.Message = ex.Message;
@@ -145,7 +157,7 @@ namespace BasePublicLib.Comm
         /// <summary>
         /// Checks run in this order and the first failure is returned: connection, count (1-120
         /// registers or 1-1920 coils), address range, then object type against isreg. Example:
-        /// regaddr 65500 with 40 registers sums to 65540, which is over 65535, so it fails as
+        /// regaddr 65500 with 40 registers ends at 65539, which is over 65535, so it fails as
         /// ObjAddreError. IsSuccess is set only when every check passes.
         /// </summary>
         private ModbusResult GeneralErrorCheck(ModbusObjType mobjtype, int regaddr, int objnum,bool isreg)
@@ -169,7 +181,7 @@ namespace BasePublicLib.Comm
                     nresult.Message = "通信对象的数量错误，正常取值范围1-120个寄存器，或1-1920个线圈";
                     return nresult;
                 }
-                if(0 > regaddr || regaddr + objnum > ushort.MaxValue)
+                if(0 > regaddr || regaddr + objnum - 1 > ushort.MaxValue)
                 {
                     nresult.ErrorCode = ModbusErrorType.ObjAddreError;
                     nresult.Message = "通信对象的地址错误！";
