@@ -109,6 +109,8 @@ namespace BasePublicLib.Comm
                 ComSocket.Disconnect(false);
             }
             catch { }
+            if (ComSocket != null)
+                ComSocket.Close();
 
         }
 
@@ -123,6 +125,8 @@ namespace BasePublicLib.Comm
 
             try
             {
+                if (this.ComSocket != null)
+                    this.ComSocket.Close();
                 this.ComSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // IPAddress.Parse throws on a malformed address string; the catch below turns that
                 // into TcpConnectError.
@@ -132,7 +136,8 @@ namespace BasePublicLib.Comm
                 // WaitOne returns false when the 2000 ms run out first; the exception thrown next
                 // becomes the TcpConnectError result.
                 bool success = asyncResult.AsyncWaitHandle.WaitOne(2000);
-                if (!success) throw new Exception("连接服务器超时，未连接到指定服务器");
+                if (!success) { ComSocket.Close(); throw new Exception("连接服务器超时，未连接到指定服务器"); }
+                ComSocket.EndConnect(asyncResult);
 
                 // The value stored by the ReciveTimeout setter is only applied here, once a socket
                 // exists.
