@@ -10,15 +10,15 @@ namespace BasePublicLib.Comm
     internal class XNetToModbus
     {
         /// <summary>
-        /// Returns rangestart + startaddr when rangestart + startaddr + length is at most rangeend,
-        /// and ushort.MaxValue otherwise. Example for D (block 0 to 20479): offset 20469 with
-        /// length 10 sums to 20479, so it returns 20469; offset 20470 sums to 20480 and fails.
+        /// Returns rangestart + startaddr when rangestart + startaddr + length - 1 is at most rangeend,
+        /// and ushort.MaxValue otherwise. Example for D (block 0 to 20479): offset 20470 with
+        /// length 10 ends at 20479, so it returns 20470; offset 20471 ends at 20480 and fails.
         /// Every range end below is at most 64559, so MaxValue never collides with a mapped
         /// address.
         /// </summary>
         private static ushort CalculateModbus(int startaddr,ushort length,int rangestart,int rangeend)
         {
-            int rangeaddr = rangestart + startaddr + length;
+            int rangeaddr = rangestart + startaddr + length - 1;
             if (rangeaddr <= rangeend)
             {
                 return (ushort)(startaddr + rangestart);
