@@ -60,10 +60,10 @@ namespace BasePublicLib.Data
                 UserXmlDoc.Load("UserParam.xml");
                 _result.IsSuccess = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 _result.Message = MLanguage.Switch("加载配置文件参数失败!", "Failed to load configuration file parameters!");
-                throw new Exception();
+                throw new Exception(_result.Message, ex);
             }
             return _result;
         }
@@ -233,22 +233,22 @@ namespace BasePublicLib.Data
         {
             get
             {
-                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerXml;
+                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerText;
             }
             set
             {
-                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerXml = value;
+                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerText = value;
             }
         }
         public string DevPassWord
         {
             get
             {
-                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerXml;
+                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerText;
             }
             set
             {
-                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerXml = value;
+                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerText = value;
             }
         }
         /// <summary>
@@ -325,11 +325,11 @@ namespace BasePublicLib.Data
         {
             get
             {
-                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DeviceID").InnerXml;
+                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DeviceID").InnerText;
             }
             set
             {
-                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DeviceID").InnerXml = value;
+                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DeviceID").InnerText = value;
             }
         }
         public string LanDeviceIP
@@ -353,11 +353,11 @@ namespace BasePublicLib.Data
         {
             get
             {
-                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerXml;
+                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerText;
             }
             set
             {
-                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerXml = value;
+                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerText = value;
             }
         }
         /// <summary>
