@@ -60,7 +60,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
         {
             get
             {
-                string timestamp = DateTime.Now.ToString("yyyyMMddhhmmss");
+                string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
                 return timestamp;
             }
         }
@@ -188,7 +188,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
             // Every '&' in the user name comes back as the full-width '＆', so the JSON carries the
             // full-width form. ObjectCreateJsonByte turns it back into '&' only in the byte
             // output, while XmlMqtt keeps it.
-            get { return _mqttuser.Replace("&", "＆"); }
+            get { return _mqttuser == null ? null : _mqttuser.Replace("&", "＆"); }
             set { _mqttuser = value; }
         }
         private string _mqttpassword; //公共MQTT密码
