@@ -226,10 +226,9 @@ namespace BasePublicLib.DevConfig.BoxV2._03
             abox21info.Network.StaChannel = GetNode(configxml, "/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Channel");
             abox21info.Network.StaEncrypt = GetNode(configxml, "/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Encryption");
             abox21info.Network.StaName = GetNode(configxml, "/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID");
-            // The STA password is read without GetNode, so it may be empty. InnerXml keeps
-            // character escapes such as &amp; as they are written, whereas the other fields use
-            // InnerText.
-            abox21info.Network.StaPassword = configxml.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerXml;
+            // The STA password is read without GetNode, so it may be empty. InnerText decodes
+            // character escapes such as &amp;, as for the other fields.
+            abox21info.Network.StaPassword = configxml.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerText;
             abox21info.Logininfo.DispatchHost = GetNode(configxml, "/XNetCfg_Linux/XNet/RemoteCfg/DispatchServerName");
             abox21info.Logininfo.DispatchPort = "600";
             // This value is also read directly, so an empty password is allowed, but the node must
@@ -629,7 +628,7 @@ namespace BasePublicLib.DevConfig.BoxV2._03
             // New Init instances discard everything loaded into the static documents above.
             BasePublicLib.DevConfig.BoxV2._00.Configdoc.Init = new BasePublicLib.DevConfig.BoxV2._00.Configdoc();
             BasePublicLib.DevConfig.BoxV2._00.MqttDoc.Init = new BasePublicLib.DevConfig.BoxV2._00.MqttDoc();
-            return null;
+            return GetConfigV2_03ByConfigV2_00(xmlcfgsplitinfo);
         }
     }
 }
