@@ -16,7 +16,7 @@ namespace BoxUser.Business
                         browser.ShowDevTools();
                         break;
                     case (int)System.Windows.Forms.Keys.F5:
-                        if (modifiers == CefEventFlags.ControlDown)
+                        if ((modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown)
                         {
                             browser.Reload(true);
                         }
