@@ -129,9 +129,10 @@ namespace BoxUser.Business.ConfigDoc
             // broadcasting, so replies arriving right after the send are queued.
             if (UdpSocket == null)
             {
+                Socket UdpServer = null;
                 try
                 {
-                    Socket UdpServer = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    UdpServer = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     // ReuseAddress lets the bind succeed when another socket already uses port
                     // 62255, which is also the broadcast destination.
                     UdpServer.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -140,7 +141,7 @@ namespace BoxUser.Business.ConfigDoc
                     UdpServer.ReceiveTimeout = 500;
                     UdpSocket = UdpServer;
                 }
-                catch (Exception E) { throw new Exception(MLanguage.Switch("绑定UDP扫描端口失败", "Failed to bind the UDP scan port.")); }
+                catch (Exception E) { UdpServer?.Close(); throw new Exception(MLanguage.Switch("绑定UDP扫描端口失败", "Failed to bind the UDP scan port."), E); }
 
             }
             // Scan request: the same eight tag bytes as the sniffer message and adminTag, after a
@@ -252,7 +253,7 @@ namespace BoxUser.Business.ConfigDoc
         public static string GetMACByIP(string ip)
         {
             // Formats the six bytes SendARP writes as hyphen-separated upper-case hex, e.g.
-            // 00-1A-2B-3C-4D-5E. The empty string is returned only when an exception is thrown.
+            // 00-1A-2B-3C-4D-5E. The empty string is returned when the lookup fails or an exception is thrown.
             try
             {
                 byte[] mac = new byte[6];
@@ -260,6 +261,7 @@ namespace BoxUser.Business.ConfigDoc
                 long host_long = 0;
                 int length = 6;
                 int res = SendARP(dest, 0, mac, ref length);
+                if (res != 0) return "";
                 string mac_src = BitConverter.ToString(mac, 0, 6);
                 return mac_src;
             }
@@ -273,6 +275,8 @@ namespace BoxUser.Business.ConfigDoc
         /// <param name="sendbyts">将发送的报文</param>
         private static void BroadCastMsg(byte[] sendbyts)
         {
+            lock (AptIpList)
+            {
             //清空原来的MAC-MUTICAST对应关系
             AptIpList.Clear();
             //获取本机IP地址数组
@@ -291,7 +295,8 @@ namespace BoxUser.Business.ConfigDoc
                     if (_TmpIp.ToString().Substring(0, 3) != "127")
                     {
                         string _TmpMac_Address = GetMACByIP(_TmpIp.ToString());
-                        // Clients are keyed by MAC text, so two addresses on one adapter send only
+                        if (_TmpMac_Address == "") _TmpMac_Address = _TmpIp.ToString();
+                        // Clients are keyed by MAC text (or the address when no MAC is found), so two addresses on one adapter send only
                         // once, through whichever came first. Binding each client to its local
                         // address with port 0 makes the broadcast leave through that adapter from
                         // an ephemeral port.
@@ -328,6 +333,7 @@ namespace BoxUser.Business.ConfigDoc
                 }
             }
             //删除当前组播关系，以适应网络转换，每次重建UDP套节字.为了广播需要额外使用更多的流量，这个很少的开销是可以接受的
+            }
         }
         /// <summary>
         /// 广播报文-组播
@@ -336,6 +342,8 @@ namespace BoxUser.Business.ConfigDoc
         /// <param name="sendbyts2">将发送的报文2</param>
         private static void BroadCastMsg(byte[] sendbyts1, byte[] sendbyts2)
         {
+            lock (AptIpList)
+            {
             //清空原来的MAC-MUTICAST对应关系
             AptIpList.Clear();
             //获取本机IP地址数组
@@ -350,6 +358,7 @@ namespace BoxUser.Business.ConfigDoc
                     if (_TmpIp.ToString().Substring(0, 3) != "127")
                     {
                         string _TmpMac_Address = GetMACByIP(_TmpIp.ToString());
+                        if (_TmpMac_Address == "") _TmpMac_Address = _TmpIp.ToString();
                         if (!AptIpList.ContainsKey(_TmpMac_Address))
                         {
                             //绑定IP端口以实现广播路径动态选择
@@ -368,6 +377,7 @@ namespace BoxUser.Business.ConfigDoc
                 _TmpDict.Value.Close();
             }
             //删除当前组播关系，以适应网络转换，每次重建UDP套节字.为了广播需要额外使用更多的流量，这个很少的开销是可以接受的
+            }
         }
         /// <summary>
         /// Shared by both BroadCastMsg overloads and every caller, including the sniffer thread;
