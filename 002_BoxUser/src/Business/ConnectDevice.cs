@@ -392,6 +392,10 @@ namespace BoxUser.Business
                 {
                     LocalConnectABoxV2_02_Aiot(boxinfo, password);
                 }
+                else
+                {
+                    throw new Exception(MLanguage.Switch("检测到ABox异常版本，当前上位机不支持该版本 \r\n", "Abnormal version of ABox detected and not supported  \r\n"));
+                }
 
             }
             else if (boxinfo.BoxType == "2")
@@ -888,6 +892,7 @@ namespace BoxUser.Business
                         thisErrContex = 3;
                         BoxV2_02.Business.ConfigDoc.WriteDataDoc.Init.DocLoadAboxObj(devid);
                     }
+                    thisErrContex = 4;
                     BoxV2_02.Business.GlbObj.Init.DeviceID = devid;
                     BoxV2_02.Business.GlbObj.Init.DevPassWord = password;
                     win.ClosedWin += new BoxV2_02.UI.DevConfig.ConfigView.ClosedDelegate(DeviceConfigWindowClosing);
