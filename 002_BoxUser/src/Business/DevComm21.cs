@@ -105,10 +105,10 @@ namespace BoxUser.Business {
 
         public void Dispose() {
             try {
-                MtcpObj.Dispose();
+                MtcpObj?.Dispose();
                 BoxBaseInfo = null;
-                lansocket.Dispose();
-                mqttComObj.Dispose();
+                lansocket?.Dispose();
+                mqttComObj?.Dispose();
             }
             catch (Exception) {
 
@@ -347,6 +347,7 @@ namespace BoxUser.Business {
             IAsyncResult result = lansocket.BeginConnect(point, null, null);
             bool success = result.AsyncWaitHandle.WaitOne(LanSocketTimeout);
             if (!success) throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+            lansocket.EndConnect(result);
             lansocket.ReceiveTimeout = LanSocketTimeout;
             MtcpObj = new MTcpExtend(BoxBaseInfo.DeviceIP);
             MtcpObj.AutoReConnect = true;
@@ -359,14 +360,19 @@ namespace BoxUser.Business {
         /// </summary>
         public void TcpCheckAndReConnect() {
             if (!lansocket.Connected) {
+                lansocket.Close();
                 lansocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint point = new IPEndPoint(IPAddress.Parse(BoxBaseInfo.DeviceIP), 10000);
                 IAsyncResult result = lansocket.BeginConnect(point, null, null);
                 bool success = result.AsyncWaitHandle.WaitOne(LanSocketTimeout);
-                if (!success) throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+                if (!success) {
+                    lansocket.Close();
+                    throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+                }
                 lansocket.ReceiveTimeout = LanSocketTimeout;
             }
             if (MtcpObj.ComSocket != null && !MtcpObj.ComSocket.Connected) {
+                MtcpObj.Dispose();
                 MtcpObj = new MTcpExtend(BoxBaseInfo.DeviceIP);
                 MtcpObj.AutoReConnect = true;
                 var conn = MtcpObj.Connect();
@@ -399,6 +405,10 @@ namespace BoxUser.Business {
         /// <returns>设备信息</returns>
         public ABoxBase ConnectRemote() {
             AboxInfo21.Init.Basinfo = null;
+            if (mqttComObj != null) {
+                if (mqttComObj.Client != null) mqttComObj.Client.MqttMsgPublishReceived -= MqttReciveMsg;
+                try { mqttComObj.Dispose(); } catch (Exception) { }
+            }
             mqttComObj = new MqttComObj();
             mqttComObj.Client = new uPLibrary.Networking.M2Mqtt.MqttClient(ParamLoad.Init.MqttHost, ParamLoad.Init.MqttPort, false, null, null, uPLibrary.Networking.M2Mqtt.MqttSslProtocols.None);
             mqttComObj.Client.Connect("", "<MQTT_USERNAME>", "<MQTT_PASSWORD>");
@@ -418,7 +428,7 @@ namespace BoxUser.Business {
                 System.Threading.Thread.Sleep(200);
                 if (AboxInfo21.Init.Basinfo != null) {
                     if (AboxInfo21.Init.Basinfo.SoftVerArry[0] > 2) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
-                    if (AboxInfo21.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
+                    if (AboxInfo21.Init.Basinfo.SoftVerArry[0] == 2 && AboxInfo21.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
                     return AboxInfo21.Init.Basinfo;
                 }
             }
@@ -471,12 +481,12 @@ namespace BoxUser.Business {
                 }
                 else {
                     string unix = rcvjson["Unix"].ToString();
-                    if (MqttMsgTaskGroup.ContainsKey(unix)) {
-                        MqttMsgTaskGroup[unix].RcvJson = rcvjson;
-                        if (!e.Topic.Contains("ErrorMessage"))
-                            MqttMsgTaskGroup[unix].IsSucceed = true;
-                        MqttMsgTaskGroup[unix].IsRecived = true;
-                        lock (tasklock) {
+                    lock (tasklock) {
+                        if (MqttMsgTaskGroup.ContainsKey(unix)) {
+                            MqttMsgTaskGroup[unix].RcvJson = rcvjson;
+                            if (!e.Topic.Contains("ErrorMessage"))
+                                MqttMsgTaskGroup[unix].IsSucceed = true;
+                            MqttMsgTaskGroup[unix].IsRecived = true;
                             MqttMsgTaskGroup.Remove(unix);
                         }
                     }
@@ -560,11 +570,11 @@ namespace BoxUser.Business {
             var json = CreatFreeMonitJson(monittask);
             var Qbytes = Encoding.UTF8.GetBytes(json.ToString());
             string topic = BoxBaseInfo.DeviceID + BoxBaseInfo.Password + "/FreeMonitRequest";
-            mqttComObj.Client.Publish(topic, Qbytes, uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
             var mqttrt = new MqttReturnTask();
             lock (tasklock) {
                 MqttMsgTaskGroup.Add(json["Unix"].ToString(), mqttrt);
             }
+            mqttComObj.Client.Publish(topic, Qbytes, uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
             JObject rcv = mqttrt.ReciveJsonMsg(5000);
             var cvw = rcv["FreeMonitorReply"]["WriteData"] as JArray;
             var cva = rcv["FreeMonitorReply"]["ReadData"] as JArray;
