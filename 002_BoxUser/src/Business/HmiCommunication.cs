@@ -86,6 +86,7 @@ namespace BoxUser.Business {
                 return;
             }
             HmiCommObj.ConnectMqtt(mqtthost);
+            this.MqttHostOld = mqtthost;
         }
         /// <summary>
         /// The order matters: connect the host, reject a wrong password locally, call
@@ -96,7 +97,7 @@ namespace BoxUser.Business {
         {
             ConnectMqttHost(ParamLoad.Init.MqttHost);
             if (online.Password != inputpwd) throw new Exception(MLanguage.Switch("密码错误", "Password error"));
-            DevicePasswordCheck(online.ID, online.Password);
+            if (!DevicePasswordCheck(online.ID, online.Password)) throw new Exception(MLanguage.Switch("密码错误", "Password error"));
             HmiInfo hmi = GetDeviceInfo(online.ID, online.Password);
 
             List<SerialPortParam> vspParams = this.HmiCommObj.ReadVirPortParam();
@@ -122,8 +123,8 @@ namespace BoxUser.Business {
             return HmiCommObj.GetDeviceInfoWithoutSend(devid, password);
         }
         /// <summary>
-        /// Kills every process named frpc86 or frpc64, whichever matches Sysx86. Any exception,
-        /// whether from listing processes or from Kill, is swallowed and ends the loop.
+        /// Kills every process named frpc86 or frpc64, whichever matches Sysx86. An exception for
+        /// one process is swallowed and the loop goes on; one from listing processes is swallowed.
         /// </summary>
         public static void FrpClose()
         {
@@ -132,8 +133,12 @@ namespace BoxUser.Business {
                 if (GlbObj.Init.Sysx86) inte = "86"; else inte = "64";
                 Process[] lists = Process.GetProcesses();
                 foreach (var item in lists) {
-                    if (item.ProcessName == $"frpc{inte}") {
-                        item.Kill();
+                    try {
+                        if (item.ProcessName == $"frpc{inte}") {
+                            item.Kill();
+                        }
+                    }
+                    catch {
                     }
                 }
             }
