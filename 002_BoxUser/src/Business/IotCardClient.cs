@@ -70,6 +70,8 @@ namespace BoxUser.Business
             if (devlist == null || devlist.Length == 0)
                 return list;
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            try
+            {
             if (string.IsNullOrEmpty(QueryHost) || QueryPort == 0)
                 throw new Exception( MLanguage.Switch( "查询ICCID信息前，需要先对服务器连接信息赋值", "Before querying ICCID information, you need to assign a value to the server connection information"));
             socket.Connect(QueryHost, QueryPort);
@@ -96,6 +98,11 @@ namespace BoxUser.Business
                 list.AddRange(tmpList);
             }
             return list;
+            }
+            finally
+            {
+                socket.Close();
+            }
         }
 
         static List<DevIccidInfo> QueryDeviceListOnce(string[] devlist, Socket socket)
