@@ -187,6 +187,8 @@ namespace BoxUser.Business {
             if (cardlist.Count < 1) return result;
             //发送请求查询服务器信息
             Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            byte[] recData;
+            try {
             sendSocket.Connect(ServerHost, ServerPort);
             //设置五秒超时
             sendSocket.ReceiveTimeout = 5000;
@@ -226,8 +228,10 @@ namespace BoxUser.Business {
             }
             //最后接收数据
             int recJsonLen = BitConverter.ToInt32(recTag, 2);
-            byte[] recData = ReceiveReplyBody(sendSocket, recJsonLen);
+            recData = ReceiveReplyBody(sendSocket, recJsonLen);
+            } finally {
             sendSocket.Dispose();   //关闭连接
+            }
             string json = Encoding.UTF8.GetString(recData);
             //采用json解析回复
             JObject jsonobj = JsonConvert.DeserializeObject<JObject>(json);
@@ -265,6 +269,8 @@ namespace BoxUser.Business {
         {
             //发送请求查询服务器信息
             Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            byte[] recData;
+            try {
             sendSocket.Connect(ServerHost, ServerPort);
             //设置五秒超时
             sendSocket.ReceiveTimeout = 5000;
@@ -297,8 +303,10 @@ namespace BoxUser.Business {
             }
             //最后接收数据
             int recJsonLen = BitConverter.ToInt32(recTag, 2);
-            byte[] recData = ReceiveReplyBody(sendSocket, recJsonLen);
+            recData = ReceiveReplyBody(sendSocket, recJsonLen);
+            } finally {
             sendSocket.Dispose();   //关闭连接
+            }
             // Unlike the other two replies, this body is decrypted with PeltaroEncode before it
             // is decoded as UTF-8.
             byte[] recDecode = PeltaroEncode.ByteDecrypt(recData);
@@ -317,6 +325,8 @@ namespace BoxUser.Business {
         public static void ReviveIotCard(string cardnum)
         {
             Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            byte[] recData;
+            try {
             sendSocket.Connect(ServerHost, ServerPort);
             //设置15秒超时
             sendSocket.ReceiveTimeout = 15000;
@@ -351,8 +361,10 @@ namespace BoxUser.Business {
             }
             //最后接收数据
             int recJsonLen = BitConverter.ToInt32(recTag, 2);
-            byte[] recData = ReceiveReplyBody(sendSocket, recJsonLen);
+            recData = ReceiveReplyBody(sendSocket, recJsonLen);
+            } finally {
             sendSocket.Dispose();
+            }
             //不需要解密..
             string json = Encoding.UTF8.GetString(recData);
             JObject jsonobj = JsonConvert.DeserializeObject<JObject>(json);
@@ -537,23 +549,24 @@ namespace BoxUser.Business {
                 // updates the entry held in UserDevCardInfo and CardInfoMap.
                 if (CardInfoMap.ContainsKey(item)) {
                     dmCardInfo = CardInfoMap[item];
-                    postioticcids.Add(dmCardInfo.ICCID);
-                    // A cached entry with an empty ICCID makes the batch query throw. Two inputs
-                    // that resolve to the same key, such as a device ID and that device's ICCID,
-                    // make this Add throw.
-                    postinfomap.Add(dmCardInfo.ICCID, dmCardInfo);
+                    bool linked = !string.IsNullOrEmpty(dmCardInfo.ICCID) && IotCardClient.IsEnglishChar(dmCardInfo.ICCID);
+                    if (linked) postioticcids.Add(dmCardInfo.ICCID);
+                    // A cached entry with no linked ICCID (shown as "--") stays out of the batch
+                    // query and is keyed by the input. Two inputs that resolve to the same key,
+                    // such as a device ID and that device's ICCID, share one entry.
+                    postinfomap[linked ? dmCardInfo.ICCID : item] = dmCardInfo;
                 }
                 else if (item.Length > 17) {
                     dmCardInfo.LoadCardInfo(null, "--", "--");
                     dmCardInfo.ICCID = item;
                     postioticcids.Add(item);
-                    postinfomap.Add(item, dmCardInfo);
+                    postinfomap[item] = dmCardInfo;
                 }
                 else {
                     dmCardInfo.LoadCardInfo(null, "--", "--");
                     dmCardInfo.CardNumber = item;
                     postioticcids.Add(item);
-                    postinfomap.Add(item, dmCardInfo);
+                    postinfomap[item] = dmCardInfo;
                 }
             }
             //发送请求查询信息
