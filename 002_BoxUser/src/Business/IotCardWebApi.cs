@@ -96,8 +96,8 @@ namespace BoxUser.Business
             {
                 customerid = HostAppid,
                 userid = userid,
-                headimgurl = nickname,
-                nickname = headimgurl,
+                headimgurl = headimgurl,
+                nickname = nickname,
                 datestamp = now,
                 data = data
             });
