@@ -32,17 +32,19 @@ namespace BoxUser.Business
         {
             try
             {
-                Ping pingSender = new Ping();
-                PingOptions options = new PingOptions();
-                options.DontFragment = true;
-                string data = "tt";
-                byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
-                PingReply reply = pingSender.Send(checkHost1, 2000);
-                if (reply.Status == IPStatus.Success)
-                    return true;
-                reply = pingSender.Send(checkHost2, 1500);
-                if (reply.Status == IPStatus.Success)
-                    return true;
+                using (Ping pingSender = new Ping())
+                {
+                    PingOptions options = new PingOptions();
+                    options.DontFragment = true;
+                    string data = "tt";
+                    byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
+                    PingReply reply = pingSender.Send(checkHost1, 2000);
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                    reply = pingSender.Send(checkHost2, 1500);
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                }
             }
             catch
             {
