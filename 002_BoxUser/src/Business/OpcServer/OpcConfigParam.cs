@@ -75,19 +75,19 @@ namespace BoxUser.Business.OpcServer
 
             // Each path must exist. SelectSingleNode returns null for a missing node, and reading
             // InnerXml on it then throws, which ends the load at that field.
-            MqttSysHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerXml;
+            MqttSysHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerText;
             // Ports and flags throw FormatException when the node text is not a number or
             // True/False.
             MqttSysPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Port").InnerXml);
 
-            MqttDataHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerXml;
+            MqttDataHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerText;
             MqttDataPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Port").InnerXml);
-            MqttDataLoginame= XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerXml;
-            MqttDataPassword = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerXml;
+            MqttDataLoginame= XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerText;
+            MqttDataPassword = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerText;
 
-            FileCloudHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerXml;
+            FileCloudHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerText;
             FileCloudPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Port").InnerXml);
-            FileCloudToken = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerXml;
+            FileCloudToken = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerText;
 
             IsPowerBoot = Convert.ToBoolean(XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/IsPowerBoot").InnerXml);
             TcpComPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/TcpPort/ComPort").InnerXml);
@@ -98,25 +98,25 @@ namespace BoxUser.Business.OpcServer
             // writes.
             ConfigTime = DateTime.ParseExact(cttstr, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture);
 
-            UserName = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerXml;
-            LoginPassword = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerXml;
+            UserName = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerText;
+            LoginPassword = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerText;
         }
 
         public void WriteConfigParam()
         {
-            // InnerXml is set, so each value is parsed as markup: text that holds & or < has to be
-            // escaped already, or the assignment throws.
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerXml=MqttSysHost;
+            // Text values are set through InnerText, so & and < are escaped when the document is
+            // saved.
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerText=MqttSysHost;
             XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Port").InnerXml = MqttSysPort.ToString();
 
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerXml = MqttDataHost;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerText = MqttDataHost;
             XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Port").InnerXml= MqttDataPort.ToString();
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerXml = MqttDataLoginame;
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerXml =MqttDataPassword;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerText = MqttDataLoginame;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerText =MqttDataPassword;
 
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerXml = FileCloudHost;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerText = FileCloudHost;
             XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Port").InnerXml = FileCloudPort.ToString();
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerXml = FileCloudToken;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerText = FileCloudToken;
 
             // bool.ToString writes True or False, which Convert.ToBoolean reads back on the next
             // load.
@@ -128,8 +128,8 @@ namespace BoxUser.Business.OpcServer
             // refreshed only by the next ReadConfigParam.
             XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/ConfigTime").InnerXml = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerXml = UserName;
-            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerXml = LoginPassword;
+            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerText = UserName;
+            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerText = LoginPassword;
 
             
             // Saves to the same relative path the load used.
