@@ -67,10 +67,10 @@ namespace BoxUser.Business.OpcServer
             StringBuilder sb = new StringBuilder();
             foreach (MsgLog msg in msglist)
             {
-                // If any message in the batch already appears in the text, the method returns
-                // without appending any of the batch, even the messages before it. Example: when
-                // the text already holds B, the batch A, B, C adds nothing.
-                if (ShowMsgStr.Contains(msg.ShowInfoStr)) return;
+                // A message that already appears in the text is skipped and the rest of the batch
+                // is still appended. Example: when the text already holds B, the batch A, B, C
+                // adds A and C.
+                if (ShowMsgStr.Contains(msg.ShowInfoStr)) continue;
                 sb.Append(msg.ShowInfoStr);
             }
             ShowMsgStr += sb.ToString();
