@@ -39,19 +39,25 @@ namespace BoxUser.Business.OpcServer
         /// </summary>
         public void OpcServiceInit()
         {
-            // IsInit keeps a second call from starting another polling thread.
+            // IsInit keeps a second call from reading the settings again; IsPolling keeps any
+            // later call from starting another polling thread.
             if (!IsInit)
             {
                 // Settings are read before the thread starts because the thread takes its ports
                 // from them.
                 OpcConfigParam.Init.ReadConfigParam();
-                Thread t = new Thread(new ThreadStart(RefreshServerInfo));
-                t.IsBackground = true;
-                t.Start();
+                if (!IsPolling)
+                {
+                    Thread t = new Thread(new ThreadStart(RefreshServerInfo));
+                    t.IsBackground = true;
+                    t.Start();
+                    IsPolling = true;
+                }
                 IsInit = true;
             }
         }
         private bool IsInit = false;
+        private bool IsPolling = false;
 
         /// <summary>
         /// 析构函数
@@ -122,6 +128,8 @@ namespace BoxUser.Business.OpcServer
                             // new handshake succeeds.
                             ServerInfo.UserName = ServerInfo._usernamedefault;
                             Thread.Sleep(800);
+                            if (ComSocket != null) ComSocket.Close();
+                            if (LogSocket != null) LogSocket.Close();
                             ComSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             LogSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             System.Net.IPEndPoint ieptcp = new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), OpcConfigParam.Init.TcpComPort);
@@ -247,9 +255,10 @@ namespace BoxUser.Business.OpcServer
                 System.Diagnostics.Process[] ps = System.Diagnostics.Process.GetProcessesByName("ZenriFen");
                 foreach (System.Diagnostics.Process p in ps)
                 {
-                    // Kills every instance, then checks again after 100 ms; any process still
-                    // listed is reported as an error.
+                    // Kills every instance and waits for it to exit, then checks again after
+                    // 100 ms; any process still listed is reported as an error.
                     p.Kill();
+                    p.WaitForExit();
                 }
                 Thread.Sleep(100);
 
