@@ -506,9 +506,9 @@ namespace BoxUser.Business
             UserPassWord = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/UserPassWord").InnerXml;
             // Each of these BaseInfo nodes must exist. For a missing node SelectSingleNode returns
             // null, InnerXml throws, and the load stops before the device tree is touched.
-            Company = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/Company").InnerXml;
-            PersonName = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/PersonName").InnerXml;
-            UserRemark = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/UserRemark").InnerXml;
+            Company = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/Company").InnerText;
+            PersonName = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/PersonName").InnerText;
+            UserRemark = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/UserRemark").InnerText;
             InfoRecode = UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/InfoRecode").InnerXml;
             // DefaultList is cleared in place so that the bound tree empties and then refills as
             // the teams are added.
@@ -561,11 +561,11 @@ namespace BoxUser.Business
                                 IsTeam = false,
                                 IsLine = false,
                                 IsSelect = false,
-                                DevID = devnode.SelectSingleNode("DevID").InnerXml,
-                                DevName = devnode.SelectSingleNode("DevName").InnerXml,
-                                DevPassWord = devnode.SelectSingleNode("DevPassWord").InnerXml,
+                                DevID = devnode.SelectSingleNode("DevID").InnerText,
+                                DevName = devnode.SelectSingleNode("DevName").InnerText,
+                                DevPassWord = devnode.SelectSingleNode("DevPassWord").InnerText,
                                 IsCollect = bool.Parse(devnode.SelectSingleNode("IsCollect").InnerXml),
-                                DevRemark = devnode.SelectSingleNode("DevRemark").InnerXml
+                                DevRemark = devnode.SelectSingleNode("DevRemark").InnerText
                             };
                             //设备密码最长8位
                             if (dev.DevPassWord.Length > 8) dev.DevPassWord = dev.DevPassWord.Substring(0, 8);
@@ -630,7 +630,7 @@ namespace BoxUser.Business
             // Parses teams the same way as DevListByXml, but from a separate document, and
             // replaces only the device tree: BaseInfo and UserInfoXml stay as they are. Each
             // device gets only its ID, name, password, collect flag and remark, which matches the
-            // shape ObjectSaveExport writes. Afterwards only CollectList is rebuilt.
+            // shape ObjectSaveExport writes. Afterwards CollectList and OpcDevList are rebuilt.
             DefaultList.Clear();
             // The document must contain /UserInfo/DevTeamList. If it doesn't, teamlistnode is null
             // and the next line throws with DefaultList already cleared.
@@ -675,11 +675,11 @@ namespace BoxUser.Business
                                 IsTeam = false,
                                 IsLine = false,
                                 IsSelect = false,
-                                DevID = devnode.SelectSingleNode("DevID").InnerXml,
-                                DevName = devnode.SelectSingleNode("DevName").InnerXml,
-                                DevPassWord = devnode.SelectSingleNode("DevPassWord").InnerXml,
+                                DevID = devnode.SelectSingleNode("DevID").InnerText,
+                                DevName = devnode.SelectSingleNode("DevName").InnerText,
+                                DevPassWord = devnode.SelectSingleNode("DevPassWord").InnerText,
                                 IsCollect = bool.Parse(devnode.SelectSingleNode("IsCollect").InnerXml),
-                                DevRemark = devnode.SelectSingleNode("DevRemark").InnerXml
+                                DevRemark = devnode.SelectSingleNode("DevRemark").InnerText
                             };
                             team.DeviceList.Add(dev);
                         }
@@ -696,6 +696,7 @@ namespace BoxUser.Business
                 }
             }
             RefushCollectList();
+            RefushOpcList();
         }
         /// <summary>
         /// 用户对象保存
@@ -703,15 +704,15 @@ namespace BoxUser.Business
         public void ObjectSaveXml()
         {
             // Copies the properties into BaseInfo and rebuilds DevTeamList from DefaultList. Only
-            // the in-memory XML changes; SaveUserInfoXml does the upload. Assigning InnerXml
-            // parses the text as markup, so each value must be a well-formed XML fragment or the
-            // assignment throws.
+            // the in-memory XML changes; SaveUserInfoXml does the upload. Names and remarks are
+            // written as text; a value assigned to InnerXml is parsed as markup, so it must be a
+            // well-formed XML fragment or the assignment throws.
             UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/LoginName").InnerXml = LoginName;
             UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/UserPassWord").InnerXml = UserPassWord;
             UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/PhoneNumber").InnerXml = Contract;
-            UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/Company").InnerXml = Company;
-            UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/PersonName").InnerXml = PersonName;
-            UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/UserRemark").InnerXml = UserRemark;
+            UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/Company").InnerText = Company;
+            UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/PersonName").InnerText = PersonName;
+            UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/UserRemark").InnerText = UserRemark;
             UserInfoXml.SelectSingleNode("/UserInfo/BaseInfo/InfoRecode").InnerXml = InfoRecode;
             XmlNode mynode = UserInfoXml.SelectSingleNode("/UserInfo/DevTeamList");
             // RemoveAll drops every existing team node, so the teams are written from scratch on
@@ -776,11 +777,11 @@ namespace BoxUser.Business
                                 // finds these nodes and does not fall into its catch branches.
                                 XmlElement versionnode = UserInfoXml.CreateElement("Version");
                                 XmlElement opcnode = UserInfoXml.CreateElement("IsOpenOpc");
-                                devidnode.InnerXml = item1.DevID;
-                                devnamenode.InnerXml = item1.DevName;
-                                devpwdnode.InnerXml = item1.DevPassWord;
+                                devidnode.InnerText = item1.DevID;
+                                devnamenode.InnerText = item1.DevName;
+                                devpwdnode.InnerText = item1.DevPassWord;
                                 collectnode.InnerXml = item1.IsCollect.ToString();
-                                remarknode.InnerXml = item1.DevRemark;
+                                remarknode.InnerText = item1.DevRemark;
                                 versionnode.InnerXml = StringFormat.TryString(item1.Version);
                                 opcnode.InnerXml = StringFormat.TryString(item1.IsOpenOpc);
                                 devnode.AppendChild(devidnode);
@@ -796,10 +797,10 @@ namespace BoxUser.Business
                     }
                 }
 
-                // After writing, the first entry's name is set back to "我的设备" in the live list,
-                // whichever name was saved. Both names are accepted on load, and the next load
-                // applies MLanguage.Switch again.
-                DefaultList[0].TeamName = "我的设备";
+                // After writing, the first entry's name is set in the live list to the default
+                // name for the current language, whichever name was saved. Both names are accepted
+                // on load, and the next load applies MLanguage.Switch again.
+                DefaultList[0].TeamName = MLanguage.Switch("我的设备", "My Device");
             }
 
         }
@@ -850,11 +851,11 @@ namespace BoxUser.Business
                                 XmlElement devpwdnode = ExportXmlDoc.CreateElement("DevPassWord");
                                 XmlElement collectnode = ExportXmlDoc.CreateElement("IsCollect");
                                 XmlElement remarknode = ExportXmlDoc.CreateElement("DevRemark");
-                                devidnode.InnerXml = item1.DevID;
-                                devnamenode.InnerXml = item1.DevName;
-                                devpwdnode.InnerXml = item1.DevPassWord;
+                                devidnode.InnerText = item1.DevID;
+                                devnamenode.InnerText = item1.DevName;
+                                devpwdnode.InnerText = item1.DevPassWord;
                                 collectnode.InnerXml = item1.IsCollect.ToString();
-                                remarknode.InnerXml = item1.DevRemark;
+                                remarknode.InnerText = item1.DevRemark;
                                 devnode.AppendChild(devidnode);
                                 devnode.AppendChild(devnamenode);
                                 devnode.AppendChild(devpwdnode);
