@@ -46,7 +46,7 @@ namespace BoxUser.UI.Connect
             try
             {
                 RefreshAdapterInfo();
-                AdapterRead();
+                try { AdapterRead(); } catch { cmbxAdapter.SelectedIndex = 0; }
                 refreshHDevList();
                 boxDevID.DeviceID = ParamLoad.Init.LanDeviceID;
                 ebxDevPwd.Text = ParamLoad.Init.LanDevPWd;
@@ -270,9 +270,9 @@ namespace BoxUser.UI.Connect
         }
         private ABoxBase GetDeviceBaseInfoByIP(string ipstr)
         {
+            TcpClient client = new TcpClient();
             try
             {
-                TcpClient client = new TcpClient();
                 IAsyncResult result = client.BeginConnect(ipstr, 10000, null, null);
                 bool success = result.AsyncWaitHandle.WaitOne(1000);
                 if (!success) throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
@@ -332,6 +332,10 @@ namespace BoxUser.UI.Connect
                 {
                     throw new Exception("当前设备不支持局域网指定IP连接");
                 }
+            }
+            finally
+            {
+                client.Close();
             }
         }
         //获取目标设备的基本信息
