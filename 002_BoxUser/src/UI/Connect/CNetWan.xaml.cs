@@ -143,9 +143,9 @@ namespace BoxUser.UI.Connect
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MsgHint.Show(ex.Message);
             }
 
         }
