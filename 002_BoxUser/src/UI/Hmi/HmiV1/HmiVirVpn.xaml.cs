@@ -108,6 +108,7 @@ namespace BoxUser.UI.Hmi.HmiV1
 
             if (!isVPN)//写启动
             {
+                if (MsgProcessWin != null) MsgProcessWin.Close();
                 MsgProcessWin = new MsgWinProcess();
                 try
                 {
@@ -351,6 +352,11 @@ namespace BoxUser.UI.Hmi.HmiV1
             }
             catch
             {
+            }
+            finally
+            {
+                IDisposable pingObj = sender as IDisposable;
+                if (pingObj != null) pingObj.Dispose();
             }
         }
         private bool _isvpnok;//vpn启动成功
