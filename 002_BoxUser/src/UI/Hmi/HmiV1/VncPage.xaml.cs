@@ -79,6 +79,7 @@ namespace BoxUser.UI.Hmi.HmiV1
                 // Uses fixed port 5900. The VncClosed handler is attached only after this call
                 // returns.
                 HmiCommV1.Init.HmiCommObj.StartDevVnc(5900, ebxpassword.Text);
+                HmiCommV1.Init.HmiCommObj.VncClosed -= new EventHandler<EventArgs>(VncClosing);
                 HmiCommV1.Init.HmiCommObj.VncClosed += new EventHandler<EventArgs>(VncClosing);
                 if (Business.GlbObj.Init.IsRemote)
                 {
@@ -106,6 +107,7 @@ namespace BoxUser.UI.Hmi.HmiV1
         {
             try
             {
+                HmiCommV1.Init.HmiCommObj.VncClosed -= new EventHandler<EventArgs>(VncClosing);
                 HmiWinV1.Winself.Show();
                 HmiCommV1.Init.StopVncFun();
             }
