@@ -102,8 +102,8 @@ namespace BoxUser.UI.Hmi.HmiV1
             //开启虚拟模式
             MsgWinProcess winPro = new MsgWinProcess();
             // Any exception, including a validation failure from CheckSerialUse, closes the
-            // progress window and shows its message. Steps already done before the exception are
-            // left in place.
+            // progress window and shows its message. Bridges and port pairs already created are
+            // removed again; other steps already done are left in place.
             try
             {
                 // Runs before the progress window appears, so an invalid choice fails without
@@ -192,6 +192,10 @@ namespace BoxUser.UI.Hmi.HmiV1
             catch (Exception ex)
             {
                 winPro.Close();
+                com2tcpClose();
+                try
+                { VSPD.DeleteAll(); }
+                catch { }
                 MsgHint.Show(MLanguage.Switch("虚拟串口启动失败:", "Virtual serial port startup failed:") + ex.Message);
             }
 
@@ -315,7 +319,8 @@ namespace BoxUser.UI.Hmi.HmiV1
                 // SerialComm lists the serial ports present in the system as name/value pairs;
                 // each value is a port name. If the key is missing, the items keep their current
                 // text.
-                RegistryKey keyCom = Registry.LocalMachine.OpenSubKey("Hardware\\DeviceMap\\SerialComm");
+                using (RegistryKey keyCom = Registry.LocalMachine.OpenSubKey("Hardware\\DeviceMap\\SerialComm"))
+                {
                 string[] sSubKeys = new string[] { "" };
                 if (keyCom != null)
                 {
@@ -378,6 +383,7 @@ namespace BoxUser.UI.Hmi.HmiV1
                     }
 
                 }
+                }
             }
             catch (Exception ex)
             {
@@ -415,7 +421,7 @@ namespace BoxUser.UI.Hmi.HmiV1
             try
             {
                 //打开串口映射表
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\COM Name Arbiter", true);
+                using (RegistryKey reg = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\COM Name Arbiter", true))
                 if (reg != null)
                 {
                     //清除ComDB
