@@ -427,6 +427,12 @@ namespace BoxUser.UI.Hmi
                 // Hides this window's tray icon so it does not stay in the tray after the window
                 // closes.
                 notifyIcon.Visible = false;//隐藏托盘
+                if (notifyIcon.ContextMenu != null)
+                {
+                    notifyIcon.ContextMenu.Dispose();
+                }
+                notifyIcon.Dispose();
+                notifyIcon = null;
             }
 
             // The previous user window is reused if it still exists; otherwise the app returns to
