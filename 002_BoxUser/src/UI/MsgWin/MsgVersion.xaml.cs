@@ -93,6 +93,7 @@ namespace BoxUser.UI.MsgWin
                 {
                     MsgVersion msgVersion = new MsgVersion();
                     apptime = msgVersion.lbCreatTime.Content.ToString();
+                    msgVersion.Close();
                 });
             }
             catch { }
