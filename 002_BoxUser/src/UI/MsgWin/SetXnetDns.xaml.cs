@@ -28,6 +28,7 @@ namespace BoxUser.UI.MsgWin
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             tbxSerDns.Text = GlbObj.Init.GetXNetServerAddress();
+            OldServerDns = tbxSerDns.Text;
 
             if (!MLanguage.IsChinese)
             {
