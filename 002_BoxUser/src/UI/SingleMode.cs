@@ -199,12 +199,14 @@ namespace BoxUser.UI
         {
             try
             {
-                // Any failure, including MainCom never having been created, is ignored without a
-                // message.
+                // Any failure, including MainCom never having been created, is shown to the user
+                // as a message.
                 Init.MainCom.ReSetServer(false);
             }
-            catch 
-            {}
+            catch (Exception ex)
+            {
+                MsgHint.Show(ex.Message);
+            }
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
