@@ -68,7 +68,7 @@ namespace BoxUser.UI.User.DevInfo
         Boolean IsShow = true;
         private void Page_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (this.Visibility == Visibility.Visible)
+            if (this.IsVisible)
                 IsShow = true;
             else
                 IsShow = false;
