@@ -35,6 +35,7 @@ namespace BoxUser.UI.User
         /// end after its current sleep.
         /// </summary>
         public bool IsShow = false;
+        private volatile System.Threading.Thread _pollThread;
         private void Page_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (IsVisible)
@@ -43,6 +44,7 @@ namespace BoxUser.UI.User
                 // A background thread, so it does not keep the process alive on exit.
                 System.Threading.Thread t = new System.Threading.Thread(RfrushShowWin);
                 t.IsBackground = true;
+                _pollThread = t;
                 t.Start();
             }
             else
@@ -157,7 +159,7 @@ namespace BoxUser.UI.User
         private void RfrushShowWin()
         {
             bool lastrun = false;
-            while (IsShow)
+            while (IsShow && System.Threading.Thread.CurrentThread == _pollThread)
             {
                 // A failure in one tick is caught and reported, so one bad read does not end the
                 // polling loop.
