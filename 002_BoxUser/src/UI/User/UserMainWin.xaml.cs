@@ -467,6 +467,7 @@ namespace BoxUser.UI.User
             }
             else
             {
+                BoxUser.Business.UdpBackTask.Init.WindowRoseEvent -= new UdpBackTask.WinArouse(AwakenWindow);
                 IsSwitchUserFlag = false;
             }
         }
@@ -1008,7 +1009,7 @@ namespace BoxUser.UI.User
                                 int desIndex = UserDoc.Init.DefaultList.IndexOf(enter);           //目标组的位置
                                 // orgIndex > 0 stops the first group from moving, and matching
                                 // indexes mean a group dropped on itself.
-                                if (orgIndex > 0 && desIndex >= 0 && orgIndex != desIndex)
+                                if (orgIndex > 0 && desIndex >= 0 && orgIndex != desIndex && (enter.IsDropTop || enter.IsDropBottom))
                                 {
                                     UserDoc.Init.DefaultList.Remove(moveTreeItem);
                                     // The target index is found again after removal, because
@@ -1250,11 +1251,11 @@ namespace BoxUser.UI.User
             else
             {
                 e.Handled = true;
-                treeDeviceList.ContextMenu = null;
+                treeDevCollect.ContextMenu = null;
                 return;
             }
-            treeDeviceList.ContextMenu = new System.Windows.Controls.ContextMenu();
-            treeDeviceList.ContextMenu.Style = Resources["DefaultContextMenu"] as Style;
+            treeDevCollect.ContextMenu = new System.Windows.Controls.ContextMenu();
+            treeDevCollect.ContextMenu.Style = Resources["DefaultContextMenu"] as Style;
             // Only the top level of CollectList is scanned, and only a selected device entry sets
             // SelectDevTreeItem for the edit and delete handlers.
             foreach (var itemDev in UserDoc.Init.CollectList)
@@ -1275,8 +1276,8 @@ namespace BoxUser.UI.User
                     mideldev.Header = MLanguage.Switch("删除设备", "Delete device");
                     mideldev.Click += this.DeleteDevice_Click;
 
-                    this.treeDeviceList.ContextMenu.Items.Add(miedit);
-                    this.treeDeviceList.ContextMenu.Items.Add(mideldev);
+                    this.treeDevCollect.ContextMenu.Items.Add(miedit);
+                    this.treeDevCollect.ContextMenu.Items.Add(mideldev);
                     break;
                 }
             }
@@ -1587,6 +1588,7 @@ namespace BoxUser.UI.User
                                     // Reached through WinSelf, so a failure here, for example
                                     // after WinSelf was cleared, is swallowed.
                                     WinSelf.notifyIcon.Visible = false;
+                                    WinSelf.notifyIcon.Dispose();
                                 }
                                 catch
                                 {
@@ -1649,6 +1651,7 @@ namespace BoxUser.UI.User
                 try
                 {
                     WinSelf.notifyIcon.Visible = false;
+                    WinSelf.notifyIcon.Dispose();
                 }
                 catch { }
                 WinSelf = null;
