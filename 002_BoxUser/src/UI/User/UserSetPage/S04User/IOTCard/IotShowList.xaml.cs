@@ -209,6 +209,7 @@ namespace BoxUser.UI.User.UserSetPage.S04User.IOTCard
                 {
                     this.lbTeamHint.Visibility = System.Windows.Visibility.Hidden;
                     this.tbxDevId.Text = "";
+                    this.lbCardHinit.Visibility = System.Windows.Visibility.Visible;
                 }
             }
             catch (Exception ex)
@@ -761,7 +762,7 @@ namespace BoxUser.UI.User.UserSetPage.S04User.IOTCard
                     string[] strteams = tbxDevId.Text.Split(';');
                     foreach (var item in strteams)
                     {
-                        if (!string.IsNullOrEmpty(item))
+                        if (!string.IsNullOrWhiteSpace(item))
                             teams.Add(item.Trim());
                     }
                     var list = IotCardRead.Init.QueryCardInfoById(teams);
