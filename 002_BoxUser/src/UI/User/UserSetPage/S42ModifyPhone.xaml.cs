@@ -169,6 +169,7 @@ namespace BoxUser.UI.User.UserSetPage
         {
             InitializeComponent();
             LanguangeHint();
+            Unloaded += Page_Unloaded;
         }
         /// <summary>
         /// 添加加载完成事件，将定时器开始，防止发送验证码不显示倒计时
@@ -326,6 +327,7 @@ namespace BoxUser.UI.User.UserSetPage
             try
             {
                 UserDoc.Init.FileCloudObj.ResetPhoneNewVCode(nbxVerifiCodeNew.Text);
+                DaojishiNew = 0;
                 UserDoc.Init.Contract = nbxPhoneNew.Text;
                 UserDoc.Init.SaveUserInfoXml();
                 MsgHint.Show(MLanguage.Switch(@"重置手机号码成功", @"Reset Telphone successfully"));
@@ -333,7 +335,6 @@ namespace BoxUser.UI.User.UserSetPage
             }
             catch (Exception ce)
             {
-                    MsgHint.Show(MLanguage.FileCloudInfoTranslate(ce.Message));
                     IsVerCode = false;
                     SelectStep = 2;
                 if (ce.Message.Contains("[0010]"))
@@ -374,6 +375,19 @@ namespace BoxUser.UI.User.UserSetPage
                     catch
                     { }
                 }
+            }
+        }
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {//页面关闭时，第三步的新手机验证码同样作废
+            if (SelectStep == 3 && DaojishiNew > 0)
+            {
+                try
+                {
+                    UserDoc.Init.FileCloudObj.ResetPhoneNewVCode("1111111");
+                    DaojishiNew = 0;
+                }
+                catch
+                { }
             }
         }
 
