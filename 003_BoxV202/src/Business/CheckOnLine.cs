@@ -62,6 +62,7 @@ namespace BoxV2_02.Business
             return false;
         }
         private object NoLock = new object();
+        private object SockLock = new object();
         /// <summary>
         /// Each request takes this number and increments it under NoLock, so concurrent calls never
         /// send the same number.
@@ -94,7 +95,7 @@ namespace BoxV2_02.Business
                 }
             }
             ServerEndPoint = new IPEndPoint(ipaddr, port);
-            ComSock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            ComSock = new Socket(ipaddr.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             // A blocking Receive gives up after 3500 ms with SocketError.TimedOut, which
             // CheckOnLineList reports as OnLineCode.TimeOut.
             ComSock.ReceiveTimeout = 3500;
@@ -120,10 +121,14 @@ namespace BoxV2_02.Business
             }
             XmlDocument reqxml = GetRequestXml(tempCmdNo.ToString(), _checkdevs);
             byte[] sends = Encoding.UTF8.GetBytes(reqxml.InnerXml);
-            ComSock.SendTo(sends, ServerEndPoint);
             // The buffer is larger than any UDP datagram, so a reply is never truncated.
             byte[] recbyte = new byte[65536];
             int reclen = 0;
+            lock (SockLock)
+            {
+            while (ComSock.Available > 0)
+                ComSock.Receive(recbyte);
+            ComSock.SendTo(sends, ServerEndPoint);
             try
             {
                 reclen = ComSock.Receive(recbyte);
@@ -139,6 +144,7 @@ namespace BoxV2_02.Business
                 {
                     throw se;
                 }
+            }
             }
             // Only the first reclen bytes are unscrambled. The result must be a JSON object whose
             // OnLineCheck member holds CmdNo, Code and Value.
