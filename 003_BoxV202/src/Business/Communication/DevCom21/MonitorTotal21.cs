@@ -106,9 +106,14 @@ namespace BoxV2_02.Business.Communication.DevCom21
                 {
                     // FMTaskObj uses reference equality, so a task removed by a concurrent
                     // RefrushMonitOrder is skipped and its result dropped.
-                    if (TMOrderList.ContainsKey(fmt))
+                    TMObj21 tmobj;
+                    bool found;
+                    lock (orderlock)
                     {
-                        TMObj21 tmobj = TMOrderList[fmt];
+                        found = TMOrderList.TryGetValue(fmt, out tmobj);
+                    }
+                    if (found)
+                    {
                         // Copies at most 8 words, the size of ObjValueChar; with NumABox 10, only
                         // the first 8 reach the point.
                         for (int i = 0; i < fmt.Count && i < 8; i++)
