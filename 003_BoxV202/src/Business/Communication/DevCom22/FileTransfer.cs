@@ -257,18 +257,18 @@ namespace BoxV2_02.Business.Communication.DevCom22
         /// </summary>
         public void ReciveMqttMsg(object sender, MqttMsgPublishEventArgs e)
         {
-            IsRecive = true;
             ReciveData = e.Message;
+            IsRecive = true;
         }
 
         private bool _isrecive;
 
         /// <summary>
-        /// Polls every 1 ms until a stored payload passes ByteFormat.CompareBytes against the first
-        /// 10 bytes of the request (marker, frame type and task number), then returns it. A payload
-        /// that fails is discarded by setting IsRecive to false, and waiting continues. The call
-        /// throws once MqttTimeout ms have passed since it started, even if mismatched messages
-        /// keep arriving.
+        /// Polls every 1 ms until a stored payload matches the request's marker at byte 0 and its
+        /// task number at bytes 2-9 (the frame type differs between request and reply), then
+        /// returns it. A payload that fails is discarded by setting IsRecive to false, and waiting
+        /// continues. The call throws once MqttTimeout ms have passed since it started, even if
+        /// mismatched messages keep arriving.
         /// </summary>
         public byte[] WaitReciveMsg(byte[] sendbyts)
         {
@@ -282,7 +282,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
                 }
                 if (IsRecive)
                 {
-                    if (ByteFormat.CompareBytes(sendbyts, 0, ReciveData, 0, 10))
+                    if (sendbyts[0] == ReciveData[0] && ByteFormat.CompareBytes(sendbyts, 2, ReciveData, 2, 8))
                     {
                         isr = true;
                     }
@@ -303,7 +303,6 @@ namespace BoxV2_02.Business.Communication.DevCom22
         /// </summary>
         private int CheckMqttWriteFileReply(byte[] sendbyts)
         {
-            IsRecive = false;
             byte[] recvsbyts = WaitReciveMsg(sendbyts);
             // The reply must acknowledge the packet just sent: its bytes 10-11 must equal the
             // request's packet number at bytes 16-17.
@@ -366,6 +365,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
                     // All packets share the task number taken from DateTime.Now.Ticks and the full
                     // buffer length; only the packet number changes from one packet to the next.
                     byte[] sendbyts = CreateWriteLagePacket(scontent, tasknum, packcount, sbufer.Length, pi + 1);
+                    IsRecive = false;
                     MqttObj.Client.Publish(PublishMsgTopic, sendbyts,
                         uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
                     int checkret = CheckMqttWriteFileReply(sendbyts);
@@ -377,6 +377,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
                     byte[] scontent = new byte[sbufer.Length % TcpPacktLen];
                     Array.Copy(sbufer, TcpPacktLen * pi, scontent, 0, scontent.Length);
                     byte[] sendbyts = CreateWriteLagePacket(scontent, tasknum, packcount, sbufer.Length, pi + 1);
+                    IsRecive = false;
                     MqttObj.Client.Publish(PublishMsgTopic, sendbyts,
                         uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
                     int checkret = CheckMqttWriteFileReply(sendbyts);
@@ -398,7 +399,6 @@ namespace BoxV2_02.Business.Communication.DevCom22
             // first packet's totals and the request. The 24-byte header holds marker 1, frame type
             // 4, task number, total packets (2 bytes), total length (4), packet number (2),
             // content length (4), op echo and status. Any mismatch throws 50102.
-            IsRecive = false;
             byte[] recvsbyts = WaitReciveMsg(requestbuf);
             //检查回复是否合适
             if (recvsbyts[0] != 1 || recvsbyts[1] != 4)
@@ -443,6 +443,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
             repcofbuf[11] = recvsbyts[17];
             repcofbuf[12] = requestbuf[14];
             repcofbuf[13] = 0;
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, repcofbuf,
                 uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
 
@@ -458,7 +459,6 @@ namespace BoxV2_02.Business.Communication.DevCom22
         /// </summary>
         private byte[] GetFullPacketBytsByMqtt(byte[] requestbuf)
         {
-            IsRecive = false;
             byte[] recvsbyts = WaitReciveMsg(requestbuf);
             //检查回复是否合适
             if (recvsbyts[0] != 1 || recvsbyts[1] != 4)
@@ -499,6 +499,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
             repcofbuf[11] = recvsbyts[17];
             repcofbuf[12] = requestbuf[14];
             repcofbuf[13] = 0;
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, repcofbuf,
                 uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
 
@@ -565,6 +566,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
             //写第一个包的内容
             Array.Copy(conbuf, 0, sbufer, 19, conbuf.Length);
             //mqtt获取大包
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, sbufer,
                 uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
 
@@ -607,6 +609,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
             //写第一个包的内容
             Array.Copy(conbuf, 0, sbufer, 19, conbuf.Length);
             //mqtt获取大包
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, sbufer,
                 uPLibrary.Networking.M2Mqtt.Messages.MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
             //获取完整包内容
@@ -625,10 +628,31 @@ namespace BoxV2_02.Business.Communication.DevCom22
             IAsyncResult result = ComSocket.BeginConnect(ep, null, null);
             bool success = result.AsyncWaitHandle.WaitOne(2500);
             if (!success)
+            {
+                ResetComSocket();
                 throw new Exception("超时时间已到，未连接到指定服务器");
+            }
+            try
+            {
+                ComSocket.EndConnect(result);
+            }
+            catch (Exception)
+            {
+                ResetComSocket();
+                throw;
+            }
             // Applies to later Receive calls only, so it bounds every reply wait in the TCP
             // helpers.
             ComSocket.ReceiveTimeout = LanSocketTimeout;
+        }
+
+        private void ResetComSocket()
+        {
+            if (_comsocket != null)
+            {
+                _comsocket.Close();
+                _comsocket = null;
+            }
         }
 
         /// <summary>
@@ -713,31 +737,39 @@ namespace BoxV2_02.Business.Communication.DevCom22
             //获取当前任务号
             long tasknum = DateTime.Now.Ticks;
             //循环发送大数据包
-            for (int pi = 0; pi < packcount; pi++)
+            try
             {
-                if (pi != packcount - 1)
+                for (int pi = 0; pi < packcount; pi++)
                 {
-                    byte[] scontent = new byte[TcpPacktLen];
-                    Array.Copy(sbufer, TcpPacktLen * pi, scontent, 0, scontent.Length);
-                    byte[] sendbyts = CreateWriteLagePacket(scontent, tasknum, packcount, sbufer.Length, pi + 1);
-                    ComSocket.Send(sendbyts);
-                    int checkret = CheckWriteLagePacketReply(sendbyts);
-                    if (checkret != 0)
-                        throw new Exception("ErrorCode:" + checkret.ToString());
-                }
-                else
-                {
-                    byte[] scontent = new byte[sbufer.Length % TcpPacktLen];
-                    Array.Copy(sbufer, TcpPacktLen * pi, scontent, 0, scontent.Length);
-                    byte[] sendbyts = CreateWriteLagePacket(scontent, tasknum, packcount, sbufer.Length, pi + 1);
-                    ComSocket.Send(sendbyts);
-                    int checkret = CheckWriteLagePacketReply(sendbyts);
-                    if (checkret != 50001)
+                    if (pi != packcount - 1)
                     {
+                        byte[] scontent = new byte[TcpPacktLen];
+                        Array.Copy(sbufer, TcpPacktLen * pi, scontent, 0, scontent.Length);
+                        byte[] sendbyts = CreateWriteLagePacket(scontent, tasknum, packcount, sbufer.Length, pi + 1);
+                        ComSocket.Send(sendbyts);
+                        int checkret = CheckWriteLagePacketReply(sendbyts);
                         if (checkret != 0)
                             throw new Exception("ErrorCode:" + checkret.ToString());
                     }
+                    else
+                    {
+                        byte[] scontent = new byte[sbufer.Length % TcpPacktLen];
+                        Array.Copy(sbufer, TcpPacktLen * pi, scontent, 0, scontent.Length);
+                        byte[] sendbyts = CreateWriteLagePacket(scontent, tasknum, packcount, sbufer.Length, pi + 1);
+                        ComSocket.Send(sendbyts);
+                        int checkret = CheckWriteLagePacketReply(sendbyts);
+                        if (checkret != 50001)
+                        {
+                            if (checkret != 0)
+                                throw new Exception("ErrorCode:" + checkret.ToString());
+                        }
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                ResetComSocket();
+                throw;
             }
         }
 
@@ -949,8 +981,16 @@ namespace BoxV2_02.Business.Communication.DevCom22
             //写第一个包的内容
             Array.Copy(conbuf, 0, sbufer, 19, conbuf.Length);
             //直接发送指令不用分包获取指令
-            ComSocket.Send(sbufer);
-            return RecvServiceReadLargePacket(sbufer);
+            try
+            {
+                ComSocket.Send(sbufer);
+                return RecvServiceReadLargePacket(sbufer);
+            }
+            catch (Exception)
+            {
+                ResetComSocket();
+                throw;
+            }
         }
 
         /// <summary>
@@ -989,8 +1029,17 @@ namespace BoxV2_02.Business.Communication.DevCom22
             //写第一个包的内容
             Array.Copy(conbuf, 0, sbufer, 19, conbuf.Length);
             //直接发送指令不用分包获取指令
-            ComSocket.Send(sbufer);
-            byte[] retbyts = RecvServiceReadLargePacket(sbufer);
+            byte[] retbyts;
+            try
+            {
+                ComSocket.Send(sbufer);
+                retbyts = RecvServiceReadLargePacket(sbufer);
+            }
+            catch (Exception)
+            {
+                ResetComSocket();
+                throw;
+            }
 
             return ParseFolderJsonByte(retbyts);
         }
