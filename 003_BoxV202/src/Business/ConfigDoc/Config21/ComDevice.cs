@@ -210,7 +210,7 @@ namespace BoxV2_02.Business.ConfigDoc.Config21
         /// </summary>
         public void MonitTopicAdd(ComTopic topic)
         {
-            if (AboxInfo21.Init.TopicParam.GetTopicNum() > LoadParam.Init.TopcMaxNum)
+            if (AboxInfo21.Init.TopicParam.GetTopicNum() >= LoadParam.Init.TopcMaxNum)
                 throw new Exception("监控指令条数不得大于500条");
 
             // Links the command back to its owning device before it joins the list.
