@@ -122,9 +122,9 @@ namespace BoxV2_02.Business.ConfigDoc.Config21.EdgeCompute
                 int messageoffset = Convert.ToInt32(srcs[1]);
                 if(messageoffset > 40+contentlen)
                 {
-                    return sourmsg.Replace(":" + srcs[1], "").Replace(":" + srcs[2], "");
+                    return srcs[0] + ":" + string.Join(":", srcs, 3, srcs.Length - 3);
                 }
-                return sourmsg.Replace(":" + srcs[1], ":" + (messageoffset - 40).ToString());
+                return srcs[0] + ":" + (messageoffset - 40).ToString() + ":" + srcs[2] + ":" + string.Join(":", srcs, 3, srcs.Length - 3);
             }
             return sourmsg;
         }
