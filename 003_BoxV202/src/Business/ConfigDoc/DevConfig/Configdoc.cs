@@ -130,14 +130,14 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
         #region DataViewer
         /// <summary>
         /// The value is recomputed from the local clock on every read, so each ObjectCreateJsonByte
-        /// call stamps the time of that call. The hh part is the 12-hour hour, so 15:05:09 appears
-        /// as 030509 at the end of the string.
+        /// call stamps the time of that call. The HH part is the 24-hour hour, so 15:05:09 appears
+        /// as 150509 at the end of the string.
         /// </summary>
         public string Timestamp
         {
             get
             {
-                string dth = DateTime.Now.ToString("yyyyMMddhhmmss");
+                string dth = DateTime.Now.ToString("yyyyMMddHHmmss");
                 return dth;
             }
         }
@@ -1451,12 +1451,12 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                     /*******************************************WiFi参数*/
                     WirelessAble = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/Enable").InnerXml;
                     WirelessMode = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/Mode").InnerXml;
-                    ApSSID = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/ESSID").InnerXml;
-                    ApPassword = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/Password").InnerXml;
+                    ApSSID = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/ESSID").InnerText;
+                    ApPassword = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/Password").InnerText;
                     StaChannel = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Channel").InnerXml;
                     StaEncryption = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Encryption").InnerXml;
-                    StaSSID = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID").InnerXml;
-                    StaPassword = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerXml;
+                    StaSSID = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID").InnerText;
+                    StaPassword = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerText;
                     /*************************************************Com0参数*/
                     Com0BaudRate = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Serial/Com0/BaudRate").InnerXml;
                     Com0DataBit = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Serial/Com0/DataBit").InnerXml;
@@ -2001,12 +2001,12 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                 /*WiFi参数*/
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/Enable").InnerXml = WirelessAble;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/Mode").InnerXml = WirelessMode;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/ESSID").InnerXml = ApSSID;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/Password").InnerXml = ApPassword;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/ESSID").InnerText = ApSSID;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/Password").InnerText = ApPassword;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Channel").InnerXml = StaChannel;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Encryption").InnerXml = StaEncryption;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID").InnerXml = StaSSID;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerXml = StaPassword;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID").InnerText = StaSSID;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerText = StaPassword;
                 /*Com0参数*/
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Serial/Com0/BaudRate").InnerXml = Com0BaudRate;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Serial/Com0/DataBit").InnerXml = Com0DataBit;
@@ -2350,6 +2350,10 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             else
             {
                 wbyte = ObjectCreateJsonByte();
+            }
+            if (wbyte == null)
+            {
+                throw new Exception(MLanguage.Switch("配置文件格式错误", "Configuration file format error"));
             }
 
             // 1.x boxes at exactly patch 23 use the older config write. The remote or local choice
