@@ -95,7 +95,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             {
                 // Formatted from the local clock on every read. Each saved JSON is therefore
                 // stamped with the moment WriteObjectToJsonFile ran, not with any stored value.
-                string timestamp = DateTime.Now.ToString("yyyyMMddhhmmss");
+                string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
                 return timestamp;
             }
         }
