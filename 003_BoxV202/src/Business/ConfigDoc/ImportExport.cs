@@ -43,7 +43,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 // device part.
                 string StrSaveSplit = "--Split---";
                 string StrModbus = StrXml.Substring(0, StrXml.IndexOf(StrSaveSplit));
-                string StrMqtt = StrXml.Substring(StrXml.IndexOf(StrSaveSplit) + 10);
+                string StrMqtt = StrXml.Substring(StrXml.IndexOf(StrSaveSplit) + 10).TrimStart();
                 XmlDocument xmlModbus = new XmlDocument();
                 XmlDocument xmlMqtt = new XmlDocument();
                 xmlModbus.LoadXml(StrModbus);
@@ -81,7 +81,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 // The password was stored AES-encrypted by ExportConfig; if decryption throws, the
                 // empty catch leaves the node with the text as it was read.
                 string passwd = MqttDoc.SelectSingleNode("/MQTT/ServiceSet/passwd").InnerXml;
-                try { MqttDoc.SelectSingleNode("/MQTT/ServiceSet/passwd").InnerXml = AESHelper.Decrypt(passwd); }
+                try { MqttDoc.SelectSingleNode("/MQTT/ServiceSet/passwd").InnerText = AESHelper.Decrypt(passwd); }
                 catch { }
                 DevConfig.Configdoc.Init.XmlLoadAboxObj(XnetDoc);
                 // The MQTT settings are loaded by way of JSON: the XML is serialized with Json.NET
@@ -172,7 +172,9 @@ namespace BoxV2_02.Business.ConfigDoc
                     // The saved MQTT XML holds the password in plain text. The exact element is
                     // replaced with its AES-encrypted form, and if the plain element is not found
                     // verbatim the export fails with a format error instead of writing the file.
-                    string passwordFormat = "<passwd>" + DevConfig.MqttDoc.Init.MqttPassword + "</passwd>";
+                    XmlElement passwdNode = new XmlDocument().CreateElement("passwd");
+                    passwdNode.InnerText = DevConfig.MqttDoc.Init.MqttPassword?.Replace("&", "＆");
+                    string passwordFormat = "<passwd>" + passwdNode.InnerXml + "</passwd>";
                     if (!StrMqtt.Contains(passwordFormat))
                         throw new Exception(MLanguage.Switch("配置文件格式错误", "Configuration file format error"));
                     string newPass = "<passwd>" + AESHelper.AesEncrypt(DevConfig.MqttDoc.Init.MqttPassword) + "</passwd>";
