@@ -202,9 +202,9 @@ namespace BoxV2_02.Business.ConfigDoc
             ainfo.Network.StaChannel = GetNode(xml, "/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Channel");
             ainfo.Network.StaEncrypt = GetNode(xml, "/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Encryption");
             ainfo.Network.StaName = GetNode(xml, "/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID");
-            // InnerXml keeps entity escapes as they appear, so a stored "a&amp;b" stays "a&amp;b"
-            // rather than becoming "a&b". A missing node throws NullReferenceException.
-            ainfo.Network.StaPassword = xml.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerXml;
+            // InnerText unescapes entities, so a stored "a&amp;b" becomes "a&b". A missing node
+            // throws NullReferenceException.
+            ainfo.Network.StaPassword = xml.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerText;
             //XNet log info
             ainfo.Logininfo.DispatchHost = GetNode(xml, "/XNetCfg_Linux/XNet/RemoteCfg/DispatchServerName");
             // The dispatch port is fixed at 600 whatever the file says. The watchdog is always
