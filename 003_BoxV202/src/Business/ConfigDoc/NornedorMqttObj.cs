@@ -352,11 +352,10 @@ namespace BoxV2_02.Business.ConfigDoc
             XmlNode NodeList = docut.SelectSingleNode("/TopicInfo/DataMonit/topicList");
             // A saved topicList always begins with objnum and topicnum, so topics are parsed only
             // when more than one child exists. Example: objnum, topicnum and one topic give 3
-            // children and are parsed. Otherwise TopicList is not cleared, and topics from an
-            // earlier load stay in place.
+            // children and are parsed. Otherwise TopicList is left empty.
+            TopicList.Clear();
             if (NodeList.ChildNodes.Count >1)
             {
-                TopicList.Clear();
                 #region 解析XML
 
                 XmlNodeList xmlNodeList = NodeList.SelectNodes("topic");
@@ -577,14 +576,14 @@ namespace BoxV2_02.Business.ConfigDoc
                 foreach (NornedorMTopic item in DeviceList)
                 {
                     XmlElement eledevice = AppendDeviceXmlNode(xmldoc);
-                    eledevice.SelectSingleNode("ProtocolFileName").InnerXml = item.ProtocolFileName;
-                    eledevice.SelectSingleNode("DeviceName").InnerXml = item.DeviceName;
-                    eledevice.SelectSingleNode("Protocol").InnerXml = item.Protocol;
-                    eledevice.SelectSingleNode("DeviceStation").InnerXml = item.DeviceStation;
-                    eledevice.SelectSingleNode("Net_Ip").InnerXml = item.NetIP;
-                    eledevice.SelectSingleNode("Net_Port").InnerXml = item.NetPort;
-                    eledevice.SelectSingleNode("SerialNo").InnerXml = item.SerialNo;
-                    eledevice.SelectSingleNode("LinkFlag").InnerXml = item.LinkFlag;
+                    eledevice.SelectSingleNode("ProtocolFileName").InnerText = item.ProtocolFileName;
+                    eledevice.SelectSingleNode("DeviceName").InnerText = item.DeviceName;
+                    eledevice.SelectSingleNode("Protocol").InnerText = item.Protocol;
+                    eledevice.SelectSingleNode("DeviceStation").InnerText = item.DeviceStation;
+                    eledevice.SelectSingleNode("Net_Ip").InnerText = item.NetIP;
+                    eledevice.SelectSingleNode("Net_Port").InnerText = item.NetPort;
+                    eledevice.SelectSingleNode("SerialNo").InnerText = item.SerialNo;
+                    eledevice.SelectSingleNode("LinkFlag").InnerText = item.LinkFlag;
                 }
             }
             //TopicList
@@ -620,29 +619,29 @@ namespace BoxV2_02.Business.ConfigDoc
                         item.ObjectID = StringFormat.FormatNum09(num);
                         num++;
                         XmlElement eletopic = AppendTopicXmlNode(xmldoc);
-                        eletopic.SelectSingleNode("DeviceName").InnerXml = item.DeviceName;
-                        eletopic.SelectSingleNode("Protocol").InnerXml = item.Protocol;
-                        eletopic.SelectSingleNode("ProtocolFileName").InnerXml = item.ProtocolFileName;
-                        eletopic.SelectSingleNode("DeviceStation").InnerXml = item.DeviceStation;
-                        eletopic.SelectSingleNode("Net_Ip").InnerXml = item.NetIP;
-                        eletopic.SelectSingleNode("Net_Port").InnerXml = item.NetPort;
-                        eletopic.SelectSingleNode("SerialNo").InnerXml = item.SerialNo;
-                        eletopic.SelectSingleNode("LinkFlag").InnerXml = item.LinkFlag;
-                        eletopic.SelectSingleNode("ObjectID").InnerXml = item.ObjectID;
-                        eletopic.SelectSingleNode("ObjectName").InnerXml = item.ObjectName;
-                        eletopic.SelectSingleNode("CmdType").InnerXml = item.CmdType;
-                        eletopic.SelectSingleNode("DataFormat").InnerXml = item.DataFormat;
-                        eletopic.SelectSingleNode("ObjName").InnerXml = item.ObjName;
-                        eletopic.SelectSingleNode("DeviceOffset").InnerXml = item.DeviceOffset.ToString();
-                        eletopic.SelectSingleNode("Num").InnerXml = item.Num;
-                        eletopic.SelectSingleNode("ShowObjName").InnerXml = item.ShowObjName;
-                        eletopic.SelectSingleNode("ShowOffset").InnerXml = item.ShowOffset;
-                        eletopic.SelectSingleNode("ABoxObj").InnerXml = item.ABoxObj;
-                        eletopic.SelectSingleNode("ABoxOffset").InnerXml = item.ABoxOffset;
-                        eletopic.SelectSingleNode("ObjectType").InnerXml = item.ObjectType;
-                        eletopic.SelectSingleNode("DataMultiple").InnerXml = item.DataMultiple;
+                        eletopic.SelectSingleNode("DeviceName").InnerText = item.DeviceName;
+                        eletopic.SelectSingleNode("Protocol").InnerText = item.Protocol;
+                        eletopic.SelectSingleNode("ProtocolFileName").InnerText = item.ProtocolFileName;
+                        eletopic.SelectSingleNode("DeviceStation").InnerText = item.DeviceStation;
+                        eletopic.SelectSingleNode("Net_Ip").InnerText = item.NetIP;
+                        eletopic.SelectSingleNode("Net_Port").InnerText = item.NetPort;
+                        eletopic.SelectSingleNode("SerialNo").InnerText = item.SerialNo;
+                        eletopic.SelectSingleNode("LinkFlag").InnerText = item.LinkFlag;
+                        eletopic.SelectSingleNode("ObjectID").InnerText = item.ObjectID;
+                        eletopic.SelectSingleNode("ObjectName").InnerText = item.ObjectName;
+                        eletopic.SelectSingleNode("CmdType").InnerText = item.CmdType;
+                        eletopic.SelectSingleNode("DataFormat").InnerText = item.DataFormat;
+                        eletopic.SelectSingleNode("ObjName").InnerText = item.ObjName;
+                        eletopic.SelectSingleNode("DeviceOffset").InnerText = item.DeviceOffset.ToString();
+                        eletopic.SelectSingleNode("Num").InnerText = item.Num;
+                        eletopic.SelectSingleNode("ShowObjName").InnerText = item.ShowObjName;
+                        eletopic.SelectSingleNode("ShowOffset").InnerText = item.ShowOffset;
+                        eletopic.SelectSingleNode("ABoxObj").InnerText = item.ABoxObj;
+                        eletopic.SelectSingleNode("ABoxOffset").InnerText = item.ABoxOffset;
+                        eletopic.SelectSingleNode("ObjectType").InnerText = item.ObjectType;
+                        eletopic.SelectSingleNode("DataMultiple").InnerText = item.DataMultiple;
                         // ReMark may be null when the loaded topic had no ReMark element.
-                        eletopic.SelectSingleNode("ReMark").InnerXml = item.ReMark;
+                        eletopic.SelectSingleNode("ReMark").InnerText = item.ReMark;
                         // Example: topics RW, RO and RW give ObjNum 5 and TopicNum 3.
                         if (item.CmdType == "RW")
                             ObjNum += 2;
