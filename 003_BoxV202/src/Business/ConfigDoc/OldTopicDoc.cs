@@ -159,7 +159,7 @@ namespace BoxV2_02.Business.ConfigDoc
         }
         /// <summary>
         /// Numbers every device in list order from 1000, then gives each topic the flag of the
-        /// first device matching its device name, serial port and protocol file name. Example:
+        /// first device matching its device name, serial port, protocol file name and IP address. Example:
         /// three devices get 1000, 1001 and 1002. A topic with no matching device keeps its old
         /// value.
         /// </summary>
@@ -175,7 +175,7 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 foreach (var Dev in DeviceList)
                 {
-                    if (Dev.DeviceName == Tp.DeviceName && Dev.SerialNo == Tp.SerialNo && Dev.ProtocolName == Tp.ProtocolName)
+                    if (Dev.DeviceName == Tp.DeviceName && Dev.SerialNo == Tp.SerialNo && Dev.ProtocolName == Tp.ProtocolName && Dev.NetIP == Tp.NetIP)
                     {
                         Tp.LinkFlagSDOffset = Dev.LinkFlagSDOffset;
                         break;
@@ -252,7 +252,7 @@ namespace BoxV2_02.Business.ConfigDoc
                     {
                         foreach (var Dev in DeviceList)
                         {
-                            if (Dev.DeviceName == Tp.DeviceName && Dev.SerialNo == Tp.SerialNo && Dev.ProtocolName == Tp.ProtocolName)
+                            if (Dev.DeviceName == Tp.DeviceName && Dev.SerialNo == Tp.SerialNo && Dev.ProtocolName == Tp.ProtocolName && Dev.NetIP == Tp.NetIP)
                             {
                                 Tp.LinkFlagSDOffset = Dev.LinkFlagSDOffset;
                                 break;
