@@ -50,13 +50,11 @@ namespace BoxV2_02.Business.ConfigDoc
                 bool obj_cango = false;
                 // Each object is checked against the orders built so far. obj_cango means its
                 // first word lies in an order's block, and obj_added means its last word does.
-                // Both flags are reset for every order, so after the loop they describe the last
-                // order checked, unless one order covering both ends stopped the loop.
+                // Both flags keep what any earlier order showed, so after the loop they describe
+                // all orders checked.
                 bool obj_added = false;
                 foreach (TMOrder tmod in TMOrderList)
                 {
-                    obj_cango = false;
-                    obj_added = false;
                     if (tmod.ObjType == tmobj.AboxObjType)
                     {
                         //偏移地址范围在tmod对象中
