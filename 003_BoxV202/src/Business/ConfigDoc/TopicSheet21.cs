@@ -142,7 +142,11 @@ namespace BoxV2_02.Business.ConfigDoc
             // Returns false only when the user cancels in the error dialog; structural problems,
             // such as a missing header row, a missing required column or no usable rows, throw
             // instead.
-            IWorkbook workbook = WorkbookFactory.Create(filepath);
+            IWorkbook workbook;
+            using (FileStream fs = new FileStream(filepath, FileMode.Open, FileAccess.Read))
+            {
+                workbook = WorkbookFactory.Create(fs);
+            }
             ISheet sheet1 = workbook.GetSheetAt(0);
             IRow firstRow = sheet1.GetRow(0);
             if (firstRow == null)
@@ -390,8 +394,11 @@ namespace BoxV2_02.Business.ConfigDoc
                     if (string.IsNullOrEmpty(extopic.ErrorMsg))
                         extopic.ErrorType = ExcelCmdError.OK;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    ExcelTopic21 lasttopic = totaltopic.LastOrDefault();
+                    if (lasttopic != null && lasttopic.RowIndex == i + 1)
+                        lasttopic.ErrorMsg = e.Message;
                 }
             }
             //检查每条数据项是否合法
@@ -525,9 +532,9 @@ namespace BoxV2_02.Business.ConfigDoc
             }
             foreach (ExcelTopic21 topic in topiclist)
             {
-                // Only entries whose ErrorType is still None are checked here; all other entries
+                // Only entries whose ErrorType is OK after parsing are checked here; all other entries
                 // keep the state they had after parsing.
-                if (topic.ErrorType != ExcelCmdError.None) continue;
+                if (topic.ErrorType != ExcelCmdError.OK) continue;
                 try
                 {
                     ComDevice thisdev = null;
@@ -836,7 +843,7 @@ namespace BoxV2_02.Business.ConfigDoc
                                     }
                                 }
                                 tmptopics.Sort();
-                                for(int i=0;i<tmptopics.Count-2;i++)
+                                for(int i=0;i<tmptopics.Count-1;i++)
                                 {
                                     int blank = tmptopics[i + 1].ABoxStartAdder - tmptopics[i].ABoxEndAdder;
                                     if(blank > tmptopic.NumABox)
@@ -905,7 +912,7 @@ namespace BoxV2_02.Business.ConfigDoc
                                     }
                                 }
                                 tmptopics.Sort();
-                                for (int i = 0; i < tmptopics.Count - 2; i++)
+                                for (int i = 0; i < tmptopics.Count - 1; i++)
                                 {
                                     int blank = tmptopics[i + 1].ABoxStartAdder - tmptopics[i].ABoxEndAdder;
                                     if (blank > tmptopic.NumABox)
@@ -962,11 +969,15 @@ namespace BoxV2_02.Business.ConfigDoc
                                 && topic.CmdName == extopic.TopicName) continue;
                             else if (topic.ABoxObj == "M")
                             {
-                                // Two tests apply: the new start falls inside an existing range,
-                                // or the new end does. Example: with an existing range 20 to 29, a
-                                // new range 25 to 34 fails on its start and 15 to 22 fails on its
-                                // end.
+                                // Three tests apply: the new start falls inside an existing range,
+                                // the new end does, or the new range encloses an existing start.
+                                // Example: with an existing range 20 to 29, a new range 25 to 34
+                                // fails on its start and 15 to 22 fails on its end.
                                 if(topic.ABoxStartAdder <= extop.ABoxStartAdder && extop.ABoxStartAdder <= topic.ABoxEndAdder)
+                                {
+                                    throw new Exception("ABox地址已被其它指令占用，请重新填写");
+                                }
+                                else if (extop.ABoxStartAdder <= topic.ABoxStartAdder && topic.ABoxStartAdder <= extop.ABoxEndAdder)
                                 {
                                     throw new Exception("ABox地址已被其它指令占用，请重新填写");
                                 }
@@ -993,6 +1004,10 @@ namespace BoxV2_02.Business.ConfigDoc
                             else if (topic.ABoxObj == "D")
                             {
                                 if (topic.ABoxStartAdder <= extop.ABoxStartAdder && extop.ABoxStartAdder <= topic.ABoxEndAdder)
+                                {
+                                    throw new Exception("ABox地址已被其它指令占用，请重新填写");
+                                }
+                                else if (extop.ABoxStartAdder <= topic.ABoxStartAdder && topic.ABoxStartAdder <= extop.ABoxEndAdder)
                                 {
                                     throw new Exception("ABox地址已被其它指令占用，请重新填写");
                                 }
