@@ -252,7 +252,7 @@ namespace BoxV2_02.Business.ConfigDoc
                             xmlObjNum.InnerXml = xx_m.ObjNum;
                             xmlShowObjName.InnerXml = xx_m.ShowObjName;
                             xmlShowOffset.InnerXml = xx_m.ShowOffset;
-                            xmlABoxObj.InnerXml = xx_m.ABoxObj;
+                            xmlABoxObj.InnerText = xx_m.ABoxObj;
                             xmlABoxOffset.InnerXml = xx_m.ABoxOffset;
                             xmlTimeCycle.InnerXml = xx_m.TimeCycle;
 
@@ -305,6 +305,8 @@ namespace BoxV2_02.Business.ConfigDoc
                 byte[] RetMsg = new byte[32];
                 byte[] TimeOut = new byte[1];
                 XmlDocument i_ConfXmldoc = AboxObjSaveDoc();
+                if (i_ConfXmldoc == null)
+                    return;
 
                 // The XML is serialized to JSON with Json.NET, the reverse of DeserializeXmlNode
                 // in DocLoadAboxObj, then encoded as gb2312.
