@@ -58,6 +58,7 @@ namespace BoxV2_02.Business
             if (HmiCommObj.IsConnect && MqttHostOld == mqtthost)
                 return;
             HmiCommObj.ConnectMqtt(mqtthost);
+            MqttHostOld = mqtthost;
         }
 
         //重新定义device对象
