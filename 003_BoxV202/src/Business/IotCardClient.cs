@@ -183,7 +183,9 @@ namespace BoxV2_02.Business
             //连接服务器发送命令,支持域名
             if (string.IsNullOrEmpty(ServerHost))
                 ServerHost = GlbObj.Init.GetXNetServerAddress();
-            Socket clientsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            byte[] outbuffer;
+            using (Socket clientsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
             clientsocket.Connect(ServerHost, ServerPort);
             clientsocket.ReceiveTimeout = 5000;
             //首先接收5个字节头检测连接状态
@@ -218,8 +220,9 @@ namespace BoxV2_02.Business
                     throw new Exception("回复时远程主机积极拒绝");
             }
             int outlen = BitConverter.ToInt32(outhead, 2);
-            byte[] outbuffer = ReceiveReply(clientsocket, outlen);
+            outbuffer = ReceiveReply(clientsocket, outlen);
             clientsocket.Dispose();//断开TCP
+            }
             string jsonstr = Encoding.UTF8.GetString(outbuffer);
             JObject jretobj = JsonConvert.DeserializeObject<JObject>(jsonstr);
             if (jretobj["Reply"].ToString() != "QueryCard")
@@ -255,7 +258,9 @@ namespace BoxV2_02.Business
             //连接服务器发送命令,支持域名
             if (string.IsNullOrEmpty(ServerHost))
                 ServerHost = GlbObj.Init.GetXNetServerAddress();
-            Socket clientsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            byte[] outbuffer;
+            using (Socket clientsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
             clientsocket.Connect(ServerHost, ServerPort);
             clientsocket.ReceiveTimeout = 5000;
             //首先接收5个字节头检测连接状态
@@ -290,8 +295,9 @@ namespace BoxV2_02.Business
                     throw new Exception("回复时远程主机积极拒绝");
             }
             int outlen = BitConverter.ToInt32(outhead, 2);
-            byte[] outbuffer = ReceiveReply(clientsocket, outlen);
+            outbuffer = ReceiveReply(clientsocket, outlen);
             clientsocket.Dispose();//断开TCP
+            }
             //解密输出
             byte[] outdncry = PeltaroEncode.ByteDecrypt(outbuffer);
             string jsonstr = Encoding.UTF8.GetString(outdncry);
@@ -308,7 +314,9 @@ namespace BoxV2_02.Business
             //连接服务器发送命令
             if (string.IsNullOrEmpty(ServerHost))
                 ServerHost = GlbObj.Init.GetXNetServerAddress();
-            Socket clientsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            byte[] outbuffer;
+            using (Socket clientsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
             clientsocket.Connect(ServerHost, ServerPort);
             clientsocket.ReceiveTimeout = 15000;
             //首先接收5个字节头检测连接状态
@@ -346,8 +354,9 @@ namespace BoxV2_02.Business
                     throw new Exception("回复时远程主机积极拒绝");
             }
             int outlen = BitConverter.ToInt32(outhead, 2);
-            byte[] outbuffer = ReceiveReply(clientsocket, outlen);
+            outbuffer = ReceiveReply(clientsocket, outlen);
             clientsocket.Dispose();//断开TCP
+            }
             string jsonstr = Encoding.UTF8.GetString(outbuffer);
             JObject jretobj = JsonConvert.DeserializeObject<JObject>(jsonstr);
             if (jretobj["Reply"].ToString() != "ReviveNet")
