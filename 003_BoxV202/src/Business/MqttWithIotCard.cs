@@ -74,7 +74,7 @@ namespace BoxV2_02.Business
             {
                 if (dev.Value != null && !string.IsNullOrEmpty(dev.Value.Iccid))
                 {
-                    dev.Value.IotCardObj = cardtmp[dev.Value.Iccid];
+                    dev.Value.IotCardObj = cardtmp.ContainsKey(dev.Value.Iccid) ? cardtmp[dev.Value.Iccid] : null;
                     DevIdWithIccid[dev.Key] = dev.Value.Iccid;
                 }
             }
@@ -192,20 +192,20 @@ namespace BoxV2_02.Business
                     else
                     {
                         //卡号是空
-                        iccidandshowsim.Add(devidens, simcardhow);
+                        iccidandshowsim[devidens] = simcardhow;
                     }
                 }
                 else if (devidens.Length > 17)
                 {
                     simcardhow.ICCID = devidens;
                     iccidlist.Add(devidens);
-                    iccidandshowsim.Add(devidens, simcardhow);
+                    iccidandshowsim[devidens] = simcardhow;
                 }
                 else
                 {
                     simcardhow.CardNumber = devidens;
                     iccidlist.Add(devidens);
-                    iccidandshowsim.Add(devidens, simcardhow);
+                    iccidandshowsim[devidens] = simcardhow;
                 }
             }
             List<SimCardShow> showsimout = new List<SimCardShow>();
