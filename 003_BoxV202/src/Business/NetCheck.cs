@@ -32,19 +32,21 @@ namespace BoxV2_02.Business
         {
             try
             {
-                Ping pingSender = new Ping();
-                PingOptions options = new PingOptions();
-                options.DontFragment = true;
-                string data = "tt";
-                byte[] buffer = Encoding.ASCII.GetBytes(data);
-                // The second host is tried only when the first reply is not Success. A
-                // name-resolution failure throws and ends in false.
-                PingReply reply = pingSender.Send(checkHost1, 2000);
-                if (reply.Status == IPStatus.Success)
-                    return true;
-                reply = pingSender.Send(checkHost2, 1500);
-                if (reply.Status == IPStatus.Success)
-                    return true;
+                using (Ping pingSender = new Ping())
+                {
+                    PingOptions options = new PingOptions();
+                    options.DontFragment = true;
+                    string data = "tt";
+                    byte[] buffer = Encoding.ASCII.GetBytes(data);
+                    // The second host is tried only when the first reply is not Success. A
+                    // name-resolution failure throws and ends in false.
+                    PingReply reply = pingSender.Send(checkHost1, 2000);
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                    reply = pingSender.Send(checkHost2, 1500);
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                }
             }
             catch { }
             return false;
