@@ -390,24 +390,24 @@ namespace BoxV2_02.Business.OpcServer
         
        
         /// <summary>
-        /// Loads every setting from fixed XPath locations. A missing node throws on InnerXml, and a
+        /// Loads every setting from fixed XPath locations. A missing node throws when read, and a
         /// malformed number or date throws from Convert or ParseExact.
         /// </summary>
         public void ReadConfigParam()
         {
             XmlDoc = new XmlDocument();
             XmlDoc.Load(xmlfilepath);
-            MqttSysHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerXml;
+            MqttSysHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerText;
             MqttSysPort = Convert.ToInt32( XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Port").InnerXml);
 
-            MqttDataHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerXml;
+            MqttDataHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerText;
             MqttDataPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Port").InnerXml);
-            MqttDataLoginame = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerXml;
-            MqttDataPassword = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerXml;
+            MqttDataLoginame = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerText;
+            MqttDataPassword = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerText;
 
-            FileCloudHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerXml;
+            FileCloudHost = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerText;
             FileCloudPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Port").InnerXml);
-            FileCloudToken = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerXml;
+            FileCloudToken = XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerText;
 
             // Convert.ToBoolean accepts the True/False text that WriteConfigParam writes back.
             IsPowerBoot = Convert.ToBoolean(XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/IsPowerBoot").InnerXml);
@@ -416,8 +416,8 @@ namespace BoxV2_02.Business.OpcServer
             TcpLogPort = Convert.ToInt32(XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/TcpPort/LogPort").InnerXml);
             string timestr = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/ConfigTime").InnerXml;
             ConfigTime = DateTime.ParseExact(timestr, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture);
-            UserName = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerXml;
-            LoginPassword = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerXml;
+            UserName = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerText;
+            LoginPassword = XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerText;
         }
         /// <summary>
         /// Puts the properties back into the loaded document and saves it over the file. ConfigTime
@@ -425,25 +425,25 @@ namespace BoxV2_02.Business.OpcServer
         /// </summary>
         public void WriteConfigParam()
         {
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerXml=MqttSysHost;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Host").InnerText=MqttSysHost;
             XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttSysInfo/Port").InnerXml=MqttSysPort.ToString() ;
 
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerXml=MqttDataHost;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Host").InnerText=MqttDataHost;
             XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Port").InnerXml =MqttDataPort.ToString();
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerXml =MqttDataLoginame;
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerXml = MqttDataPassword;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/UserName").InnerText =MqttDataLoginame;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/MqttData/Password").InnerText = MqttDataPassword;
 
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerXml =FileCloudHost;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Host").InnerText =FileCloudHost;
             XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/Port").InnerXml =FileCloudPort.ToString();
-            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerXml =FileCloudToken;
+            XmlDoc.SelectSingleNode("/OpcConfig/ServerInfo/FileCloudServer/SevToken").InnerText =FileCloudToken;
 
             XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/IsPowerBoot").InnerXml=IsPowerBoot.ToString();
 
             XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/TcpPort/ComPort").InnerXml =TcpComPort.ToString();
             XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/TcpPort/LogPort").InnerXml =TcpLogPort.ToString();
             XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/ConfigTime").InnerXml =DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerXml =UserName;
-            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerXml =LoginPassword;
+            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/UserName").InnerText =UserName;
+            XmlDoc.SelectSingleNode("/OpcConfig/StartInfo/UserInfo/Password").InnerText =LoginPassword;
             XmlDoc.Save(xmlfilepath);
         }                           
     }
@@ -470,6 +470,7 @@ namespace BoxV2_02.Business.OpcServer
         /// </summary>
         public OpcServerInfo ServerInfo=new OpcServerInfo();
         Socket ComSocket, LogSocket;
+        volatile Thread PollThread;
         /// <summary>
         /// IsInit keeps a second poll thread from starting. The config is read first because the
         /// loop needs its TCP ports.
@@ -480,6 +481,7 @@ namespace BoxV2_02.Business.OpcServer
             {
                 OpcConfigParam.Init.ReadConfigParam();
                 Thread t12 = new Thread(new ThreadStart(RefreshServerInfo));
+                PollThread = t12;
                 t12.IsBackground = true;
                 t12.Start();
                 IsInit = true;
@@ -494,6 +496,7 @@ namespace BoxV2_02.Business.OpcServer
             try
             {
                 ServerInfo = new OpcServerInfo();
+                PollThread = null;
                 IsInit = false;
                 if (ComSocket != null)
                     ComSocket.Close();
@@ -504,7 +507,7 @@ namespace BoxV2_02.Business.OpcServer
             { }
         }
         /// <summary>
-        /// Runs forever, one pass every 200 ms. Exactly one server process means connected or
+        /// Runs until the service is disposed, one pass every 200 ms. Exactly one server process means connected or
         /// connecting; more than one clears the counts and shows only ServerNum; none marks the
         /// server as not running. id remembers the process already connected to: a new process id
         /// triggers a reconnect and handshake, while the same id only polls run info.
@@ -512,7 +515,7 @@ namespace BoxV2_02.Business.OpcServer
         void RefreshServerInfo()
         {
             int id = 0;
-            for (; ; )
+            while (PollThread == Thread.CurrentThread)
             {
                 try
                 {                    
@@ -528,6 +531,8 @@ namespace BoxV2_02.Business.OpcServer
                             // Gives a freshly started server time to open its ports before
                             // connecting.
                             Thread.Sleep(800);
+                            if (ComSocket != null) ComSocket.Close();
+                            if (LogSocket != null) LogSocket.Close();
                             ComSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             LogSocket= new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             IPEndPoint endPoint1 = new IPEndPoint(IPAddress.Parse("127.0.0.1"), OpcConfigParam.Init.TcpComPort);
