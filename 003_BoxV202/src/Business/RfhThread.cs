@@ -178,6 +178,8 @@ namespace BoxV2_02.Business
             UdpCheckOnLine UdpObj = null;
             string serveraddr = GlbObj.Init.GetXNetServerAddress();
             Dictionary<string, OnLineDevice> dicOnlineDevice = new Dictionary<string, OnLineDevice>();
+            try
+            {
             while (!IsThreadExit)
             {
                 try
@@ -332,6 +334,19 @@ namespace BoxV2_02.Business
                 catch (Exception ex1)
                 {
                 }
+            }
+            }
+            finally
+            {
+                try
+                {
+                    if (UdpObj != null)
+                    {
+                        UdpObj.Dispose();
+                    }
+                }
+                catch { }
+                UdpObj = null;
             }
         }
         /// <summary>
