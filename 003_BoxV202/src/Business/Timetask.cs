@@ -14,6 +14,7 @@ namespace BoxV2_02.Business
     {
         private System.Threading.ManualResetEvent mTimeoutObject;
         private bool IsSuccess;
+        private readonly object mLock = new object();
 
         public DoesHandler Do;
         public MethodTimeout()
@@ -28,12 +29,16 @@ namespace BoxV2_02.Business
             {
                 return false;
             }
-            // The event is reset before the delegate starts, so a Set left over from an earlier
+            // Each call waits on its own event, so a Set left over from an earlier
             // call cannot end this wait early. The delegate is not cancelled on timeout.
-            mTimeoutObject.Reset();
-            IsSuccess = false;
-            Do.BeginInvoke(new AsyncCallback(DoAsyncCallBack), null);
-            if (!mTimeoutObject.WaitOne(timeSpan, false))
+            System.Threading.ManualResetEvent waitEvent = new System.Threading.ManualResetEvent(false);
+            lock (mLock)
+            {
+                mTimeoutObject = waitEvent;
+                IsSuccess = false;
+            }
+            Do.BeginInvoke(new AsyncCallback(DoAsyncCallBack), waitEvent);
+            if (!waitEvent.WaitOne(timeSpan, false))
             {
                 IsSuccess = false; 
             } 
@@ -42,23 +47,27 @@ namespace BoxV2_02.Business
 
         private void DoAsyncCallBack(IAsyncResult result)
         {
+            bool isSucc = false;
             try
             {
                 // EndInvoke rethrows any exception from Do, and that counts as failure. The Set in
-                // finally releases the waiting caller in every case.
-                bool isSucc = Do.EndInvoke(result); 
-                if (isSucc) 
-                    IsSuccess = true;
-                else
-                    IsSuccess = false; 
+                // finally releases the waiting caller unless a later call has already started.
+                isSucc = Do.EndInvoke(result); 
             }
             catch (Exception)
             {
-                IsSuccess = false;
+                isSucc = false;
             }
             finally
             {
-                mTimeoutObject.Set();
+                lock (mLock)
+                {
+                    if (ReferenceEquals(result.AsyncState, mTimeoutObject))
+                    {
+                        IsSuccess = isSucc;
+                        mTimeoutObject.Set();
+                    }
+                }
             }
         }
     }
