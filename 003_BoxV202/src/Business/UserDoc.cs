@@ -612,6 +612,7 @@ namespace BoxV2_02.Business
                 }
             }
             RefushCollectList();
+            RefushOpcList();
         }
         /// <summary>
         /// Copies the profile properties into BaseInfo and rebuilds DevTeamList from DefaultList,
