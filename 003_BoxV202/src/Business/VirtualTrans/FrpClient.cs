@@ -1,6 +1,6 @@
 /*
  * Writes an frp client configuration for reaching a box through stcp visitor tunnels, and starts
- * or stops the frpc process. CreatFrpConfig writes rscc_port.ini in the current directory with a
+ * or stops the frpc process. CreatFrpConfig writes rscc_port.ini under ApplicationPath with a
  * [common] section built from the server host and token. It adds one visitor section, or two for
  * VirComAll, named from the hex form of the device ID and keyed with the device password. FrpStart
  * runs the 32- or 64-bit frpc hidden, with -c pointing at rscc_port.ini under ApplicationPath.
@@ -54,11 +54,15 @@ namespace BoxV2_02.Business.VirtualTrans
                 foreach (System.Diagnostics.Process item in myproc)
                 {
                     // Substring matching catches both frpc_32 and frpc_64; an exception on any
-                    // process ends the loop and is ignored.
-                    if (item.ProcessName.Contains("frpc"))
+                    // process skips only that process and is ignored.
+                    try
                     {
-                        item.Kill();
+                        if (item.ProcessName.Contains("frpc"))
+                        {
+                            item.Kill();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
@@ -155,7 +159,7 @@ namespace BoxV2_02.Business.VirtualTrans
                 porstr.Append("use_encryption = false\r\n");
                 porstr.Append("use_compression = true\r\n\r\n");
             }
-            System.IO.File.WriteAllText("rscc_port.ini", porstr.ToString());
+            System.IO.File.WriteAllText(GlbObj.Init.ApplicationPath + "\\rscc_port.ini", porstr.ToString());
         }
     }
 }
