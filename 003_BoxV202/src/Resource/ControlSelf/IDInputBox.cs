@@ -18,6 +18,7 @@ namespace BoxV2_02.Resource.ControlSelf {
     public partial class IDInputBox: UserControl {
         private const string ErrorGeneralMessage = "An Error occured in the control.";
         private const string ErrorInputNotIPTypeMessage = "Input text is not of ID address type.";
+        private bool isUpdatingFromFields;
 
         /// <summary>
         /// Default is an empty string; the changed callback runs only when a new value differs from
@@ -138,9 +139,13 @@ namespace BoxV2_02.Resource.ControlSelf {
         private void txtbox_TextChanged(object sender, TextChangedEventArgs e) {
             try {
                 TextboxTextCheck(sender);
+                isUpdatingFromFields = true;
                 DeviceID = this.Text;
             }
             catch {
+            }
+            finally {
+                isUpdatingFromFields = false;
             }
         }
 
@@ -281,7 +286,7 @@ namespace BoxV2_02.Resource.ControlSelf {
             get {
                 // Strips hyphens on read, so the stored value may keep the separators that
                 // txtbox_TextChanged writes into it.
-                return this.GetValue(DeviceIDProperty).ToString().Replace("-", "");
+                return (this.GetValue(DeviceIDProperty) as string ?? "").Replace("-", "");
             }
             set {
                 this.SetValue(DeviceIDProperty, value);
@@ -295,7 +300,10 @@ namespace BoxV2_02.Resource.ControlSelf {
         /// </summary>
         private static void OnDeviceIDChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
             IDInputBox ipControl = (IDInputBox)o;
-            ipControl.Text = (string)e.NewValue;
+            if(ipControl.isUpdatingFromFields) {
+                return;
+            }
+            ipControl.Text = (string)e.NewValue ?? "";
         }
     }
 }
