@@ -48,11 +48,11 @@ namespace BoxV2_02.Resource.Style
                 Point lPoint = lastItem.TranslatePoint(new Point(), this);
                 lineStarter.Y = lPoint.Y;
                 // The last segment stops partway so that it ends beside the item's own row. A
-                // collapsed item 20 high ends at 10, while an expanded item 90 high with 3
-                // children ends at 90 / 3 / 2 = 15.
+                // collapsed item 20 high ends at 10, while an expanded item 80 high with 3
+                // children and its header row ends at 80 / 4 / 2 = 10.
                 if (lastItem.IsExpanded && (object)lastItem.Items != null && lastItem.Items.Count >= 1)
                 {
-                    lineEnd.Y = lPoint.Y + lastItem.RenderSize.Height / lastItem.Items.Count / 2;
+                    lineEnd.Y = lPoint.Y + lastItem.RenderSize.Height / (lastItem.Items.Count + 1) / 2;
                 }
                 else
                     lineEnd.Y = lPoint.Y + lastItem.RenderSize.Height / 2;
