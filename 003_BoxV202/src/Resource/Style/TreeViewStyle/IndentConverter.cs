@@ -29,13 +29,13 @@ namespace BoxV2_02.Resource.Style.TreeViewStyle
             double offset = 0;
             // find how deep this is in the hierarchy
             UIElement temp = value as TreeViewItem;
-            // Walks up the visual parents until it reaches an element whose exact type is
-            // TreeView, adding 10 for each TreeViewItem passed. The item itself is not counted, so
+            // Walks up the visual parents until it reaches a TreeView or runs out of parents,
+            // adding 10 for each TreeViewItem passed. The item itself is not counted, so
             // a root item gets 0, its child 10 and a grandchild 20.
-            while (temp.GetType() != typeof(TreeView))
+            while (temp != null && !(temp is TreeView))
             {
                 temp = (UIElement)VisualTreeHelper.GetParent(temp);
-                if (temp.GetType() == typeof(TreeViewItem)) offset += step;
+                if (temp != null && temp.GetType() == typeof(TreeViewItem)) offset += step;
             }
             return new Thickness(offset, 0, 0, 0);
         }
