@@ -402,10 +402,10 @@ namespace BoxV2_02.UI.DevConfig
             {
                 e.Cancel = true;
             }
-            else
+            else if (Winself == this)
             {
-                // Once a close is accepted, the teardown that Window_Closing already performed
-                // runs again here, and any exception is ignored so the close still goes ahead.
+                // This teardown runs only if Window_Closing has not already performed it, and any
+                // exception is ignored so the close still goes ahead.
                 try
                 {
                     if (notifyIcon != null)
@@ -458,6 +458,12 @@ namespace BoxV2_02.UI.DevConfig
             if (notifyIcon != null)
             {
                 notifyIcon.Visible = false;
+                System.Drawing.Icon trayIcon = notifyIcon.Icon;
+                System.Windows.Forms.ContextMenu trayMenu = notifyIcon.ContextMenu;
+                notifyIcon.Dispose();
+                if (trayIcon != null) trayIcon.Dispose();
+                if (trayMenu != null) trayMenu.Dispose();
+                notifyIcon = null;
             }
 
             S03DataMonit.IsFirstLoad = true;   //使监视窗口关闭时释放连接资源
