@@ -380,6 +380,13 @@ namespace BoxV2_02.UI.DevConfig
                     // Hides the tray icon so it does not stay in the notification area after the
                     // window is gone.
                     notifyIcon.Visible = false;
+                    System.Drawing.Icon trayIcon = notifyIcon.Icon;
+                    notifyIcon.Dispose();
+                    if (trayIcon != null)
+                    {
+                        trayIcon.Dispose();
+                    }
+                    notifyIcon = null;
                 }
                 if (ClosedWin != null)
                 {
@@ -390,8 +397,8 @@ namespace BoxV2_02.UI.DevConfig
                 AboxInfo21.Init = new AboxInfo21();
                 FreeMonitDoc.Init = new FreeMonitDoc();
                 IsWriteStatue = false;
-                Close();
                 Winself = null;
+                Close();
             }
             catch { }
         }
