@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.Generic;
+using System.Linq;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using System.Windows.Media;
@@ -99,7 +100,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 NornedorDevObjListCom0.Clear();
                 NornedorDevObjListCom1.Clear();
                 NornedorDevObjListNet.Clear();
-                foreach (var folder in NornedorMqttDoc.Init.DeviceList)
+                foreach (var folder in NornedorMqttDoc.Init.DeviceList.ToArray())
                 {
                     // Entries with an empty device name are skipped completely. They get no tree
                     // node and no list entry, and they do not set the port's protocol.
@@ -154,10 +155,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             }
                             break;
                         default:
-                            // Unknown serial names are removed from TopicList, while the loop runs
-                            // over DeviceList. Because the two are separate lists, the removal
-                            // cannot disturb the loop that is running.
-                            NornedorMqttDoc.Init.TopicList.Remove(folder);
+                            // Unknown serial names are removed from DeviceList. The loop runs
+                            // over a snapshot of it, so the removal cannot disturb the loop that
+                            // is running.
+                            NornedorMqttDoc.Init.DeviceList.Remove(folder);
                             break;
                     }
                 }
@@ -213,7 +214,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             if (GlbObj.Init.SoftVersion1 == 2 || GlbObj.Init.SoftVersion1 > 1000)
                 //v2.0.0新版
             {
-                foreach (var folder in MqttDoc.Init.DeviceList)
+                foreach (var folder in MqttDoc.Init.DeviceList.ToArray())
                 {
                     if (folder.DeviceName.Length < 1)
                         continue;
@@ -257,7 +258,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             }
                             break;
                         default:
-                            MqttDoc.Init.TopicList.Remove(folder);
+                            MqttDoc.Init.DeviceList.Remove(folder);
                             break;
                     }
                 }
@@ -882,13 +883,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet
 
                     if (GlbObj.Init.SoftVersion1 == 1 && GlbObj.Init.SoftVersion2 == 0)
                     {
-                        // This branch matches on the name alone, so devices and topics with this
-                        // name are removed whatever port they are on. The loops run from the end
-                        // so that removing an element does not shift the indexes still to be
-                        // visited.
+                        // This branch matches on the name and on the serial name that belongs to
+                        // the clicked port, so a device with this name on another port is kept.
+                        // The loops run from the end so that removing an element does not shift
+                        // the indexes still to be visited.
                         for (int i = OldTopicDoc.Init.DeviceList.Count - 1; i >= 0; i--)
                         {
-                            if (OldTopicDoc.Init.DeviceList[i].DeviceName == device.Header.ToString())
+                            if (OldTopicDoc.Init.DeviceList[i].DeviceName == device.Header.ToString()
+                                && IsSameInface((device.Parent as TreeViewItem).Tag.ToString(), OldTopicDoc.Init.DeviceList[i].SerialNo))
                             {
                                 //从设备队列中删除
                                 OldTopicDoc.Init.DeviceList.Remove(OldTopicDoc.Init.DeviceList[i]);
@@ -896,7 +898,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         }
                         for (int i = OldTopicDoc.Init.TopicList.Count - 1; i >= 0; i--)
                         {
-                            if (OldTopicDoc.Init.TopicList[i].DeviceName == device.Header.ToString())
+                            if (OldTopicDoc.Init.TopicList[i].DeviceName == device.Header.ToString()
+                                && IsSameInface((device.Parent as TreeViewItem).Tag.ToString(), OldTopicDoc.Init.TopicList[i].SerialNo))
                             {
                                 //从设备队列中删除
                                 OldTopicDoc.Init.TopicList.Remove(OldTopicDoc.Init.TopicList[i]);
@@ -1392,10 +1395,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 var device = treMonitData.SelectedItem as TreeViewItem;
                 if (GlbObj.Init.SoftVersion1 == 2 || GlbObj.Init.SoftVersion1 > 1000)
                 {
-                    // The limit check uses greater-than, so adding is still allowed when the count
-                    // equals TopcMaxNum. Example: with a maximum of 100, a list of 100 topics
-                    // opens the dialog and a list of 101 is refused.
-                    if (MqttDoc.Init.TopicList.Count > LoadParam.Init.TopcMaxNum)
+                    // Adding is refused once the count reaches TopcMaxNum. Example: with a
+                    // maximum of 100, a list of 99 topics opens the dialog and a list of 100 is
+                    // refused.
+                    if (MqttDoc.Init.TopicList.Count >= LoadParam.Init.TopcMaxNum)
                     {
                         MsgHint.Show(MLanguage.Switch("Abox指令总数超过最大限制！","The total number of Abox orders exceeds the maximum limit！"));
                         return;
@@ -1491,9 +1494,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 {
                     if (GlbObj.Init.SoftVersion1 == 1 && GlbObj.Init.SoftVersion2 == 0)
                     {
-                        // The old document uses the same greater-than limit against the same
+                        // The old document uses the same limit against the same
                         // TopcMaxNum.
-                        if (OldTopicDoc.Init.TopicList.Count > LoadParam.Init.TopcMaxNum)
+                        if (OldTopicDoc.Init.TopicList.Count >= LoadParam.Init.TopcMaxNum)
                         {
                             MsgHint.Show(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
                             return;
