@@ -125,9 +125,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 // With no brand selected, no model is added and the list stays empty.
                 if (cmbxBrand.SelectedValue != null)
                 {
-                    // This is a substring test on the whole file name, so a file is listed
-                    // whenever the brand text appears anywhere in it, not only in its brand part.
-                    if (item.Contains(cmbxBrand.SelectedValue.ToString()))
+                    // A file is listed only when its brand part equals the selected brand.
+                    if (DevComProtocol.SplitProtocolName(item, 2) == cmbxBrand.SelectedValue.ToString())
                     {
                         cmbxProtocol.Items.Add(DevComProtocol.SplitProtocolName(item, 3));  //初始化设备型号
                     }
@@ -670,7 +669,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 }
                                 glist.Sort();                                                   //2.2M排序
                                 //3遍历列表寻找可用空间地址，若没有则抛出异常
-                                for (int j = 0; j < glist.Count - 2; j++)                       //l3.1从头开始分配
+                                for (int j = 0; j < glist.Count - 1; j++)                       //l3.1从头开始分配
                                 {
                                     //3.1判断下一个地址和当前地址之间的差值
                                     int empty = glist[j + 1].ABoxStartAdder - glist[j].ABoxEndAdder;
@@ -728,7 +727,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 }
                                 alist.Sort();                                                   //2.2D排序
                                 //3遍历列表寻找可用空间地址，若没有则抛出异常
-                                for (int j = 0; j < alist.Count - 2; j++)                       //l3.1从头开始分配
+                                for (int j = 0; j < alist.Count - 1; j++)                       //l3.1从头开始分配
                                 {
                                     //3.1判断下一个地址和当前地址之间的差值
                                     int empty = alist[j + 1].ABoxStartAdder - alist[j].ABoxEndAdder;
@@ -833,7 +832,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 }
                                 glist.Sort();                                                   //2.2M排序
                                 //3遍历列表寻找可用空间地址，若没有则抛出异常
-                                for (int j = 0; j < glist.Count - 2; j++)                       //l3.1从头开始分配
+                                for (int j = 0; j < glist.Count - 1; j++)                       //l3.1从头开始分配
                                 {
                                     //3.1判断下一个地址和当前地址之间的差值
                                     int empty = glist[j + 1].ABoxStartAdder - glist[j].ABoxEndAdder;
@@ -885,7 +884,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 }
                                 alist.Sort();                                                   //2.2D排序
                                 //3遍历列表寻找可用空间地址，若没有则抛出异常
-                                for (int j = 0; j < alist.Count - 2; j++)                       //l3.1从头开始分配
+                                for (int j = 0; j < alist.Count - 1; j++)                       //l3.1从头开始分配
                                 {
                                     //3.1判断下一个地址和当前地址之间的差值
                                     int empty = alist[j + 1].ABoxStartAdder - alist[j].ABoxEndAdder;
