@@ -667,7 +667,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             // must be strictly larger than temp.NumABox. For example, with one
                             // entry ending at 1019 and the next starting at 1030 the gap is 11:
                             // NumABox 10 fits and returns "1020", while 11 does not fit.
-                            for (int index = 0; index < TempToptics.Count - 2; index++)
+                            for (int index = 0; index < TempToptics.Count - 1; index++)
                             {
                                 int GradSpace = TempToptics[index + 1].ABoxStartAdder - TempToptics[index].ABoxEndAdder;
                                 if (GradSpace > temp.NumABox)
@@ -759,7 +759,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             // Returns the first gap, in sorted order, whose size is strictly
                             // larger than temp.NumABox; the result is the end of the lower entry
                             // plus 1.
-                            for (int index = 0; index < TempToptics.Count - 2; index++)
+                            for (int index = 0; index < TempToptics.Count - 1; index++)
                             {
                                 int GradSpace = TempToptics[index + 1].ABoxStartAdder - TempToptics[index].ABoxEndAdder;
                                 if (GradSpace > temp.NumABox)
@@ -879,7 +879,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                             // Returns one past the end of the first entry whose distance to the
                             // next start is strictly larger than temp.NumABox.
-                            for (int index = 0; index < TempToptics.Count - 2; index++)
+                            for (int index = 0; index < TempToptics.Count - 1; index++)
                             {
                                 int GradSpace = TempToptics[index + 1].ABoxStartAdder - TempToptics[index].ABoxEndAdder;
                                 if (GradSpace > temp.NumABox)
@@ -960,7 +960,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                             // First gap larger than temp.NumABox in sorted order wins; if none
                             // qualifies, the exception below is thrown.
-                            for (int index = 0; index < TempToptics.Count - 2; index++)
+                            for (int index = 0; index < TempToptics.Count - 1; index++)
                             {
                                 int GradSpace = TempToptics[index + 1].ABoxStartAdder - TempToptics[index].ABoxEndAdder;
                                 if (GradSpace > temp.NumABox)
