@@ -593,6 +593,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 if (DataObjectSon.Name == cmbxDataObjName.SelectedItem.ToString())
                                 {
                                     //协议的精度主要由数据格式以及数据对象的属性共同产生，当数据格式不满足条件时，以对象中的设置为主
+                                    try
+                                    {
+                                        OrderPrtol.Increment = DataFormatSon.Attributes["increment"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.Increment = "1";
+                                    }
+                                    try
+                                    {
+                                        OrderPrtol.MaxDecimalNum = DataFormatSon.Attributes["maxDecimalNum"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.MaxDecimalNum = "7";
+                                    }
                                     if (OrderPrtol.Increment == "1")//只有当前数据格式的增量不合规时才以对象的参数为准
                                     {
                                         try
@@ -1115,7 +1131,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 // The sort uses MTopic's own ordering. The scan below then
                                 // compares each range's end with the next one's start.
                                 mTopics.Sort();
-                                for (int i = 0; i < (mTopics.Count - 2); i++)
+                                for (int i = 0; i < (mTopics.Count - 1); i++)
                                 {
                                     // The gap is the next start minus this end. It must be
                                     // strictly larger than the candidate's NumABox. For example,
@@ -1185,7 +1201,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             }
                             // The same sort and adjacent-gap scan as in the M area is used here.
                             mTopics.Sort();
-                            for (int i = 0; i < (mTopics.Count - 2); i++)
+                            for (int i = 0; i < (mTopics.Count - 1); i++)
                             {
                                 int MinusValue = mTopics[i + 1].ABoxStartAdder - mTopics[i].ABoxEndAdder;
                                 if (MinusValue > mTopicSetBit.NumABox)
@@ -1291,7 +1307,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     // Same adjacent-gap scan as in new mode: the first gap wider
                                     // than the new NumABox is used, directly after the earlier
                                     // range.
-                                    for (int i = 0; i < (mTopics.Count - 2); i++)
+                                    for (int i = 0; i < (mTopics.Count - 1); i++)
                                     {
                                         int MinusValue = mTopics[i + 1].ABoxStartAdder - mTopics[i].ABoxEndAdder;
                                         if (MinusValue > CmdItemATemp.NumABox)
@@ -1362,7 +1378,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 mTopics.Sort();
                                 // Each gap must be strictly wider than the edited command's new
                                 // NumABox.
-                                for (int i = 0; i < (mTopics.Count - 2); i++)
+                                for (int i = 0; i < (mTopics.Count - 1); i++)
                                 {
                                     int MinusValue = mTopics[i + 1].ABoxStartAdder - mTopics[i].ABoxEndAdder;
                                     if (MinusValue > CmdItemATemp.NumABox)
