@@ -1785,7 +1785,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     // must exceed the block size; e.g. an end of 1049 and a next
                                     // start of 1100 give 51, which takes a 50-object block at
                                     // 1050.
-                                    for (int i = 0; i < lstOrder.Count - 2; i++)
+                                    for (int i = 0; i < lstOrder.Count - 1; i++)
                                     {
                                         int space = lstOrder[i + 1].ABoxStartAdder - lstOrder[i].ABoxEndAdder;
                                         if (space > curTopic.NumABox)
@@ -1861,7 +1861,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                         }
                                     }
                                     lstOrder.Sort();
-                                    for (int i = 0; i < lstOrder.Count - 2; i++)
+                                    for (int i = 0; i < lstOrder.Count - 1; i++)
                                     {
                                         int space = lstOrder[i + 1].ABoxStartAdder - lstOrder[i].ABoxEndAdder;
                                         if (space > curTopic.NumABox)
@@ -1959,7 +1959,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                             }
                                         }
                                         lstOrder.Sort();
-                                        for (int i = 0; i < lstOrder.Count - 2; i++)
+                                        for (int i = 0; i < lstOrder.Count - 1; i++)
                                         {
                                             int space = lstOrder[i + 1].ABoxStartAdder - lstOrder[i].ABoxEndAdder;
                                             if (space > curTopic.NumABox)
@@ -2023,7 +2023,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                             }
                                         }
                                         lstOrder.Sort();
-                                        for (int i = 0; i < lstOrder.Count - 2; i++)
+                                        for (int i = 0; i < lstOrder.Count - 1; i++)
                                         {
                                             int space = lstOrder[i + 1].ABoxStartAdder - lstOrder[i].ABoxEndAdder;
                                             if (space > curTopic.NumABox)
