@@ -586,6 +586,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 else
                 {
                     lbAboxObjType.Content = "D";
+                    cmbxMDataType.IsEnabled = true;
                     cmbxMDataType.Items.Add(cmbxItm9Short);
                     cmbxMDataType.Items.Add(cmbxItm10UShort);
                     cmbxMDataType.Items.Add(cmbxItm12Long);
@@ -627,7 +628,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         {
             // Leaving the box clamps out-of-range addresses back to the start value, the same
             // check OK repeats.
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         /// <summary>
@@ -909,9 +917,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 // The scan treats neighbours in sorted order as consecutive
                                 // ranges, so it depends on how MTopic orders itself.
                                 AboxMList.Sort();//对象排序
-                                // The loop runs while i is below Count - 2, so the pair made of
-                                // the last two entries is never compared.
-                                for (int i = 0; i < AboxMList.Count - 2; i++)
+                                // The loop compares every neighbouring pair, including the last
+                                // two entries.
+                                for (int i = 0; i < AboxMList.Count - 1; i++)
                                 {
                                     // The gap is the next start minus this end. For example, an
                                     // entry ending at 1049 followed by one starting at 1100 gives
@@ -980,7 +988,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                 }
                                 AboxDList.Sort();//对象排序
-                                for (int i = 0; i < AboxDList.Count - 2; i++)
+                                for (int i = 0; i < AboxDList.Count - 1; i++)
                                 {
                                     int outTemp = AboxDList[i + 1].ABoxStartAdder - AboxDList[i].ABoxEndAdder;
                                     if (outTemp > mtemp.NumABox)
@@ -1069,7 +1077,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                 }
                                 AboxMList.Sort();//对象排序
-                                for (int i = 0; i < AboxMList.Count - 2; i++)
+                                for (int i = 0; i < AboxMList.Count - 1; i++)
                                 {
                                     int outTemp = AboxMList[i + 1].ABoxStartAdder - AboxMList[i].ABoxEndAdder;
                                     if (outTemp > modify1.NumABox)
@@ -1129,7 +1137,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                 }
                                 AboxDList.Sort();//对象排序
-                                for (int i = 0; i < AboxDList.Count - 2; i++)
+                                for (int i = 0; i < AboxDList.Count - 1; i++)
                                 {
                                     int outTemp = AboxDList[i + 1].ABoxStartAdder - AboxDList[i].ABoxEndAdder;
                                     if (outTemp > modify1.NumABox)
