@@ -115,9 +115,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 throw (new Exception(MLanguage.Switch("服务器地址不允许为空", "Server address is not allowed to be empty")));
             }
             try { int port = Convert.ToInt32(tbxPort.Text); }
-            catch { throw (new Exception(MLanguage.Switch("服务器端口不符合规范", "服务器端口不符合规范"))); }
+            catch { throw (new Exception(MLanguage.Switch("服务器端口不符合规范", "Server port is not valid"))); }
             try { int port = Convert.ToInt32(tbxPutTime.Text); }
-            catch { throw (new Exception(MLanguage.Switch("发布时间不符合规范", "发布时间不符合规范"))); }
+            catch { throw (new Exception(MLanguage.Switch("发布时间不符合规范", "Publish time is not valid"))); }
         }
         
         private void BtnOK_Click(object sender, RoutedEventArgs e)
