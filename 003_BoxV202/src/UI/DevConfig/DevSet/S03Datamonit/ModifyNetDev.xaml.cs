@@ -246,13 +246,25 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 }
 
                 // A clash is reported only when another device already has the new name; keeping
-                // the device's own old name passes. The check always reads the newer device list.
+                // the device's own old name passes. The check reads the newer device list, and
+                // also the older one when the older format is active.
                 foreach (var d in MqttDoc.Init.DeviceList)
                 {
                     if (d.DeviceName == tbxDevName.Text.Trim() && OldDevName != tbxDevName.Text.Trim())
                     {
                         MsgHint.Show(MLanguage.Switch("此设备名称已存在，请重命名设备名称", "This device name already exists, please rename the device name"));
                         return;
+                    }
+                }
+                if (GlbObj.Init.SoftVersion1 == 1 && GlbObj.Init.SoftVersion2 == 0)
+                {
+                    foreach (var d in OldTopicDoc.Init.DeviceList)
+                    {
+                        if (d.DeviceName == tbxDevName.Text.Trim() && OldDevName != tbxDevName.Text.Trim())
+                        {
+                            MsgHint.Show(MLanguage.Switch("此设备名称已存在，请重命名设备名称", "This device name already exists, please rename the device name"));
+                            return;
+                        }
                     }
                 }
 
