@@ -68,7 +68,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 // Strips the "S-" prefix from the protocol file name for display, e.g.
                 // "S-MITSUBISHI-FX" becomes "MITSUBISHI-FX", which the last line of this method
                 // then widens to "MITSUBISHI-FX_3U/3G".
-                lbProtocol.Text = OldComDev.NewPrtcolFileName.Replace("S-", "");
+                lbProtocol.Text = OldComDev.NewPrtcolFileName.StartsWith("S-", StringComparison.Ordinal) ? OldComDev.NewPrtcolFileName.Substring(2) : OldComDev.NewPrtcolFileName;
                 tbxDevName.Text = OldComDev.DeviceName;
                 // DeviceStation is stored as text; Convert.ToInt64 throws if it is not a whole
                 // number, and nothing in this method catches that.
@@ -85,7 +85,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         lbComName.Content = "COM1";
                         break;
                 }
-                lbProtocol.Text = ComDev.ProtocolFileName.Replace("S-", "");
+                lbProtocol.Text = ComDev.ProtocolFileName.StartsWith("S-", StringComparison.Ordinal) ? ComDev.ProtocolFileName.Substring(2) : ComDev.ProtocolFileName;
                 tbxDevName.Text = ComDev.DeviceName;
                 nbxStaionNo.Number = Convert.ToInt64(ComDev.DeviceStation);
                 // HighAndLow uses the same codes that GetDataSwop produces: "1" none, "2" byte
