@@ -217,6 +217,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     try
                     {
                         int port = Convert.ToInt32(stringSeparators[1]);
+                        if (port < 0 || port > 65535)
+                            throw new Exception();
                     }
                     catch
                     {
