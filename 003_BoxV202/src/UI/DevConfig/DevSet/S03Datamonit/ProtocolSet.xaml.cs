@@ -36,9 +36,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         {
             InitializeComponent();
 
-            // When MLanguage.IsChinese is false, the title, labels and buttons take the strings
+            // When MLanguage.IsChinese is true, the title, labels and buttons take the strings
             // below in place of the XAML text.
-            if (!MLanguage.IsChinese)
+            if (MLanguage.IsChinese)
             {
                 lbtitle.Content = "协议设置";
                 lbDevBrand.Content = "设备品牌：";
@@ -93,7 +93,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             {
                 cmbxBrand.SelectedValue = DevComProtocol.SplitProtocolName(S03DataMonit.Winself.ProtocolSelect, 2);
                 RefrushPtolContent();
-                cmbxProtocol.SelectedValue = DevComProtocol.SplitProtocolName(S03DataMonit.Winself.ProtocolSelect, 3);
+                string model = DevComProtocol.SplitProtocolName(S03DataMonit.Winself.ProtocolSelect, 3);
+                cmbxProtocol.SelectedValue = model == "FX" ? "FX_3U/3G" : model;
             }
         }
 
@@ -109,9 +110,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 //品牌型号文件串
                 if (cmbxBrand.SelectedValue != null)
                 {
-                    // The brand match is by substring, so a brand that occurs anywhere in the file
-                    // name counts as a match.
-                    if (filename.Contains(cmbxBrand.SelectedValue.ToString()))
+                    // The brand must equal part 2 of the file name.
+                    if (DevComProtocol.SplitProtocolName(filename, 2) == cmbxBrand.SelectedValue.ToString())
                     {
                         if (filename.Substring(0, 1) == "S")
                         {
@@ -187,6 +187,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     return;
                 }
             }
+            if (cmbxProtocol.SelectedValue == null)
+                return;
             string protocol = cmbxProtocol.SelectedValue.ToString();
             if (protocol == "FX_3U/3G")
                 protocol = "FX";
