@@ -568,7 +568,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 }
                             }
                             //检查是否满足取值范围
-                            CheckDevOffInt();
+                            try
+                            {
+                                CheckDevOffInt();
+                            }
+                            catch { }
                             //检查是否存在小数数据
                             if (OrderPrtol.Increment == "0.1")
                             {
@@ -689,6 +693,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 else
                 {
                     lbAboxObjType.Content = "D";
+                    cmbxMDataType.IsEnabled = true;
                     cmbxMDataType.Items.Add(cmbxItm9Short);
                     cmbxMDataType.Items.Add(cmbxItm10UShort);
                     cmbxMDataType.Items.Add(cmbxItm11String);
@@ -726,7 +731,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch { }
         }
         /// <summary>
         /// Marking the event handled drops the typed character before it reaches the text box.
@@ -987,7 +996,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     // List.Sort with the default comparer uses MTopic's own
                                     // comparison, and it throws if MTopic defines none.
                                     clist.Sort();
-                                    for (int i = 0; i < clist.Count - 2; i++)
+                                    for (int i = 0; i < clist.Count - 1; i++)
                                     {
                                         // The gap is the next topic's start minus the current
                                         // topic's end. For example, an end at 1009 and a next
@@ -1053,7 +1062,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                         }
                                     }
                                     clist.Sort();
-                                    for (int i = 0; i < clist.Count - 2; i++)
+                                    for (int i = 0; i < clist.Count - 1; i++)
                                     {
                                         int distence = clist[i + 1].ABoxStartAdder - clist[i].ABoxEndAdder;
                                         if (distence > dataObj.NumABox)
@@ -1089,18 +1098,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             foreach (var item in MqttDoc.Init.TopicList)
                             {
-                                // In the M area, the edited topic is skipped by reference, and so
-                                // is any topic whose end address equals the edited topic's end
-                                // address.
+                                // In the M area, only the edited topic itself is skipped, by
+                                // reference.
                                 if (item.ABoxObj == "M" && item.ABoxEndAdder > MaxOffset && item != this.ComDevObj)
                                 {
-                                    // This skip compares end addresses, so another topic ending at
-                                    // the same address is also ignored when finding the highest
-                                    // end.
-                                    if (item.ABoxEndAdder != this.ComDevObj.ABoxEndAdder)
-                                    {
-                                        MaxOffset = item.ABoxEndAdder;
-                                    }
+                                    MaxOffset = item.ABoxEndAdder;
                                 }
                             }
                             // From here on, the edit-mode M branch follows the same steps as the
@@ -1135,7 +1137,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                         }
                                     }
                                     clist.Sort();
-                                    for (int i = 0; i < clist.Count - 2; i++)
+                                    for (int i = 0; i < clist.Count - 1; i++)
                                     {
                                         int distence = clist[i + 1].ABoxStartAdder - clist[i].ABoxEndAdder;
                                         if (distence > dataObjTemp.NumABox)
@@ -1152,12 +1154,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             foreach (var item in MqttDoc.Init.TopicList)
                             {
-                                // In the D area, topics are skipped only when their end address
-                                // equals the edited topic's end address; there is no reference
-                                // test in this loop.
+                                // In the D area, only the edited topic itself is skipped, by
+                                // reference.
                                 if (item.ABoxObj == "D" && item.ABoxEndAdder > MaxOffset)
                                 {
-                                    if (item.ABoxEndAdder != this.ComDevObj.ABoxEndAdder)
+                                    if (item != this.ComDevObj)
                                     {
                                         MaxOffset = item.ABoxEndAdder;
                                     }
@@ -1197,7 +1198,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                         }
                                     }
                                     clist.Sort();
-                                    for (int i = 0; i < clist.Count - 2; i++)
+                                    for (int i = 0; i < clist.Count - 1; i++)
                                     {
                                         int distence = clist[i + 1].ABoxStartAdder - clist[i].ABoxEndAdder;
                                         if (distence > dataObjTemp.NumABox)
@@ -1323,9 +1324,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         topicItem.ABoxOffset = objaddr.ToString();
                         foreach (var topic in MqttDoc.Init.TopicList)
                         {
-                            // Topics whose end address equals the edited topic's end address are
-                            // skipped, so the command does not collide with its own old range.
-                            if (topic.ABoxObj == "M" && topic.ABoxEndAdder != this.ComDevObj.ABoxEndAdder)
+                            // The edited topic itself is skipped, so the command does not
+                            // collide with its own old range.
+                            if (topic.ABoxObj == "M" && topic != this.ComDevObj)
                             {
                                 if ((topic.ABoxStartAdder <= topicItem.ABoxStartAdder) && (topicItem.ABoxStartAdder <= topic.ABoxEndAdder))
                                 {
@@ -1355,7 +1356,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         topicItem.ABoxOffset = objaddr.ToString();
                         foreach (var topic in MqttDoc.Init.TopicList)
                         {
-                            if (topic.ABoxObj == "D" && topic.ABoxEndAdder != this.ComDevObj.ABoxEndAdder)
+                            if (topic.ABoxObj == "D" && topic != this.ComDevObj)
                             {
                                 if ((topic.ABoxStartAdder <= topicItem.ABoxStartAdder) && (topicItem.ABoxStartAdder <= topic.ABoxEndAdder))
                                 {
