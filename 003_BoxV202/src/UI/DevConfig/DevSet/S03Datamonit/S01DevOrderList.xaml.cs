@@ -276,8 +276,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                 // The device is the node selected in the monitor page's tree; with nothing
                 // selected, itemDevName is null and the first member access throws, and the catch
-                // at the end shows the select-a-device hint for an exception whose message
-                // contains the given text, or shows the message itself otherwise.
+                // at the end shows the select-a-device hint for a null-reference exception or one
+                // whose message contains the given text, or shows the message itself otherwise.
                 TreeViewItem itemDevName = S03DataMonit.Winself.treMonitData.SelectedItem as TreeViewItem;
 
                 //V200
@@ -517,6 +517,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             break;
 
                         case "以太网":
+                        case "Ethernet":
                             foreach (var topic in S03DataMonit.Winself.NornedorDevObjListNet)
                             {
                                 if (itemDevName.Header.ToString() == topic.DeviceName)
@@ -539,7 +540,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             catch (Exception ex)
             {
                 //提示未选中设备
-                if (ex.Message.Contains("未将对象引用"))
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else
                     MsgHint.Show(ex.Message);
