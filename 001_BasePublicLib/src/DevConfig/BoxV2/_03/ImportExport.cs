@@ -613,9 +613,11 @@ namespace BasePublicLib.DevConfig.BoxV2._03
             string strxmlmqttinfo = File.ReadAllText("MqttXmlfile");
             File.Delete("MqttXmlfile");
             string strsplit = "\r\n--Split---\r\n";
-            string pwdorgin = "<passwd>" + BasePublicLib.DevConfig.BoxV2._00.MqttDoc.Init.MqttPassword + "</passwd>";
-            // The saved MQTT XML must contain the plain password exactly as <passwd>…</passwd>;
-            // otherwise the input counts as a malformed configuration.
+            XmlElement pwdnode = cfgxml.CreateElement("passwd");
+            pwdnode.InnerText = BasePublicLib.DevConfig.BoxV2._00.MqttDoc.Init.MqttPassword?.Replace("&", "＆");
+            string pwdorgin = "<passwd>" + pwdnode.InnerXml + "</passwd>";
+            // The saved MQTT XML must contain the password as it writes it (& as ＆, then escaped)
+            // in <passwd>…</passwd>; otherwise the input counts as a malformed configuration.
             if (strxmlmqttinfo.Contains(pwdorgin) == false)
                 throw new Exception(MLanguage.Switch("配置文件格式错误", "Configuration file format error"));
             // The plain password is swapped for its AesEncrypt form, which AESHelper.Decrypt
