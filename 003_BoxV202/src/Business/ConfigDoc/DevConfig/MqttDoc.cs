@@ -206,7 +206,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             // Returns the user name with every ASCII ampersand turned into the full-width ＆, the
             // same substitution ObjectCreateJsonByte makes before building its XML copy. The bytes
             // that method sends turn ＆ back into &, so the gateway receives the name as typed.
-            get { return _mqttuser.Replace("&", "＆"); }
+            get { return _mqttuser == null ? null : _mqttuser.Replace("&", "＆"); }
             set { _mqttuser = value; }
         }
 
