@@ -131,14 +131,14 @@ namespace BasePublicLib.DevConfig.BoxV2._00
         #region DataViewer
         /// <summary>
         /// The value is recomputed from the local clock on every read, so each ObjectCreateJsonByte
-        /// call stamps the time of that call. The hh part is the 12-hour hour, so 15:05:09 appears
-        /// as 030509 at the end of the string.
+        /// call stamps the time of that call. The HH part is the 24-hour hour, so 15:05:09 appears
+        /// as 150509 at the end of the string.
         /// </summary>
         public string Timestamp
         {
             get
             {
-                string dth = DateTime.Now.ToString("yyyyMMddhhmmss");
+                string dth = DateTime.Now.ToString("yyyyMMddHHmmss");
                 return dth;
             }
         }
@@ -1245,12 +1245,12 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 /*WiFi参数*/
                 WirelessAble = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/Enable").InnerXml;
                 WirelessMode = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/Mode").InnerXml;
-                ApSSID = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/APInfo/ESSID").InnerXml;
-                ApPassword = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/APInfo/Password").InnerXml;
+                ApSSID = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/APInfo/ESSID").InnerText;
+                ApPassword = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/APInfo/Password").InnerText;
                 StaChannel = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/STAInfo/Channel").InnerXml;
                 StaEncryption = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/STAInfo/Encryption").InnerXml;
-                StaSSID = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/STAInfo/ESSID").InnerXml;
-                StaPassword = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/STAInfo/Password").InnerXml;
+                StaSSID = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/STAInfo/ESSID").InnerText;
+                StaPassword = docut.SelectSingleNode("/Config/ABoxInfo/Wireless/STAInfo/Password").InnerText;
                 /*Com0参数*/
                 Com0BaudRate = docut.SelectSingleNode("/Config/ABoxInfo/Serial/Com0/BaudRate").InnerXml;
                 Com0DataBit = docut.SelectSingleNode("/Config/ABoxInfo/Serial/Com0/DataBit").InnerXml;
@@ -1645,12 +1645,12 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 /*WiFi参数*/
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/Enable").InnerXml = WirelessAble;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/Mode").InnerXml = WirelessMode;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/ESSID").InnerXml = ApSSID;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/Password").InnerXml = ApPassword;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/ESSID").InnerText = ApSSID;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/APInfo/Password").InnerText = ApPassword;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Channel").InnerXml = StaChannel;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Encryption").InnerXml = StaEncryption;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID").InnerXml = StaSSID;
-                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerXml = StaPassword;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/ESSID").InnerText = StaSSID;
+                docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Wireless/STAInfo/Password").InnerText = StaPassword;
                 /*Com0参数*/
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Serial/Com0/BaudRate").InnerXml = Com0BaudRate;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Serial/Com0/DataBit").InnerXml = Com0DataBit;
