@@ -203,7 +203,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                     {
                         if (tempDev.SerialNo == tempTopic.SerialNo)
                         {
-                            if (tempDev.ProtocolName == tempTopic.ProtocolName)
+                            if (tempDev.ProtocolName == tempTopic.ProtocolName && tempDev.NetIP == tempTopic.NetIP)
                             {
                                 tempTopic.LinkFlagSDOffset = tempDev.LinkFlagSDOffset;
                                 break;
@@ -271,7 +271,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                             {
                                 if (tempDev.SerialNo == tempTopic.SerialNo)
                                 {
-                                    if (tempDev.ProtocolName == tempTopic.ProtocolName)
+                                    if (tempDev.ProtocolName == tempTopic.ProtocolName && tempDev.NetIP == tempTopic.NetIP)
                                     {
                                         tempTopic.LinkFlagSDOffset = tempDev.LinkFlagSDOffset;
                                         break;
