@@ -47,6 +47,7 @@ namespace BoxV2_02_Aiot.Business
             catch
             {
             }
+            if (ComSocket != null) ComSocket.Dispose();
         }
 
         #region Connect
@@ -70,6 +71,7 @@ namespace BoxV2_02_Aiot.Business
                 }
                 else
                 {
+                    ComSocket.EndConnect(result);
                     // Applies the stored receive timeout to the new socket.
                     ComSocket.ReceiveTimeout = ReciveTimeout;
                     ret.IsSuccess = true;
