@@ -21,7 +21,7 @@ namespace BoxV2_02_Aiot.Business
 {
     /// <summary>
     /// Each instance owns one socket. Connect builds a new socket on every call and Dispose
-    /// disconnects it, so all traffic for one controller address goes through a single instance.
+    /// closes it, so all traffic for one controller address goes through a single instance.
     /// </summary>
     public class PeltaroMTcp
     {
@@ -124,6 +124,8 @@ namespace BoxV2_02_Aiot.Business
                 ComSocket.Disconnect(false);
             }
             catch { }
+            if (ComSocket != null)
+                ComSocket.Close();
         }
 
 
@@ -139,6 +141,8 @@ namespace BoxV2_02_Aiot.Business
             try
             {
                 //Step1. 创建通信套接字以及服务器通信端口
+                if (ComSocket != null)
+                    ComSocket.Close();
                 ComSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint devicePort = new IPEndPoint(IPAddress.Parse(DeviceIP), Port);
 
@@ -149,7 +153,8 @@ namespace BoxV2_02_Aiot.Business
                 // the exception below is caught and returned as a failed Result carrying its
                 // message.
                 bool success = asyncResult.AsyncWaitHandle.WaitOne(2000);
-                if (!success) throw new Exception("连接服务器超时，未连接到指定服务器");
+                if (!success) { ComSocket.Close(); throw new Exception("连接服务器超时，未连接到指定服务器"); }
+                ComSocket.EndConnect(asyncResult);
 
                 // This is set only after the connect attempt, so every later Receive on this
                 // socket is bounded by ReciveTimeout, which defaults to 2000 ms.
