@@ -73,6 +73,13 @@ namespace BoxV2_02_Aiot.Business
             catch
             {
             }
+            try
+            {
+                ComSocket.Close();
+            }
+            catch
+            {
+            }
         }
 
         #region Connect
@@ -88,6 +95,10 @@ namespace BoxV2_02_Aiot.Business
             Result resuir = new Result();
             try
             {
+                if (ComSocket != null)
+                {
+                    try { ComSocket.Close(); } catch { }
+                }
                 ComSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // IPAddress.Parse accepts only a literal IP address; a host name throws here and
                 // ends up as a TcpConnectError result carrying the exception's message.
@@ -103,6 +114,7 @@ namespace BoxV2_02_Aiot.Business
                 }
                 else
                 {
+                    ComSocket.EndConnect(asyncresult);
                     // The stored timeout is applied now because the setter had no socket to reach
                     // before this point.
                     ComSocket.ReceiveTimeout = ReciveTimeout;
@@ -115,6 +127,10 @@ namespace BoxV2_02_Aiot.Business
             }
             catch (Exception ex)
             {
+                if (ComSocket != null)
+                {
+                    try { ComSocket.Close(); } catch { }
+                }
                 resuir.IsSuccess = false;
                 resuir.ErrorCode = ErrorType.TcpConnectError;
                 resuir.Message = ex.Message;
@@ -745,9 +761,9 @@ namespace BoxV2_02_Aiot.Business
                     resuir.Message = "通信对象的数量错误，正常取值范围1-120个寄存器，或1-1920个线圈";
                     return resuir;
                 }
-                // The end address must stay within 65535: start 65500 with 40 registers gives
-                // 65540 and is rejected, while a total of exactly 65535 passes.
-                if (0 > regaddr || regaddr + objnum > 65535)
+                // The end address must stay within 65535: start 65500 with 40 registers ends at
+                // 65539 and is rejected, while one register at 65535 passes.
+                if (0 > regaddr || regaddr + objnum - 1 > 65535)
                 {
                     resuir.ErrorCode = ErrorType.ObjAddreError;
                     resuir.Message = "通信对象的地址错误！";
