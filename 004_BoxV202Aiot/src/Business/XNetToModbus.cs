@@ -21,7 +21,7 @@ namespace BoxV2_02_Aiot.Business
         public static ushort XNetRegConvert(XNetType mobjtype, int startaddr, ushort length)
         {
             // Each branch pairs a type with a fixed block; ID, for example, spans 0x5000–0x5933.
-            // ID with startaddr 10 and length 2 checks 0x5000 + 12 = 0x500C, which lies within the
+            // ID with startaddr 10 and length 2 checks 0x5000 + 11 = 0x500B, which lies within the
             // block, so 0x500A is returned.
             if (mobjtype == XNetType.D)
             {
@@ -157,11 +157,11 @@ namespace BoxV2_02_Aiot.Business
         /// </summary>
         private static ushort CalculateModbus(int startaddr, ushort length, int rangestart, int rangeend)
         {
-            // The check adds length to the mapped start and passes while that sum is at most
-            // rangeend. Only the mapped start is returned, never the end. D with startaddr 0x4FFE
-            // and length 1 sums to 0x4FFF and returns 0x4FFE. D with startaddr 0x4FF0 and length
-            // 32 sums to 0x5010 and returns 0xFFFF. Length 0 checks the start alone.
-            int overflow = rangestart + startaddr + length;
+            // The check takes the last mapped address and passes while it is at most rangeend.
+            // Only the mapped start is returned, never the end. D with startaddr 0x4FFF and
+            // length 1 ends at 0x4FFF and returns 0x4FFF. D with startaddr 0x4FF0 and length 32
+            // ends at 0x500F and returns 0xFFFF.
+            int overflow = rangestart + startaddr + length - 1;
             if (overflow <= rangeend)
                 return (ushort)(startaddr + rangestart);
             else
