@@ -66,5 +66,20 @@ namespace BasePublicLib.Tests
             Assert.Equal(11, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceIpHistory/IpDevice").Count);
             Assert.Equal("DEV11", saved.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerText);
         }
+
+        [Fact]
+        public void DevicePasswordsWithAmpersandOrBracketAreSavedAsTyped()
+        {
+            ParamLoad param = new ParamLoad();
+            param.LoadConfigParam();
+            param.DevPassWord = "a&b<c";
+            param.LanDevPWd = "l&p>1";
+            param.SaveUserConfigXmlDoc();
+
+            ParamLoad back = new ParamLoad();
+            back.LoadConfigParam();
+            Assert.Equal("a&b<c", back.DevPassWord);
+            Assert.Equal("l&p>1", back.LanDevPWd);
+        }
     }
 }
