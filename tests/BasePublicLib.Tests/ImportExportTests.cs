@@ -105,6 +105,7 @@ namespace BasePublicLib.Tests
                 JToken dev = ImportExport.ImportConfig(file)["DeviceParam"];
 
                 Assert.Equal("p1", dev["MqttUserService"]["PeltaroMode"]["PassWord"].ToString());
+                Assert.Equal("a&b", dev["InternetParam"]["Wireless"]["STAInfo"]["Password"].ToString());
                 Assert.Equal("3", dev["MqttUserService"]["ServiceMode"]["MqttMode"].ToString());
                 Assert.Equal("9600", dev["SerialTransmit"]["Serial1"]["BaudRate"].ToString());
                 JToken plc = dev["DeviceTopic"]["NetworkPort"]["DeviceList"]["Device1"];
