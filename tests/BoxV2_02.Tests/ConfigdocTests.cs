@@ -69,6 +69,15 @@ namespace BoxV2_02.Tests
             Assert.StartsWith(MLanguage.Switch("解析配置文件失败", "Parse configuration file failed"), ex.Message);
         }
 
+        [Fact]
+        public void AWifiPasswordWithAmpersandOrBracketLoadsAsTyped()
+        {
+            string json = Encoding.GetEncoding("gb2312").GetString(DeviceConfig(true)).Replace("plantpass", "p&ss<1");
+            Configdoc.Init = null;
+            Configdoc.Init.JsonByteLoadAboxObj(Encoding.GetEncoding("gb2312").GetBytes(json));
+            Assert.Equal("p&ss<1", Configdoc.Init.StaPassword);
+        }
+
         /// <summary>
         /// The V2.0 remote path as BoxUser's connect opens it: log on through the XNet service,
         /// find the box on the remote port, then the configuration pages read the box's config
