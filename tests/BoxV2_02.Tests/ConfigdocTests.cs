@@ -78,6 +78,14 @@ namespace BoxV2_02.Tests
             Assert.Equal("p&ss<1", Configdoc.Init.StaPassword);
         }
 
+        [Fact]
+        public void AnMqttConfigWithoutUserNameIsWritten()
+        {
+            var doc = new MqttDoc { ServiceType = "0", HostName = "127.0.0.1", PortNumber = "1883", KeepAlive = "60", QOS = "0", MqttEnable = "1" };
+            JObject written = JObject.Parse(doc.WriteObjectToJsonFile());
+            Assert.Equal("127.0.0.1", written["MQTT"]["ServiceSet"]["hostname"].ToString());
+        }
+
         /// <summary>
         /// The V2.0 remote path as BoxUser's connect opens it: log on through the XNet service,
         /// find the box on the remote port, then the configuration pages read the box's config
