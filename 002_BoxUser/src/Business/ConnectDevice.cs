@@ -942,9 +942,9 @@ namespace BoxUser.Business
         private static void ConnectHmiS0Local(BoxUser.Business.ConfigDoc.ABoxBase device, string password)
         {
             // The TCP connection to the device's IP comes first, then the password check by device
-            // ID. The virtual serial port and VPN parameters are read only if that check returns.
+            // ID. The virtual serial port and VPN parameters are read only if that check passes.
             HmiCommV1.Init.ConnectDevByTcp(device.DeviceIP);
-            HmiCommV1.Init.DevicePasswordCheck(device.DeviceID, password);
+            if (!HmiCommV1.Init.DevicePasswordCheck(device.DeviceID, password)) throw new Exception(MLanguage.Switch("密码错误", "Password error"));
             List<HmiCommunication.SerialPortParam> portConfigPars
                 = HmiCommV1.Init.HmiCommObj.ReadVirPortParam();
             // The HmiDevice is built from the scanned device and then given the parameters just
