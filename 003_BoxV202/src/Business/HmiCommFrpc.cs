@@ -68,7 +68,8 @@ namespace BoxV2_02.Business
             ConnectMqttHost(GlbObj.Init.GetXNetServerAddress());
             if (online.Password != inputpwd)
                 throw new Exception(MLanguage.Switch("密码错误", "Password error"));
-            DevicePasswordCheck(online.DeviceID, online.Password);
+            if (!DevicePasswordCheck(online.DeviceID, online.Password))
+                throw new Exception(MLanguage.Switch("密码错误", "Password error"));
 
             HmiInfo info = GetDeviceInfo(online.DeviceID, online.Password);
             List<SerialPortParam> vportinfo = HmiCommObj.ReadVirPortParam();
@@ -107,10 +108,14 @@ namespace BoxV2_02.Business
                 var procflist = Process.GetProcesses();
                 foreach (var proc in procflist)
                 {
-                    if (proc.ProcessName == "frpc" + param)
+                    try
                     {
-                        proc.Kill();
+                        if (proc.ProcessName == "frpc" + param)
+                        {
+                            proc.Kill();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
