@@ -299,9 +299,9 @@ namespace BoxV2_02.Business.OpcServer
         List<MsgLog> MsgLogList = new List<MsgLog>();
         public string ShowMsgStr = "";
         /// <summary>
-        /// Appends a batch of formatted messages. If any message's text already occurs in
-        /// ShowMsgStr, the method returns at that point and nothing from the batch is added, so
-        /// loading history again after it was shown adds nothing.
+        /// Appends a batch of formatted messages. A message whose text already occurs in
+        /// ShowMsgStr is skipped and the rest of the batch is still added, so loading history
+        /// again after it was shown adds only what is new.
         /// </summary>
         public void AddShowMsg(List<MsgLog> msglist)
         {
@@ -309,7 +309,7 @@ namespace BoxV2_02.Business.OpcServer
             foreach (MsgLog l in msglist)
             {
                 if (ShowMsgStr.Contains(l.ShowInfoStr))
-                    return;
+                    continue;
                 sb.Append(l.ShowInfoStr);
             }
             ShowMsgStr += sb.ToString();
@@ -637,8 +637,8 @@ namespace BoxV2_02.Business.OpcServer
             }
         }
         /// <summary>
-        /// Kills every instance, waits 100 ms and fails if any instance remains. The poll loop then
-        /// finds no process and resets ServerInfo.
+        /// Kills every instance and waits for it to exit, waits 100 ms and fails if any instance
+        /// remains. The poll loop then finds no process and resets ServerInfo.
         /// </summary>
         public void StopOpcService()
         {
@@ -648,6 +648,7 @@ namespace BoxV2_02.Business.OpcServer
                 foreach (Process p in processname)
                 {
                     p.Kill();
+                    p.WaitForExit();
                 }
                 Thread.Sleep(100);
                 processname = Process.GetProcessesByName("ZenriFen");
