@@ -58,8 +58,8 @@ namespace BoxV2_02.Business.ConfigDoc
 
         /// <summary>
         /// Resolves the address with the Windows SendARP call and formats the six-byte buffer as
-        /// hyphen-separated hex pairs, such as "00-1A-2B-3C-4D-5E". The string is built from the
-        /// buffer whatever SendARP returns. Only an exception gives the empty string.
+        /// hyphen-separated hex pairs, such as "00-1A-2B-3C-4D-5E". A failed lookup or an
+        /// exception gives the empty string.
         /// </summary>
         public static string GetMACByIP(string ip)
         {
@@ -70,6 +70,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 Int64 macinfo = 0;
                 Int32 len = 6;
                 Int32 res = SendARP(rec, 0, macarry, ref len);
+                if (res != 0) return "";
                 return BitConverter.ToString(macarry, 0, 6);
             }
             catch (Exception)
@@ -82,10 +83,12 @@ namespace BoxV2_02.Business.ConfigDoc
         private static void BroadCastMsg(byte[] sendbyts)
         {
             // The adapter list is rebuilt on every call. There is one UdpClient per local
-            // non-loopback IPv4 address, keyed by that address's MAC, so addresses that share a
-            // MAC get one client. Each client is bound to its own address with port 0, so the
-            // broadcast leaves through every local network. Each client is closed right after
-            // sending.
+            // non-loopback IPv4 address, keyed by that address's MAC (or the address when no MAC
+            // is found), so addresses that share a MAC get one client. Each client is bound to its
+            // own address with port 0, so the broadcast leaves through every local network. Each
+            // client is closed right after sending.
+            lock (AptIpList)
+            {
             AptIpList.Clear();
             //获取本机Ip
             string name = Dns.GetHostName();
@@ -96,6 +99,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 if (ipa.AddressFamily == AddressFamily.InterNetwork && ipa.ToString().Substring(0, 3) != "127")
                 {
                     string mac = GetMACByIP(ipa.ToString());
+                    if (mac == "") mac = ipa.ToString();
                     if (!AptIpList.ContainsKey(mac))
                     {
                         UdpClient client = new UdpClient(new IPEndPoint(ipa, 0));
@@ -110,6 +114,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 item.Value.Send(sendbyts, sendbyts.Length, "255.255.255.255", 62255);
                 item.Value.Close();
             }
+            }
         }
 
         /// <summary>
@@ -118,6 +123,8 @@ namespace BoxV2_02.Business.ConfigDoc
         /// </summary>
         private static void BroadCastMsg(byte[] sendbyts1, byte[] sendbyts2)
         {
+            lock (AptIpList)
+            {
             AptIpList.Clear();
             //获取本机Ip
             string name = Dns.GetHostName();
@@ -127,6 +134,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 if (ipa.AddressFamily == AddressFamily.InterNetwork && ipa.ToString().Substring(0, 3) != "127")
                 {
                     string mac = GetMACByIP(ipa.ToString());
+                    if (mac == "") mac = ipa.ToString();
                     if (!AptIpList.ContainsKey(mac))
                     {
                         UdpClient client = new UdpClient(new IPEndPoint(ipa, 0));
@@ -139,6 +147,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 item.Value.Send(sendbyts1, sendbyts1.Length, "255.255.255.255", 62255);
                 item.Value.Send(sendbyts2, sendbyts2.Length, "255.255.255.255", 62255);
                 item.Value.Close();
+            }
             }
         }
 
@@ -208,20 +217,22 @@ namespace BoxV2_02.Business.ConfigDoc
         {
             // This setup runs only on the first call. ReuseAddress lets the bind share port 62255.
             // The 500 ms timeout is the only thing that ends the receive loop below. A bind
-            // failure is rethrown as a plain Exception with its own message.
+            // failure closes the socket and is rethrown as a plain Exception with its own message.
             if (UdpSocket == null)
             {
+                Socket sock = null;
                 try
                 {
-                    Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     sock.Bind(new IPEndPoint(IPAddress.Any, 62255));
                     sock.ReceiveTimeout = 500;
                     UdpSocket = sock;
                 }
-                catch (Exception)
+                catch (Exception E)
                 {
-                    throw new Exception("绑定UDP扫描端口失败");
+                    sock?.Close();
+                    throw new Exception("绑定UDP扫描端口失败", E);
                 }
             }
             //做广播数据
