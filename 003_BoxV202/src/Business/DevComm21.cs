@@ -530,6 +530,7 @@ namespace BoxV2_02.Business {
             IAsyncResult result = lansocket.BeginConnect(point, null, null);
             bool success = result.AsyncWaitHandle.WaitOne(LanSocketTimeout);
             if (!success) throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+            lansocket.EndConnect(result);
             lansocket.ReceiveTimeout = LanSocketTimeout;
             MtcpObj = new MTcpExtend(BoxBaseInfo.DeviceIP);
             MtcpObj.AutoReConnect = true;
@@ -542,14 +543,19 @@ namespace BoxV2_02.Business {
         /// </summary>
         public void TcpCheckAndReConnect() {
             if (!lansocket.Connected) {
+                lansocket.Close();
                 lansocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint point = new IPEndPoint(IPAddress.Parse(BoxBaseInfo.DeviceIP), 10000);
                 IAsyncResult result = lansocket.BeginConnect(point, null, null);
                 bool success = result.AsyncWaitHandle.WaitOne(LanSocketTimeout);
-                if (!success) throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+                if (!success) {
+                    lansocket.Close();
+                    throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+                }
                 lansocket.ReceiveTimeout = LanSocketTimeout;
             }
             if (MtcpObj.ComSocket != null && !MtcpObj.ComSocket.Connected) {
+                MtcpObj.Dispose();
                 MtcpObj = new MTcpExtend(BoxBaseInfo.DeviceIP);
                 MtcpObj.AutoReConnect = true;
                 var conn = MtcpObj.Connect();
@@ -582,6 +588,10 @@ namespace BoxV2_02.Business {
         /// <returns>设备信息</returns>
         public ABoxBase ConnectRemote() {
             AboxInfo21.Init.Basinfo = null;
+            if (mqttComObj != null) {
+                if (mqttComObj.Client != null) mqttComObj.Client.MqttMsgPublishReceived -= MqttReciveMsg;
+                try { mqttComObj.Dispose(); } catch (Exception) { }
+            }
             mqttComObj = new MqttComObj();
             mqttComObj.Client = new uPLibrary.Networking.M2Mqtt.MqttClient(ParamLoad.Init.MqttHost, ParamLoad.Init.MqttPort, false, null, null, uPLibrary.Networking.M2Mqtt.MqttSslProtocols.None);
             mqttComObj.Client.Connect("", "<MQTT_USERNAME>", "<MQTT_PASSWORD>");
@@ -603,7 +613,7 @@ namespace BoxV2_02.Business {
                 System.Threading.Thread.Sleep(200);
                 if (AboxInfo21.Init.Basinfo != null) {
                     if (AboxInfo21.Init.Basinfo.SoftVerArry[0] > 2) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
-                    if (AboxInfo21.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
+                    if (AboxInfo21.Init.Basinfo.SoftVerArry[0] == 2 && AboxInfo21.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
                     return AboxInfo21.Init.Basinfo;
                 }
             }
@@ -657,12 +667,12 @@ namespace BoxV2_02.Business {
                 }
                 else {
                     string unix = rcvjson["Unix"].ToString();
-                    if (MqttMsgTaskGroup.ContainsKey(unix)) {
-                        MqttMsgTaskGroup[unix].RcvJson = rcvjson;
-                        if (!e.Topic.Contains("ErrorMessage"))
-                            MqttMsgTaskGroup[unix].IsSucceed = true;
-                        MqttMsgTaskGroup[unix].IsRecived = true;
-                        lock (tasklock) {
+                    lock (tasklock) {
+                        if (MqttMsgTaskGroup.ContainsKey(unix)) {
+                            MqttMsgTaskGroup[unix].RcvJson = rcvjson;
+                            if (!e.Topic.Contains("ErrorMessage"))
+                                MqttMsgTaskGroup[unix].IsSucceed = true;
+                            MqttMsgTaskGroup[unix].IsRecived = true;
                             MqttMsgTaskGroup.Remove(unix);
                         }
                     }
