@@ -539,15 +539,21 @@ namespace BoxV2_02_Aiot.Business
         {
             if (!lansocket.Connected)
             {
+                lansocket.Close();
                 lansocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint point = new IPEndPoint(IPAddress.Parse(BoxBaseInfo.DeviceIP), 10000);
                 IAsyncResult result = lansocket.BeginConnect(point, null, null);
                 bool success = result.AsyncWaitHandle.WaitOne(LanSocketTimeout);
-                if (!success) throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+                if (!success)
+                {
+                    lansocket.Close();
+                    throw new Exception(MLanguage.Switch("超时时间已到，未连接到指定服务器", "The timeout period has expired. The specified server is not connected"));
+                }
                 lansocket.ReceiveTimeout = LanSocketTimeout;
             }
             if (MtcpObj.ComSocket != null && !MtcpObj.ComSocket.Connected)
             {
+                MtcpObj.Dispose();
                 MtcpObj = new MTcpExtend(BoxBaseInfo.DeviceIP);
                 MtcpObj.AutoReConnect = true;
                 var conn = MtcpObj.Connect();
@@ -582,7 +588,7 @@ namespace BoxV2_02_Aiot.Business
                 if (AboxInfo.Init.Basinfo != null)
                 {
                     if (AboxInfo.Init.Basinfo.SoftVerArry[0] > 2) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
-                    if (AboxInfo.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
+                    if (AboxInfo.Init.Basinfo.SoftVerArry[0] == 2 && AboxInfo.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
                     BoxBaseInfo = AboxInfo.Init.Basinfo;
                     return AboxInfo.Init.Basinfo;
                 }
