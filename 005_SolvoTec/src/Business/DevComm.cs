@@ -635,7 +635,7 @@ namespace SolvoTec.Business
                 if (AboxInfo.Init.Basinfo != null)
                 {
                     if (AboxInfo.Init.Basinfo.SoftVerArry[0] > 2) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
-                    if (AboxInfo.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
+                    if (AboxInfo.Init.Basinfo.SoftVerArry[0] == 2 && AboxInfo.Init.Basinfo.SoftVerArry[1] > 3) throw new Exception(MLanguage.Switch("当前上位机不支持配置该版本的ABox，请到官网更新BoxManager！", "The current host computer does not support the configuration of ABox version, please go to the official website to update BoxManager!"));
                     BoxBaseInfo = AboxInfo.Init.Basinfo;
                     return AboxInfo.Init.Basinfo;
                 }
