@@ -275,10 +275,14 @@ namespace BoxV2_02_Aiot.Business.VirtualTrans
                 Process[] processes = Process.GetProcesses();
                 foreach (Process process in processes)
                 {
-                    if (process.ProcessName.Contains("frpc"))
+                    try
                     {
-                        process.Kill();
+                        if (process.ProcessName.Contains("frpc"))
+                        {
+                            process.Kill();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
@@ -830,10 +834,14 @@ namespace BoxV2_02_Aiot.Business.VirtualTrans
                 Process[] processes = Process.GetProcesses();
                 foreach (Process process in processes)
                 {
-                    if (process.ProcessName == "openvpn")
+                    try
                     {
-                        process.Kill();
+                        if (process.ProcessName == "openvpn")
+                        {
+                            process.Kill();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
