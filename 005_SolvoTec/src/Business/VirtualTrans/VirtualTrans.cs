@@ -273,10 +273,14 @@ namespace SolvoTec.Business.VirtualTrans
                 Process[] processes = Process.GetProcesses();
                 foreach (Process process in processes)
                 {
-                    if (process.ProcessName.Contains("frpc"))
+                    try
                     {
-                        process.Kill();
+                        if (process.ProcessName.Contains("frpc"))
+                        {
+                            process.Kill();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
@@ -828,10 +832,14 @@ namespace SolvoTec.Business.VirtualTrans
                 Process[] processes = Process.GetProcesses();
                 foreach (Process process in processes)
                 {
-                    if (process.ProcessName == "openvpn")
+                    try
                     {
-                        process.Kill();
+                        if (process.ProcessName == "openvpn")
+                        {
+                            process.Kill();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
