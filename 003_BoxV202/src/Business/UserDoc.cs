@@ -714,7 +714,7 @@ namespace BoxV2_02.Business
                         }
                     }
                 }
-                DefaultList[0].TeamName = "我的设备";
+                DefaultList[0].TeamName = MLanguage.Switch("我的设备", "My Device");
             }
         }
 
