@@ -46,17 +46,19 @@ namespace BoxV2_02_Aiot.Business
         {
             try
             {
-                System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
-                System.Net.NetworkInformation.PingOptions options = new System.Net.NetworkInformation.PingOptions();
-                options.DontFragment = true;
-                string data = "tt";
-                byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
-                //先判断一个站点
-                System.Net.NetworkInformation.PingReply reply = ping.Send(checkHost1, 2000);
-                if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) return true;
-                //再判断可用站点
-                reply = ping.Send(checkHost2, 1500);
-                if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) return true;
+                using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
+                {
+                    System.Net.NetworkInformation.PingOptions options = new System.Net.NetworkInformation.PingOptions();
+                    options.DontFragment = true;
+                    string data = "tt";
+                    byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
+                    //先判断一个站点
+                    System.Net.NetworkInformation.PingReply reply = ping.Send(checkHost1, 2000);
+                    if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) return true;
+                    //再判断可用站点
+                    reply = ping.Send(checkHost2, 1500);
+                    if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) return true;
+                }
             }
             catch { }
             return false;
