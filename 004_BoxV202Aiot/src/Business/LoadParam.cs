@@ -128,11 +128,11 @@ namespace BoxV2_02_Aiot.Business
         {
             set
             {
-                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerXml = value;
+                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerText = value;
             }
             get
             {
-                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerXml;
+                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerText;
             }
         }
 
@@ -175,11 +175,11 @@ namespace BoxV2_02_Aiot.Business
         {
             set
             {
-                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerXml = value;
+                UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerText = value;
             }
             get
             {
-                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerXml;
+                return UserXmlDoc.SelectSingleNode("/NoteInfo/Load/LAN/DevPassWord").InnerText;
             }
         }
 
@@ -212,12 +212,13 @@ namespace BoxV2_02_Aiot.Business
                 {
                     if (_aboxmaxversion == null)
                     {
-                        _aboxmaxversion = new int[3];
+                        int[] ver = new int[3];
                         string vs = SysXmlDoc.SelectSingleNode("/NoteInfo/ABoxVersion/MaxVersion").InnerXml;
                         string[] vv = vs.Split(new char[] { '.' });
-                        _aboxmaxversion[0] = Convert.ToInt32(vv[0]);
-                        _aboxmaxversion[1] = Convert.ToInt32(vv[1]);
-                        _aboxmaxversion[2] = Convert.ToInt32(vv[2]);
+                        ver[0] = Convert.ToInt32(vv[0]);
+                        ver[1] = Convert.ToInt32(vv[1]);
+                        ver[2] = Convert.ToInt32(vv[2]);
+                        _aboxmaxversion = ver;
                     }
                     return _aboxmaxversion;
                 }
