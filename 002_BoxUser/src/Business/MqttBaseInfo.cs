@@ -79,6 +79,7 @@ namespace BoxUser.Business
                         else
                         {
                             mqttComObj.Client.Connect("", "mqttuser", "YOUR_MQTT_PASSWORD");
+                            mqttComObj.Client.MqttMsgPublishReceived -= this.MqttReciveMsg;
                             mqttComObj.Client.MqttMsgPublishReceived += this.MqttReciveMsg;
                             subtopiclist.Clear();
                         }
@@ -105,6 +106,7 @@ namespace BoxUser.Business
                 string id = e.Topic.Substring(0, 17);
                 string resstr = System.Text.Encoding.UTF8.GetString(e.Message);
                 JObject item = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(resstr);
+                lock (this.tasklock)
                 if (e.Topic.Contains("Deviceinfo") && TaskGroup.ContainsKey(id))
                 {
                     ConfigDoc.ABoxBase boxbase = new ConfigDoc.ABoxBase();
@@ -155,11 +157,12 @@ namespace BoxUser.Business
         {
             try
             {
-                if (!TaskGroup.ContainsKey(device.DevID) && device.OnLineInfo.Type == 1)
+                if (device.OnLineInfo.Type == 1)
                 {
                     lock (this.tasklock)
                     {
-                        TaskGroup.Add(device.DevID, device);
+                        if (!TaskGroup.ContainsKey(device.DevID))
+                            TaskGroup.Add(device.DevID, device);
                     }
                 }
                 else
