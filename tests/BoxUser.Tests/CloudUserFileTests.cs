@@ -103,6 +103,22 @@ namespace BoxUser.Tests
         }
 
         [Fact]
+        public void NamesWithAmpersandOrAngleBracketsSaveAndLoadAsText()
+        {
+            UserDoc first = Logon("alice", "pwd123");
+            first.Company = "A&B <Ltd>";
+            first.DefaultList[0].DeviceList.Add(new DevListMode { DevID = "0123456789ABCDEF0", DevName = "Pump & Fan", DevPassWord = "1<2&3", DevRemark = "<b>hall</b>" });
+            first.SaveUserInfoXml();
+
+            UserDoc second = Logon("alice", "pwd123");
+            Assert.Equal("A&B <Ltd>", second.Company);
+            DevListMode dev = second.LocatedItem("0123456789ABCDEF0");
+            Assert.Equal("Pump & Fan", dev.DevName);
+            Assert.Equal("1<2&3", dev.DevPassWord);
+            Assert.Equal("<b>hall</b>", dev.DevRemark);
+        }
+
+        [Fact]
         public void WrongPasswordIsRefusedAtLogon()
         {
             FCMClient fcmclient = new FCMClient("127.0.0.1", server.DispatchPort, Token, "alice", "wrong1");
