@@ -72,6 +72,20 @@ namespace BoxUser.Tests
         }
 
         [Fact]
+        public void NamesWithAmpersandOrAngleBracketsExportAndImportAsText()
+        {
+            UserDoc source = new UserDoc();
+            DevListMode dev = Dev("0123456789ABCDEF1", "Pump & <Fan>", "1<2&3", false);
+            source.DefaultList.Add(Team("我的设备", dev));
+            UserDoc target = new UserDoc();
+            target.DevlistByImPort(source.ObjectSaveExport());
+            DevListMode back = target.LocatedItem("0123456789ABCDEF1");
+            Assert.Equal("Pump & <Fan>", back.DevName);
+            Assert.Equal("1<2&3", back.DevPassWord);
+            Assert.Equal("r-Pump & <Fan>", back.DevRemark);
+        }
+
+        [Fact]
         public void DamagedFileIsRefused()
         {
             string text = AESHelper.AesEncrypt(new UserDoc().ObjectSaveExport().InnerXml);
