@@ -104,6 +104,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
             if (IsVpning)  return;
             if (!isVPN)
             {
+                if (MsgProcessWin != null) MsgProcessWin.Close();
                 MsgProcessWin = new MsgWinProcess();
                 try
                 {
@@ -374,6 +375,11 @@ namespace BoxV2_02.UI.Hmi.HmiV1
             catch
             {
 
+            }
+            finally
+            {
+                IDisposable pingObj = sender as IDisposable;
+                if (pingObj != null) pingObj.Dispose();
             }
         }
         /// <summary>
