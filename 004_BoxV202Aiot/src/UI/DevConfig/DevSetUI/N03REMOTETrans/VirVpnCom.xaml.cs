@@ -79,6 +79,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
             if (IsVpning) return;
             if (!isVPN)//启动窗口
             {
+                if (MsgProcessWin != null) MsgProcessWin.Close();
                 MsgProcessWin = new MsgWinProcess();
                 try
                 {
@@ -322,6 +323,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
             catch
             {
                 ;
+            }
+            finally
+            {
+                IDisposable pingObj = sender as IDisposable;
+                if (pingObj != null) pingObj.Dispose();
             }
         }
 
