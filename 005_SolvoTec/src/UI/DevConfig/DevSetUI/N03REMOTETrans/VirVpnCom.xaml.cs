@@ -80,6 +80,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             if (IsVpning) return;
             if (!isVPN)//启动窗口
             {
+                if (MsgProcessWin != null) MsgProcessWin.Close();
                 MsgProcessWin = new MsgWinProcess();
                 try
                 {
@@ -323,6 +324,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             catch
             {
                 ;
+            }
+            finally
+            {
+                IDisposable pingObj = sender as IDisposable;
+                if (pingObj != null) pingObj.Dispose();
             }
         }
 
