@@ -596,9 +596,9 @@ namespace BoxUser.UI.Connect
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MsgHint.Show(ex.Message);
                 }
             }
             else
@@ -637,9 +637,9 @@ namespace BoxUser.UI.Connect
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MsgHint.Show(ex.Message);
                 }
             }
         }
