@@ -52,6 +52,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                 }
                 
                 HmiCommV1.Init.HmiCommObj.StartDevVnc(5900, ebxpassword.Text);
+                HmiCommV1.Init.HmiCommObj.VncClosed -= VncClosing;
                 HmiCommV1.Init.HmiCommObj.VncClosed += VncClosing;
                 if (Init.IsRemote && HmiWinV1.Winself.HmiDevObj.UserDevObj != null)
                 {
@@ -74,6 +75,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
         {
             try
             {
+                HmiCommV1.Init.HmiCommObj.VncClosed -= VncClosing;
                 HmiWinV1.Winself.Show();
                 HmiCommV1.Init.StopVncFun();
             }
