@@ -159,8 +159,12 @@ namespace BoxV2_02.UI.Hmi.HmiV1
             catch (Exception ee)
             {
                 // Any validation, driver or relay failure ends here; pairs or relays that were
-                // already started are left in place.
+                // already started are removed again.
                 win1.Close();
+                com2tcpClose();
+                try
+                { VSPD.DeleteAll(); }
+                catch { }
                 MsgHint.Show(MLanguage.Switch("虚拟串口启动失败：", "Virtual serial port startup failed :") + ee.Message);
             }
         }
@@ -379,7 +383,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
             {
                 // The SerialComm device map lists the serial ports currently present on the PC,
                 // with values such as "COM3".
-                RegistryKey keyCom = Registry.LocalMachine.OpenSubKey("Hardware\\DeviceMap\\SerialComm");
+                using (RegistryKey keyCom = Registry.LocalMachine.OpenSubKey("Hardware\\DeviceMap\\SerialComm"))
                 if (keyCom != null)
                 {
                     string[] sSubKeys = keyCom.GetValueNames();
@@ -478,7 +482,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
             {
                 // Removes the ComDB value, in which Windows records reserved COM numbers, before
                 // new pairs are created; a missing key or value is ignored.
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\COM Name Arbiter", true);
+                using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\COM Name Arbiter", true))
                 if (reg != null)
                 {
                     reg.DeleteValue("ComDB");
