@@ -329,6 +329,12 @@ namespace BoxV2_02.UI.Hmi
                 if (notifyIcon != null)
                 {
                     notifyIcon.Visible = false;
+                    if (notifyIcon.ContextMenu != null)
+                    {
+                        notifyIcon.ContextMenu.Dispose();
+                    }
+                    notifyIcon.Dispose();
+                    notifyIcon = null;
                 }
                 // The device reference and the static instance are cleared so that a later window
                 // starts fresh.
