@@ -412,6 +412,12 @@ namespace SolvoTec.UI.DevConfig
                 if (notifyIcon != null)
                 {
                     notifyIcon.Visible = false;
+                    if (notifyIcon.ContextMenu != null)
+                    {
+                        notifyIcon.ContextMenu.Dispose();
+                    }
+                    notifyIcon.Dispose();
+                    notifyIcon = null;
                 }
 
                 // New AboxInfo and FreeMonitDoc instances replace the loaded device data, and
