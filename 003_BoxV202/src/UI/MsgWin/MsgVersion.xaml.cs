@@ -84,6 +84,7 @@ namespace BoxV2_02.UI.MsgWin
 				Application.Current.Dispatcher.Invoke(delegate {
 					MsgVersion msgVersion = new MsgVersion();
 					apptime = msgVersion.lbCreatTime.Content.ToString();
+					msgVersion.Close();
 				});
 			}
 			catch
