@@ -42,6 +42,7 @@ namespace BoxV2_02.UI.MsgWin
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
 			tbxSerDns.Text = GlbObj.Init.GetXNetServerAddress();
+			OldServerDns = tbxSerDns.Text;
 			if (!MLanguage.IsChinese)
 			{
 				Title = "Remote service";
