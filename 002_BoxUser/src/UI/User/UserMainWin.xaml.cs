@@ -510,15 +510,14 @@ namespace BoxUser.UI.User
             try
             {
                 // Calls ReSetServer(false) on a new XNet instance, then sets IsReStartUDP so the
-                // refresh thread picks up the restart request. Any failure is ignored and no
-                // message is shown.
+                // refresh thread picks up the restart request. Any failure is shown as a message.
                 XNetClient.XNet net = new XNetClient.XNet();
                 net.ReSetServer(false);
                 BoxUser.Business.RfhThread.Init.IsReStartUDP = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MsgHint.Show(ex.Message);
             }
         }
 
