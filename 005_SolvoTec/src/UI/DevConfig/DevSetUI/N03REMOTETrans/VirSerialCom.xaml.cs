@@ -468,7 +468,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             {
                 // Reads the Windows serial device map. Each value's data there is a port name such
                 // as "COM5".
-                RegistryKey serialCOMMkey = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
+                using (RegistryKey serialCOMMkey = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm"))
                 if (serialCOMMkey != null)
                 {
                     string[] keyDll = serialCOMMkey.GetValueNames();
@@ -947,7 +947,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             try
             {
                 // The key is opened writable, which is needed for DeleteValue.
-                RegistryKey CIRMCMkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\COM Name Arbiter", true);
+                using (RegistryKey CIRMCMkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\COM Name Arbiter", true))
                 if (CIRMCMkey != null)
                 {
                     CIRMCMkey.DeleteValue("ComDB");
