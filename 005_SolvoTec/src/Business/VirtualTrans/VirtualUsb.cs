@@ -110,14 +110,19 @@ namespace SolvoTec.Business.VirtualTrans
                     if (sr.Contains("Auto-Find currently off"))
                     {
                         //开启自动发现
+                        File.Delete(virUsbFilePath + "AutoFind.txt");
                         CmdCommand(autoFind);
-                        // AutoFind.txt is not deleted before the AUTOFIND run, so this read sees
-                        // whatever that run left there, or the earlier LIST reply if it wrote
-                        // nothing. Without OK in the reply no message is shown at all.
+                        // AutoFind.txt is deleted before the AUTOFIND run, so this read sees only
+                        // what that run wrote; if it wrote nothing, the read throws and the catch
+                        // reports failure. A reply without OK is reported as an exception.
                         sr = File.ReadAllText(virUsbFilePath + "AutoFind.txt");
                         if (sr.Contains("OK"))
                         {
                             MsgHint.Show(MLanguage.Switch("开启自动查询设备成功", "Open automatic query device successfully"));
+                        }
+                        else
+                        {
+                            MsgHint.Show(MLanguage.Switch("开启自动查询设备异常", "Enable automatic query device exception"));
                         }
                     }
                     else
@@ -190,9 +195,8 @@ namespace SolvoTec.Business.VirtualTrans
             }
             res.RemoveRange(0, 1);
 
-            // Android entries are filtered only when at least two entries remain. With exactly one
-            // entry the list is cleared, so a reply naming a single device yields an empty array.
-            if (res.Count > 1)
+            // Android entries are filtered from every entry that remains after the header.
+            if (res.Count > 0)
             {
                 for (int i = res.Count - 1; i >= 0; i--)
                 {
@@ -365,6 +369,7 @@ namespace SolvoTec.Business.VirtualTrans
                 process.Start();
                 //设置cmd指令超时时间(可能卡死)
                 process.WaitForExit(10500);
+                process.Dispose();
             }
             catch
             {
@@ -392,6 +397,7 @@ namespace SolvoTec.Business.VirtualTrans
                 process.Start();
                 //设置cmd指令超时时间(可能卡死)
                 process.WaitForExit(10500);
+                process.Dispose();
             }
             catch
             {
