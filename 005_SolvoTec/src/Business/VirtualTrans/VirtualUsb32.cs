@@ -109,14 +109,19 @@ namespace SolvoTec.Business.VirtualTrans
                     if (sr.Contains("Auto-Find currently off"))
                     {
                         //开启自动发现
+                        File.Delete(virUsbFilePath + "AutoFind.txt");
                         CmdCommand(autoFind);
-                        // There is no delete before the AUTOFIND run, so this read returns what
-                        // that run wrote, or still the LIST answer if it wrote nothing. When OK is
-                        // absent the method ends without any message.
+                        // The file is deleted before the AUTOFIND run, so this read returns only
+                        // what that run wrote, and throws if it wrote nothing. When OK is absent
+                        // the exception message is shown.
                         sr = File.ReadAllText(virUsbFilePath + "AutoFind.txt");
                         if (sr.Contains("OK"))
                         {
                             MsgHint.Show(MLanguage.Switch("开启自动查询设备成功", "Open automatic query device successfully"));
+                        }
+                        else
+                        {
+                            MsgHint.Show(MLanguage.Switch("开启自动查询设备异常", "Enable automatic query device exception"));
                         }
                     }
                     else
@@ -189,9 +194,8 @@ namespace SolvoTec.Business.VirtualTrans
             }
             res.RemoveRange(0, 1);
 
-            // The Android filter runs only when two or more entries remain. A single remaining
-            // entry is cleared instead, so a reply listing one device returns an empty array.
-            if (res.Count > 1)
+            // The Android filter runs whenever one or more entries remain.
+            if (res.Count >= 1)
             {
                 for (int i = res.Count - 1; i >= 0; i--)
                 {
@@ -357,13 +361,15 @@ namespace SolvoTec.Business.VirtualTrans
                 startInfo.UseShellExecute = true;  //答案是不需要使用操作系统外壳程序启动。
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;  //响应用户命令。 如果没有用户交互，则 UseShellExecute 设置为 false 时，该属性不起作用。
 
-                Process process = new Process();
-                process.StartInfo = startInfo;  //设置启动
-                // The wait below stops after 10.5 seconds. If cmd has not ended by then, the
-                // caller still reads its result file, which may be absent or partly written.
-                process.Start();
-                //设置cmd指令超时时间(可能卡死)
-                process.WaitForExit(10500);
+                using (Process process = new Process())
+                {
+                    process.StartInfo = startInfo;  //设置启动
+                    // The wait below stops after 10.5 seconds. If cmd has not ended by then, the
+                    // caller still reads its result file, which may be absent or partly written.
+                    process.Start();
+                    //设置cmd指令超时时间(可能卡死)
+                    process.WaitForExit(10500);
+                }
             }
             catch
             {
@@ -386,11 +392,13 @@ namespace SolvoTec.Business.VirtualTrans
                 startInfo.UseShellExecute = true;  //答案是不需要使用操作系统外壳程序启动。 
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;  //响应用户命令。 如果没有用户交互，则 UseShellExecute 设置为 false 时，该属性不起作用。
 
-                Process process = new Process();
-                process.StartInfo = startInfo;  //设置启动
-                process.Start();
-                //设置cmd指令超时时间(可能卡死)
-                process.WaitForExit(10500);
+                using (Process process = new Process())
+                {
+                    process.StartInfo = startInfo;  //设置启动
+                    process.Start();
+                    //设置cmd指令超时时间(可能卡死)
+                    process.WaitForExit(10500);
+                }
             }
             catch
             {
