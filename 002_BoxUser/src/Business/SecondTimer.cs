@@ -16,6 +16,7 @@ namespace BoxUser.Business
         private FrameworkElement LocalUI;
         private Page localpage;
         bool IsStart = false;
+        private volatile Thread current;
         public SecondTimer(FrameworkElement localUI)
         {
             LocalUI = localUI;
@@ -42,15 +43,16 @@ namespace BoxUser.Business
                 ThreadStart task = new ThreadStart(Thing);
                 Thread result = new Thread(task);
                 result.IsBackground = true;
-                result.Start();
+                current = result;
                 IsStart = true;
+                result.Start();
             }
         }
 
         private void Thing()
         {
             DateTime now = DateTime.Now;
-            while (IsStart)
+            while (IsStart && current == Thread.CurrentThread)
             {
                 try
                 {
