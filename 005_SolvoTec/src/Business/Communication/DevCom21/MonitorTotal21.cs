@@ -146,9 +146,14 @@ namespace SolvoTec.Business.Communication.DevCom21
                 {
                     // Tasks from a copy taken before a rebuild are no longer keys, so their
                     // results are dropped.
-                    if (TMOrderList.ContainsKey(item))
+                    TMObj21 tmobj;
+                    bool found;
+                    lock (orderlock)
                     {
-                        var tmobj = TMOrderList[item];
+                        found = TMOrderList.TryGetValue(item, out tmobj);
+                    }
+                    if (found)
+                    {
                         // Copies at most 8 words; with a Count of 10, only words 0–7 reach the
                         // item.
                         for (int i = 0; i < item.Count && i < 8; i++)
