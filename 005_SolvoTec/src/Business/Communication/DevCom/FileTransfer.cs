@@ -235,8 +235,8 @@ namespace SolvoTec.Business.Communication.DevCom
         /// </summary>
         public void ReciveMqttMsg(object sender, MqttMsgPublishEventArgs e)
         {
-            this.IsRecive = true;
             this.ReciveData = e.Message;
+            this.IsRecive = true;
         }
         /// <summary>
         /// Polls every millisecond until a message arrives whose task number at bytes 2–9 matches
@@ -309,9 +309,6 @@ namespace SolvoTec.Business.Communication.DevCom
         /// </summary>
         private int CheckMqttWriteFileReply(byte[] sendbyts, int timeOut)
         {
-            // Drops any earlier message so that only a reply arriving after this point is
-            // considered.
-            IsRecive = false;
             byte[] revbyts = WaitReciveMsg(sendbyts, timeOut);
             bool isgetdata = true;
             while (isgetdata)
@@ -367,6 +364,7 @@ namespace SolvoTec.Business.Communication.DevCom
                     byte[] pktcont = new byte[MqttPacktLen];
                     Array.Copy(fullcontent, MqttPacktLen * i, pktcont, 0, pktcont.Length);
                     byte[] mysendbuf = CreateWriteLagePacket(pktcont, tasknum, pktnum, fullcontent.Length, i + 1);
+                    IsRecive = false;
                     MqttObj.Client.Publish(PublishMsgTopic, mysendbuf, 1, false);
                     int errorcode = CheckMqttWriteFileReply(mysendbuf, MqttTimeout);
                     if (errorcode != 0) throw new Exception("ErrorCode:" + errorcode.ToString());
@@ -377,6 +375,7 @@ namespace SolvoTec.Business.Communication.DevCom
                     byte[] pktcont = new byte[fullcontent.Length % MqttPacktLen];
                     Array.Copy(fullcontent, MqttPacktLen * i, pktcont, 0, pktcont.Length);
                     byte[] mysendbuf = CreateWriteLagePacket(pktcont, tasknum, pktnum, fullcontent.Length, i + 1);
+                    IsRecive = false;
                     MqttObj.Client.Publish(PublishMsgTopic, mysendbuf, 1, false);
                     // The final acknowledgment gets 60000 ms instead of MqttTimeout.
                     int timeout = 60000;
@@ -397,7 +396,6 @@ namespace SolvoTec.Business.Communication.DevCom
         /// </summary>
         private byte[] GetFileSecondBytsByMqtt(byte[] requestbuf, int tolpkgnum, int tolpkglen, int pkgno)
         {
-            IsRecive = false;
             byte[] revbyts = WaitReciveMsg(requestbuf);
             if (revbyts[0] != 0x01 || revbyts[1] != 0x04) throw new Exception("ErrorCode:" + 50102.ToString());
             if (!ByteFormat.CompareBytes(requestbuf, 2, revbyts, 2, 8)) throw new Exception("ErrorCode:" + 50102.ToString());
@@ -426,6 +424,7 @@ namespace SolvoTec.Business.Communication.DevCom
             requestreply[11] = revbyts[17];//包序号
             requestreply[12] = requestbuf[14];//Request:读文件软件文件
             requestreply[13] = 0x00;
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, requestreply, 1, false);
             return revbyts.sub(25, pkglen);
 
@@ -439,7 +438,6 @@ namespace SolvoTec.Business.Communication.DevCom
         /// </summary>
         private byte[] GetFullPacketBytsByMqtt(byte[] requestbuf)
         {
-            IsRecive = false;
             byte[] revbyts = WaitReciveMsg(requestbuf);
             if (revbyts[0] != 0x01 || revbyts[1] != 0x04) throw new Exception("ErrorCode:" + 50102.ToString());
             if (!ByteFormat.CompareBytes(requestbuf, 2, revbyts, 2, 8)) throw new Exception("ErrorCode:" + 50102.ToString());
@@ -470,6 +468,7 @@ namespace SolvoTec.Business.Communication.DevCom
             requestreply[13] = 0x00;
             
             // Chunk 1 is acknowledged before any later chunk is awaited.
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, requestreply, 1, false);
             if (pkgnum > 1)
             {
@@ -531,6 +530,7 @@ namespace SolvoTec.Business.Communication.DevCom
             byte[] readconlen = BitConverter.GetBytes(readcontent.Length);
             Array.Copy(readconlen, 0, lfullpack, 15, 4);
             Array.Copy(readcontent, 0, lfullpack, 19, readcontent.Length);
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, lfullpack, 1, false);
             return GetFullPacketBytsByMqtt(lfullpack);
         }
@@ -563,6 +563,7 @@ namespace SolvoTec.Business.Communication.DevCom
             byte[] readconlen = BitConverter.GetBytes(readcontent.Length);
             Array.Copy(readconlen, 0, lfullpack, 15, 4);
             Array.Copy(readcontent, 0, lfullpack, 19, readcontent.Length);
+            IsRecive = false;
             MqttObj.Client.Publish(PublishMsgTopic, lfullpack, 1, false);
             byte[] revcont = GetFullPacketBytsByMqtt(lfullpack);
             return ParseFolderJsonByte(revcont);
