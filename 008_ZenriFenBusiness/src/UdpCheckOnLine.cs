@@ -28,6 +28,7 @@ namespace ZenriFen.Business
         }
 
         private object NoLock = new object();
+        private object SockLock = new object();
         private int CmdNo = 0;
         /// <summary>
         /// 构造在线检测对象
@@ -59,7 +60,7 @@ namespace ZenriFen.Business
                 }
             }
             ServerEndPoint = new IPEndPoint(ipAddress, port);
-            ComSock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            ComSock = new Socket(ipAddress.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             //接收数据超时时间
             ComSock.ReceiveTimeout = 3500;
         }
@@ -82,11 +83,15 @@ namespace ZenriFen.Business
             }
             XmlDocument xmldoc = GetRequestXml(_cmdno.ToString(), _checkdevs);
             byte[] sendbyts = Encoding.UTF8.GetBytes(xmldoc.InnerXml);
-            ComSock.SendTo(sendbyts, ServerEndPoint);
 
             //接收响应
             byte[] recbyts = new byte[65536];
             int n = 0;
+            lock (SockLock)
+            {
+            while (ComSock.Available > 0)
+                ComSock.Receive(recbyts);
+            ComSock.SendTo(sendbyts, ServerEndPoint);
             try
             {
                 n = ComSock.Receive(recbyts);
@@ -99,6 +104,7 @@ namespace ZenriFen.Business
                     return r;
                 }
                 throw ex;
+            }
             }
             byte[] decbyts = DecryptBytes(recbyts, n);
             string recstr = Encoding.UTF8.GetString(decbyts);
