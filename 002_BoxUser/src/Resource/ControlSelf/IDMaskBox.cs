@@ -159,7 +159,7 @@ namespace BoxUser.Resource.ControlSelf {
         private List<InputMaskChar> _maskChars;
         /// <summary>
         /// The control's own record of the caret, updated on mouse up, text input and by the Move
-        /// methods; Backspace and the arrow keys start from it rather than from CaretIndex.
+        /// methods; the arrow keys start from it rather than from CaretIndex.
         /// </summary>
         private int _caretIndex;
 
@@ -242,7 +242,7 @@ namespace BoxUser.Resource.ControlSelf {
         }
 
         protected override void OnPreviewKeyDown(KeyEventArgs e) {
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
             if(_maskChars.Count == 0) return;
             // Delete clears the whole box, not just one character, and moves the caret to the
             // start.
@@ -256,6 +256,7 @@ namespace BoxUser.Resource.ControlSelf {
                 // for example a caret at 4, just after 123-, moves to 2 and the 3 becomes a space
                 // while the hyphen stays. At position 0 with no selection the key is left
                 // unhandled.
+                _caretIndex = CaretIndex;
                 if(_caretIndex > 0 || SelectionLength > 0) {
                     if(SelectionLength > 0) {
                         DeleteSelectedText();
@@ -488,8 +489,8 @@ namespace BoxUser.Resource.ControlSelf {
                         string isOKforText17Text = text.Substring(0, 3) + "-" + text.Substring(3, 3) + "-" + text.Substring(6, 3)
                             + "-" + text.Substring(9, 4) + "-" + text.Substring(13);
                         // 再验证有效性
-                        for(int i=0; i<text.Length; i++) {
-                            if(!ValidateInputChar(text[i], _maskChars[i].ValidationFlags)) {
+                        for(int i=0; i<isOKforText17Text.Length; i++) {
+                            if(!ValidateInputChar(isOKforText17Text[i], _maskChars[i].ValidationFlags)) {
                                 isOKforText = false;
                                 break;
                             }
