@@ -65,7 +65,7 @@ namespace SolvoTec.Resource.ControlSelf
         {
             // Any other key, Backspace and arrows included, is marked handled and never reaches
             // the text.
-            if ((Key.D0 <= e.Key && e.Key <= Key.D9) || (Key.NumPad0 <= e.Key && e.Key <= Key.NumPad9) || e.Key == Key.OemMinus || e.Key == Key.Subtract)
+            if (((Keyboard.Modifiers & ModifierKeys.Shift) == 0 && ((Key.D0 <= e.Key && e.Key <= Key.D9) || e.Key == Key.OemMinus)) || (Key.NumPad0 <= e.Key && e.Key <= Key.NumPad9) || e.Key == Key.Subtract)
             {
                 //允许用户
             }
