@@ -37,11 +37,13 @@ namespace SolvoTec.Resource.ControlSelf
                     switch (value)
                     {
                         case 0:
+                            bord1.BeginAnimation(Border.MarginProperty, null);
                             bord1.Margin = TknsRight;
                             lbLeft.Foreground = brushwhite;
                             lbRight.Foreground = brushblack;
                             break;
                         case 2:
+                            bord1.BeginAnimation(Border.MarginProperty, null);
                             bord1.Margin = TknsLeft;
                             lbLeft.Foreground = brushblack;
                             lbRight.Foreground = brushwhite;
