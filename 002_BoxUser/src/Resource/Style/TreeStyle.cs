@@ -95,12 +95,12 @@ DependencyProperty.Register(
                 start.Y = lastPoint.Y;
 
                 // The last child's line stops partway down, ending the rail at its connector. When
-                // expanded with items, its height is divided by the item count and halved: height
-                // 90 with 3 items ends 15 below its top. When collapsed at height 20, it ends 10
-                // below its top.
+                // expanded with items, its height also holds its header row, so it is divided by
+                // the item count plus one and halved: height 80 with 3 items ends 10 below its top.
+                // When collapsed at height 20, it ends 10 below its top.
                 if (lastitem.IsExpanded && lastitem.Items != null && lastitem.Items.Count >= 1)
                 {
-                    end.Y = lastPoint.Y + lastitem.RenderSize.Height / lastitem.Items.Count / 2;
+                    end.Y = lastPoint.Y + lastitem.RenderSize.Height / (lastitem.Items.Count + 1) / 2;
                 }
                 else
                 {
