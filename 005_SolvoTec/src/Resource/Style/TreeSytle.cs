@@ -56,8 +56,9 @@ namespace SolvoTec.Resource.Style
         /// <summary>
         /// Every child except the last gets a line over its full height, starting at its top
         /// translated into panel coordinates. The last child's line is shorter. It ends halfway
-        /// down when the child is collapsed or has no items, and otherwise at height / item count /
-        /// 2, so a height of 100 with 4 items ends 12.5 below its top. Children are cast with as,
+        /// down when the child is collapsed or has no items, and otherwise at height / (item count +
+        /// 1) / 2, the middle of its header row, so a height of 100 with 4 items ends 10 below its
+        /// top. Children are cast with as,
         /// so each one must be a TreeViewItem for TranslatePoint to be reached.
         /// </summary>
         protected override void OnRender(DrawingContext dc)
@@ -86,7 +87,7 @@ namespace SolvoTec.Resource.Style
                 if (!item.IsExpanded || item.Items == null || item.Items.Count < 1)
                     end.Y = position.Y + item.RenderSize.Height / 2;
                 else
-                    end.Y = position.Y + item.RenderSize.Height / item.Items.Count / 2;
+                    end.Y = position.Y + item.RenderSize.Height / (item.Items.Count + 1) / 2;
                 dc.DrawLine(pen, start, end);
             }
         }
