@@ -18,15 +18,14 @@ namespace BoxUser.Resource.Style.TreeViewStyle
             double step = 10;
             double offset = 0;
 
-            // The value must be a TreeViewItem inside a TreeView. The walk climbs visual parents
-            // until it meets an element whose exact type is TreeView, adding 10 for each
-            // TreeViewItem it passes. The starting item is not counted, so a top-level item gets
-            // 0, its child 10 and a grandchild 20.
+            // The walk climbs visual parents until it meets a TreeView or runs out of parents,
+            // adding 10 for each TreeViewItem it passes. The starting item is not counted, so a
+            // top-level item gets 0, its child 10 and a grandchild 20.
             UIElement uiE = value as TreeViewItem;
-            while (uiE.GetType() != typeof(TreeView))
+            while (uiE != null && !(uiE is TreeView))
             {
                 uiE = (UIElement)VisualTreeHelper.GetParent(uiE);
-                if (uiE.GetType() == typeof(TreeViewItem))
+                if (uiE != null && uiE.GetType() == typeof(TreeViewItem))
                     offset += step;
                 //每次向上递归，如果有任何一项类型为TreeViewItem，则增加一个偏移值。
             }
