@@ -27,10 +27,10 @@ namespace SolvoTec.Resource.Style.TreeViewStyle
 
 			UIElement element = value as TreeViewItem;
 
-			while (element.GetType() != typeof(TreeView))
+			while (element != null && !(element is TreeView))
 			{
 				element = VisualTreeHelper.GetParent(element) as UIElement;
-				if (element.GetType()==typeof(TreeViewItem))
+				if (element != null && element.GetType()==typeof(TreeViewItem))
 					left += offset;
 			}
 
