@@ -864,7 +864,7 @@ namespace SolvoTec.Business.ConfigDoc
                                 // Sorted with ComTopic's own comparison. Copies are sorted so the
                                 // shared list keeps its order.
                                 sorttopic.Sort();
-                                for (int i = 0; i < sorttopic.Count - 2; i++)
+                                for (int i = 0; i < sorttopic.Count - 1; i++)
                                 {
                                     // The gap is the next start minus this end. For example, an
                                     // end of 9 and a next start of 30 give 21; if NumABox is 5, 21
@@ -940,7 +940,7 @@ namespace SolvoTec.Business.ConfigDoc
                                 }
 
                                 sorttopic.Sort();
-                                for (int ii = 0; ii < sorttopic.Count - 2; ii++)
+                                for (int ii = 0; ii < sorttopic.Count - 1; ii++)
                                 {
                                     int wordnum = sorttopic[ii + 1].ABoxStartAdder - sorttopic[ii].ABoxEndAdder;
                                     if (wordnum > desctopic.NumABox)
