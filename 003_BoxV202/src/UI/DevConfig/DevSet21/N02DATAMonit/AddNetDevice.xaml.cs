@@ -564,7 +564,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                             // Sort uses ComTopic's own comparison; the gap test relies on it
                             // ordering entries by address.
                             totalSort.Sort();
-                            for (int i = 0; i < totalSort.Count - 2; i++)
+                            for (int i = 0; i < totalSort.Count - 1; i++)
                             {
                                 // Gap is next start minus current end; e.g. current end 1009 and
                                 // next start 1020 give 11, and with NumABox 4 the test 11 > 4
@@ -641,7 +641,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                             }
 
                             totalSort.Sort();
-                            for (int i = 0; i < totalSort.Count - 2; i++)
+                            for (int i = 0; i < totalSort.Count - 1; i++)
                             {
                                 int curSpace = totalSort[i + 1].ABoxStartAdder - totalSort[i].ABoxEndAdder;
 
