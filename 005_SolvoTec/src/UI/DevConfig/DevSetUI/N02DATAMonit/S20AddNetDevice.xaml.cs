@@ -549,7 +549,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 }
 
                                 templist.Sort();
-                                for (int i = 0; i < templist.Count - 2; i++)
+                                for (int i = 0; i < templist.Count - 1; i++)
                                 {
                                     // The gap between neighbours is the next start minus the
                                     // current end. For example, an end of 1004 followed by a start
@@ -625,7 +625,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 }
 
                                 templist.Sort();
-                                for (int i = 0; i < templist.Count - 2; i++)
+                                for (int i = 0; i < templist.Count - 1; i++)
                                 {
                                     int ckz = templist[i + 1].ABoxStartAdder - templist[i].ABoxEndAdder;
                                     // Same gap test as the bit branch, with the number of
