@@ -84,8 +84,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
         }
         /// <summary>
         /// Rebuilds the protocol list for the current brand from filenames, adding field 3 of each
-        /// E file whose name contains the brand text, then selects the first entry; with no brand
-        /// selected the list stays empty.
+        /// E file whose brand field equals the selected brand, then selects the first entry; with no
+        /// brand selected the list stays empty.
         /// </summary>
         private void RefrushPtolContent()
         {
@@ -95,7 +95,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                 string fnstr = fname.Substring(fname.LastIndexOf("\\") + 1);
                 if (cmbxBrand.SelectedValue != null)
                 {
-                    if (fnstr.Contains(cmbxBrand.SelectedValue.ToString()))
+                    if (DevComProtocol.SplitProtocolName(fnstr, 2) == cmbxBrand.SelectedValue.ToString())
                     {
 
                         if (fnstr.Substring(0, 1) == "E")
