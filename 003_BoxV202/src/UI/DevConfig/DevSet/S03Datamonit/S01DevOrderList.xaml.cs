@@ -284,9 +284,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 #region V200
                 if ((GlbObj.Init.SoftVersion1 == 2 || GlbObj.Init.SoftVersion1 > 1000))
                 {
-                    // The test is strictly greater than, so with a TopcMaxNum of 100 and exactly
-                    // 100 topics the editor still opens.
-                    if (MqttDoc.Init.TopicList.Count > LoadParam.Init.TopcMaxNum)
+                    // Adding is refused once the count reaches TopcMaxNum, so with a TopcMaxNum of
+                    // 100 and exactly 100 topics the editor does not open.
+                    if (MqttDoc.Init.TopicList.Count >= LoadParam.Init.TopcMaxNum)
                     {
                         MsgHint.Show(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
                         return;
@@ -407,8 +407,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 {
 
                     // The old-format branch checks its own topic list against the same limit, with
-                    // the same strictly-greater test.
-                    if (OldTopicDoc.Init.TopicList.Count > LoadParam.Init.TopcMaxNum)
+                    // the same test.
+                    if (OldTopicDoc.Init.TopicList.Count >= LoadParam.Init.TopcMaxNum)
                     {
                         MsgHint.Show(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
                         return;
