@@ -186,9 +186,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             }
             catch (Exception ex)
             {
-                // A message containing this text is shown as a prompt to select a device first;
-                // any other message is shown as it is.
-                if (ex.Message.Contains("未将对象引用"))
+                // A null reference, or a message containing this text, is shown as a prompt to
+                // select a device first; any other message is shown as it is.
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else
                     MsgHint.Show(ex.Message);
@@ -201,8 +201,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                 List<ComTopic> ComTopicList = AboxInfo21.Init.TopicParam.GetTotalMonitorTopic();
                 if (datagrid.Visibility == Visibility.Visible)
                 {
-                    // Rejects only when the total already exceeds the limit.
-                    if (ComTopicList.Count > LoadParam.Init.TopcMaxNum)
+                    // Rejects once the total reaches the limit.
+                    if (ComTopicList.Count >= LoadParam.Init.TopcMaxNum)
                         throw new Exception(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
 
                     // Service type "1" adds a read command through AliCommand; every other type
@@ -233,7 +233,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             }
             catch (Exception ex)
             {
-                if (ex.Message.Contains("未将对象引用"))
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else
                     MsgHint.Show(ex.Message);
