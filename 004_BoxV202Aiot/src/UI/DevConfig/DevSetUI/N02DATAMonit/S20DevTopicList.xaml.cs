@@ -226,10 +226,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
             }
             catch (Exception ex)
             {
-                 // A message containing "未将对象引用", the start of the Chinese-localized
-                 // NullReferenceException text, is shown as "select a device first"; any other
-                 // failure shows its own message.
-                 if (ex.Message.Contains("未将对象引用"))
+                 // A NullReferenceException, also recognised by "未将对象引用", the start of its
+                 // Chinese-localized text, is shown as "select a device first"; any other failure
+                 // shows its own message.
+                 if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else MsgHint.Show(ex.Message);
             }
@@ -246,7 +246,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                 // after the dialog closes, whether or not anything changed.
                 if (datagrid.Visibility == Visibility.Visible)
                 {
-                    if (totalMonitorTopic.Count > LoadParam.Init.TopcMaxNum)
+                    if (totalMonitorTopic.Count >= LoadParam.Init.TopcMaxNum)
                         throw new Exception(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
                     CommandSet cs = new CommandSet(SelectComDev);
                     cs.ShowDialog();
@@ -260,7 +260,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
             }
             catch (Exception ex)
             {
-                if (ex.Message.Contains("未将对象引用"))
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else MsgHint.Show(ex.Message);
             }
