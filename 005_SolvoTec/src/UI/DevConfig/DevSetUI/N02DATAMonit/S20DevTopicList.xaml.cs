@@ -248,9 +248,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             }
             catch (Exception ex)
             {
-                // A null-reference error, recognised by its localized message text, is reported as
-                // "no device selected"; every other error shows its own message.
-                if (ex.Message.Contains("未将对象引用"))
+                // A null-reference error, recognised by its type or its localized message text, is
+                // reported as "no device selected"; every other error shows its own message.
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else MsgHint.Show(ex.Message);
             }
@@ -268,7 +268,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 List<ComTopic> ActiveTotalTopicList = AboxInfo.Init.TopicParam.GetTotalMonitorTopic();
                 if (datagrid.Visibility == Visibility.Visible)
                 {
-                    if (ActiveTotalTopicList.Count > ParamLoad.Init.TopcMaxNum) throw new Exception(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));                    
+                    if (ActiveTotalTopicList.Count >= ParamLoad.Init.TopcMaxNum) throw new Exception(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));                    
                     CommandSet cs = new CommandSet(SelectComDev);
                     cs.ShowDialog();
                 }
@@ -339,7 +339,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             }
             catch (Exception ex)
             {
-                if (ex.Message.Contains("未将对象引用"))
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else MsgHint.Show(ex.Message);            
             }
