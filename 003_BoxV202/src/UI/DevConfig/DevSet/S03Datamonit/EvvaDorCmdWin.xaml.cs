@@ -468,7 +468,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             }
                             // The current address text is re-checked against the new object's
                             // range, and reset to its start value if it no longer fits.
-                            CheckDevOffInt();
+                            try
+                            {
+                                CheckDevOffInt();
+                            }
+                            catch { }
                             // Only formats whose increment is exactly the string "0.1" get a
                             // decimal part. The list holds 0 through MaxDecimalNum, so the default
                             // of 7 gives eight choices, 0 to 7.
@@ -1033,16 +1037,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             foreach (MTopic mt in MqttDoc.Init.TopicList)
                             {
-                                // The edited command is left out both by reference and by its end
-                                // address, so its old block does not count as occupied.
+                                // The edited command is left out by reference, so its old block
+                                // does not count as occupied.
                                 if (mt.ABoxObj == "M" && mt.ABoxEndAdder > TempEndAddr && mt != ComDevObj)
                                 {//满足条件，且不是当前的修改对象
-                                    // Entries that share the edited command's end address are also
-                                    // skipped.
-                                    if (mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)//增加地址没变化的情况
-                                    {
-                                        TempEndAddr = mt.ABoxEndAdder;
-                                    }
+                                    TempEndAddr = mt.ABoxEndAdder;
                                 }
                             }
                             // Same 1000 default as in add mode when nothing else in the region
@@ -1097,11 +1096,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             foreach (MTopic mt in MqttDoc.Init.TopicList)
                             {
-                                // In the D branch only the end-address test excludes the edited
-                                // command.
+                                // In the D branch the edited command is excluded by reference too.
                                 if (mt.ABoxObj == "D" && mt.ABoxEndAdder > TempEndAddr)
                                 {
-                                    if (mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)//防止修改时，重新定为偏移地址
+                                    if (mt != ComDevObj)//防止修改时，重新定为偏移地址
                                     {
                                         TempEndAddr = mt.ABoxEndAdder;
                                     }
@@ -1271,10 +1269,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         TOPICTemp.ABoxOffset = objaddr.ToString();
                         foreach (MTopic mt in MqttDoc.Init.TopicList)
                         {//已有对象                    
-                            // The edited command's own block is recognised by its end address, so
-                            // it cannot overlap with itself; any other block with the same end
-                            // address is skipped too.
-                            if (mt.ABoxObj == "M" && mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            // The edited command itself is skipped, so it cannot overlap with
+                            // its own old block.
+                            if (mt.ABoxObj == "M" && mt != ComDevObj)
                             {
                                 if (mt.ABoxStartAdder <= TOPICTemp.ABoxStartAdder && TOPICTemp.ABoxStartAdder <= mt.ABoxEndAdder)
                                 {
@@ -1304,8 +1301,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         TOPICTemp.ABoxOffset = objaddr.ToString();
                         foreach (MTopic mt in MqttDoc.Init.TopicList)
                         {//已有对象
-                            // Same exclusion by end address for the D region.
-                            if (mt.ABoxObj == "D" && mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            // Same exclusion for the D region.
+                            if (mt.ABoxObj == "D" && mt != ComDevObj)
                             {
                                 if (mt.ABoxStartAdder <= TOPICTemp.ABoxStartAdder && TOPICTemp.ABoxStartAdder <= mt.ABoxEndAdder)
                                 {
