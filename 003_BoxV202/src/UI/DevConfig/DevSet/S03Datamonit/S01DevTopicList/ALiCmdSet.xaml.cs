@@ -1218,7 +1218,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                     // For each neighbouring pair, the next start minus the current
                                     // end must exceed NumABox of the probe; the first such gap
                                     // returns the current end plus one.
-                                    for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                    for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                     {
                                         int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                         if (tmpint > tmpMtp.NumABox)
@@ -1289,7 +1289,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                         }
                                     }
                                     tmpMTlt.Sort();
-                                    for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                    for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                     {
                                         int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                         if (tmpint > tmpMtp.NumABox)
@@ -1394,7 +1394,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                             }
                                         }
                                         tmpMTlt.Sort();
-                                        for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                        for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                         {
                                             int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                             if (tmpint > CtmMtp.NumABox)
@@ -1462,7 +1462,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                             }
                                         }
                                         tmpMTlt.Sort();
-                                        for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                        for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                         {
                                             int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                             if (tmpint > CtmMtp.NumABox)
