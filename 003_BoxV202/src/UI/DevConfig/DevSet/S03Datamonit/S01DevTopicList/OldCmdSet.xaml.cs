@@ -798,11 +798,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                 }
                                 TopicListSort.Sort();
                                 // Adjacent pairs are compared from the start of the sorted list,
-                                // stopping before the final pair, and the first gap wider than the
+                                // up to the final pair, and the first gap wider than the
                                 // new block's NumABox wins. An entry ending at 1015 followed by
                                 // one starting at 1040 gives a gap of 25, so a block of 10 gets
                                 // "1016".
-                                for (int i = 0; i < TopicListSort.Count - 2; i++)
+                                for (int i = 0; i < TopicListSort.Count - 1; i++)
                                 {
                                     int intGap = TopicListSort[i + 1].ABoxStartAdder - TopicListSort[i].ABoxEndAdder;
                                     if (intGap > tempTopic.NumABox)
@@ -865,7 +865,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                     }
                                 }
                                 TopicListSort.Sort();
-                                for (int i = 0; i < TopicListSort.Count - 2; i++)
+                                for (int i = 0; i < TopicListSort.Count - 1; i++)
                                 {
                                     int intGap = TopicListSort[i + 1].ABoxStartAdder - TopicListSort[i].ABoxEndAdder;
                                     if (intGap > tempTopic.NumABox)
@@ -961,7 +961,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                     }
                                 }
                                 TopicListSort.Sort();
-                                for (int i = 0; i < TopicListSort.Count - 2; i++)
+                                for (int i = 0; i < TopicListSort.Count - 1; i++)
                                 {
                                     int intGap = TopicListSort[i + 1].ABoxStartAdder - TopicListSort[i].ABoxEndAdder;
                                     if (intGap > tempMyTopic.NumABox)
@@ -1023,7 +1023,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                     }
                                 }
                                 TopicListSort.Sort();
-                                for (int i = 0; i < TopicListSort.Count - 2; i++)
+                                for (int i = 0; i < TopicListSort.Count - 1; i++)
                                 {
                                     int intGap = TopicListSort[i + 1].ABoxStartAdder - TopicListSort[i].ABoxEndAdder;
                                     if (intGap > tempMyTopic.NumABox)
