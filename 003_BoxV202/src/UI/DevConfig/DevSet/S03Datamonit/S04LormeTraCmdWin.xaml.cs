@@ -932,7 +932,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 // neighbouring entries in that order.
                                 BriefTopics.Sort();
 
-                                for (int i = 0; i < BriefTopics.Count - 2; i++)
+                                for (int i = 0; i < BriefTopics.Count - 1; i++)
                                 {
                                     // The gap is the next start minus the current end. It must be
                                     // strictly larger than the new command's ABox size: with
@@ -1000,7 +1000,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 }
                                 BriefTopics.Sort();
 
-                                for (int i = 0; i < BriefTopics.Count - 2; i++)
+                                for (int i = 0; i < BriefTopics.Count - 1; i++)
                                 {
                                     int NullNum = BriefTopics[i + 1].ABoxStartAdder - BriefTopics[i].ABoxEndAdder;
                                     if (NullNum > OrderItem.NumABox)
@@ -1093,7 +1093,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                     BriefTopics.Sort();
 
-                                    for (int i = 0; i < BriefTopics.Count - 2; i++)
+                                    for (int i = 0; i < BriefTopics.Count - 1; i++)
                                     {
                                         int NullNum = BriefTopics[i + 1].ABoxStartAdder - BriefTopics[i].ABoxEndAdder;
                                         if (NullNum > ThisTopicItem.NumABox)
@@ -1158,7 +1158,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                     BriefTopics.Sort();
 
-                                    for (int i = 0; i < BriefTopics.Count - 2; i++)
+                                    for (int i = 0; i < BriefTopics.Count - 1; i++)
                                     {
                                         int NullNum = BriefTopics[i + 1].ABoxStartAdder - BriefTopics[i].ABoxEndAdder;
                                         if (NullNum > ThisTopicItem.NumABox)
