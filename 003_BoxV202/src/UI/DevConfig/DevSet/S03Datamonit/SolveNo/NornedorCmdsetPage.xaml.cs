@@ -775,7 +775,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                     // The slots are ordered by NornedorMTopic's own comparison
                                     // before neighbouring pairs are compared.
                                     NewBoxTocOrd.Sort();
-                                    for (int i = 0; i < NewBoxTocOrd.Count - 2; i++)
+                                    for (int i = 0; i < NewBoxTocOrd.Count - 1; i++)
                                     {
                                         // The gap is the next slot's start minus this slot's end;
                                         // the new command goes right after the first slot whose
@@ -844,7 +844,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                         }
                                     }
                                     NewBoxTocOrd.Sort();
-                                    for (int i = 0; i < NewBoxTocOrd.Count - 2; i++)
+                                    for (int i = 0; i < NewBoxTocOrd.Count - 1; i++)
                                     {
                                         int tmpStructSpace = NewBoxTocOrd[i + 1].ABoxStartAdder - NewBoxTocOrd[i].ABoxEndAdder;//结构体间隔
                                         if (tmpStructSpace > aboxTocOrd.NumABox)
@@ -937,7 +937,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                             }
                                         }
                                         NewBoxTocOrd.Sort();
-                                        for (int i = 0; i < NewBoxTocOrd.Count - 2; i++)
+                                        for (int i = 0; i < NewBoxTocOrd.Count - 1; i++)
                                         {
                                             int tmpStructSpace = NewBoxTocOrd[i + 1].ABoxStartAdder - NewBoxTocOrd[i].ABoxEndAdder;//结构体间隔
                                             if (tmpStructSpace > tmpTocOrd.NumABox)
@@ -998,7 +998,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                             }
                                         }
                                         NewBoxTocOrd.Sort();
-                                        for (int i = 0; i < NewBoxTocOrd.Count - 2; i++)
+                                        for (int i = 0; i < NewBoxTocOrd.Count - 1; i++)
                                         {
                                             int tmpStructSpace = NewBoxTocOrd[i + 1].ABoxStartAdder - NewBoxTocOrd[i].ABoxEndAdder;//结构体间隔
                                             if (tmpStructSpace > tmpTocOrd.NumABox)
