@@ -1122,7 +1122,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     // topic's size; for example, ends at 19 and a next start of 40
                                     // give a gap of 21, which fits a size of 2 at address 20.
                                     tr.Sort();
-                                    for (int i = 0; i < (tr.Count - 2); i++)
+                                    for (int i = 0; i < (tr.Count - 1); i++)
                                     {
                                         int spacevalue = tr[i + 1].ABoxStartAdder - tr[i].ABoxEndAdder;
                                         if (spacevalue > t0.NumABox)
@@ -1195,7 +1195,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         }
                                     }
                                     tr.Sort();
-                                    for (int i = 0; i < (tr.Count - 2); i++)
+                                    for (int i = 0; i < (tr.Count - 1); i++)
                                     {
                                         int spacevalue = tr[i + 1].ABoxStartAdder - tr[i].ABoxEndAdder;
                                         if (spacevalue > t0.NumABox)
@@ -1291,7 +1291,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         }
                                     }
                                     tr.Sort();
-                                    for (int i = 0; i < (tr.Count - 2); i++)
+                                    for (int i = 0; i < (tr.Count - 1); i++)
                                     {
                                         int spacevalue = tr[i + 1].ABoxStartAdder - tr[i].ABoxEndAdder;
                                         if (spacevalue > t0.NumABox)
@@ -1360,7 +1360,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         }
                                     }
                                     tr.Sort();
-                                    for (int i = 0; i < (tr.Count - 2); i++)
+                                    for (int i = 0; i < (tr.Count - 1); i++)
                                     {
                                         int spacevalue = tr[i + 1].ABoxStartAdder - tr[i].ABoxEndAdder;
                                         if (spacevalue > t0.NumABox)
