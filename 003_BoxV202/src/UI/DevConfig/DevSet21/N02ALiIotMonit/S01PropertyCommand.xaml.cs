@@ -1290,7 +1290,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     }
                                     // Sorting uses ComTopic's own comparison.
                                     abcotplist.Sort();
-                                    for (int i = 0; i < abcotplist.Count - 2; i++)
+                                    for (int i = 0; i < abcotplist.Count - 1; i++)
                                     {
                                         // For a neighbour pair, the next start minus the current
                                         // end is compared with the footprint. For example, end 11
@@ -1366,7 +1366,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         }
                                     }
                                     abcotplist.Sort();
-                                    for (int i = 0; i < abcotplist.Count - 2; i++)
+                                    for (int i = 0; i < abcotplist.Count - 1; i++)
                                     {
                                         int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
                                         if (abxstartadd > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
@@ -1461,7 +1461,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                             }
                                         }
                                         abcotplist.Sort();
-                                        for (int i = 0; i < abcotplist.Count - 2; i++)
+                                        for (int i = 0; i < abcotplist.Count - 1; i++)
                                         {
                                             int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
                                             if (abxstartadd > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
@@ -1528,7 +1528,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                             }
                                         }
                                         abcotplist.Sort();
-                                        for (int i = 0; i < abcotplist.Count - 2; i++)
+                                        for (int i = 0; i < abcotplist.Count - 1; i++)
                                         {
                                             int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
                                             if (abxstartadd > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
