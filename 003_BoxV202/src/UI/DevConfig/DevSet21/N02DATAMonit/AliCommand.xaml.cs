@@ -1187,7 +1187,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                 // Sorted with ComTopic's own ordering; the loop then compares each
                                 // entry with the one after it.
                                 dongList.Sort();
-                                for (int i = 0; i < dongList.Count - 2; i++)
+                                for (int i = 0; i < dongList.Count - 1; i++)
                                 {
                                     // space is next start minus current end, so space - 1
                                     // addresses lie between them. Example: end 20 and next start
@@ -1253,7 +1253,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     }
                                 }
                                 dongList.Sort();
-                                for (int i = 0; i < dongList.Count - 2; i++)
+                                for (int i = 0; i < dongList.Count - 1; i++)
                                 {
                                     int spaceNum = dongList[i + 1].ABoxStartAdder - dongList[i].ABoxEndAdder;
                                     if (spaceNum > tmpTopic.NumABox)
@@ -1342,7 +1342,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                         }
                                     }
                                     dongList.Sort();
-                                    for (int i = 0; i < dongList.Count - 2; i++)
+                                    for (int i = 0; i < dongList.Count - 1; i++)
                                     {
                                         int spaceNum = dongList[i + 1].ABoxStartAdder - dongList[i].ABoxEndAdder;
                                         if (spaceNum > tmpTopic.NumABox)
@@ -1402,7 +1402,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                         }
                                     }
                                     dongList.Sort();
-                                    for (int i = 0; i < dongList.Count - 2; i++)
+                                    for (int i = 0; i < dongList.Count - 1; i++)
                                     {
                                         int spaceNum = dongList[i + 1].ABoxStartAdder - dongList[i].ABoxEndAdder;
                                         if (spaceNum > tmpTopic.NumABox)
