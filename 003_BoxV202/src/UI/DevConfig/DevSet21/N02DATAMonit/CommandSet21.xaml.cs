@@ -1562,7 +1562,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                 // followed by a start at 40 leaves a gap of 20, so a topic needing
                                 // 5 gets offset 21.
                                 sortTopics.Sort();
-                                for (int i = 0; i < sortTopics.Count - 2; i++)
+                                for (int i = 0; i < sortTopics.Count - 1; i++)
                                 {
                                     int addrInterval = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
                                     if (addrInterval > newTopic.NumABox)
@@ -1619,7 +1619,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     }
                                 }
                                 sortTopics.Sort();
-                                for (int i = 0; i < sortTopics.Count - 2; i++)
+                                for (int i = 0; i < sortTopics.Count - 1; i++)
                                 {
                                     int addrInterval = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
                                     if (addrInterval > newTopic.NumABox)
@@ -1698,7 +1698,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     }
                                 }
                                 sortTopics.Sort();
-                                for (int i = 0; i < sortTopics.Count - 2; i++)
+                                for (int i = 0; i < sortTopics.Count - 1; i++)
                                 {
                                     int addrInterval = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
                                     if (addrInterval > newTopic.NumABox)
@@ -1753,7 +1753,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     }
                                 }
                                 sortTopics.Sort();
-                                for (int i = 0; i < sortTopics.Count - 2; i++)
+                                for (int i = 0; i < sortTopics.Count - 1; i++)
                                 {
                                     int addrInterval = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
                                     if (addrInterval > newTopic.NumABox)
