@@ -1112,7 +1112,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                             }
                                         }
                                         alltopics2.Sort();
-                                        for (int nn = 0; nn < alltopics2.Count-2; nn++)
+                                        for (int nn = 0; nn < alltopics2.Count-1; nn++)
                                         {
                                             int diaolsz = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
                                             if (diaolsz > checkCmd.NumABox)
@@ -1176,7 +1176,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                             }
                                         }
                                         alltopics2.Sort();
-                                        for (int nn = 0; nn < alltopics2.Count-2; nn++)
+                                        for (int nn = 0; nn < alltopics2.Count-1; nn++)
                                         {
                                             int diaolsz = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
                                             if (diaolsz > checkCmd.NumABox)
