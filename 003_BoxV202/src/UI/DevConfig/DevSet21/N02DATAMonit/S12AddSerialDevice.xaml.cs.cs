@@ -409,7 +409,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     // 3, the first pair whose gap exceeds tempTopic.NumABox wins.
                                     // E.g. an end of 1010 followed by a start of 1050 gives a gap
                                     // of 40; with NumABox 4 the result is "1011".
-                                    for (int i = 0; i < MTopicGroup.Count - 2; i++)
+                                    for (int i = 0; i < MTopicGroup.Count - 1; i++)
                                     {
                                         int AddderGap = MTopicGroup[i + 1].ABoxStartAdder - MTopicGroup[i].ABoxEndAdder;
                                         if (AddderGap > tempTopic.NumABox)
@@ -484,7 +484,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     // Same pairwise walk as the bit branch; the first gap wider
                                     // than NumABox gives the start just past the lower entry's
                                     // end.
-                                    for (int i = 0; i < MTopicGroup.Count - 2; i++)
+                                    for (int i = 0; i < MTopicGroup.Count - 1; i++)
                                     {
                                         int AddderGap = MTopicGroup[i + 1].ABoxStartAdder - MTopicGroup[i].ABoxEndAdder;
                                         if (AddderGap > tempTopic.NumABox)
