@@ -1126,9 +1126,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 // freenum, the distance from one end to the next start. An end of
                                 // 20 followed by a start of 30 gives 10, so a topic whose NumABox
                                 // is under 10 is placed at 21. Pairs are examined from index 0 up
-                                // to Count-3.
+                                // to Count-2.
                                 abtuiList.Sort();
-                                for (int i = 0; i < abtuiList.Count - 2; i++)
+                                for (int i = 0; i < abtuiList.Count - 1; i++)
                                 {
                                     int freenum = abtuiList[i + 1].ABoxStartAdder - abtuiList[i].ABoxEndAdder;
                                     if (freenum > NewTopic.NumABox)
@@ -1187,7 +1187,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     }
                                 }
                                 abtuiList.Sort();
-                                for (int i = 0; i < abtuiList.Count - 2; i++)
+                                for (int i = 0; i < abtuiList.Count - 1; i++)
                                 {
                                     int freenum = abtuiList[i + 1].ABoxStartAdder - abtuiList[i].ABoxEndAdder;
                                     if (freenum > NewTopic.NumABox)
@@ -1271,7 +1271,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
                                     }
                                     abtuiList.Sort();
-                                    for (int i = 0; i < abtuiList.Count - 2; i++)
+                                    for (int i = 0; i < abtuiList.Count - 1; i++)
                                     {
                                         int freenum = abtuiList[i + 1].ABoxStartAdder - abtuiList[i].ABoxEndAdder;
                                         if (freenum > NewTopic.NumABox)
@@ -1330,7 +1330,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
                                     }
                                     abtuiList.Sort();
-                                    for (int i = 0; i < abtuiList.Count - 2; i++)
+                                    for (int i = 0; i < abtuiList.Count - 1; i++)
                                     {
                                         int freenum = abtuiList[i + 1].ABoxStartAdder - abtuiList[i].ABoxEndAdder;
                                         if (freenum > NewTopic.NumABox)
