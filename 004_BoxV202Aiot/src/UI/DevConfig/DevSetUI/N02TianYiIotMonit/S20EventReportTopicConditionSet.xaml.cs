@@ -1309,7 +1309,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     templsit.Sort();
 
                                     //查找足够长度的空闲数据段
-                                    for (int qi = 0; qi < templsit.Count - 2; qi++)
+                                    for (int qi = 0; qi < templsit.Count - 1; qi++)
                                     {
                                         // The gap is the next range's start minus this range's
                                         // end. For example, an end of 20 and a next start of 25
@@ -1382,7 +1382,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     templsit.Sort();
 
                                     //查找足够长度的空闲数据段
-                                    for (int qi = 0; qi < templsit.Count - 2; qi++)
+                                    for (int qi = 0; qi < templsit.Count - 1; qi++)
                                     {
                                         int disz=templsit[qi+1].ABoxStartAdder - templsit[qi].ABoxEndAdder;
                                         if (disz > cctop1.NumABox)
@@ -1489,7 +1489,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     templsit.Sort();
 
                                     //查找足够长度的空闲数据段
-                                    for (int qi = 0; qi < templsit.Count - 2; qi++)
+                                    for (int qi = 0; qi < templsit.Count - 1; qi++)
                                     {
                                         int disz = templsit[qi + 1].ABoxStartAdder - templsit[qi].ABoxEndAdder;
                                         if (disz > maket.NumABox)
@@ -1558,7 +1558,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     templsit.Sort();
 
                                     //查找足够长度的空闲数据段
-                                    for (int qi = 0; qi < templsit.Count - 2; qi++)
+                                    for (int qi = 0; qi < templsit.Count - 1; qi++)
                                     {
                                         int disz = templsit[qi + 1].ABoxStartAdder - templsit[qi].ABoxEndAdder;
                                         if (disz > maket.NumABox)
