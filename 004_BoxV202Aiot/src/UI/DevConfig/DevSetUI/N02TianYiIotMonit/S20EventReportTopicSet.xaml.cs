@@ -1250,7 +1250,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 // A gap must be strictly larger than NumABox. For example, an
                                 // entry ending at 20 followed by one starting at 30 gives 10, so a
                                 // topic needing up to 9 fits and starts at 21.
-                                for (int i = 0; i < topiclst.Count - 2; i++)
+                                for (int i = 0; i < topiclst.Count - 1; i++)
                                 {
                                     int spacenum = topiclst[i + 1].ABoxStartAdder - topiclst[i].ABoxEndAdder;
                                     if (spacenum > topict.NumABox)
@@ -1318,7 +1318,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 topiclst.Sort();
 
 
-                                for (int i = 0; i < topiclst.Count - 2; i++)
+                                for (int i = 0; i < topiclst.Count - 1; i++)
                                 {
                                     int spacenum = topiclst[i + 1].ABoxStartAdder - topiclst[i].ABoxEndAdder;
                                     if (spacenum > topict.NumABox)
@@ -1418,7 +1418,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 topiclst.Sort();
 
 
-                                for (int i = 0; i < topiclst.Count - 2; i++)
+                                for (int i = 0; i < topiclst.Count - 1; i++)
                                 {
                                     int spacenum = topiclst[i + 1].ABoxStartAdder - topiclst[i].ABoxEndAdder;
                                     if (spacenum > thistopict.NumABox)
@@ -1491,7 +1491,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                 topiclst.Sort();
 
-                                for (int i = 0; i < topiclst.Count - 2; i++)
+                                for (int i = 0; i < topiclst.Count - 1; i++)
                                 {
                                     int spacenum = topiclst[i + 1].ABoxStartAdder - topiclst[i].ABoxEndAdder;
                                     if (spacenum > thistopict.NumABox)
