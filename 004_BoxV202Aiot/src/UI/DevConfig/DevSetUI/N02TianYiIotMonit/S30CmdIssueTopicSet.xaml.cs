@@ -1293,7 +1293,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     // Ends at 20 and a next start of 26 give a gap of 6, so a
                                     // topic needing 2 gets 21.
                                     topicSort.Sort();
-                                    for (int i = 0; i < topicSort.Count - 2; i++)
+                                    for (int i = 0; i < topicSort.Count - 1; i++)
                                     {
                                         int diff = topicSort[i + 1].ABoxStartAdder - topicSort[i].ABoxEndAdder;
                                         if (diff > top.NumABox)
@@ -1367,7 +1367,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     }
 
                                     topicSort.Sort();
-                                    for (int i = 0; i < topicSort.Count - 2; i++)
+                                    for (int i = 0; i < topicSort.Count - 1; i++)
                                     {
                                         int diff = topicSort[i + 1].ABoxStartAdder - topicSort[i].ABoxEndAdder;
                                         if (diff > top.NumABox)
@@ -1473,7 +1473,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
 
                                         topicSort.Sort();
-                                        for (int i = 0; i < topicSort.Count - 2; i++)
+                                        for (int i = 0; i < topicSort.Count - 1; i++)
                                         {
                                             int diff = topicSort[i + 1].ABoxStartAdder - topicSort[i].ABoxEndAdder;
                                             if (diff > topic2.NumABox)
@@ -1546,7 +1546,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
 
                                         topicSort.Sort();
-                                        for (int i = 0; i < topicSort.Count - 2; i++)
+                                        for (int i = 0; i < topicSort.Count - 1; i++)
                                         {
                                             int diff = topicSort[i + 1].ABoxStartAdder - topicSort[i].ABoxEndAdder;
                                             if (diff > topic2.NumABox)
