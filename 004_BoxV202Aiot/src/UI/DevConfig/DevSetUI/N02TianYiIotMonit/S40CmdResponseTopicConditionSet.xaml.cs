@@ -1484,7 +1484,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 // entries are compared.
                                 temptopiclist.Sort();
 
-                                for (int i = 0; i < temptopiclist.Count - 2; i++)
+                                for (int i = 0; i < temptopiclist.Count - 1; i++)
                                 {
                                     // A gap counts only when the distance from one end address to
                                     // the next start address is larger than NumABox. An end of 20
@@ -1556,7 +1556,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                 temptopiclist.Sort();
 
-                                for (int i = 0; i < temptopiclist.Count - 2; i++)
+                                for (int i = 0; i < temptopiclist.Count - 1; i++)
                                 {
                                     int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
                                     if (ddf > newd.NumABox)
@@ -1657,7 +1657,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                     temptopiclist.Sort();
 
-                                    for (int i = 0; i < temptopiclist.Count - 2; i++)
+                                    for (int i = 0; i < temptopiclist.Count - 1; i++)
                                     {
                                         int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
                                         if (ddf > newd.NumABox)
@@ -1725,7 +1725,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                     temptopiclist.Sort();
 
-                                    for (int i = 0; i < temptopiclist.Count - 2; i++)
+                                    for (int i = 0; i < temptopiclist.Count - 1; i++)
                                     {
                                         int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
                                         if (ddf > newd.NumABox)
