@@ -1147,7 +1147,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
                                     }
                                     topiclist2.Sort();
-                                    for (int i = 0; i < topiclist2.Count - 2; i++)
+                                    for (int i = 0; i < topiclist2.Count - 1; i++)
                                     {
                                         // A gap runs from one entry's end to the next entry's
                                         // start. When it exceeds the new topic's NumABox, the
@@ -1213,7 +1213,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
                                     }
                                     topiclist2.Sort();
-                                    for (int i = 0; i < topiclist2.Count - 2; i++)
+                                    for (int i = 0; i < topiclist2.Count - 1; i++)
                                     {
                                         int freelen = topiclist2[i + 1].ABoxStartAdder - topiclist2[i].ABoxEndAdder;
                                         if (freelen > alalast.NumABox) //有充足空间
@@ -1304,7 +1304,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
                                     }
                                     topiclist2.Sort();
-                                    for (int i = 0; i < topiclist2.Count - 2; i++)
+                                    for (int i = 0; i < topiclist2.Count - 1; i++)
                                     {
                                         int freelen = topiclist2[i + 1].ABoxStartAdder - topiclist2[i].ABoxEndAdder;
                                         if (freelen > curtopic.NumABox) //有充足空间
@@ -1367,7 +1367,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                         }
                                     }
                                     topiclist2.Sort();
-                                    for (int i = 0; i < topiclist2.Count - 2; i++)
+                                    for (int i = 0; i < topiclist2.Count - 1; i++)
                                     {
                                         int freelen = topiclist2[i + 1].ABoxStartAdder - topiclist2[i].ABoxEndAdder;
                                         if (freelen > curtopic.NumABox) //有充足空间
