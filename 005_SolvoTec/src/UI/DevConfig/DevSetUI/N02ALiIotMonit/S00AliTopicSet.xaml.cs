@@ -1083,7 +1083,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                         }
                                     }
                                     modifyaliobj.Sort();
-                                    for (int i = 0; i < modifyaliobj.Count - 2; i++)
+                                    for (int i = 0; i < modifyaliobj.Count - 1; i++)
                                     {
                                         // Space is next start minus current end. For a sentinel
                                         // ending at 9 and a next start of 20, that is 11. If this
@@ -1154,7 +1154,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                         }
                                     }
                                     modifyaliobj.Sort();
-                                    for (int i = 0; i < modifyaliobj.Count - 2; i++)
+                                    for (int i = 0; i < modifyaliobj.Count - 1; i++)
                                     {
                                         int begspace = modifyaliobj[i + 1].ABoxStartAdder - modifyaliobj[i].ABoxEndAdder;
                                         if (begspace > newtopic.NumABox)
@@ -1250,7 +1250,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                         }
                                     }
                                     modifyaliobj.Sort();
-                                    for (int i = 0; i < modifyaliobj.Count - 2; i++)
+                                    for (int i = 0; i < modifyaliobj.Count - 1; i++)
                                     {
                                         int begspace = modifyaliobj[i + 1].ABoxStartAdder - modifyaliobj[i].ABoxEndAdder;
                                         if (begspace > newtopic.NumABox)
@@ -1318,7 +1318,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                         }
                                     }
                                     modifyaliobj.Sort();
-                                    for (int i = 0; i < modifyaliobj.Count - 2; i++)
+                                    for (int i = 0; i < modifyaliobj.Count - 1; i++)
                                     {
                                         int begspace = modifyaliobj[i + 1].ABoxStartAdder - modifyaliobj[i].ABoxEndAdder;
                                         if (begspace > newtopic.NumABox)
