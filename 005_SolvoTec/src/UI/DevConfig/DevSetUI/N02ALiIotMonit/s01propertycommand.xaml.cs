@@ -1177,7 +1177,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                 // then compared pair by pair.
                                 regionTopicList.Sort();
 
-                                for (int i = 0; i < regionTopicList.Count - 2; i++)
+                                for (int i = 0; i < regionTopicList.Count - 1; i++)
                                 {
                                     // Gap between one topic's end and the next one's start: if one
                                     // ends at 20 and the next starts at 30, 10 is compared with
@@ -1240,7 +1240,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                 }
                                 regionTopicList.Sort();
 
-                                for (int i = 0; i < regionTopicList.Count - 2; i++)
+                                for (int i = 0; i < regionTopicList.Count - 1; i++)
                                 {
                                     int cycnum = regionTopicList[i + 1].ABoxStartAdder - regionTopicList[i].ABoxEndAdder;
                                     if (cycnum > newtopicObj.NumABox)
@@ -1327,7 +1327,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                     }
                                 }
                                 regionTopicList.Sort();
-                                for (int i = 0; i < regionTopicList.Count - 2; i++)
+                                for (int i = 0; i < regionTopicList.Count - 1; i++)
                                 {
                                     int cycnum = regionTopicList[i + 1].ABoxStartAdder - regionTopicList[i].ABoxEndAdder;
                                     if (cycnum > newtopicObj.NumABox)
@@ -1387,7 +1387,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                     }
                                 }
                                 regionTopicList.Sort();
-                                for (int i = 0; i < regionTopicList.Count - 2; i++)
+                                for (int i = 0; i < regionTopicList.Count - 1; i++)
                                 {
                                     int cycnum = regionTopicList[i + 1].ABoxStartAdder - regionTopicList[i].ABoxEndAdder;
                                     if (cycnum > newtopicObj.NumABox)
