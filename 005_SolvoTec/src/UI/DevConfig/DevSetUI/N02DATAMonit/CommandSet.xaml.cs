@@ -1669,12 +1669,12 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                     }
                                 }
                                 // Sorting relies on ComTopic's own ordering. Adjacent pairs (i,
-                                // i+1) are then scanned for i below Count minus 2, and the first
+                                // i+1) are then scanned for i below Count minus 1, and the first
                                 // gap, start minus end, larger than the new size wins. Ends at 20,
                                 // next start 30 and size 4 give a gap of 10, so "21" is returned.
                                 MTopicGroup.Sort();
                                 //排序，寻找合适的安放点
-                                for (int i = 0; i < MTopicGroup.Count - 2; i++)
+                                for (int i = 0; i < MTopicGroup.Count - 1; i++)
                                 {
                                     int adder = MTopicGroup[i + 1].ABoxStartAdder - MTopicGroup[i].ABoxEndAdder;
                                     if (adder > TopicObj.NumABox)
@@ -1743,7 +1743,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 }
                                 MTopicGroup.Sort();
                                 //排序，寻找合适的安放点
-                                for (int i = 0; i < MTopicGroup.Count - 2; i++)
+                                for (int i = 0; i < MTopicGroup.Count - 1; i++)
                                 {
                                     int adder = MTopicGroup[i + 1].ABoxStartAdder - MTopicGroup[i].ABoxEndAdder;
                                     if (adder > TopicObj.NumABox)
@@ -1816,7 +1816,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 }
                                 MTopicGroup.Sort();
                                 //排序，寻找合适的安放点
-                                for (int i = 0; i < MTopicGroup.Count - 2; i++)
+                                for (int i = 0; i < MTopicGroup.Count - 1; i++)
                                 {
                                     int adder = MTopicGroup[i + 1].ABoxStartAdder - MTopicGroup[i].ABoxEndAdder;
                                     if (adder > TopicObj.NumABox)
@@ -1878,7 +1878,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 }
                                 MTopicGroup.Sort();
                                 //排序，寻找合适的安放点
-                                for (int i = 0; i < MTopicGroup.Count - 2; i++)
+                                for (int i = 0; i < MTopicGroup.Count - 1; i++)
                                 {
                                     int adder = MTopicGroup[i + 1].ABoxStartAdder - MTopicGroup[i].ABoxEndAdder;
                                     if (adder > TopicObj.NumABox)
