@@ -1075,7 +1075,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                             }
                                         }
                                         offad2.Sort();
-                                        for (int i = 0; i < (offad2.Count - 2); i++)
+                                        for (int i = 0; i < (offad2.Count - 1); i++)
                                         {
                                             // Gap between neighbours: next start minus previous
                                             // end, e.g. previous end 20 and next start 30 give 10;
@@ -1142,7 +1142,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                             }
                                         }
                                         offad2.Sort();
-                                        for (int i = 0; i < (offad2.Count - 2); i++)
+                                        for (int i = 0; i < (offad2.Count - 1); i++)
                                         {
                                             int indv = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
                                             if (indv > ct2.NumABox)
