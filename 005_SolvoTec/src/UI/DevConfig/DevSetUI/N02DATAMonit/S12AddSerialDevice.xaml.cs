@@ -374,7 +374,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                             // Sorting uses ComTopic's own comparison; the gap scan below relies on
                             // it ordering entries by address.
                             fullBit.Sort();
-                            for (int ict = 0; ict < fullBit.Count - 2; ict++)
+                            for (int ict = 0; ict < fullBit.Count - 1; ict++)
                             {
                                 // Gap between one entry's end and the next entry's start. For
                                 // example, an end of 1010 and a next start of 1020 give a span of
@@ -448,7 +448,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 }
                             }
                             fullword.Sort();
-                            for (int ict = 0; ict < fullword.Count - 2; ict++)
+                            for (int ict = 0; ict < fullword.Count - 1; ict++)
                             {
                                 int span = fullword[ict + 1].ABoxStartAdder - fullword[ict].ABoxEndAdder;
                                 if (span > ptc.NumABox) return (fullword[ict].ABoxEndAdder+ 1).ToString();
