@@ -554,6 +554,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             {
                                 if (sxmlNod1.Name == cmbxDataObjName.SelectedItem.ToString())
                                 {
+                                    try
+                                    {
+                                        OrderPrtol.Increment = sxmlNod.Attributes["increment"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.Increment = "1";
+                                    }
+                                    try
+                                    {
+                                        OrderPrtol.MaxDecimalNum = sxmlNod.Attributes["maxDecimalNum"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.MaxDecimalNum = "7";
+                                    }
                                     // The object's own increment and decimal count are read only
                                     // when the format-level increment is "1"; a format that
                                     // already declares another increment, such as 0.1, keeps its
