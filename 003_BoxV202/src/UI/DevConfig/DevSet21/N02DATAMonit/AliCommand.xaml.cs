@@ -565,6 +565,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                             {
                                 if (Node2.Name == cmbxDataObjName.SelectedItem.ToString())
                                 {
+                                    try
+                                    {
+                                        OrderPrtol.Increment = Node.Attributes["increment"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.Increment = "1";
+                                    }
+                                    try
+                                    {
+                                        OrderPrtol.MaxDecimalNum = Node.Attributes["maxDecimalNum"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.MaxDecimalNum = "7";
+                                    }
                                     //书库类型
                                     if (OrderPrtol.Increment == "1")
                                     {
