@@ -106,9 +106,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                     this.lbComName.Content = "COM1";
                     break;
             }
-            // Replace removes every "S-" in the file name, not only a leading one: "S-X" shows as
-            // "X". The text is for display only and is never saved back.
-            this.lbProtocol.Text = this.ComDev.ProtocolFileName.Replace("S-", "");
+            // Only a leading "S-" is removed: "S-X" shows as "X". The text is for display only and
+            // is never saved back.
+            this.lbProtocol.Text = this.ComDev.ProtocolFileName.StartsWith("S-", StringComparison.Ordinal) ? this.ComDev.ProtocolFileName.Substring(2) : this.ComDev.ProtocolFileName;
             this.tbxDevName.Text = this.ComDev.DeviceName;
             // DeviceStation is held as a string; Convert.ToInt64 gives 0 for null and throws
             // FormatException on non-numeric text.
