@@ -254,6 +254,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     try
                     {
                         int tmpInt = Convert.ToInt32(myHost[1]);
+                        if (tmpInt < 0 || tmpInt > 65535)
+                            throw new Exception();
                     }
                     catch
                     {
