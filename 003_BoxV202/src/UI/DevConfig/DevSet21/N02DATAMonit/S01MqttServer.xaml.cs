@@ -227,6 +227,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     try
                     {
                         int port = Convert.ToInt32(strArray[1]);
+                        if (port < 0 || port > 65535)
+                            throw new Exception();
                     }
                     catch
                     {
