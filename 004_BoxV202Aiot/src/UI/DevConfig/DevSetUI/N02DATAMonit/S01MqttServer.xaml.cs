@@ -359,7 +359,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                     try
                     {
                         int port = Convert.ToInt32(address[1]);
-                        return;
+                        if (port >= 0 && port <= 65535)
+                            return;
                     }
                     catch { }
                 }
