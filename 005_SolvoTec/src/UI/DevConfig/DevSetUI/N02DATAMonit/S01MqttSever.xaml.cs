@@ -226,7 +226,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     try
                     {
                         int PORT = Convert.ToInt32(STR[1]);
-                        return;
+                        if (PORT >= 0 && PORT <= 65535)
+                            return;
                     }
                     catch { }
                 }
