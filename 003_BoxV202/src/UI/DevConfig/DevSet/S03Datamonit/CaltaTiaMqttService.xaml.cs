@@ -129,7 +129,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         {
 
             try { int port = Convert.ToInt32(tbxPubTime.Text); }
-            catch { throw (new Exception(MLanguage.Switch("发布周期不符合规范", "发布周期不符合规范"))); }
+            catch { throw (new Exception(MLanguage.Switch("发布周期不符合规范", "Publish period is not valid"))); }
         }
 
         private void BtnOK_Click(object sender, RoutedEventArgs e)
