@@ -65,14 +65,14 @@ namespace BoxUser.UI
         /// </summary>
         private void SoftConfigDocInit()
         {
-            // Each node is read in its own try, because a missing node makes InnerXml throw on the
+            // Each node is read in its own try, because a missing node makes InnerText throw on the
             // null result. Only that one field is blanked, so a file with WAN entries but no LAN
             // section still fills both WAN boxes.
             XmlDocument doc = BasePublicLib.Data.ParamLoad.Init.UserXmlDoc;
 
             try
             {
-                cnetWan.boxDevID.DeviceID = doc.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerXml;
+                cnetWan.boxDevID.DeviceID = doc.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerText;
             }
             catch
             {
@@ -80,7 +80,7 @@ namespace BoxUser.UI
             }
             try
             {
-                cnetWan.tbxDevPwd.Text = doc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerXml;
+                cnetWan.tbxDevPwd.Text = doc.SelectSingleNode("/NoteInfo/Load/WAN/DevPassWord").InnerText;
             }
             catch
             {
@@ -88,7 +88,7 @@ namespace BoxUser.UI
             }
             try
             {
-                cnetLan.boxDevID.DeviceID = doc.SelectSingleNode("/NoteInfo/Load/LAN/DeviceID").InnerXml;
+                cnetLan.boxDevID.DeviceID = doc.SelectSingleNode("/NoteInfo/Load/LAN/DeviceID").InnerText;
             }
             catch
             {
