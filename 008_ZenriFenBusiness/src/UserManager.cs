@@ -43,9 +43,9 @@ namespace ZenriFen.Business
                 {
                     BoxInfo info = new BoxInfo();
                     info.TeamName = TeamName;
-                    info.BoxID = subitem.SelectSingleNode("DevID").InnerXml;
-                    info.BoxName = subitem.SelectSingleNode("DevName").InnerXml;
-                    info.Password = subitem.SelectSingleNode("DevPassWord").InnerXml;
+                    info.BoxID = subitem.SelectSingleNode("DevID").InnerText;
+                    info.BoxName = subitem.SelectSingleNode("DevName").InnerText;
+                    info.Password = subitem.SelectSingleNode("DevPassWord").InnerText;
                     info.IsOpenOpc = Convert.ToBoolean(subitem.SelectSingleNode("IsOpenOpc").InnerXml);
 
                     if (info.IsOpenOpc)
