@@ -211,7 +211,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
         /// </summary>
         public void MonitTopicAdd(ComTopic topic)
         {
-            if (AboxInfo21.Init.TopicParam.GetTopicNum() > ParamLoad.Init.TopcMaxNum)
+            if (AboxInfo21.Init.TopicParam.GetTopicNum() >= ParamLoad.Init.TopcMaxNum)
                 throw new Exception("监控指令条数不得大于500条");
 
             // Links the command back to its owning device before it joins the list.
