@@ -210,7 +210,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         /// </summary>
         public void MonitTopicAdd(ComTopic topic)
         {
-            if (AboxInfo.Init.TopicParam.GetTopicNum() > LoadParam.Init.TopcMaxNum)
+            if (AboxInfo.Init.TopicParam.GetTopicNum() >= LoadParam.Init.TopcMaxNum)
                 throw new Exception("监控指令条数不得大于500条");
 
             // Links the command back to its owning device before it joins the list.
