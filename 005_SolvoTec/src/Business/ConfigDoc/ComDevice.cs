@@ -210,7 +210,7 @@ namespace SolvoTec.Business.ConfigDoc
         /// </summary>
         public void MonitTopicAdd(ComTopic topic)
         {
-            if (AboxInfo.Init.TopicParam.GetTopicNum() > BasePublicLib.Data.ParamLoad.Init.TopcMaxNum)
+            if (AboxInfo.Init.TopicParam.GetTopicNum() >= BasePublicLib.Data.ParamLoad.Init.TopcMaxNum)
                 throw new Exception("监控指令条数不得大于500条");
 
             // Links the command back to its owning device before it joins the list.
