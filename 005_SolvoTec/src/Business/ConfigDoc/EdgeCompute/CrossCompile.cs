@@ -111,9 +111,9 @@ namespace SolvoTec.Business.ConfigDoc.EdgeCompute
                 Int32 rowindex = Convert.ToInt32(splits[1]);
                 if (rowindex > 40 + contentlen)
                 {
-                    return sourmsg.Replace(":" + splits[1], "").Replace(":" + splits[2], "");
+                    return splits[0] + ":" + string.Join(":", splits, 3, splits.Length - 3);
                 }
-                else return sourmsg.Replace(":" + splits[1], ":" + (rowindex - 40).ToString());
+                else return splits[0] + ":" + (rowindex - 40).ToString() + ":" + splits[2] + ":" + string.Join(":", splits, 3, splits.Length - 3);
             }
             else return sourmsg;
         }
