@@ -64,7 +64,7 @@ namespace SolvoTec.Business.ConfigDoc.DevConfig
             {
                 if (_protocolname == null)
                 {
-                    _protocolname = new Dictionary<string, string>();
+                    var names = new Dictionary<string, string>();
                     // This reads ProtocolXmlDoc, so the first read of ProtocolName also triggers
                     // the folder scan, and its keys are exactly that dictionary's keys, e.g.
                     // "E-OMRON-FinsTCP".
@@ -74,8 +74,9 @@ namespace SolvoTec.Business.ConfigDoc.DevConfig
                         // Every loaded document must have an /Info/Protocol node; the entry's
                         // value is that node's text.
                         var name = doc.SelectSingleNode("/Info/Protocol").InnerText;
-                        _protocolname.Add(item.Key, name);
+                        names.Add(item.Key, name);
                     }
+                    _protocolname = names;
                 }
                 return _protocolname;
             }
@@ -90,7 +91,7 @@ namespace SolvoTec.Business.ConfigDoc.DevConfig
             {
                 if (_protocolxmldoc == null)
                 {
-                    _protocolxmldoc = new Dictionary<string, XmlDocument>();
+                    var docs = new Dictionary<string, XmlDocument>();
                     // Directory.GetFiles throws if the folder is missing, and nothing in this
                     // getter catches it, so the exception reaches the caller of the property.
                     var files = Directory.GetFiles(ProtocolPath);
@@ -108,9 +109,10 @@ namespace SolvoTec.Business.ConfigDoc.DevConfig
                             // "...\ProtocolInfo\S-MODBUS-ModbusRtu.xml" becomes
                             // "S-MODBUS-ModbusRtu", the same form GetProtocolXmlObj accepts.
                             var th = item.Substring(item.LastIndexOf("\\") + 1).Replace(".xml", "");
-                            _protocolxmldoc.Add(th, doc);
+                            docs.Add(th, doc);
                         }
                     }
+                    _protocolxmldoc = docs;
                 }
                 return _protocolxmldoc;
             }
