@@ -44,8 +44,8 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         public void RefrushMonitOrder()
         {
             // Orders are rebuilt on each call, dropping any read data held by the old ones. An
-            // object is covered only when one order of its type holds both its ends; otherwise the
-            // flags from the last order examined decide which orders are added.
+            // object is covered when the orders of its type hold both its ends; otherwise the
+            // flags from all orders examined decide which orders are added.
             TMOrderList.Clear();
             foreach (var itemobj in TMObjList)
             {
@@ -53,8 +53,6 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                 bool isendin = false;
                 foreach (var itemorder in TMOrderList)
                 {
-                    isstartin = false;
-                    isendin = false;
                     if (itemorder.ObjType == itemobj.AboxObjType)
                     {
                         if (itemobj.ObjOffAddr >= itemorder.StartAddr && itemobj.ObjOffAddr <= itemorder.StartAddr + 99)
