@@ -43,8 +43,8 @@ namespace SolvoTec.Business.ConfigDoc
         public void RefrushMonitOrder()
         {
             // Orders are rebuilt on each call, dropping any read data held by the old ones. An
-            // object is covered only when one order of its type holds both its ends; otherwise the
-            // flags from the last order examined decide which orders are added.
+            // object is covered when the orders of its type hold both its ends; otherwise the
+            // flags from all orders examined decide which orders are added.
             TMOrderList.Clear();
             foreach (var itemobj in TMObjList)
             {
@@ -52,8 +52,6 @@ namespace SolvoTec.Business.ConfigDoc
                 bool isendin = false;
                 foreach (var itemorder in TMOrderList)
                 {
-                    isstartin = false;
-                    isendin = false;
                     if (itemorder.ObjType == itemobj.AboxObjType)
                     {
                         if (itemobj.ObjOffAddr >= itemorder.StartAddr && itemobj.ObjOffAddr <= itemorder.StartAddr + 99)
