@@ -50,12 +50,10 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 bool oka1 = false, oka2 = false;
                 // oka1 means the object's first address lies in the block, oka2 its last address.
-                // Both are reset for each block, so after the loop they describe either a block
-                // holding the whole object (the loop broke) or only the last block examined.
+                // Both keep what any earlier block showed, so after the loop they describe all
+                // blocks examined.
                 foreach (FMOrder ord in FMOrderList)
                 {
-                    oka1 = false;
-                    oka2 = false;
                     if (ord.ObjType == item.ObjNameType)
                     {
                         if (item.ObjOffAddr >= ord.StartAddr && item.ObjOffAddr <= ord.StartAddr + 99)
