@@ -62,13 +62,11 @@ namespace SolvoTec.Business.ConfigDoc
             {
                 bool isstartin = false;
                 bool isendin = false;
-                // Both flags are reset for each order. An object counts as covered only when one
-                // order of its own type holds both its first and last address; otherwise the flags
-                // left by the last order examined decide which block orders are added below.
+                // Both flags keep what any earlier order showed. An object counts as covered when
+                // the orders of its own type hold its first and last address; otherwise the flags
+                // left by all orders examined decide which block orders are added below.
                 foreach (var itemorder in FMOrderList)
                 {
-                    isstartin = false;
-                    isendin = false;
                     if (itemorder.ObjType == itemobj.ObjNameType)
                     {
                         if (itemobj.ObjOffAddr >= itemorder.StartAddr && itemobj.ObjOffAddr <= itemorder.StartAddr + 99)
@@ -100,7 +98,7 @@ namespace SolvoTec.Business.ConfigDoc
                     {
                         // A range that crosses a block boundary needs two orders. For example,
                         // address 195 with length 10 ends at 204 and needs orders at 100 and 200;
-                        // an order is added only for an end that was not found inside the last
+                        // an order is added only for an end that was not found inside any
                         // order checked.
                         if (!isstartin)
                         {
