@@ -78,6 +78,7 @@ namespace SolvoTec.Tests
             ParamLoad.Init.MqttWriteConfigRcvTimout = 5000;
             ParamLoad.Init.MqttOrderRcvTimout = 5000;
             ParamLoad.Init.DeviceTypeMap = new Dictionary<string, string> { { "1", "ABox" } };
+            ParamLoad.Init.TopcMaxNum = 500;
 
             memory = new ModbusDevice(0);
             device = new MqttDevice(Id, Pwd, memory) { SoftVersion = "V2.3.5" };
