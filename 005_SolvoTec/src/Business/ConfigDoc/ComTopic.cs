@@ -10,8 +10,20 @@ using System.Linq;
 
 namespace SolvoTec.Business.ConfigDoc
 {
-    public class ComTopic
+    public class ComTopic : IComparable<ComTopic>
     {
+        /// <summary>
+        /// Orders commands by their first gateway address, as the gap searches that sort them expect.
+        /// </summary>
+        public int CompareTo(ComTopic other)
+        {
+            if (other == null)
+            {
+                return 1;
+            }
+            return ABoxStartAdder.CompareTo(other.ABoxStartAdder);
+        }
+
         public ComDevice Parent;
         /// <summary>
         /// A null command id or name reads as "" without being stored. ObjName, ObjFormat,
