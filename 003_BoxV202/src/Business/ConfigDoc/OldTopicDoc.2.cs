@@ -66,8 +66,20 @@ namespace BoxV2_02.Business.ConfigDoc
     /// One command from the monitoring list; address and count fields are kept as text and parsed
     /// on demand by the computed properties.
     /// </summary>
-    public class OldTopic
+    public class OldTopic : IComparable<OldTopic>
     {
+        /// <summary>
+        /// Orders commands by their first gateway address, as the gap searches that sort them expect.
+        /// </summary>
+        public int CompareTo(OldTopic other)
+        {
+            if (other == null)
+            {
+                return 1;
+            }
+            return ABoxStartAdder.CompareTo(other.ABoxStartAdder);
+        }
+
         private string _cmdtype;
         private string _cmdname;
         private string _deviceName;
