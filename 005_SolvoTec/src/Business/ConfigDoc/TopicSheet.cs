@@ -147,7 +147,11 @@ namespace SolvoTec.Business.ConfigDoc
         {
             // WorkbookFactory picks the workbook format from the file content, so both legacy and
             // current spreadsheet files are accepted.
-            IWorkbook myworkbook = WorkbookFactory.Create(filepath);
+            IWorkbook myworkbook;
+            using (FileStream fs = new FileStream(filepath, FileMode.Open, FileAccess.Read))
+            {
+                myworkbook = WorkbookFactory.Create(fs);
+            }
             ISheet mysheet = myworkbook.GetSheetAt(0);
             IRow firstrow = mysheet.GetRow(0);
             // Row 0 must hold the header titles; all data is read from row 1 on.
@@ -264,9 +268,9 @@ namespace SolvoTec.Business.ConfigDoc
             // LastRowNum is the zero-based index of the last row, so the loop includes it.
             for (int ii = 1; ii <= mysheet.LastRowNum; ii++)
             {
-                // Any exception in a row, such as a null cell or a string cell read as numeric, is
-                // swallowed. A row already added to excelopics then stays in the list without
-                // being marked OK.
+                // Any exception in a row, such as a null cell or a string cell read as numeric,
+                // becomes the error message of the row already added to excelopics, which then
+                // stays in the list without being marked OK.
                 try
                 {
                     IRow newrow = mysheet.GetRow(ii);
@@ -423,9 +427,10 @@ namespace SolvoTec.Business.ConfigDoc
                     // other row keeps the ErrorType it was created with.
                     if (String.IsNullOrEmpty(extopic.ErrorMsg)) extopic.ErrorType = ExcelCmdError.OK;
                 }
-                catch (System.Exception)
+                catch (System.Exception e)
                 {
-                    
+                    if (excelopics.Count > 0 && excelopics[excelopics.Count - 1].RowIndex == ii + 1)
+                        excelopics[excelopics.Count - 1].ErrorMsg = e.Message;
                 }
             }
 
@@ -1003,9 +1008,13 @@ namespace SolvoTec.Business.ConfigDoc
                             if (mytopic.ABoxObj == "M")
                             {
                                 // A conflict is found when the new start or the new end falls
-                                // inside an existing M-area range. For example, an existing range
+                                // inside an existing M-area range, or the new range holds its start. For example, an existing range
                                 // of 10 to 19 rejects a new command at 15 and one ending at 12.
                                 if (mytopic.ABoxStartAdder <= desctopic.ABoxStartAdder && desctopic.ABoxStartAdder <= mytopic.ABoxEndAdder)
+                                {
+                                    throw new System.Exception("ABox地址已被其它指令占用，请重新填写");
+                                }
+                                if (desctopic.ABoxStartAdder <= mytopic.ABoxStartAdder && mytopic.ABoxStartAdder <= desctopic.ABoxEndAdder)
                                 {
                                     throw new System.Exception("ABox地址已被其它指令占用，请重新填写");
                                 }
@@ -1031,6 +1040,10 @@ namespace SolvoTec.Business.ConfigDoc
                             if (mytopic.ABoxObj == "D")
                             {
                                 if (mytopic.ABoxStartAdder <= desctopic.ABoxStartAdder && desctopic.ABoxStartAdder <= mytopic.ABoxEndAdder)
+                                {
+                                    throw new System.Exception("ABox地址已被其它指令占用，请重新填写");
+                                }
+                                if (desctopic.ABoxStartAdder <= mytopic.ABoxStartAdder && mytopic.ABoxStartAdder <= desctopic.ABoxEndAdder)
                                 {
                                     throw new System.Exception("ABox地址已被其它指令占用，请重新填写");
                                 }
