@@ -392,6 +392,10 @@ namespace BoxUser.Business
                 {
                     LocalConnectABoxV2_02_Aiot(boxinfo, password);
                 }
+                else
+                {
+                    throw new Exception(MLanguage.Switch("检测到ABox异常版本，当前上位机不支持该版本 \r\n", "Abnormal version of ABox detected and not supported  \r\n"));
+                }
 
             }
             else if (boxinfo.BoxType == "2")
@@ -888,6 +892,7 @@ namespace BoxUser.Business
                         thisErrContex = 3;
                         BoxV2_02.Business.ConfigDoc.WriteDataDoc.Init.DocLoadAboxObj(devid);
                     }
+                    thisErrContex = 4;
                     BoxV2_02.Business.GlbObj.Init.DeviceID = devid;
                     BoxV2_02.Business.GlbObj.Init.DevPassWord = password;
                     win.ClosedWin += new BoxV2_02.UI.DevConfig.ConfigView.ClosedDelegate(DeviceConfigWindowClosing);
@@ -937,9 +942,9 @@ namespace BoxUser.Business
         private static void ConnectHmiS0Local(BoxUser.Business.ConfigDoc.ABoxBase device, string password)
         {
             // The TCP connection to the device's IP comes first, then the password check by device
-            // ID. The virtual serial port and VPN parameters are read only if that check returns.
+            // ID. The virtual serial port and VPN parameters are read only if that check passes.
             HmiCommV1.Init.ConnectDevByTcp(device.DeviceIP);
-            HmiCommV1.Init.DevicePasswordCheck(device.DeviceID, password);
+            if (!HmiCommV1.Init.DevicePasswordCheck(device.DeviceID, password)) throw new Exception(MLanguage.Switch("密码错误", "Password error"));
             List<HmiCommunication.SerialPortParam> portConfigPars
                 = HmiCommV1.Init.HmiCommObj.ReadVirPortParam();
             // The HmiDevice is built from the scanned device and then given the parameters just

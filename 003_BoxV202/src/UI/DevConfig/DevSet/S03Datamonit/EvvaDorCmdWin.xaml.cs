@@ -468,7 +468,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             }
                             // The current address text is re-checked against the new object's
                             // range, and reset to its start value if it no longer fits.
-                            CheckDevOffInt();
+                            try
+                            {
+                                CheckDevOffInt();
+                            }
+                            catch { }
                             // Only formats whose increment is exactly the string "0.1" get a
                             // decimal part. The list holds 0 through MaxDecimalNum, so the default
                             // of 7 gives eight choices, 0 to 7.
@@ -586,6 +590,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 else
                 {
                     lbAboxObjType.Content = "D";
+                    cmbxMDataType.IsEnabled = true;
                     cmbxMDataType.Items.Add(cmbxItm9Short);
                     cmbxMDataType.Items.Add(cmbxItm10UShort);
                     cmbxMDataType.Items.Add(cmbxItm12Long);
@@ -627,7 +632,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         {
             // Leaving the box clamps out-of-range addresses back to the start value, the same
             // check OK repeats.
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         /// <summary>
@@ -909,9 +921,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 // The scan treats neighbours in sorted order as consecutive
                                 // ranges, so it depends on how MTopic orders itself.
                                 AboxMList.Sort();//对象排序
-                                // The loop runs while i is below Count - 2, so the pair made of
-                                // the last two entries is never compared.
-                                for (int i = 0; i < AboxMList.Count - 2; i++)
+                                // The loop compares every neighbouring pair, including the last
+                                // two entries.
+                                for (int i = 0; i < AboxMList.Count - 1; i++)
                                 {
                                     // The gap is the next start minus this end. For example, an
                                     // entry ending at 1049 followed by one starting at 1100 gives
@@ -980,7 +992,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                 }
                                 AboxDList.Sort();//对象排序
-                                for (int i = 0; i < AboxDList.Count - 2; i++)
+                                for (int i = 0; i < AboxDList.Count - 1; i++)
                                 {
                                     int outTemp = AboxDList[i + 1].ABoxStartAdder - AboxDList[i].ABoxEndAdder;
                                     if (outTemp > mtemp.NumABox)
@@ -1025,16 +1037,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             foreach (MTopic mt in MqttDoc.Init.TopicList)
                             {
-                                // The edited command is left out both by reference and by its end
-                                // address, so its old block does not count as occupied.
+                                // The edited command is left out by reference, so its old block
+                                // does not count as occupied.
                                 if (mt.ABoxObj == "M" && mt.ABoxEndAdder > TempEndAddr && mt != ComDevObj)
                                 {//满足条件，且不是当前的修改对象
-                                    // Entries that share the edited command's end address are also
-                                    // skipped.
-                                    if (mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)//增加地址没变化的情况
-                                    {
-                                        TempEndAddr = mt.ABoxEndAdder;
-                                    }
+                                    TempEndAddr = mt.ABoxEndAdder;
                                 }
                             }
                             // Same 1000 default as in add mode when nothing else in the region
@@ -1069,7 +1076,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                 }
                                 AboxMList.Sort();//对象排序
-                                for (int i = 0; i < AboxMList.Count - 2; i++)
+                                for (int i = 0; i < AboxMList.Count - 1; i++)
                                 {
                                     int outTemp = AboxMList[i + 1].ABoxStartAdder - AboxMList[i].ABoxEndAdder;
                                     if (outTemp > modify1.NumABox)
@@ -1089,11 +1096,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             foreach (MTopic mt in MqttDoc.Init.TopicList)
                             {
-                                // In the D branch only the end-address test excludes the edited
-                                // command.
+                                // In the D branch the edited command is excluded by reference too.
                                 if (mt.ABoxObj == "D" && mt.ABoxEndAdder > TempEndAddr)
                                 {
-                                    if (mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)//防止修改时，重新定为偏移地址
+                                    if (mt != ComDevObj)//防止修改时，重新定为偏移地址
                                     {
                                         TempEndAddr = mt.ABoxEndAdder;
                                     }
@@ -1129,7 +1135,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     }
                                 }
                                 AboxDList.Sort();//对象排序
-                                for (int i = 0; i < AboxDList.Count - 2; i++)
+                                for (int i = 0; i < AboxDList.Count - 1; i++)
                                 {
                                     int outTemp = AboxDList[i + 1].ABoxStartAdder - AboxDList[i].ABoxEndAdder;
                                     if (outTemp > modify1.NumABox)
@@ -1263,10 +1269,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         TOPICTemp.ABoxOffset = objaddr.ToString();
                         foreach (MTopic mt in MqttDoc.Init.TopicList)
                         {//已有对象                    
-                            // The edited command's own block is recognised by its end address, so
-                            // it cannot overlap with itself; any other block with the same end
-                            // address is skipped too.
-                            if (mt.ABoxObj == "M" && mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            // The edited command itself is skipped, so it cannot overlap with
+                            // its own old block.
+                            if (mt.ABoxObj == "M" && mt != ComDevObj)
                             {
                                 if (mt.ABoxStartAdder <= TOPICTemp.ABoxStartAdder && TOPICTemp.ABoxStartAdder <= mt.ABoxEndAdder)
                                 {
@@ -1296,8 +1301,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         TOPICTemp.ABoxOffset = objaddr.ToString();
                         foreach (MTopic mt in MqttDoc.Init.TopicList)
                         {//已有对象
-                            // Same exclusion by end address for the D region.
-                            if (mt.ABoxObj == "D" && mt.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            // Same exclusion for the D region.
+                            if (mt.ABoxObj == "D" && mt != ComDevObj)
                             {
                                 if (mt.ABoxStartAdder <= TOPICTemp.ABoxStartAdder && TOPICTemp.ABoxStartAdder <= mt.ABoxEndAdder)
                                 {

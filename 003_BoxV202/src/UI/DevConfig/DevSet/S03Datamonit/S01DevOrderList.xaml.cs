@@ -276,17 +276,17 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                 // The device is the node selected in the monitor page's tree; with nothing
                 // selected, itemDevName is null and the first member access throws, and the catch
-                // at the end shows the select-a-device hint for an exception whose message
-                // contains the given text, or shows the message itself otherwise.
+                // at the end shows the select-a-device hint for a null-reference exception or one
+                // whose message contains the given text, or shows the message itself otherwise.
                 TreeViewItem itemDevName = S03DataMonit.Winself.treMonitData.SelectedItem as TreeViewItem;
 
                 //V200
                 #region V200
                 if ((GlbObj.Init.SoftVersion1 == 2 || GlbObj.Init.SoftVersion1 > 1000))
                 {
-                    // The test is strictly greater than, so with a TopcMaxNum of 100 and exactly
-                    // 100 topics the editor still opens.
-                    if (MqttDoc.Init.TopicList.Count > LoadParam.Init.TopcMaxNum)
+                    // Adding is refused once the count reaches TopcMaxNum, so with a TopcMaxNum of
+                    // 100 and exactly 100 topics the editor does not open.
+                    if (MqttDoc.Init.TopicList.Count >= LoadParam.Init.TopcMaxNum)
                     {
                         MsgHint.Show(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
                         return;
@@ -407,8 +407,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 {
 
                     // The old-format branch checks its own topic list against the same limit, with
-                    // the same strictly-greater test.
-                    if (OldTopicDoc.Init.TopicList.Count > LoadParam.Init.TopcMaxNum)
+                    // the same test.
+                    if (OldTopicDoc.Init.TopicList.Count >= LoadParam.Init.TopcMaxNum)
                     {
                         MsgHint.Show(MLanguage.Switch("Abox指令总数超过最大限制！", "The total number of Abox orders exceeds the maximum limit！"));
                         return;
@@ -517,6 +517,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             break;
 
                         case "以太网":
+                        case "Ethernet":
                             foreach (var topic in S03DataMonit.Winself.NornedorDevObjListNet)
                             {
                                 if (itemDevName.Header.ToString() == topic.DeviceName)
@@ -539,7 +540,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             catch (Exception ex)
             {
                 //提示未选中设备
-                if (ex.Message.Contains("未将对象引用"))
+                if (ex is NullReferenceException || ex.Message.Contains("未将对象引用"))
                     MsgHint.Show(MLanguage.Switch("请先选择一个通信设备！", "Please select a communication device first!"));
                 else
                     MsgHint.Show(ex.Message);

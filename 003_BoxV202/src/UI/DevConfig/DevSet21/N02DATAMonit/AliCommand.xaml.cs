@@ -565,6 +565,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                             {
                                 if (Node2.Name == cmbxDataObjName.SelectedItem.ToString())
                                 {
+                                    try
+                                    {
+                                        OrderPrtol.Increment = Node.Attributes["increment"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.Increment = "1";
+                                    }
+                                    try
+                                    {
+                                        OrderPrtol.MaxDecimalNum = Node.Attributes["maxDecimalNum"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.MaxDecimalNum = "7";
+                                    }
                                     //书库类型
                                     if (OrderPrtol.Increment == "1")
                                     {
@@ -1187,7 +1203,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                 // Sorted with ComTopic's own ordering; the loop then compares each
                                 // entry with the one after it.
                                 dongList.Sort();
-                                for (int i = 0; i < dongList.Count - 2; i++)
+                                for (int i = 0; i < dongList.Count - 1; i++)
                                 {
                                     // space is next start minus current end, so space - 1
                                     // addresses lie between them. Example: end 20 and next start
@@ -1253,7 +1269,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     }
                                 }
                                 dongList.Sort();
-                                for (int i = 0; i < dongList.Count - 2; i++)
+                                for (int i = 0; i < dongList.Count - 1; i++)
                                 {
                                     int spaceNum = dongList[i + 1].ABoxStartAdder - dongList[i].ABoxEndAdder;
                                     if (spaceNum > tmpTopic.NumABox)
@@ -1342,7 +1358,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                         }
                                     }
                                     dongList.Sort();
-                                    for (int i = 0; i < dongList.Count - 2; i++)
+                                    for (int i = 0; i < dongList.Count - 1; i++)
                                     {
                                         int spaceNum = dongList[i + 1].ABoxStartAdder - dongList[i].ABoxEndAdder;
                                         if (spaceNum > tmpTopic.NumABox)
@@ -1402,7 +1418,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                         }
                                     }
                                     dongList.Sort();
-                                    for (int i = 0; i < dongList.Count - 2; i++)
+                                    for (int i = 0; i < dongList.Count - 1; i++)
                                     {
                                         int spaceNum = dongList[i + 1].ABoxStartAdder - dongList[i].ABoxEndAdder;
                                         if (spaceNum > tmpTopic.NumABox)

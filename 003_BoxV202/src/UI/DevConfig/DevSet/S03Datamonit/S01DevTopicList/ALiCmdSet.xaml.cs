@@ -554,6 +554,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             {
                                 if (sxmlNod1.Name == cmbxDataObjName.SelectedItem.ToString())
                                 {
+                                    try
+                                    {
+                                        OrderPrtol.Increment = sxmlNod.Attributes["increment"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.Increment = "1";
+                                    }
+                                    try
+                                    {
+                                        OrderPrtol.MaxDecimalNum = sxmlNod.Attributes["maxDecimalNum"].Value;
+                                    }
+                                    catch
+                                    {
+                                        OrderPrtol.MaxDecimalNum = "7";
+                                    }
                                     // The object's own increment and decimal count are read only
                                     // when the format-level increment is "1"; a format that
                                     // already declares another increment, such as 0.1, keeps its
@@ -1218,7 +1234,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                     // For each neighbouring pair, the next start minus the current
                                     // end must exceed NumABox of the probe; the first such gap
                                     // returns the current end plus one.
-                                    for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                    for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                     {
                                         int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                         if (tmpint > tmpMtp.NumABox)
@@ -1289,7 +1305,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                         }
                                     }
                                     tmpMTlt.Sort();
-                                    for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                    for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                     {
                                         int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                         if (tmpint > tmpMtp.NumABox)
@@ -1394,7 +1410,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                             }
                                         }
                                         tmpMTlt.Sort();
-                                        for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                        for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                         {
                                             int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                             if (tmpint > CtmMtp.NumABox)
@@ -1462,7 +1478,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                             }
                                         }
                                         tmpMTlt.Sort();
-                                        for (int i = 0; i < tmpMTlt.Count - 2; i++)
+                                        for (int i = 0; i < tmpMTlt.Count - 1; i++)
                                         {
                                             int tmpint = tmpMTlt[i + 1].ABoxStartAdder - tmpMTlt[i].ABoxEndAdder;
                                             if (tmpint > CtmMtp.NumABox)
