@@ -365,16 +365,6 @@ namespace BoxUser.UI.User.UserSetPage
                     catch
                     { }
                 }
-                if (SelectStep == 3)
-                {
-                    try
-                    {
-                        UserDoc.Init.FileCloudObj.ResetPhoneNewVCode("1111111");
-                        IsVerCode = false;
-                    }
-                    catch
-                    { }
-                }
             }
         }
         private void Page_Unloaded(object sender, RoutedEventArgs e)
