@@ -195,20 +195,13 @@ namespace BoxV2_02.Business.VirtualTrans
             }
             res.RemoveRange(0, 1);
 
-            // Android entries are filtered from every entry that remains after the header.
-            if (res.Count > 0)
+            // Android entries are filtered from the entries that remain after the header.
+            for (int i = res.Count - 1; i >= 0; i--)
             {
-                for (int i = res.Count - 1; i >= 0; i--)
+                if (res[i].ToString().Contains("Android"))
                 {
-                    if (res[i].ToString().Contains("Android"))
-                    {
-                        res.RemoveAt(i);
-                    }
+                    res.RemoveAt(i);
                 }
-            }
-            else
-            {
-                res.Clear();
             }
             // ToArray(typeof(string)) copies the remaining pieces into a typed string array, which
             // StrEndDel then trims in place.

@@ -194,20 +194,13 @@ namespace SolvoTec.Business.VirtualTrans
             }
             res.RemoveRange(0, 1);
 
-            // The Android filter runs whenever one or more entries remain.
-            if (res.Count >= 1)
+            // The Android filter runs over the entries that remain.
+            for (int i = res.Count - 1; i >= 0; i--)
             {
-                for (int i = res.Count - 1; i >= 0; i--)
+                if (res[i].ToString().Contains("Android"))
                 {
-                    if (res[i].ToString().Contains("Android"))
-                    {
-                        res.RemoveAt(i);
-                    }
+                    res.RemoveAt(i);
                 }
-            }
-            else
-            {
-                res.Clear();
             }
             // The remaining pieces are copied into a typed string array so each can be trimmed in
             // place below.
