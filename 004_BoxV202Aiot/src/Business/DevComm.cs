@@ -296,17 +296,11 @@ namespace BoxV2_02_Aiot.Business
         }
 
         /// <summary>
-        /// 读取线圈，结果（0或1）填入coils
+        /// 读取线圈，结果（0或1）填入coils；ReadTaskValue按区域名读线圈，故与ReadRegs同
         /// </summary>
         public void ReadCoils(XNetType coiltype, int offest, ushort[] coils)
         {
-            FMTaskObj rtask = new FMTaskObj();
-            rtask.Action = "Read";
-            rtask.Type = AreaName(coiltype);
-            rtask.Offest = offest;
-            rtask.Count = coils.Length;
-            ReadTaskValue(new List<FMTaskObj> { rtask });
-            Array.Copy(rtask.Value, coils, Math.Min(coils.Length, rtask.Value.Length));
+            ReadRegs(coiltype, offest, coils);
         }
 
         /// <summary>
