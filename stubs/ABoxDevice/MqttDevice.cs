@@ -235,41 +235,42 @@ namespace ABoxDevice
                         byte[] lenb = ModbusDevice.ReadExact(ns, 4);
                         int len = (lenb[0] << 24) | (lenb[1] << 16) | (lenb[2] << 8) | lenb[3];
                         byte[] body = ModbusDevice.ReadExact(ns, len);
+                        // The reply echoes the request's first 10 bytes; the device-info request is
+                        // answered with its JSON alone, every other one with a status code and JSON.
+                        byte[] payload;
                         if (len == 10 && body[0] == 0 && body[1] == 1 && Encoding.ASCII.GetString(body, 2, 8) == "XINJETCP")
                         {
                             JObject info = BoxInfo();
                             info.AddFirst(new JProperty("Sort", "ABox"));
-                            byte[] infoJson = Encoding.UTF8.GetBytes(new JObject(new JProperty("DeviceInfo", info)).ToString());
-                            byte[] infoFrame = new byte[14 + infoJson.Length];
-                            int infoLength = 10 + infoJson.Length;
-                            infoFrame[0] = (byte)(infoLength >> 24); infoFrame[1] = (byte)(infoLength >> 16); infoFrame[2] = (byte)(infoLength >> 8); infoFrame[3] = (byte)infoLength;
-                            Array.Copy(body, 0, infoFrame, 4, 10);
-                            Array.Copy(infoJson, 0, infoFrame, 14, infoJson.Length);
-                            ns.Write(infoFrame, 0, infoFrame.Length);
-                            continue;
-                        }
-                        ushort code = 0;
-                        JObject answer = new JObject();
-                        if (!PasswordMatches(body))
-                        {
-                            code = 1;
+                            payload = Encoding.UTF8.GetBytes(new JObject(new JProperty("DeviceInfo", info)).ToString());
                         }
                         else
                         {
-                            try
+                            ushort code = 0;
+                            JObject answer = new JObject();
+                            if (!PasswordMatches(body))
                             {
-                                answer = Handle(JObject.Parse(Encoding.UTF8.GetString(body, 26, body.Length - 26)));
+                                code = 1;
                             }
-                            catch (Newtonsoft.Json.JsonException) { code = 2; }
-                            catch (Exception ex) { code = 3; answer = new JObject(new JProperty("ErrorMessage", ex.Message)); }
+                            else
+                            {
+                                try
+                                {
+                                    answer = Handle(JObject.Parse(Encoding.UTF8.GetString(body, 26, body.Length - 26)));
+                                }
+                                catch (Newtonsoft.Json.JsonException) { code = 2; }
+                                catch (Exception ex) { code = 3; answer = new JObject(new JProperty("ErrorMessage", ex.Message)); }
+                            }
+                            byte[] json = Encoding.UTF8.GetBytes(answer.ToString());
+                            payload = new byte[2 + json.Length];
+                            payload[0] = (byte)(code >> 8); payload[1] = (byte)code;
+                            Array.Copy(json, 0, payload, 2, json.Length);
                         }
-                        byte[] json = Encoding.UTF8.GetBytes(answer.ToString());
-                        int total = 12 + json.Length;
+                        int total = 10 + payload.Length;
                         byte[] frame = new byte[4 + total];
                         frame[0] = (byte)(total >> 24); frame[1] = (byte)(total >> 16); frame[2] = (byte)(total >> 8); frame[3] = (byte)total;
                         Array.Copy(body, 0, frame, 4, 10);
-                        frame[14] = (byte)(code >> 8); frame[15] = (byte)code;
-                        Array.Copy(json, 0, frame, 16, json.Length);
+                        Array.Copy(payload, 0, frame, 14, payload.Length);
                         ns.Write(frame, 0, frame.Length);
                     }
                 }

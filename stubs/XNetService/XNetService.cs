@@ -171,16 +171,6 @@ namespace XNetService
                         logged.Add(id);
                         return new byte[] { 0 };
                     }
-                case 0x22:
-                    {
-                        string id = IdOf(req, 1);
-                        lock (devices) if (!devices.ContainsKey(id)) return new byte[] { 0x23 };
-                        if (!logged.Contains(id)) return new byte[] { 0x11 };
-                        return Access(id, req, 15);
-                    }
-                case 0x02:
-                    if (LocalDeviceId == null) return new byte[] { 0x01 };
-                    return Access(LocalDeviceId, req, 5);
                 case 0x07:
                     lock (devices)
                     {
@@ -196,17 +186,19 @@ namespace XNetService
                         return new byte[] { 4 };
                     }
                 case 0x21:
+                case 0x22:
                 case 0x23:
                     {
                         string id = IdOf(req, 1);
                         lock (devices) if (!devices.ContainsKey(id)) return new byte[] { 0x23 };
                         if (!logged.Contains(id)) return new byte[] { 0x11 };
-                        return req[0] == 0x21 ? Config(id, req, 15) : Stream(id, req, 15);
+                        return req[0] == 0x22 ? Access(id, req, 15) : req[0] == 0x21 ? Config(id, req, 15) : Stream(id, req, 15);
                     }
                 case 0x01:
+                case 0x02:
                 case 0x03:
                     if (LocalDeviceId == null) return new byte[] { 0x01 };
-                    return req[0] == 0x01 ? Config(LocalDeviceId, req, 5) : Stream(LocalDeviceId, req, 5);
+                    return req[0] == 0x02 ? Access(LocalDeviceId, req, 5) : req[0] == 0x01 ? Config(LocalDeviceId, req, 5) : Stream(LocalDeviceId, req, 5);
                 default:
                     return new byte[] { 0x01 };
             }
