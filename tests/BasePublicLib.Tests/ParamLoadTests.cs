@@ -52,6 +52,8 @@ namespace BasePublicLib.Tests
             // entry used again moves to the front instead of being added twice.
             param.RefrushUserHisList("user5", "p5new");
             param.WanDeviceID = "DEV11";
+            param.DevPassWord = "a&b<c";
+            param.LanDevPWd = "l&p>1";
             param.SaveUserConfigXmlDoc();
 
             XmlDocument saved = new XmlDocument();
@@ -65,17 +67,7 @@ namespace BasePublicLib.Tests
             Assert.Equal(11, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceHistory/Device").Count);
             Assert.Equal(11, saved.SelectNodes("/NoteInfo/Load/LAN/DeviceIpHistory/IpDevice").Count);
             Assert.Equal("DEV11", saved.SelectSingleNode("/NoteInfo/Load/WAN/DeviceID").InnerText);
-        }
-
-        [Fact]
-        public void DevicePasswordsWithAmpersandOrBracketAreSavedAsTyped()
-        {
-            ParamLoad param = new ParamLoad();
-            param.LoadConfigParam();
-            param.DevPassWord = "a&b<c";
-            param.LanDevPWd = "l&p>1";
-            param.SaveUserConfigXmlDoc();
-
+            // device passwords with markup characters are saved and read back as typed
             ParamLoad back = new ParamLoad();
             back.LoadConfigParam();
             Assert.Equal("a&b<c", back.DevPassWord);

@@ -79,6 +79,9 @@ namespace BoxUser.Tests
             DevListMode team = new DevListMode { IsTeam = true, TeamName = "Line1", IsExpand = true, DeviceList = new ObservableCollection<DevListMode>() };
             first.DefaultList.Add(team);
             team.DeviceList.Add(new DevListMode { DevID = "0123456789ABCDEF0", DevName = "Pump", DevPassWord = "12345678", IsCollect = true, DevRemark = "hall", IsOpenOpc = true });
+            // names with markup characters are kept as text
+            team.DeviceList.Add(new DevListMode { DevID = "0123456789ABCDEF1", DevName = "Pump & Fan", DevPassWord = "1<2&3", DevRemark = "<b>hall</b>" });
+            first.Company = "A&B <Ltd>";
             first.SaveUserInfoXml();
             Assert.Equal(StoredMd5(first), first.UserfileMd5);
 
@@ -93,6 +96,11 @@ namespace BoxUser.Tests
             Assert.Same(dev, Assert.Single(second.CollectList));
             Assert.Same(dev, Assert.Single(second.OpcDevList));
             Assert.Equal(first.UserfileMd5, second.UserfileMd5);
+            Assert.Equal("A&B <Ltd>", second.Company);
+            DevListMode marked = second.LocatedItem("0123456789ABCDEF1");
+            Assert.Equal("Pump & Fan", marked.DevName);
+            Assert.Equal("1<2&3", marked.DevPassWord);
+            Assert.Equal("<b>hall</b>", marked.DevRemark);
 
             // the second login changes the list: the first one's MD5 no longer matches the stored
             // file, which is what CheckUserFileModify warns of before overwriting
@@ -100,22 +108,6 @@ namespace BoxUser.Tests
             second.SaveUserInfoXml();
             Assert.Equal(second.UserfileMd5, StoredMd5(second));
             Assert.NotEqual(first.UserfileMd5, StoredMd5(first));
-        }
-
-        [Fact]
-        public void NamesWithAmpersandOrAngleBracketsSaveAndLoadAsText()
-        {
-            UserDoc first = Logon("alice", "pwd123");
-            first.Company = "A&B <Ltd>";
-            first.DefaultList[0].DeviceList.Add(new DevListMode { DevID = "0123456789ABCDEF0", DevName = "Pump & Fan", DevPassWord = "1<2&3", DevRemark = "<b>hall</b>" });
-            first.SaveUserInfoXml();
-
-            UserDoc second = Logon("alice", "pwd123");
-            Assert.Equal("A&B <Ltd>", second.Company);
-            DevListMode dev = second.LocatedItem("0123456789ABCDEF0");
-            Assert.Equal("Pump & Fan", dev.DevName);
-            Assert.Equal("1<2&3", dev.DevPassWord);
-            Assert.Equal("<b>hall</b>", dev.DevRemark);
         }
 
         [Fact]

@@ -61,24 +61,7 @@ namespace BoxUser.Tests
 
             IotCardRead.Init.RefreshCardInfo();
 
-            SimCardShow shown = Assert.Single(IotCardRead.Init.QueryCardInfoById(new List<string> { "10000000000000001" }));
-            Assert.Equal("Pump", shown.BoxName);
-            Assert.Equal("1440012345678", shown.CardNumber);
-        }
-
-        [Fact]
-        public void IdLookupShowsADeviceWithoutCardAndADeviceGivenWithItsIccidOnce()
-        {
-            server.AddDevice("10000000000000001pw01", KnownIccid);
-            EmqQueryIccid._queryhost = "127.0.0.1";
-            EmqQueryIccid.QueryPort = server.ListenIccidQuery(0);
-            UserDoc.Init = new UserDoc();
-            DevListMode team = new DevListMode { IsTeam = true, TeamName = "Line1", DeviceList = new ObservableCollection<DevListMode>() };
-            team.DeviceList.Add(new DevListMode { DevID = "10000000000000001", DevName = "Pump", DevPassWord = "pw01" });
-            team.DeviceList.Add(new DevListMode { DevID = "10000000000000002", DevName = "Fan", DevPassWord = "pw02" });
-            UserDoc.Init.DefaultList.Add(team);
-            IotCardRead.Init.RefreshCardInfo();
-
+            // a device without a card shows as such; a device given with its own ICCID shows once
             SimCardShow fan = Assert.Single(IotCardRead.Init.QueryCardInfoById(new List<string> { "10000000000000002" }));
             Assert.Equal("Fan", fan.BoxName);
             Assert.Equal("否", fan.PeltaroCard);

@@ -62,23 +62,14 @@ namespace BoxUser.Tests
         public void ImportWithoutDefaultTeamPutsOneInFront()
         {
             UserDoc source = new UserDoc();
-            source.DefaultList.Add(Team("Line1", Dev("0123456789ABCDEF1", "Fan", "pw", false)));
+            source.DefaultList.Add(Team("Line1", Dev("0123456789ABCDEF1", "Pump & <Fan>", "1<2&3", false)));
             UserDoc target = new UserDoc();
             target.DevlistByImPort(source.ObjectSaveExport());
             Assert.Equal(2, target.DefaultList.Count);
             Assert.Equal(MLanguage.Switch("我的设备", "My Device"), target.DefaultList[0].TeamName);
             Assert.Empty(target.DefaultList[0].DeviceList);
             Assert.Equal("Line1", target.DefaultList[1].TeamName);
-        }
-
-        [Fact]
-        public void NamesWithAmpersandOrAngleBracketsExportAndImportAsText()
-        {
-            UserDoc source = new UserDoc();
-            DevListMode dev = Dev("0123456789ABCDEF1", "Pump & <Fan>", "1<2&3", false);
-            source.DefaultList.Add(Team("我的设备", dev));
-            UserDoc target = new UserDoc();
-            target.DevlistByImPort(source.ObjectSaveExport());
+            // Names and passwords with markup characters come back as typed.
             DevListMode back = target.LocatedItem("0123456789ABCDEF1");
             Assert.Equal("Pump & <Fan>", back.DevName);
             Assert.Equal("1<2&3", back.DevPassWord);

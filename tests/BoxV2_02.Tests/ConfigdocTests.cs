@@ -24,7 +24,7 @@ namespace BoxV2_02.Tests
                 'DNSInfo': { 'DNSAuto': 'false', 'MasterDNS': '192.168.5.1', 'SlaveDNS': '192.168.5.2' } },
               'Wireless': { 'Enable': 'TRUE', 'Mode': 'AP',
                 'APInfo': { 'ESSID': 'ABox-AP', 'Password': '12345678' },
-                'STAInfo': { 'Channel': '6', 'Encryption': 'WPA2', 'ESSID': 'Plant', 'Password': 'plantpass' } },
+                'STAInfo': { 'Channel': '6', 'Encryption': 'WPA2', 'ESSID': 'Plant', 'Password': 'p&ss<1' } },
               'Serial': {
                 'Com0': { 'BaudRate': '9600', 'DataBit': '8', 'CheckBit': 'None', 'StopBit': '1' },
                 'Com1': { 'BaudRate': '19200', 'DataBit': '8', 'CheckBit': 'Even', 'StopBit': '1' } },
@@ -58,6 +58,7 @@ namespace BoxV2_02.Tests
             Assert.Equal("192.168.5.1", Configdoc.Init.MasterDNS);
 
             Assert.Equal("Plant", Configdoc.Init.StaSSID);
+            Assert.Equal("p&ss<1", Configdoc.Init.StaPassword);
             Assert.Equal("relay.local", Configdoc.Init.DispatchServerName);
         }
 
@@ -67,15 +68,6 @@ namespace BoxV2_02.Tests
             Configdoc.Init = null;
             Exception ex = Assert.ThrowsAny<Exception>(() => Configdoc.Init.JsonByteLoadAboxObj(DeviceConfig(false)));
             Assert.StartsWith(MLanguage.Switch("解析配置文件失败", "Parse configuration file failed"), ex.Message);
-        }
-
-        [Fact]
-        public void AWifiPasswordWithAmpersandOrBracketLoadsAsTyped()
-        {
-            string json = Encoding.GetEncoding("gb2312").GetString(DeviceConfig(true)).Replace("plantpass", "p&ss<1");
-            Configdoc.Init = null;
-            Configdoc.Init.JsonByteLoadAboxObj(Encoding.GetEncoding("gb2312").GetBytes(json));
-            Assert.Equal("p&ss<1", Configdoc.Init.StaPassword);
         }
 
         [Fact]
