@@ -275,10 +275,8 @@ namespace BoxUser.Business.ConfigDoc
         /// <param name="sendbyts">将发送的报文</param>
         private static void BroadCastMsg(byte[] sendbyts)
         {
-            lock (AptIpList)
-            {
             //清空原来的MAC-MUTICAST对应关系
-            AptIpList.Clear();
+            Dictionary<string, UdpClient> AptIpList = new Dictionary<string, UdpClient>();
             //获取本机IP地址数组
             string Local_Host_Loc = Dns.GetHostName();
             // Resolves all addresses of this host, so each IPv4 adapter can get its own sending
@@ -311,7 +309,7 @@ namespace BoxUser.Business.ConfigDoc
             }
             // Each client sends to the limited broadcast address on port 62255, waits 10 ms, then
             // closes. After a send failure it is still closed and the remaining adapters are
-            // tried. Closed clients stay in AptIpList until the next call clears it.
+            // tried.
             foreach (var _TmpDict in AptIpList)
             {
                 try
@@ -333,7 +331,6 @@ namespace BoxUser.Business.ConfigDoc
                 }
             }
             //删除当前组播关系，以适应网络转换，每次重建UDP套节字.为了广播需要额外使用更多的流量，这个很少的开销是可以接受的
-            }
         }
         /// <summary>
         /// 广播报文-组播
@@ -342,10 +339,8 @@ namespace BoxUser.Business.ConfigDoc
         /// <param name="sendbyts2">将发送的报文2</param>
         private static void BroadCastMsg(byte[] sendbyts1, byte[] sendbyts2)
         {
-            lock (AptIpList)
-            {
             //清空原来的MAC-MUTICAST对应关系
-            AptIpList.Clear();
+            Dictionary<string, UdpClient> AptIpList = new Dictionary<string, UdpClient>();
             //获取本机IP地址数组
             string Local_Host_Loc = Dns.GetHostName();
             IPAddress[] _IPAddress_ForReference = Dns.GetHostAddresses(Local_Host_Loc);
@@ -377,13 +372,7 @@ namespace BoxUser.Business.ConfigDoc
                 _TmpDict.Value.Close();
             }
             //删除当前组播关系，以适应网络转换，每次重建UDP套节字.为了广播需要额外使用更多的流量，这个很少的开销是可以接受的
-            }
         }
-        /// <summary>
-        /// Shared by both BroadCastMsg overloads and every caller, including the sniffer thread;
-        /// each call clears and refills it.
-        /// </summary>
-        static Dictionary<string, UdpClient> AptIpList = new Dictionary<string, UdpClient>();
 
     }
 }

@@ -87,9 +87,7 @@ namespace BoxV2_02.Business.ConfigDoc
             // is found), so addresses that share a MAC get one client. Each client is bound to its
             // own address with port 0, so the broadcast leaves through every local network. Each
             // client is closed right after sending.
-            lock (AptIpList)
-            {
-            AptIpList.Clear();
+            Dictionary<string, UdpClient> AptIpList = new Dictionary<string, UdpClient>();
             //获取本机Ip
             string name = Dns.GetHostName();
             IPAddress[] ipadrlist = Dns.GetHostAddresses(name);
@@ -114,7 +112,6 @@ namespace BoxV2_02.Business.ConfigDoc
                 item.Value.Send(sendbyts, sendbyts.Length, "255.255.255.255", 62255);
                 item.Value.Close();
             }
-            }
         }
 
         /// <summary>
@@ -123,9 +120,7 @@ namespace BoxV2_02.Business.ConfigDoc
         /// </summary>
         private static void BroadCastMsg(byte[] sendbyts1, byte[] sendbyts2)
         {
-            lock (AptIpList)
-            {
-            AptIpList.Clear();
+            Dictionary<string, UdpClient> AptIpList = new Dictionary<string, UdpClient>();
             //获取本机Ip
             string name = Dns.GetHostName();
             IPAddress[] ipadrlist = Dns.GetHostAddresses(name);
@@ -148,14 +143,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 item.Value.Send(sendbyts2, sendbyts2.Length, "255.255.255.255", 62255);
                 item.Value.Close();
             }
-            }
         }
-
-        /// <summary>
-        /// Static and cleared at the start of each broadcast. Both the sniffer thread and
-        /// GetLocalList go through it.
-        /// </summary>
-        private static Dictionary<string, UdpClient> AptIpList = new Dictionary<string, UdpClient>();
 
         /// <summary>
         /// Abox嗅探线程
