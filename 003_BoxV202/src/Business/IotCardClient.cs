@@ -221,7 +221,6 @@ namespace BoxV2_02.Business
             }
             int outlen = BitConverter.ToInt32(outhead, 2);
             outbuffer = ReceiveReply(clientsocket, outlen);
-            clientsocket.Dispose();//断开TCP
             }
             string jsonstr = Encoding.UTF8.GetString(outbuffer);
             JObject jretobj = JsonConvert.DeserializeObject<JObject>(jsonstr);
@@ -296,7 +295,6 @@ namespace BoxV2_02.Business
             }
             int outlen = BitConverter.ToInt32(outhead, 2);
             outbuffer = ReceiveReply(clientsocket, outlen);
-            clientsocket.Dispose();//断开TCP
             }
             //解密输出
             byte[] outdncry = PeltaroEncode.ByteDecrypt(outbuffer);
@@ -355,7 +353,6 @@ namespace BoxV2_02.Business
             }
             int outlen = BitConverter.ToInt32(outhead, 2);
             outbuffer = ReceiveReply(clientsocket, outlen);
-            clientsocket.Dispose();//断开TCP
             }
             string jsonstr = Encoding.UTF8.GetString(outbuffer);
             JObject jretobj = JsonConvert.DeserializeObject<JObject>(jsonstr);

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.Generic;
-using System.Linq;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
 using System.Windows.Media;

@@ -256,6 +256,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         return;
                     }
                 }
+
                 if (GlbObj.Init.SoftVersion1 == 1 && GlbObj.Init.SoftVersion2 == 0)
                 {
                     foreach (var d in OldTopicDoc.Init.DeviceList)
@@ -266,10 +267,6 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             return;
                         }
                     }
-                }
-
-                if (GlbObj.Init.SoftVersion1 == 1 && GlbObj.Init.SoftVersion2 == 0)
-                {
                     OldComDev.DeviceName = tbxDevName.Text.Trim();
                     OldComDev.NetPort = nbxNetPort.Number.ToString();
                     OldComDev.NetIP = ipbxDevIP.IPAddress;
