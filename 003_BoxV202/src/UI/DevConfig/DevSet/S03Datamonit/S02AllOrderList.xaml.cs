@@ -46,6 +46,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         /// it is true, and writing values is refused while it is false.
         /// </summary>
         public bool IsStart = false;
+        private volatile int MonitGen = 0;
         public S02AllOrderList()
         {
             InitializeComponent();
@@ -115,6 +116,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     // button.
                     IsMonit = true;
                     IsStart = false;
+                    MonitGen++;
+                    TopicMonitDoc.Init = new TopicMonitDoc();
                     // Puts the button in the same "stopped" look that BtnMonit_Click uses when
                     // monitoring is switched off.
                     btnMonit.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EFEFEF"));    //背景色
@@ -263,7 +266,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             // failed passes take it 0, 1, 2, and the third pass reconnects. If connecting throws,
             // it stays above 1 and the next pass tries again.
             int ComPortExitTime = 5;
-            while (IsMonit)
+            int gen = MonitGen;
+            while (IsMonit && gen == MonitGen)
             {
                 if (IsStart)
                 {
@@ -274,6 +278,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             // Each reconnect creates a new connection object. A remote link goes
                             // through the device ID and password, while a local link uses the USB
                             // port; both then select the port and locate the device by ID.
+                            try { TopicMonitXNet.CloseXNet(); } catch { }
                             TopicMonitXNet = new XNet();
                             if (GlbObj.Init.IsRemote)
                             {
@@ -298,7 +303,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             // Checked before every order so that hiding the page stops the thread
                             // within one read instead of after the whole pass.
-                            if (!IsMonit) return;
+                            if (!IsMonit || gen != MonitGen) return;
                             XNetRegs RegsRead = XNetRegs.OP_D;
                             XNetCoils CoilsRead = XNetCoils.OP_M;
                             bool IsRegBool = false;
@@ -338,7 +343,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                             }
                         }
-                        if (!IsMonit) return;
+                        if (!IsMonit || gen != MonitGen) return;
                         // Values are refreshed only after every order in the pass has been read,
                         // so the grid updates once per complete pass.
                         TopicMonitDoc.Init.RefrushMonitObjValue();
@@ -354,9 +359,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             }
             try
             {
-                // The connection is closed when the loop ends; errors are ignored because the
-                // visibility handler may already have closed it.
-                TopicMonitXNet.CloseXNet();
+                // The connection is closed when the current reader's loop ends; errors are ignored
+                // because the visibility handler may already have closed it.
+                if (gen == MonitGen) TopicMonitXNet.CloseXNet();
             }
             catch { }
         }
