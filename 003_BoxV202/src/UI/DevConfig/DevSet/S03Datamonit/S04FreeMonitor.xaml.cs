@@ -52,6 +52,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         /// </summary>
         public XNetClient.XNet FreeMonitXNet = new XNetClient.XNet();
 
+        private readonly object readLock = new object();
+        private volatile Thread readThread;
+
         /// <summary>
         /// Runs when the page becomes invisible. Clearing IsMonit lets ReadDevData leave its loop
         /// after the current pass. Closing the link here can make a read still under way throw, and
@@ -69,6 +72,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             }
         }
 
+        private void ReadDevDataExclusive()
+        {
+            lock (this.readLock)
+            {
+                this.ReadDevData();
+            }
+        }
+
         private void ReadDevData()
         {
             // Starting at 5 makes the first active pass connect. Each failed pass adds one, and a
@@ -76,7 +87,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             // pass gives 1 and no reconnect; a second gives 2, and the next pass reconnects.
             int ErrNum = 5;
 
-            while (this.IsMonit)
+            while (this.IsMonit && this.readThread == Thread.CurrentThread)
             {
                 if (this.IsStart)
                 {
@@ -84,6 +95,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     {
                         try
                         {
+                            try
+                            {
+                                this.FreeMonitXNet.CloseXNet();
+                            }
+                            catch
+                            {
+                            }
                             this.FreeMonitXNet = new XNetClient.XNet();
                             // Remote mode first builds a link from the device ID and password and
                             // then selects port 0xF0; local mode selects 0x81. Both then look up
@@ -268,9 +286,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 // once. Until IsStart is set just after, the thread only sleeps. Every Loaded
                 // event starts another thread.
                 this.IsMonit = true;
-                ThreadStart readthread = new ThreadStart(this.ReadDevData);
+                ThreadStart readthread = new ThreadStart(this.ReadDevDataExclusive);
                 Thread readmonitDataClass = new Thread(readthread);
                 readmonitDataClass.IsBackground = true;
+                this.readThread = readmonitDataClass;
                 readmonitDataClass.Start();
                 this.IsStart = true;
                 this.btnMonit.Background = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#248DFA"));
@@ -280,7 +299,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 // so a list already in memory is kept as it is.
                 if (!Business.ConfigDoc.FreeMonitDoc.Init.IsRead)
                 {
-                    Business.ConfigDoc.FreeMonitDoc.Init.DocLoadAboxObj(Business.GlbObj.Init.DeviceID);
+                    try
+                    {
+                        Business.ConfigDoc.FreeMonitDoc.Init.DocLoadAboxObj(Business.GlbObj.Init.DeviceID);
+                    }
+                    catch (Exception ex)
+                    {
+                        MsgHint.Show(ex.Message);
+                    }
                 }
             }
             catch
