@@ -99,14 +99,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     string Pout = UintToFloat(regs[46], regs[47]).ToString();
                     string Qout = UintToFloat(regs[48], regs[49]).ToString();
 
-                    // This is a signed 16-bit conversion. Convert.ToInt16 throws an
-                    // OverflowException for any register above 32767, which ends this pass in the
-                    // catch below with no rows updated.
-                    string insideTemp = Convert.ToInt16(regs[4]).ToString();
+                    // This is a signed 16-bit conversion. A register above 32767 reads as a
+                    // negative value.
+                    string insideTemp = unchecked((Int16)regs[4]).ToString();
                     string insideHum = regs[5].ToString();
-                    string outsideTemp = Convert.ToInt16(regs[6]).ToString();
+                    string outsideTemp = unchecked((Int16)regs[6]).ToString();
                     string outsideHum = regs[7].ToString();
-                    string targetTempRef = "-" + Convert.ToInt16(regs[8]).ToString();
+                    string targetTempRef = "-" + unchecked((Int16)regs[8]).ToString();
                     string targetHumRef = regs[9].ToString();
                     string plcVersion = regs[10].ToString();
                     string IDAVersion = regs[11].ToString();
@@ -235,7 +234,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             }
             catch (Exception ex)
             {
-                // This catch covers both a failed register read and a decode overflow. Either way
+                // This catch covers both a failed register read and a failed decode. Either way
                 // the message is shown and the thread ends.
                 MsgHint.Show(MLanguage.Switch("读取系统信息失败: \r\n", "Failed to read system information: \r\n") + ex.Message);
             }
