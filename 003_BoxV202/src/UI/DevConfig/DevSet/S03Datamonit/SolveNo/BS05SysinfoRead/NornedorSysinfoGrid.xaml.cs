@@ -149,16 +149,17 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo.BS05SysinfoRead
         }
 
         /// <summary>
-        /// Each time the page becomes visible, a new background thread starts. Hiding the page
-        /// clears IsMonitor, and the running loop then exits at its next check. Background threads
-        /// do not keep the process alive.
+        /// Each time the page becomes visible, a new background thread starts once the previous
+        /// one has ended. Hiding the page clears IsMonitor, and the running loop then exits at its
+        /// next check. Background threads do not keep the process alive.
         /// </summary>
         private void Page_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (this.IsVisible)
             {
+                Thread lastThread = listdevThread;
                 IsMonitor = true;
-                listdevThread = new Thread(listdevice);
+                listdevThread = new Thread(() => { if (lastThread != null) lastThread.Join(); listdevice(); });
                 listdevThread.IsBackground = true;
                 listdevThread.Start();
             }
@@ -168,7 +169,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo.BS05SysinfoRead
             }
         }
 
-        bool IsMonitor;
+        volatile bool IsMonitor;
         ThreadStart listdevice; Thread listdevThread;
         /// <summary>
         /// Joins two 16-bit registers into a float, with int1 as the low word and int2 as the high
@@ -199,7 +200,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo.BS05SysinfoRead
             string[] thevalues = new string[17];
             try
             {
-                while (IsMonitor)
+                while (IsMonitor && listdevThread == Thread.CurrentThread)
                 {
                     Thread.Sleep(700);
                     if (GlbObj.Init.IsRemote) XNetComm.Init.MainCom.ReadRegs_Remote(GlbObj.Init.DeviceID, XNetClient.XNetRegs.SD, 0, vInt);
@@ -209,14 +210,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo.BS05SysinfoRead
                     // SD0–SD1 and SD2–SD3 each hold one float, low word first.
                     thevalues[0] =  UintToFloat(vInt[0], vInt[1]).ToString();
                     thevalues[1] =  UintToFloat(vInt[2], vInt[3]).ToString();
-                    // Signal strengths are read as signed. A register above 32767 makes
-                    // Convert.ToInt16 throw OverflowException, which ends polling through the
-                    // catch below.
-                    thevalues[2] = Convert.ToInt16(vInt[4]).ToString();
+                    // Signal strengths are read as signed. A register above 32767 is shown
+                    // as a negative value.
+                    thevalues[2] = unchecked((short)vInt[4]).ToString();
                     thevalues[3] = vInt[5].ToString();
-                    thevalues[4] = Convert.ToInt16(vInt[6]).ToString();
+                    thevalues[4] = unchecked((short)vInt[6]).ToString();
                     thevalues[5] = vInt[7].ToString();
-                    thevalues[6] = Convert.ToInt16(vInt[8]).ToString();
+                    thevalues[6] = unchecked((short)vInt[8]).ToString();
                     thevalues[7] = vInt[9].ToString();
                     // Rows 8 and 9 take SD10 and SD11, matching the register names in
                     // DataGridSysInfo.
