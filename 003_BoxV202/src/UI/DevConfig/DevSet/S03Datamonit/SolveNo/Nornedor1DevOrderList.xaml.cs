@@ -137,7 +137,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                             }
                         }
                         datagrid.ItemsSource = null;
-                        datagrid.ItemsSource = DgridOrder.Init.OrderInfoList;
+                        datagrid.ItemsSource = DgridOrder.Init.OrderInfoList.Where(o => o.DevName == item.DeviceName).ToList();
                     }
                 }
             }
