@@ -210,9 +210,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                 return;
             }
             //判断设备IP是否为空
-            if (this.ipbxDevIP.IPAddress.Length <= 7)
+            if (this.ipbxDevIP.IPAddress.Length < 7)
             {
-                // Reached when the address text is seven characters or fewer, which is treated as
+                // Reached when the address text is shorter than seven characters, which is treated as
                 // no address entered.
                 MessageBox.Show("设备IP地址不能为空");
                 return;
