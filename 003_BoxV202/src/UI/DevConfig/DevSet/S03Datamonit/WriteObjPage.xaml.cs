@@ -499,7 +499,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             {
                 // The typed text is converted from the protocol's base (ViewPower) before it is
                 // compared with ShowValueMin and ShowValueMax, both bounds inclusive.
-                long val1 = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));
+                long val1;
+                try
+                {
+                    val1 = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));
+                }
+                catch
+                {
+                    tbxDevOffInt.Text = OrderPrtol.StartValue;
+                    return false;
+                }
                 if (OrderPrtol.ShowValueMin <= val1 && val1 <= OrderPrtol.ShowValueMax)
                 {
                     return true;
