@@ -292,7 +292,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             // or that are not numeric fail in the inner try and are skipped.
             try
             {
-                RegistryKey Vcom = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
+                using (RegistryKey Vcom = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm"))
                 if (Vcom != null)
                 {
                     string[] vnames = Vcom.GetValueNames();
@@ -1239,7 +1239,6 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             var vresult = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
                             if (vresult == false) return false;
                         }
-                        AboxCmd20.Init.SendCmdToAbox(2);
                         Coms[0] = "";
                         Coms[1] = "";
                         MsgHint.Show(MLanguage.Switch("退出虚拟串口成功", "Exit virtual serial port successfully"));
@@ -1323,8 +1322,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             var vresult = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
                             if (vresult == false) return false;
                         }
-                        AboxCmd20.Init.SendCmdToAbox(2);
-                        com2tcpClose();
+                        com2tcpCloseOld();
                         MsgHint.Show(MLanguage.Switch("退出虚拟串口成功", "Exit virtual serial port successfully"));
 
                         if (chbxC0Enable.IsChecked == true)//-----------XNET0
@@ -1808,6 +1806,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     hlbNetTime.Visibility = Visibility.Hidden;
                     labNetTime.Visibility = Visibility.Hidden;
                     btnNetTime.Content = MLanguage.Switch("启动网络测试", "Start Net Test");
+                    IsNetTest = false;
                     ConfigView.Winself.IsVirtrulTrans = false;
                     // Hides the tray icon, since no mode is running once the USB service has
                     // stopped.
@@ -1863,24 +1862,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         /// <summary>
         /// Starts the VPN in a fixed order: build the remote link, close any running VPN, send the
         /// VPN config and command 3, restart Frp with the VPN tunnel, then start a new OpenVPN with
-        /// a print handler. If sending the config or command fails, the message is shown and it
-        /// returns before any tunnel is touched. The caller is not told of the failure.
+        /// a print handler. If sending the config or command fails, the exception is passed to the
+        /// caller before any tunnel is touched.
         /// </summary>
         private void VPNStart()
         {
             Business.XNetComm.Init.MainCom.ButldRemoteLink(GlbObj.Init.DeviceID, GlbObj.Init.DevPassWord, 2000);
             Business.VirtualTrans.OpenVPN.CloseVPN();
             Business.VirtualTrans.OpenVPN vVOpenVPN;
-            try
-            {
-                VpnViewToJson();
-                AboxCmd20.Init.SendCmdToAbox(3);
-            }
-            catch (Exception ex1)
-            {
-                MsgHint.Show(ex1.Message);
-                return;
-            }
+            VpnViewToJson();
+            AboxCmd20.Init.SendCmdToAbox(3);
             AppendColorText("-------初始化frp------------\r\n", Brushes.DarkBlue);
             Business.VirtualTrans.Frp.FrpClose();
             FrpVpnServer.ServerAddr = ConfigDoc.DevConfig.Configdoc.Init.FrpServerName;
