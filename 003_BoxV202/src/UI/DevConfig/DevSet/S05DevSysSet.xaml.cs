@@ -330,6 +330,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 catch (Exception)
                 {
                 }
+                aboxClient.Close();
                 MsgHint.Show(MLanguage.Switch("升级出错：\r\n", "Update error: \r\n") + r.Message);
                 return;
             }
@@ -590,7 +591,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     catch (Exception r3)
                     {
                         DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
-                        bb.Close();
+                        if (bb != null)
+                            bb.Close();
                         throw r3;
                     }
                 }
@@ -684,6 +686,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         }
                         else
                         {
+                            Frp.FrpClose();
                             return;
                         }
                     }
