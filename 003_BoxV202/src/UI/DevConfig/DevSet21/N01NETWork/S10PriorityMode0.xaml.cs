@@ -84,8 +84,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
                 clbWanIP.Content = "IP地址：";
                 clbWanMask.Content = "子网掩码：";
                 clbWanGate.Content = "默认网关：";
-                rdoDnsAuto.Content = "自动获取DNS服务器地址";
-                rdoDnsStatic.Content = "手动指定";
+                crdoDnsAuto.Content = "自动获取DNS服务器地址";
+                crdoDnsStatic.Content = "手动指定";
 
                 btnExtendSet.Content = "高级设置";
                 btnNext.Content = "下一步";
@@ -525,6 +525,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
         public void RefreshConfigInfo()
         {
             ChecckFormat();
+            if (cmbxMode.SelectedItem == null) throw new Exception(MLanguage.Switch("请选择工作模式！", "Please select a work mode!"));
             //初始化网络参数
             S01NetWork.WinSelf.wanParam2.WorkMode = "Disable";
             S01NetWork.WinSelf.wanParam3.WorkMode = "Disable";
