@@ -117,17 +117,17 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     string DatuS = UintToFloat(sysInfo[8], sysInfo[9]).ToString();
                     string FreeRam = UintToFloat(sysInfo[10], sysInfo[11]).ToString();
                     // Convert.ToInt16 on a ushort throws OverflowException above 32767. That
-                    // applies here and to both time-zone values, so such a value sends the read to
+                    // applies here, so such a value sends the read to
                     // the error hint and no row is updated this time.
                     string DevID = Convert.ToInt16(sysInfo[20]).ToString();
                     string DevIDCh = sysInfo[21].ToString();
                     string HardVer = sysInfo[30].ToString();
                     string SoftVer = sysInfo[31].ToString();
                     string SoftLeastVer = sysInfo[32].ToString();
-                    string GMT = Convert.ToInt16(sysInfo[33]).ToString();
+                    string GMT = unchecked((short)sysInfo[33]).ToString();
                     // The local time-zone text always gets a minus sign in front, so a register
                     // value of 8 shows as "-8" and 0 shows as "-0".
-                    string GMTLocal = "-" + Convert.ToInt16(sysInfo[34]).ToString();
+                    string GMTLocal = "-" + unchecked((short)sysInfo[34]).ToString();
                     // Registers 40 to 45 are joined without zero padding, with two spaces between
                     // the date and time parts and full-width colons between the time fields.
                     string SysTime = sysInfo[40].ToString() + "-" + sysInfo[41].ToString() + "-" + sysInfo[42].ToString() + "  " + sysInfo[43].ToString() + "：" + sysInfo[44].ToString() + "：" + sysInfo[45].ToString();
