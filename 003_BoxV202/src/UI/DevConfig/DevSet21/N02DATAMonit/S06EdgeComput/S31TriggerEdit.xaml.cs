@@ -308,6 +308,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S06EdgeComput
                     cmbxDataObj.SelectedItem = TgInitObj.ObjType;
                     nbxDataOff.Number = TgInitObj.ObjOffest;
                     cmbxDataType.SelectedItem = TgInitObj.ValueType;
+                    dbxMinValue.Text = TgInitObj.MinValue;
+                    dbxMaxValue.Text = TgInitObj.MaxValue;
 
                     SelectTriggerCondition(TgInitObj.Condition);
                 }
