@@ -52,6 +52,15 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
         public bool IsStart = false;
 
         /// <summary>
+        /// Set once the monitor rows have started loading, so a later Loaded only restarts the read loop.
+        /// </summary>
+        private bool IsLoadStarted = false;
+        /// <summary>
+        /// The ReadDevData polling thread, restarted on a later Loaded when it has ended.
+        /// </summary>
+        private Thread MonitThread;
+
+        /// <summary>
         /// Creates a fresh MonitorTotal21.Init on every construction, so a reconstructed page
         /// starts with an empty TMObjList instead of adding to the old rows.
         /// </summary>
@@ -135,9 +144,19 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 
                 // Background thread so that building the monitor rows does not block the page and
                 // does not keep the process alive on exit.
-                Thread backproc = new Thread(BackgroudLoad);
-                backproc.IsBackground = true;
-                backproc.Start();
+                if (!IsLoadStarted)
+                {
+                    IsLoadStarted = true;
+                    Thread backproc = new Thread(BackgroudLoad);
+                    backproc.IsBackground = true;
+                    backproc.Start();
+                }
+                else if (MonitThread != null && !MonitThread.IsAlive)
+                {
+                    MonitThread = new Thread(ReadDevData);
+                    MonitThread.IsBackground = true;
+                    MonitThread.Start();
+                }
                 //加载写入指令参数
                 SwbtnTopic.Visibility = Visibility.Visible;
                 ObservableCollection<OrderInfo>orderCollection = new ObservableCollection<OrderInfo>();
@@ -266,6 +285,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 
                 //后台不停的更新设备数据    
                 Thread monitproc = new Thread(ReadDevData);
+                MonitThread = monitproc;
                 // The read thread can start before the grid is bound because it only reads once
                 // IsStart is set, and IsStart is false here.
                 monitproc.IsBackground = true;
@@ -336,7 +356,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 
         /// <summary>
         /// Only stops the polling loop; it is restarted only by Page_Loaded setting IsMonit again
-        /// and starting a new load.
+        /// and starting the read loop again.
         /// </summary>
         private void Page_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
