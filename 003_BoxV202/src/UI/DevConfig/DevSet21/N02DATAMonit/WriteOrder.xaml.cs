@@ -416,7 +416,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                 }
                                 // Re-checks the address already typed against the newly loaded
                                 // range; an out-of-range value is replaced by StartValue.
-                                CheckDevOffInt();
+                                try
+                                {
+                                    CheckDevOffInt();
+                                }
+                                catch
+                                {
+                                }
                                 
                                 // Only an increment of exactly "0.1" enables decimal addresses.
                                 // Example: MaxDecimalNum "7" lists 0 through 7, eight choices,
