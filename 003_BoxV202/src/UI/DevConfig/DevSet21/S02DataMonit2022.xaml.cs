@@ -225,12 +225,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
             try
             {
                 // Shown modally; the topic list is rebuilt only when the dialog reports IsOK, and
-                // the frame is assigned directly without changing FrameDataSelect.
+                // FrameDataSelect is updated so it matches the page now shown.
                 var ms = new N02DATAMonit.MqttServer(this);
                 ms.ShowDialog();
                 if (ms.IsOK)
                 {
-                    FramePage.Content = new N02DATAMonit.S20DevTopicList(SelectDevice,this);
+                    FrameDataSelect = 888;//Frame 不被刷新
+                    FrameDataSelect = 2;
                 }
             }
             catch (Exception ex)
