@@ -212,12 +212,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 					aboxClient.Client.Send(sendbytes, sendbytes.Length, SocketFlags.None);
 
 					int readlen = 0;
-					// Each reply is exactly 4 bytes and is read until complete. If the first
+					// Each reply is exactly 4 bytes and is read until complete. If any
 					// Receive returns 0, the box has closed the connection.
 					do
 					{
-						readlen += aboxClient.Client.Receive(readbytes, readlen, 4 - readlen, SocketFlags.None);
-						if (readlen == 0)
+						int got = aboxClient.Client.Receive(readbytes, readlen, 4 - readlen, SocketFlags.None);
+						readlen += got;
+						if (got == 0)
 						{
 							aboxClient.Close();
 							throw new Exception(MLanguage.Switch("远程主机积极拒绝！", "Target machine actively refused."));
@@ -263,8 +264,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 						readlen = 0;
 						do
 						{
-							readlen += aboxClient.Client.Receive(readbytes, readlen, 4 - readlen, SocketFlags.None);
-							if (readlen == 0)
+							int got = aboxClient.Client.Receive(readbytes, readlen, 4 - readlen, SocketFlags.None);
+							readlen += got;
+							if (got == 0)
 							{
 								aboxClient.Close();
 								throw new Exception(MLanguage.Switch("远程主机积极拒绝！", "Target machine actively refused."));
@@ -287,8 +289,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 					// completely before the socket closes.
 					do
 					{
-						readlen += aboxClient.Client.Receive(readbytes, readlen, 10024 - readlen, SocketFlags.None);
-						if (readlen == 0)
+						int got = aboxClient.Client.Receive(readbytes, readlen, 10024 - readlen, SocketFlags.None);
+						readlen += got;
+						if (got == 0)
 						{
 							throw new Exception(MLanguage.Switch("远程主机积极拒绝！", "Target machine actively refused."));
 						}
@@ -310,6 +313,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 				// On any failure the file is closed and the window is closed with the flag false.
 				// The message is then shown from this thread.
 				if (_File != null) _File.Close();
+				if (aboxClient != null) aboxClient.Close();
 				winProcess.Dispatcher.Invoke(new Action(() => {
 					winProcess.Close();
 					this.UpdataIsSucess = false;
@@ -565,8 +569,17 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 						if(!StringFormat.IsChineseName02(tbxDevName.Text)) throw new Exception(MLanguage.Switch("设备名只允许为数字和英文字母以及中文", "The device name can contain only letters, digits, and Chinese characters"));
 						// The shared info is updated first because WriteConfig is given that whole
 						// object.
+						var oldName = ConfigDoc.AboxInfo21.Init.LocalName;
 						ConfigDoc.AboxInfo21.Init.LocalName = tbxDevName.Text;
-						DevComm21.Init.WriteConfig(ConfigType.LocalName, ConfigDoc.AboxInfo21.Init);
+						try
+						{
+							DevComm21.Init.WriteConfig(ConfigType.LocalName, ConfigDoc.AboxInfo21.Init);
+						}
+						catch
+						{
+							ConfigDoc.AboxInfo21.Init.LocalName = oldName;
+							throw;
+						}
 					}
 					IsModify = false;
 				}
