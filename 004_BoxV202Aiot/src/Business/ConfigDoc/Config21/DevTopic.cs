@@ -306,9 +306,8 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.Config21
                     List<ComDevice> devlis2 = new List<ComDevice>();
                     foreach (ComDevice dev in devlis)
                     {
-                        // The new device copies the connection and protocol parameters only.
-                        // WriteTopicGroup is not copied, and monitor topics arrive only through
-                        // the matching below.
+                        // The new device copies the connection and protocol parameters and the
+                        // write topics, and monitor topics arrive only through the matching below.
                         ComDevice dev2 = new ComDevice();
                         #region 加载dev属性
                         dev2.DeviceName = dev.DeviceName;
@@ -320,6 +319,11 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.Config21
                         dev2.Protocol = dev.Protocol;
                         dev2.ProtocolFileName = dev.ProtocolFileName;
                         dev2.SerialNo = dev.SerialNo;
+                        foreach (WriteTopic wtopic in dev.WriteTopicGroup)
+                        {
+                            wtopic.Parent = dev2;
+                            dev2.WriteTopicGroup.Add(wtopic);
+                        }
                         #endregion
                         #region 加载dev相关的各个属性
                         foreach (ComTopic topic in dev.MonitorTopicGroup)
@@ -401,13 +405,13 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.Config21
             catch
             {
                 // Any failure in the TianYi step empties every device group and all monitor
-                // topics, Ali topics included. The warning is shown only when
-                // AboxInfo.Init.TopicParam.TianYiTSL.ToString() is not exactly "{}".
+                // topics, Ali topics included. The warning is shown only when the value of
+                // AboxInfo.Init.TopicParam.TianYiTSL has content.
                 ClearMonitTopic();
                 Com0DeviceGroup.Clear();
                 Com1DeviceGroup.Clear();
                 NetDeviceGroup.Clear();
-                if (AboxInfo.Init.TopicParam.TianYiTSL.ToString() != "{}")
+                if (AboxInfo.Init.TopicParam.TianYiTSL.Value.HasValues)
                 {
                     MsgHint.Show(MLanguage.Switch("电信物模型解析及指令匹配出错！", "Telecom object model analysis and instruction matching error!"));
                 }
