@@ -41,10 +41,10 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
             get
             {
                 string StartValuetool = StartValue;
-                // Keeps the text from the dot onward, dot included, so "12.5" becomes ".5".
+                // Keeps the text before the dot, so "12.5" becomes "12".
                 if (StartValue.Contains("."))
                 {
-                    StartValuetool = StartValue.Substring(StartValue.IndexOf("."));
+                    StartValuetool = StartValue.Substring(0, StartValue.IndexOf("."));
                 }
                 // SysConvert returns "" for a digit that is invalid in the base, and
                 // Convert.ToInt64("") then throws FormatException. For example, StartValue "1A"
