@@ -372,6 +372,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
         {
             //检查格式
             this.ChecckFormat();
+            if (this.cmbxMode.SelectedItem == null) throw new Exception("请选择工作模式！");
             
             //同一次只配置一个模式，将其他两种模式设置为disable
             S01NetWork.WinSelf.wanParam2.WorkMode = "Disable";
