@@ -129,19 +129,18 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                     String Delay35Value = UintToFloat(result[6], result[7]).ToString();
                     String LineDelayValue = UintToFloat(result[8], result[9]).ToString();
                     String PingZhangValue = UintToFloat(result[10], result[11]).ToString();
-                    // Convert.ToInt16 on a ushort throws OverflowException above 32767, so a raw
-                    // 0xFFFF is not shown as -1. The whole pass then stops in the catch below and
-                    // shows the read-failure message.
-                    String CurrentValue = Convert.ToInt16(result[20]).ToString(); 
+                    // The raw word is reinterpreted as a signed 16-bit value, so a raw 0xFFFF is
+                    // shown as -1.
+                    String CurrentValue = unchecked((short)result[20]).ToString(); 
                     String UcressGreenValue = result[21].ToString();
 
                     String MianV = result[30].ToString();
                     String AbV = result[31].ToString();
                     String CV = result[32].ToString();
-                    String LoseV = Convert.ToInt16(result[33]).ToString();
+                    String LoseV = unchecked((short)result[33]).ToString();
                     // A minus sign is always put in front. The magnitude comes from register 34,
-                    // which Convert.ToInt16 limits to 0–32767.
-                    String LoseI = "-" + Convert.ToInt16(result[34]).ToString();
+                    // shown as its unsigned value.
+                    String LoseI = "-" + result[34].ToString();
 
                     // Registers 40–45 are joined in order with a dash and full-width colons as
                     // separators, without zero padding.
@@ -194,7 +193,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                     // Uses the same sign and magnitude layout with words 10 and 11.
                     string UPU_SendTimeErr = upuTimeInfo[10] == 0 ? upuTimeInfo[11].ToString() : "-" + upuTimeInfo[11].ToString();
                     // UPU 服务器播发时间
-                    string UPCTL_ADJUST = Convert.ToInt16(upuTimeInfo[12]).ToString();
+                    string UPCTL_ADJUST = unchecked((short)upuTimeInfo[12]).ToString();
                      
 
                     // Device type "1" fills rows 0–32 with every value except the UPU time block.
@@ -350,7 +349,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
             }
             catch (Exception ex)
             {
-                // Any failure, whether a register read, an Int16 overflow, or an ObjectList
+                // Any failure, whether a register read or an ObjectList
                 // shorter than the chosen layout, ends the pass here. Rows already assigned keep
                 // their new values.
                 MsgHint.Show(MLanguage.Switch("读取系统信息失败: \r\n","Failed to read system information: \r\n") + ex.Message);
