@@ -51,6 +51,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
         }
         //后台线程读取
         public bool IsMonit = false;
+        private bool MonitLoaded = false;
+        private Thread thReadDev;
         /// <summary>
         /// IsMonit keeps the polling loop alive, while IsStart only gates whether a pass actually
         /// reads; both are plain fields shared between the UI thread and the reading thread.
@@ -128,11 +130,21 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                 btnMonit.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EFEFEF"));
                 btnMonit.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF000000"));
                 //启动获取动态监控
-                Thread thMonit = new Thread(BackgroudLoad);
-                // As a background thread it does not keep the process alive after the window
-                // closes.
-                thMonit.IsBackground = true;
-                thMonit.Start();
+                if (!MonitLoaded)
+                {
+                    MonitLoaded = true;
+                    Thread thMonit = new Thread(BackgroudLoad);
+                    // As a background thread it does not keep the process alive after the window
+                    // closes.
+                    thMonit.IsBackground = true;
+                    thMonit.Start();
+                }
+                else if (thReadDev != null && !thReadDev.IsAlive)
+                {
+                    thReadDev = new Thread(ReadDevData);
+                    thReadDev.IsBackground = true;
+                    thReadDev.Start();
+                }
 
                 //绑定写参数
                 SwbtnTopic.Visibility = Visibility.Visible;
@@ -283,13 +295,14 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                             if (AboxInfo.Init.UserMqtt.ServiceType == "11")
                             {
                                 mqtttype = ConvertPeltaroTypeToTianYI(obj.MqttType);
+                                WOder.NumABox = obj.NumABox / MultiModu;
                                 //检查重复
                                 if (obj.TianYiPropertyIdentifier != "--" && obj.TianYiPropertyIdentifier != "")
                                 {
                                     bool isHas = false;
                                     foreach (TMObj21 item in MonitorTotal21.Init.TMObjList)
                                     {
-                                        if (item.AboxObjType == obj.ABoxObj && item.ObjOffAddr == Convert.ToInt32(obj.ABoxOffset) && item.OrderName == obj.CmdName && item.NumABox == obj.NumABox)
+                                        if (item.AboxObjType == obj.ABoxObj && item.ObjOffAddr == Convert.ToInt32(obj.ABoxOffset) + WOder.ObjLength * sfomu && item.OrderName == WOder.OrderName && item.NumABox == WOder.NumABox)
                                         {
                                             isHas = true;
                                             break;
@@ -324,6 +337,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                 // CommReadValue works on what InitMonitObjValue set up.
                 thRead.IsBackground = true;
                 thRead.Start();
+                thReadDev = thRead;
                 //绑定监控列表显示
                 this.Dispatcher.Invoke(new Action(() =>
                 {
