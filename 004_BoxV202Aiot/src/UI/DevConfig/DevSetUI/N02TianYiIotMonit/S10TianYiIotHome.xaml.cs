@@ -90,16 +90,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             try
             {
-                if (TianYiModleObj.DataReportNum <= 0)
+                if (TianYiModleObj.EventReportServeNum <= 0)
                 {
                     MsgHint.Show(MLanguage.Switch("事件上报服务数量为0，请在电信平台新增服务，导入物模型数据后再进行配置", "The number of event reporting services is 0. Please add services on the telecom platform, import object model data, and then configure"));
                     return;
                 }
                 S02DataMonit.Winself.FramePage.Content = new S20EventReportTopicGrid();
             }
-            catch
+            catch (Exception ex)
             {
-
+                MsgHint.Show(ex.Message);
             }
         }
 
@@ -107,16 +107,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             try
             {
-                if (TianYiModleObj.DataReportNum <= 0)
+                if (TianYiModleObj.CommandServeNum <= 0)
                 {
                     MsgHint.Show(MLanguage.Switch("指令下发服务数量为0，请在电信平台新增服务，导入物模型数据后再进行配置", "The number of service delivered by the instruction is 0. Please add a service on the telecom platform and configure it after importing the object model data"));
                     return;
                 }
                 S02DataMonit.Winself.FramePage.Content = new S30CmdIssueTopicGrid();
             }
-            catch
+            catch (Exception ex)
             {
-
+                MsgHint.Show(ex.Message);
             }
         }
 
@@ -124,16 +124,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             try
             {
-                if (TianYiModleObj.DataReportNum <= 0)
+                if (TianYiModleObj.CommandResponseServeNum <= 0)
                 {
                     MsgHint.Show(MLanguage.Switch("指令下发响应服务数量为0，请在电信平台新增服务，导入物模型数据后再进行配置", "The number of response services for instruction delivery is 0. Please add new services on the telecom platform and configure them after importing object model data"));
                     return;
                 }
                 S02DataMonit.Winself.FramePage.Content = new S40CmdResponseTopicGrid();
             }
-            catch
+            catch (Exception ex)
             {
-
+                MsgHint.Show(ex.Message);
             }
         }
         #endregion
