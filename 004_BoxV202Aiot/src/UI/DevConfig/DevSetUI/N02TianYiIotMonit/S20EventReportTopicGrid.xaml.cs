@@ -124,9 +124,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
                    
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MsgHint.Show(ex.Message);
                 }
             }
         }
