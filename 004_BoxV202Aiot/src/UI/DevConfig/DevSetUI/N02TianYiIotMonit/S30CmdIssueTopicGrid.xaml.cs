@@ -124,7 +124,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     InitWinShow();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MsgHint.Show(ex.Message);
+            }
         }
 
         /// <summary>
