@@ -74,6 +74,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
         /// before upload.
         /// </summary>
         private bool isbin = false;
+        private volatile bool uploadEnded = false;
 
        
         public S04DevSystem()
@@ -212,6 +213,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 // The folder is cleared first so that files from an earlier package cannot be read
                 // as this package's UpdateInfo.xml.
                 DeleteDir(GlbObj.Init.PublicDocPath + "\\PELTARO\\BoxManager\\Temp\\Update");
+                if (Directory.Exists(GlbObj.Init.PublicDocPath + "\\PELTARO\\BoxManager\\Temp\\Update"))
+                    throw new Exception(MLanguage.Switch("无法清除旧的升级文件", "Old update files could not be removed"));
                 FastZip fastZip = new FastZip();
                 fastZip.ExtractZip(filepath, GlbObj.Init.PublicDocPath + "\\PELTARO\\BoxManager\\Temp\\Update", "");
                 XmlDataDocument xml = new XmlDataDocument();
@@ -292,6 +295,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                             {
                                 UpdateZipCheck(updataFilePath);
                             }
+                            uploadEnded = false;
                             // WPF windows need an STA thread, so the progress window gets its own
                             // thread apart from the UI thread.
                             Thread TDhandleErrMsg = new Thread(Thread_ShowMsgWinProcess);
@@ -347,6 +351,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             }
             finally
             {
+                uploadEnded = true;
                 // The finally block re-enables the config window after both success and failure.
                 // Invoke marshals the change to the thread that owns the window.
                 this.Dispatcher.Invoke(() =>
@@ -360,8 +365,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
         /// <summary>
         /// Polls the shared counters. While PackageTotal is 0 it sleeps 500 ms. Otherwise it sets
         /// ProScale to PackageNow/PackageTotal*100, truncated (37 of 120 packages gives 30), and
-        /// sleeps 1 s. It closes the window and returns only when both counters are equal and
-        /// non-zero.
+        /// sleeps 1 s. It closes the window and returns when both counters are equal and
+        /// non-zero, or when the upload has ended.
         /// </summary>
         private void Thread_ShowMsgWinProcess()
         {
@@ -380,7 +385,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 {
                     Thread.Sleep(500);
                 }
-                if (BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageTotal == BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageNow && BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0)
+                if ((BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageTotal == BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageNow && BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0) || uploadEnded)
                 {
                     processbar.Close();
                     return;
