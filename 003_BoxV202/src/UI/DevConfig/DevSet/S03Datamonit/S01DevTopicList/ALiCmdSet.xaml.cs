@@ -802,7 +802,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
 
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         private void TbxDevOffInt_PreviewTextInput(object sender, TextCompositionEventArgs e)
