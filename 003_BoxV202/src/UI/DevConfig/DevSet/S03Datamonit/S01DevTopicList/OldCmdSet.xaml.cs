@@ -354,10 +354,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                     // loads that object's address rules.
                     cmbxDataObjName.SelectedIndex = 0;
                 }
-                // Only a format named exactly BIT, in any letter case, shows the M label;
-                // everything else shows D. Saving and placement instead test whether the name
-                // contains BIT.
-                if (cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                // A format whose name contains BIT, in any letter case, shows the M label;
+                // everything else shows D, matching the test used by saving and placement.
+                if (cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     lbAboxObjType.Content = "M";
                 }
@@ -1149,9 +1148,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                 }
                 else
                 {
-                    // In edit mode, commands are skipped when their end address equals the edited
-                    // command's, so the command does not clash with its own old block. This check
-                    // runs even when the list holds no other commands.
+                    // In edit mode, the edited command itself is skipped, so it does not clash with
+                    // its own old block. This check runs even when the list holds no other commands.
                     if (cmbxDataFormat.Text.ToUpper().Contains("BIT"))
                     {
                         OldTopic tempMyTopic = new OldTopic();
@@ -1160,7 +1158,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                         tempMyTopic.ABoxOffset = objaddr.ToString();
                         foreach (OldTopic mtopic in OldTopicDoc.Init.TopicList)
                         {
-                            if (mtopic.ABoxObj == "M" && mtopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (mtopic.ABoxObj == "M" && mtopic != ComDevObj)
                             {
                                 if (mtopic.ABoxStartAdder <= tempMyTopic.ABoxStartAdder && tempMyTopic.ABoxStartAdder <= mtopic.ABoxEndAdder)
                                 {
@@ -1190,7 +1188,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                         tempMyTopic.ABoxOffset = objaddr.ToString();
                         foreach (OldTopic mtopic in OldTopicDoc.Init.TopicList)
                         {
-                            if (mtopic.ABoxObj == "D" && mtopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (mtopic.ABoxObj == "D" && mtopic != ComDevObj)
                             {
                                 if (mtopic.ABoxStartAdder <= tempMyTopic.ABoxStartAdder && tempMyTopic.ABoxStartAdder <= mtopic.ABoxEndAdder)
                                 {
