@@ -650,7 +650,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         /// <summary>
