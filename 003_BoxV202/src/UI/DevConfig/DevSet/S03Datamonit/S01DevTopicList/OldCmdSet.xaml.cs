@@ -497,7 +497,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         #endregion
