@@ -841,7 +841,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         {
             // The result is ignored here. An out-of-range address has already been replaced by
             // StartValue when the box loses focus.
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         private void TbxDevOffInt_PreviewTextInput(object sender, TextCompositionEventArgs e)
