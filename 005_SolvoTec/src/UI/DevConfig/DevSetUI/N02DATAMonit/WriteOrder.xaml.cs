@@ -654,7 +654,14 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
         /// <summary>
         /// Setting Handled to true discards the typed characters before they reach the text box.
