@@ -223,9 +223,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
             else
             {
                 // The trimmed name is compared with ordinal, case-sensitive equality against
-                // MqttDoc.Init.DeviceList; a match shows a message and returns without adding
+                // NornedorMqttDoc.Init.DeviceList; a match shows a message and returns without adding
                 // anything.
-                foreach (MTopic mto in MqttDoc.Init.DeviceList)
+                foreach (NornedorMTopic mto in NornedorMqttDoc.Init.DeviceList)
                 {
                     if (mto.DeviceName == this.tbxDevName.Text.Trim())
                     {
@@ -236,6 +236,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                 // For brand A and protocol B this key is "E-A-B"; it is stored on the main window
                 // as ProtocolEthernet and used both as the ProtocolName lookup key and as
                 // ProtocolFileName.
+                if (cmbxBrand.SelectedValue == null || cmbxProtocol.SelectedValue == null)
+                {
+                    MessageBox.Show("请选择设备品牌和协议");
+                    return;
+                }
                 string ethernet = "E-" + cmbxBrand.SelectedValue.ToString() + "-" + cmbxProtocol.SelectedValue.ToString();
                 S03DataMonit.Winself.ProtocolEthernet = ethernet;
                 // SerialNo "Ethernet" marks the device as a network one; the port and station are
