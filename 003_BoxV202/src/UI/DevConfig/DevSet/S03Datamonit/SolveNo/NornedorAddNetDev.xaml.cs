@@ -214,9 +214,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
             {
                 MessageBox.Show("设备名称不能为空");
             }
-            else if (this.ipbxDevIP.IPAddress.Length <= 7)
+            else if (this.ipbxDevIP.IPAddress.Length < 7)
             {
-                // Reached when IPAddress has seven characters or fewer, which is treated as no
+                // Reached when IPAddress is shorter than seven characters, which is treated as no
                 // address entered.
                 MessageBox.Show("设备IP地址不能为空");
             }
