@@ -327,10 +327,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                 {
                     try
                     {
-                        // The first format node whose name occurs inside the selected text is
-                        // used, so when one name is contained in another, node order in the file
-                        // decides the match.
-                        if (cmbxDataFormat.SelectedValue.ToString().Contains(nowNode.Name))        //循环创建数据对象可选项
+                        // The format node whose name equals the selected text is used.
+                        if (cmbxDataFormat.SelectedValue.ToString() == nowNode.Name)        //循环创建数据对象可选项
                         {
                             try
                             {
@@ -403,7 +401,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                     {
                         // Finds the format node the same way DataObjNameRefresh does, then
                         // searches its children for the element named like the selected object.
-                        if (cmbxDataFormat.SelectedValue.ToString().Contains(nowNode.Name))        //循环创建数据对象可选项
+                        if (cmbxDataFormat.SelectedValue.ToString() == nowNode.Name)        //循环创建数据对象可选项
                         {
                             foreach (XmlNode child in nowNode)                      //循环创建数据对象可选项
                             {
@@ -516,8 +514,18 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
             if (OrderPrtol.ValueMin != "" & OrderPrtol.ValueMax != "")
             {
                 // The typed text is converted from base ViewPower by PrtolNode.SysConvert and must
-                // then parse as a 64-bit integer before it is compared with the range.
-                long ObjValue = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));        //根据进制转为10进制
+                // then parse as a 64-bit integer before it is compared with the range; text that
+                // does not is handled like an out-of-range address.
+                long ObjValue;
+                try
+                {
+                    ObjValue = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));        //根据进制转为10进制
+                }
+                catch
+                {
+                    this.tbxDevOffInt.Text = OrderPrtol.StartValue;
+                    return false;
+                }
                 // The range uses OrderPrtol's ShowValueMin and ShowValueMax, with both ends
                 // inclusive.
                 if (OrderPrtol.ShowValueMin <= ObjValue && ObjValue <= OrderPrtol.ShowValueMax)
@@ -570,7 +578,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
         private void OrdNameCheck()
         {
             // An empty name is rejected outright; a non-empty one must differ from every
-            // ObjectName in MqttDoc.Init.TopicList.
+            // ObjectName in NornedorMqttDoc.Init.TopicList.
             if (this.tbxOrdName.Text.Length > 0)
             {
                 // In edit mode an unchanged name is accepted without searching, so the command is
@@ -581,7 +589,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                 }
                 else
                 {
-                    foreach (MTopic nowObj in MqttDoc.Init.TopicList)
+                    foreach (NornedorMTopic nowObj in NornedorMqttDoc.Init.TopicList)
                     {
                         if (this.tbxOrdName.Text == nowObj.ObjectName)
                         {
@@ -709,7 +717,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
         {
             // Picks the start of a free slot in local memory for the command: M addresses for bit
             // data, D addresses for word data, with slots never placed below 1000. Any error is
-            // shown and "" is returned, and the caller stores that value as the offset.
+            // shown and "" is returned, and the caller then stops without saving.
             try
             {
                 // New command: scan existing topics of the same memory kind for the highest end
@@ -760,7 +768,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                     tmpOrd.ABoxOffset = "999";
                                     tmpOrd.Num = "1";
                                     NewBoxTocOrd.Add(tmpOrd);
-                                    foreach (MTopic nowOrd in MqttDoc.Init.TopicList)
+                                    foreach (NornedorMTopic nowOrd in NornedorMqttDoc.Init.TopicList)
                                     {
                                         if (nowOrd.ABoxObj == "M")
                                         {
@@ -1116,6 +1124,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                         XiaoShuWei = this.cmbxXiaoShuWei.SelectedIndex,         //系数小数位
                         ReMark = this.tbxReMark.Text
                     };
+                    if (ComNode.ABoxOffset == "")
+                    {
+                        return;
+                    }
                     if (OrderPrtol.ReadOnly.ToUpper() == "TRUE")                             //PLC对象类型是否只读
                     {
                         ComNode.CmdType = "RO";                                              //对象只读
@@ -1177,7 +1189,12 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                 {
                     // Must come first: AboxObjOffParse compares the new size and format with
                     // ComDevObj's old DataFormat and NumABox, which the lines below overwrite.
-                    ComDevObj.ABoxOffset = AboxObjOffParse();                                 //Abox对象偏移处理
+                    string tmpABoxOffset = AboxObjOffParse();                                 //Abox对象偏移处理
+                    if (tmpABoxOffset == "")
+                    {
+                        return;
+                    }
+                    ComDevObj.ABoxOffset = tmpABoxOffset;
                     ComDevObj.ObjectName = this.tbxOrdName.Text;                         //对象名称
                     if (OrderPrtol.ReadOnly.ToUpper() == "TRUE")                                  //PLC对象类型是否只读
                     {
