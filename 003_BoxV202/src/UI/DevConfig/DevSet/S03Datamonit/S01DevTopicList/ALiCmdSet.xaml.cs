@@ -778,7 +778,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                 DataObjNameRefresh();
                 // Bit formats map to ABox M registers and all others to D registers; the same rule
                 // sets ABoxObj when the topic is saved.
-                if (cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                if (cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     lbAboxObjType.Content = "M";
                 }
