@@ -621,7 +621,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                 // Bit formats map into the M area and all others into D; AboxObjOffParse and
                 // BtnOK_Click use the same split.
-                if (this.cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                if (this.cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     lbAboxObjType.Content = "M";
                 }
