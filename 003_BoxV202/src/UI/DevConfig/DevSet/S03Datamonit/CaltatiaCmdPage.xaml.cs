@@ -812,7 +812,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             {
 
                 DataObjNameRefresh();
-                if (cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                if (cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     // The letter follows the same rule BtnOK_Click uses for ABoxObj: M for a BIT
                     // format, D for every other format.
