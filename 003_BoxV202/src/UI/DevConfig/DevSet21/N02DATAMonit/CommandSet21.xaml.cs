@@ -1373,7 +1373,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
         }
         /// <summary>
         /// Checks the note of whichever panel is visible: its characters must be accepted by
-        /// IsXMLDocStr and it may be at most 20 bytes. A single-panel note of exactly "-" is
+        /// IsXMLDocStr and it may be at most 20 bytes. A note of exactly "-" is
         /// accepted without further checks.
         /// </summary>
         private void OrderNoteCheck()
@@ -1386,7 +1386,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             }
             if (mtbxNote.IsVisible)
             {
-                if (tbxNote.Text == "-") return;
+                if (mtbxNote.Text == "-") return;
                 if (!StringFormat.IsXMLDocStr(mtbxNote.Text)) throw new Exception(MLanguage.Switch("指令备注包含非法字符，请重新编辑", "Topic note contains illegal characters, please re-edit"));
                 if (StringFormat.GetByteLength(mtbxNote.Text) > 20) throw new Exception(MLanguage.Switch("指令备注过长，请重新编辑", "Topic note is too long, please edit again"));
             }
