@@ -412,8 +412,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 
         #region 功能事件
         /// <summary>
-        /// Rebuilds the MQTT type list for the selected format and resets the interval box; any
-        /// exception, including one from the interval lines, is dropped silently.
+        /// Rebuilds the MQTT type list for the selected format and sets the interval box state; any
+        /// exception is dropped silently.
         /// </summary>
         private void RefreshMDataType()
         {
@@ -441,12 +441,15 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                 // The first remaining type is selected, so every format change resets the MQTT
                 // type.
                 cmbxMDataType.SelectedIndex = 0;
-                // With a condition or fixed-cycle trigger the interval is taken from the edited
-                // topic's stored value.
+                // With a condition or fixed-cycle trigger the interval box is enabled and keeps
+                // its text, getting 5 only when empty.
                 if (cmbxTrigger.SelectedIndex > 0)
                 {
                     nbxPubTime.IsEnabled = true;
-                    nbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
+                    if (nbxPubTime.Text == "")
+                    {
+                        nbxPubTime.Number = 5;
+                    }
                 }
                 else
                 {
@@ -1158,9 +1161,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     }
                                 }
                             }
-                            // No M block yet gives 10; if the highest M block ends at 15 the
-                            // candidate is 16.
-                            if (LastEndAddr <= 0)
+                            // A highest M end of 9 or less gives 10; if the highest M block ends
+                            // at 15 the candidate is 16.
+                            if (LastEndAddr <= 9)
                                 return "10";
                             // Throw-away topic built only so ComTopic can work out the end address
                             // and size (ABoxEndAdder, NumABox) of a block at the candidate offset.
