@@ -620,8 +620,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
 
         /// <summary>
         /// Variant used by OK that throws instead of resetting the box. It tests both the start and
-        /// the end, where end = start + AddrAdd × BatchNum. For a start of 100, an increment of 2
-        /// and 10 commands, the end is 120, and both 100 and 120 must lie within the protocol's
+        /// the end, where end = start + AddrAdd × (BatchNum - 1). For a start of 100, an increment of 2
+        /// and 10 commands, the end is 118, and both 100 and 118 must lie within the protocol's
         /// shown range.
         /// </summary>
         private void CheckDevOffInt(bool isthrow)
@@ -629,7 +629,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
             if (OrderPrtol.ValueMin != "" && OrderPrtol.ValueMax != "")
             {
                 long lngOff = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));
-                long lngEnd = lngOff + nbxAddrAdd.Number * nbxBatchNum.Number;
+                long lngEnd = lngOff + nbxAddrAdd.Number * (nbxBatchNum.Number - 1);
                 if (OrderPrtol.ShowValueMin <= lngOff && lngOff <= OrderPrtol.ShowValueMax && OrderPrtol.ShowValueMin <= lngEnd && lngEnd <= OrderPrtol.ShowValueMax)
                     return;
                 throw new Exception("地址范围超出设备协议限制范围！");
@@ -1038,7 +1038,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
 
         /// <summary>
         /// Allocates one internal register offset per new command, in area M for bit formats and
-        /// area D for all others. Each offset is one past the highest end address used in that
+        /// area D for all others. Each offset is normally one past the highest end address used in that
         /// area, and 10 is the lowest offset handed out. After each allocation a placeholder with
         /// the same format and type is appended to the topic list, so the next iteration starts
         /// after it. If D topics end at 25, the first new offset is 26. All errors are rethrown
@@ -1086,7 +1086,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                     checkCmd.MqttNum = "1";
                                     checkCmd.ABoxOffset = (intOffMax + 1).ToString();
                                     // If a command placed one past the current maximum would end
-                                    // beyond LoadParam.Init.ABoxMaxAddr, allocation stops with the
+                                    // beyond LoadParam.Init.ABoxMaxAddr, a gap between existing
+                                    // topics is taken, or allocation stops with the
                                     // insufficient-space exception.
                                     if (checkCmd.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                     {
@@ -1121,11 +1122,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                                 break;
                                             }
                                         }
-                                        throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
+                                        if (aboxoffie[i] == 0)
+                                            throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
                                     }
                                     // The normal case: the command goes directly after the highest
                                     // end address in the area.
-                                    aboxoffie[i] = intOffMax + 1;
+                                    else
+                                        aboxoffie[i] = intOffMax + 1;
                                 }
 
                             }
@@ -1185,9 +1188,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                                 break;
                                             }
                                         }
-                                        throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
+                                        if (aboxoffie[i] == 0)
+                                            throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
                                     }
-                                    aboxoffie[i] = intOffMax + 1;
+                                    else
+                                        aboxoffie[i] = intOffMax + 1;
                                 }
 
                             }
@@ -1325,7 +1330,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
         {
             if (nbxBatchNum.Number > MaxOrderNum)
                 throw new Exception("指令条数最大不能超过500，目前还允许添加" + MaxOrderNum.ToString() + "条");
-            if (nbxAddrAdd.Number > 1000 && nbxAddrAdd.Number < -1000)
+            if (nbxAddrAdd.Number > 1000 || nbxAddrAdd.Number < -1000)
                 throw new Exception("地址增量取值异常，请重新填写!");
         }
 
