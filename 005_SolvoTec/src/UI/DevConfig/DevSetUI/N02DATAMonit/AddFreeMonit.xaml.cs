@@ -165,7 +165,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         private void NbxObjNum_LostFocus(object sender, RoutedEventArgs e)
         {
             // An out-of-range count is reset to 1, not 0, so the batch still adds one object.
-            if (nbxObjNum.Number < 0 || nbxObjNum.Number > 99)
+            if (nbxObjNum.Number < 0 || nbxObjNum.Number > 100)
             {
                 nbxObjNum.Number = 1;
                 MsgHint.Show(MLanguage.Switch("批量监控数量不能超过100个", "Batch monitoring quantity shall not exceed 100"));
