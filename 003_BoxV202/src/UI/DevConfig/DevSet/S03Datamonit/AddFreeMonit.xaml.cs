@@ -139,9 +139,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
         private void NbxObjNum_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Counts outside 0 to 99 are reset to 1 with a message; a count of 0 is accepted and
+            // Counts outside 0 to 100 are reset to 1 with a message; a count of 0 is accepted and
             // makes OK add nothing.
-            if (nbxObjNum.Number < 0 || nbxObjNum.Number > 99)
+            if (nbxObjNum.Number < 0 || nbxObjNum.Number > 100)
             {
                 nbxObjNum.Number = 1;
                 MsgHint.Show(MLanguage.Switch("批量监控数量不能超过100个", "Batch monitoring quantity shall not exceed 100"));
