@@ -116,7 +116,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             // A stored selection shorter than two characters counts as none, and the first brand
             // is chosen instead. Choosing it raises SelectionChanged, which fills the protocol
             // box.
-            if (MonitPageObj.ProtocolSelect.Length >= 2)
+            if (MonitPageObj.ProtocolSelect.Length >= 2 && PlcComm.Init.GetPlcComProtocol(MonitPageObj.ProtocolSelect) != null)
             {
                 cmbxBrand.SelectedValue = PlcComm.Init.GetPlcComProtocol(MonitPageObj.ProtocolSelect).BrandShow;
                 // Called explicitly so that the protocol list for the restored brand exists before
