@@ -89,7 +89,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                 // name; setting SelectedValue raises the brand SelectionChanged, so the protocol
                 // list is rebuilt there and once more by the explicit call before the bus name is
                 // chosen.
-                if (MonitPageObj.ProtocolSelect.Length >= 2)
+                if (MonitPageObj.ProtocolSelect.Length >= 2 && PlcComm.Init.GetPlcComProtocol(MonitPageObj.ProtocolSelect) != null)
                 {
                     cmbxBrand.SelectedValue = PlcComm.Init.GetPlcComProtocol(MonitPageObj.ProtocolSelect).BrandShow;
                     RefrushPtolContent();
