@@ -99,7 +99,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 // A ProtocolSelect of two or more characters counts as a previous choice. The
                 // brand must be selected and the protocol list refreshed before the protocol can
                 // be matched by its shown name.
-                if (this.MonitPageObj.ProtocolSelect.Length >= 2)
+                if (this.MonitPageObj.ProtocolSelect.Length >= 2 && Init.GetPlcComProtocol(this.MonitPageObj.ProtocolSelect) != null)
                 {
                     this.cmbxBrand.SelectedValue = Init.GetPlcComProtocol(this.MonitPageObj.ProtocolSelect).BrandShow;
                     this.RefrushPtolContent();
