@@ -306,7 +306,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                 if(cmbxPubMode.SelectedIndex==1&&cmbxTrigger.SelectedIndex>0)
                 {
                     this.nbxPubTime.IsEnabled = true;
-                    nbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
+                    if (nbxPubTime.Text == "")
+                    {
+                        nbxPubTime.Number = 5;
+                    }
                 }
                 else
                 {
@@ -582,10 +585,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
             if (OrderPrtol.ValueMin != "" && OrderPrtol.ValueMax != "")
             {
                 long iv = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));
-                // End value is start plus increment times count, e.g. start 100, increment 2,
-                // count 5 gives 110, and both 100 and 110 must lie inside the shown bounds; a
-                // negative increment moves the end downward and it is checked the same way.
-                long endvalue = iv + nbxAddrAdd.Number * nbxBatchNum.Number;
+                // End value is start plus increment times count less one, e.g. start 100,
+                // increment 2, count 5 gives 108, and both 100 and 108 must lie inside the shown
+                // bounds; a negative increment moves the end downward and it is checked the same
+                // way.
+                long endvalue = iv + nbxAddrAdd.Number * (nbxBatchNum.Number - 1);
                 if (OrderPrtol.ShowValueMin <= iv && iv <= OrderPrtol.ShowValueMax && OrderPrtol.ShowValueMin <= endvalue && endvalue <= OrderPrtol.ShowValueMax)
                     return;
                 else
@@ -1088,11 +1092,13 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                                 break;
                                             }
                                         }
-                                        throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
+                                        if (ABoxStartObj[index] == 0)
+                                            throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
                                     }
                                     // Normal case: the new offset follows the area's highest end,
                                     // e.g. comx 25 gives 26.
-                                    ABoxStartObj[index] = comx + 1;
+                                    else
+                                        ABoxStartObj[index] = comx + 1;
                                 }
                             }
                             else
@@ -1151,9 +1157,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                                 break;
                                             }
                                         }
-                                        throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
+                                        if (ABoxStartObj[index] == 0)
+                                            throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
                                     }
-                                    ABoxStartObj[index] = comx + 1;
+                                    else
+                                        ABoxStartObj[index] = comx + 1;
                                 }
                             }
                         }
