@@ -609,7 +609,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         if (this.cmbxTrigger.SelectedIndex > 0)
                         {
                             this.nbxPubTime.IsEnabled = true;
-                            this.nbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
+                            if (this.nbxPubTime.Text == "")
+                            {
+                                this.nbxPubTime.Number = 5;
+                            }
                         }
                         else
                         {
@@ -663,14 +666,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     }
                     this.mcmbxMqttType.SelectedIndex = 0;
                     #region 发布模式
-                    // In the bulk panel the fixed-period trigger is index 1. The interval falls
-                    // back to 5 when the box is still empty after loading.
+                    // In the bulk panel the fixed-period trigger is index 1. The interval keeps its
+                    // text and gets 5 only when the box is empty.
                     if (this.mScmbxPubMode.SelectedIndex == 1)
                     {
                         if (this.mcmbxTrigger.SelectedIndex == 1)
                         {
                             this.mSnbxPubTime.IsEnabled = true;
-                            this.mSnbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
                             if (this.mSnbxPubTime.Text == "")
                             {
                                 this.mSnbxPubTime.Number = 5;
