@@ -320,7 +320,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                 {
 
                     nbxPubTime.IsEnabled = true;
-                    nbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
+                    if (nbxPubTime.Text == "")
+                    {
+                        nbxPubTime.Number = 5;
+                    }
 
                 }
                 else
