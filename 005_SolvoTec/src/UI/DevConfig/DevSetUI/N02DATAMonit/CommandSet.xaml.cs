@@ -638,12 +638,14 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     cmbxMqttType.SelectedIndex = 0;
 
                     // The interval stays active only for the second publish mode with a trigger
-                    // other than value change. It is seeded from the edited topic's stored
-                    // interval.
+                    // other than value change, defaulting to 5 when empty.
                     if (cmbxPubMode.SelectedIndex == 1 && cmbxTrigger.SelectedIndex > 0)
                     {
                         nbxPubTime.IsEnabled = true;
-                        nbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
+                        if (nbxPubTime.Text == "")
+                        {
+                            nbxPubTime.Number = 5;
+                        }
                     }
                     else
                     {
@@ -688,11 +690,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     mcmbxMqttType.SelectedIndex = 0;
 
                     // In array mode only the second trigger entry, fixed cycle, uses an interval.
-                    // A box still empty after loading the stored value falls back to 5.
+                    // An empty box falls back to 5.
                     if (mScmbxPubMode.SelectedIndex == 1 && mcmbxTrigger.SelectedIndex == 1)
                     {
                         mSnbxPubTime.IsEnabled = true;
-                        mSnbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
                         if (mSnbxPubTime.Text == "")
                         {
                             mSnbxPubTime.Number = 5;
