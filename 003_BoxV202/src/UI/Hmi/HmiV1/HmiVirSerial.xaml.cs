@@ -133,6 +133,8 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                         // which matches the numbering of System.IO.Ports.Parity.
                         ComToTcp0.Start("COM210", ip, 1196, cmbxC0CheckBit.SelectedIndex);
                     }
+                    else
+                        throw new Exception(MLanguage.Switch("Com1虚拟串口创建失败", "Com1 virtual serial port creation failed"));
                 }
                 win1.ProScale = 70;
 
@@ -143,6 +145,8 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                         ComToTcp1 = new ComToTcp();
                         ComToTcp1.Start("COM211", ip, 1199, cmbxC1CheckBit.SelectedIndex);
                     }
+                    else
+                        throw new Exception(MLanguage.Switch("Com2虚拟串口创建失败", "Com2 virtual serial port creation failed"));
                 }
                 win1.ProScale = 80;
 
@@ -182,7 +186,8 @@ namespace BoxV2_02.UI.Hmi.HmiV1
 
                 try
                 {
-                    VSPD.DeleteAll();
+                    if (!VSPD.DeleteAll())
+                        throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                 }
                 catch (Exception e)
                 {
