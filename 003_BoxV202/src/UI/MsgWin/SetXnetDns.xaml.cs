@@ -80,7 +80,7 @@ namespace BoxV2_02.UI.MsgWin
 					XmlDocument xmlDocument = new XmlDocument();
 					xmlDocument.Load(text);
 					XmlElement xmlElement = (XmlElement)xmlDocument.SelectSingleNode("Config/RemoteCfg/DispatchServerName");
-					xmlElement.InnerXml = tbxSerDns.Text;
+					xmlElement.InnerText = tbxSerDns.Text;
 					xmlDocument.Save(text);
 					if (XNetComm.Init.MainCom != null)
 					{
