@@ -72,7 +72,7 @@ namespace BoxUser.UI.MsgWin
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.Load(tfilepath);
                     XmlElement xele = (XmlElement) xmlDoc.SelectSingleNode("Config/RemoteCfg/DispatchServerName");
-                    xele.InnerXml = tbxSerDns.Text;
+                    xele.InnerText = tbxSerDns.Text;
 
                     xmlDoc.Save(tfilepath);
 
