@@ -100,7 +100,7 @@ namespace BoxUser.Business
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(PublicDocPath + @"\PELTARO\XNET\COMCfg.xml");
-                return xmlDoc.SelectSingleNode("Config/RemoteCfg/DispatchServerName").InnerXml;
+                return xmlDoc.SelectSingleNode("Config/RemoteCfg/DispatchServerName").InnerText;
             }
             catch
             {
