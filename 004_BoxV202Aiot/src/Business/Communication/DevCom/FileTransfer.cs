@@ -213,7 +213,7 @@ namespace BoxV2_02_Aiot.Business.Communication.DevCom
         /// Single-slot mailbox shared by the broker receive handler and the waiting loops; only the
         /// latest message is kept.
         /// </summary>
-        private bool _isrecive = false;
+        private volatile bool _isrecive = false;
         private byte[] ReciveData;
         public bool IsRecive
         {
