@@ -261,7 +261,7 @@ namespace BoxV2_02.Business.Communication.DevCom22
             IsRecive = true;
         }
 
-        private bool _isrecive;
+        private volatile bool _isrecive;
 
         /// <summary>
         /// Polls every 1 ms until a stored payload matches the request's marker at byte 0 and its
