@@ -155,13 +155,14 @@ namespace BoxUser.UI.Hmi.HmiV1
                 if (Coms[0].Length > 1)
                 {
                     // The combo text has no "(Using)" suffix here, because CheckSerialUse rejected
-                    // any such text. If CreatePair returns false, this channel is skipped
-                    // silently.
+                    // any such text. If CreatePair returns false, the start fails.
                     if (VSPD.CreatePair(cmbxC0SelectSNo.Text, "COM210"))
                     {
                         ComToTcp0 = new ComToTcp();
                         ComToTcp0.Start("COM210", IpStr, 1196, cmbxC0CheckBit.SelectedIndex);
                     }
+                    else
+                        throw new Exception(MLanguage.Switch("Com1虚拟串口创建失败", "Com1 virtual serial port creation failed"));
 
                 }
                 winPro.ProScale = 70;
@@ -173,6 +174,8 @@ namespace BoxUser.UI.Hmi.HmiV1
                         ComToTcp1 = new ComToTcp();
                         ComToTcp1.Start("COM211", IpStr, 1199, cmbxC1CheckBit.SelectedIndex);
                     }
+                    else
+                        throw new Exception(MLanguage.Switch("Com2虚拟串口创建失败", "Com2 virtual serial port creation failed"));
 
                 }
                 winPro.ProScale =80;
@@ -218,7 +221,8 @@ namespace BoxUser.UI.Hmi.HmiV1
                     // Runs after the bridges have been disposed, so they no longer hold the paired
                     // ports when the pairs are removed. A failure here is reported but exit
                     // continues.
-                    VSPD.DeleteAll();
+                    if (!VSPD.DeleteAll())
+                        throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                 }
                 catch (Exception ex1)
                 {
