@@ -40,8 +40,8 @@ namespace SolvoTec.UI.MsgWin
         {
             if (!MLanguage.IsChinese)
             {
-                this.Title = "Remote service";
-                lbtitle.Content = "XNet Server domain name Settings";
+                this.Title = "WiFi Scan";
+                lbtitle.Content = "Select a WiFi hotspot";
                 btnCancel.Content = "Cancel";
                 btnEnter.Content = "Setting";
             }
