@@ -79,7 +79,7 @@ namespace SolvoTec.Business.ConfigDoc
         public string ValueMax { get; set; }
         /// <summary>
         /// StartValue is read in base ViewPower; for example, "1A" with ViewPower "16" gives 26.
-        /// When StartValue contains a dot, only the text from the dot onward is passed to
+        /// When StartValue contains a dot, only the text before the dot is passed to
         /// SysConvert.
         /// </summary>
         public long ShowValueMin
@@ -89,7 +89,7 @@ namespace SolvoTec.Business.ConfigDoc
                 var startnum = StartValue;
                 if (StartValue.Contains("."))
                 {
-                    startnum = StartValue.Substring(StartValue.IndexOf("."));
+                    startnum = StartValue.Substring(0, StartValue.IndexOf("."));
                 } 
                 var mins = Convert.ToInt64(SysConvert(startnum, ViewPower));
                 return mins;
