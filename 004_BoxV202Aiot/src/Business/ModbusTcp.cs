@@ -119,7 +119,7 @@ namespace BoxV2_02_Aiot.Business
                     // before this point.
                     ComSocket.ReceiveTimeout = ReciveTimeout;
                     resuir.IsSuccess = true;
-                    resuir.ErrorCode = ErrorType.TcpConnectError;
+                    resuir.ErrorCode = ErrorType.Succed;
                     resuir.Message = "成功";
 
                     return resuir;
