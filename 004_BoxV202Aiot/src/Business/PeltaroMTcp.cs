@@ -161,7 +161,7 @@ namespace BoxV2_02_Aiot.Business
                 ComSocket.ReceiveTimeout = ReciveTimeout;
 
                 res.IsSuccess = true;
-                res.ErrorCode = ErrorType.TcpConnectError;
+                res.ErrorCode = ErrorType.Succed;
                 res.Message = "成功";
                 return res;
             }
@@ -1172,7 +1172,7 @@ namespace BoxV2_02_Aiot.Business
             Result generalcheck = GeneralErrorCheck(mobjtype, startaddr, writentns, true);
             if (!generalcheck.IsSuccess) return generalcheck;
 
-            ushort modbusaddr = XNetToModbus.XNetRegConvert(mobjtype, startaddr, (ushort)writebytes.Length);
+            ushort modbusaddr = XNetToModbus.XNetRegConvert(mobjtype, startaddr, writentns);
             // The value 0xFFFF sends the write through the XNetType framing; otherwise it goes to
             // holding registers with function 16.
             if (modbusaddr == 0xFFFF) return WriteRegsByte(mobjtype, startaddr, writebytes);
