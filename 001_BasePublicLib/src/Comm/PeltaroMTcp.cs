@@ -1001,8 +1001,7 @@ namespace BasePublicLib.Comm
             if (checkresult.IsSuccess == false)
                 return checkresult;
 
-            // The converter receives the padded byte count.
-            ushort startaddr1 = XNetToModbus.XNetRegConvert(mobjtype, startaddr, (ushort)writebytes.Length);
+            ushort startaddr1 = XNetToModbus.XNetRegConvert(mobjtype, startaddr, length1);
             if (startaddr1 == ushort.MaxValue)
                 return WriteRegsByte(mobjtype, startaddr, writebytes);
             else
