@@ -75,7 +75,7 @@ namespace BoxV2_02_Aiot.Business
                     // Applies the stored receive timeout to the new socket.
                     ComSocket.ReceiveTimeout = ReciveTimeout;
                     ret.IsSuccess = true;
-                    ret.ErrorCode = ErrorType.TcpConnectError;
+                    ret.ErrorCode = ErrorType.Succed;
                     ret.Message = "成功";
 
                     return ret;
