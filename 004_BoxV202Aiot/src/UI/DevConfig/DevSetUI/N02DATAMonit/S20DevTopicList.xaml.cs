@@ -91,9 +91,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
         /// </summary>
         public void RefrushDevOrder(string ifsname)
         {
-            // Batch add is offered only when ServiceType is "0", and every other value hides it
-            // again on each refresh.
-            if (AboxInfo.Init.UserMqtt.ServiceType == "0") BtnCreatBatch.Visibility = Visibility.Visible;
+            // Batch add is offered only when ServiceType is "0" and the monitor grid is shown; any
+            // other case hides it again on each refresh.
+            if (AboxInfo.Init.UserMqtt.ServiceType == "0" && datagrid.Visibility == Visibility.Visible) BtnCreatBatch.Visibility = Visibility.Visible;
             else BtnCreatBatch.Visibility = Visibility.Hidden;
             // e.g. an ifsname of "COM1" and a device named "Dev1" give "ComPort: COM1 (Dev1)" in
             // English.
