@@ -414,6 +414,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork
         public void RefreshConfigInfo()
         {
             this.ChecckFormat();
+            if (this.cmbxMode.SelectedItem == null)
+            {
+                throw new Exception(MLanguage.Switch("请选择上网方式！", "Please select a WorkMode!"));
+            }
+
             // wanParam1 is the shared first-priority record on S01NetWork. This method writes only
             // into it and leaves NetParamObj unchanged, so the DHCP handlers can still refill from
             // the saved values.
