@@ -365,6 +365,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N01NETWork
         public void RefreshConfigInfo()
         {
             ChecckFormat();
+            if (cmbxMode.SelectedItem == null) throw new Exception(MLanguage.Switch("请选择工作模式！", "Please select a work mode!"));
             // The target is the hosting window's wanParam1, not NetParamObj, so the values loaded
             // into the page are not the ones written here.
             WanParam21 tempParamObj = S01NetWork.WinSelf.wanParam1;
