@@ -325,6 +325,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork
         {
             //检查是否存在格式错误
             ChecckFormat();
+            if (cmbxMode.SelectedItem == null) throw new Exception(MLanguage.Switch("请选择工作模式！", "Please select a work mode!"));
             //刷新
             WanParam21 wanParam = S01NetWork.WinSelf.wanParam2;
             // Modes are matched by display text and then stored as language-independent tokens.
