@@ -271,6 +271,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork
             // Validation runs before any field is written, so rejected input leaves wanParam3
             // unchanged.
             this.ChecckFormat();
+            if (cmbxMode.SelectedItem == null) throw new Exception(MLanguage.Switch("请选择工作模式！", "Please select a work mode!"));
 
             WanParam21 wParam = S01NetWork.WinSelf.wanParam3;
 
