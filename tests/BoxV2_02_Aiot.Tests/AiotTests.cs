@@ -366,9 +366,12 @@ namespace BoxV2_02_Aiot.Tests
         public void TheRefreshDropsATopicNoLongerInTheModel()
         {
             Seed.FillAiotBox("10000000000000043", "12345678");
+            AboxInfo.Init.TopicParam.NetDeviceGroup[0].WriteTopicAdd(new WriteTopic { OrderName = "SetPoint" });
             JObject saved = (JObject)AboxInfo.Init.SaveConfigInfo(new List<ConfigType> { ConfigType.DeviceTopic }).Value;
             AboxInfo.Init.TopicParam.LoadJsonInfo((JObject)saved["DeviceTopic"]);
 
+            // The rebuilt device keeps its write commands.
+            Assert.Equal(new[] { "SetPoint" }, AboxInfo.Init.TopicParam.GetTotalWriteTopic().Select(t => t.OrderName));
             List<ComTopic> kept = AboxInfo.Init.TopicParam.GetTotalMonitorTopic();
             Assert.DoesNotContain(kept, t => t.TianYiIdentifier == "gone");
             Assert.Contains(kept, t => t.TianYiIdentifier == "temp" && t.ABoxOffset == "0");
