@@ -123,10 +123,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     string _SoftVerMain = RegBuf[30].ToString();
                     string _SoftVerSub = RegBuf[31].ToString();
                     string _SoftVerDate = RegBuf[32].ToString();
-                    string _TempZone = Convert.ToInt16(RegBuf[33]).ToString();
+                    string _TempZone = unchecked((short)RegBuf[33]).ToString();
                     // The minus sign is put in front of the converted value, so a register of 8
                     // shows as -8 and a register of 0 shows as -0.
-                    string _TimeZone = "-" + Convert.ToInt16(RegBuf[34]).ToString();
+                    string _TimeZone = "-" + unchecked((short)RegBuf[34]).ToString();
 
                     // Registers 40 to 45 are joined into date and time text without zero padding,
                     // so 9 shows as 9 and not 09. The time parts use a full-width colon.
