@@ -895,8 +895,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             
             // The name rules run in order: not empty, only allowed characters per IsChineseName03,
             // at most 20 bytes by GetByteLength, not purely a number, and unique among the
-            // device's topics. An edited topic that keeps its name returns before the number and
-            // uniqueness tests, so it is not reported as a duplicate of itself.
+            // device's topics. An edited topic that keeps its name on its own device returns before
+            // the number and uniqueness tests, so it is not reported as a duplicate of itself.
             if (tbxOrdName.Text.Length > 0)
             {
                 if(StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -906,7 +906,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     {
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                     // An empty result from GetDelIndexName is treated as a name made only of
                     // digits.
                     string num = N02DATAMonit.S02DeviceTopic.CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
