@@ -1706,10 +1706,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         cctop1.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic iitem in Alltopic)
                         {
-                            // When editing, a topic is skipped if its end address equals the
-                            // edited topic's current end. This lets the topic keep or overlap its
-                            // own old range.
-                            if (iitem.ABoxObj == "M" && iitem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // When editing, the edited topic itself is skipped. This lets the
+                            // topic keep or overlap its own old range.
+                            if (iitem.ABoxObj == "M" && ComTopicObj != iitem)
                             {
                                 if (iitem.ABoxStartAdder <= cctop1.ABoxStartAdder && cctop1.ABoxStartAdder <= iitem.ABoxEndAdder)
                                 {
@@ -1740,7 +1739,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         cctop1.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic iitem in Alltopic)
                         {
-                            if (iitem.ABoxObj == "D" && iitem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (iitem.ABoxObj == "D" && ComTopicObj != iitem)
                             {
                                 if (iitem.ABoxStartAdder <= cctop1.ABoxStartAdder && cctop1.ABoxStartAdder <= iitem.ABoxEndAdder)
                                 {
