@@ -1462,10 +1462,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         newtopic.ABoxOffset = objaddr.ToString();
                         foreach (var item in TotalComtopic)
                         {
-                            // When editing, topics ending at the same address as the edited one
-                            // are skipped, so the topic's own current slot is not counted as
-                            // occupied; any other topic with that end address is skipped too.
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // When editing, the edited topic itself is skipped, so its own current
+                            // slot is not counted as occupied.
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= newtopic.ABoxStartAdder && newtopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
@@ -1496,7 +1495,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         newtopic.ABoxOffset = objaddr.ToString();
                         foreach (var item in TotalComtopic)
                         {
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= newtopic.ABoxStartAdder && newtopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
