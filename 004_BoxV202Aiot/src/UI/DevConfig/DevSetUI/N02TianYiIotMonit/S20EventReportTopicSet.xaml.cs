@@ -1650,7 +1650,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (ComTopic item in topiclist)
                         {
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= thistopict.ABoxStartAdder
                                 && thistopict.ABoxStartAdder <= item.ABoxEndAdder)
@@ -1689,7 +1689,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         {
 
 
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= thistopict.ABoxStartAdder
                                 && thistopict.ABoxStartAdder <= item.ABoxEndAdder)
