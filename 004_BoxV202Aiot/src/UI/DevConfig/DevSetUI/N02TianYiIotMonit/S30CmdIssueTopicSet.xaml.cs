@@ -1703,7 +1703,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (ComTopic topic in topiclist)
                         {
-                            if (topic.ABoxObj == "M" && topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (topic.ABoxObj == "M" && ComTopicObj != topic)
                             {
                                 if (topic.ABoxStartAdder <= tmp.ABoxStartAdder && tmp.ABoxStartAdder <= topic.ABoxEndAdder)
                                 {
@@ -1737,7 +1737,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (ComTopic topic in topiclist)
                         {
-                            if (topic.ABoxObj == "D" && topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (topic.ABoxObj == "D" && ComTopicObj != topic)
                             {
                                 if (topic.ABoxStartAdder <= tmp.ABoxStartAdder && tmp.ABoxStartAdder <= topic.ABoxEndAdder)
                                 {
