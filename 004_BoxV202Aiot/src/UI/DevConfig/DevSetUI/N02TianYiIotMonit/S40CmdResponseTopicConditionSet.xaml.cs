@@ -1872,9 +1872,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (Business.ConfigDoc.ComTopic com in totaltopiclist)
                         {
-                            // When editing, a topic whose end address equals the edited topic's is
-                            // skipped, so the topic does not collide with its own current slot.
-                            if (com.ABoxObj == "M" && com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // When editing, the edited topic itself is skipped, so it does not
+                            // collide with its own current slot.
+                            if (com.ABoxObj == "M" && ComTopicObj != com)
                             {
                                 if (com.ABoxStartAdder <= newd.ABoxStartAdder && newd.ABoxStartAdder <= com.ABoxEndAdder)
                                 {
@@ -1908,7 +1908,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         foreach (Business.ConfigDoc.ComTopic com in totaltopiclist)
                         {
                             // 与指定字对象 区分开
-                            if (com.ABoxObj == "D" && com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (com.ABoxObj == "D" && ComTopicObj != com)
                             {
                                 if (com.ABoxStartAdder <= newd.ABoxStartAdder && newd.ABoxStartAdder <= com.ABoxEndAdder)
                                 {
