@@ -1508,9 +1508,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         curtopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic tct in topiclist)
                         {
-                            // An edited topic skips saved topics whose end address equals its own
-                            // saved end, so its current slot does not count as taken.
-                            if (tct.ABoxObj == "M" && tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // An edited topic skips itself, so its current slot does not count as
+                            // taken.
+                            if (tct.ABoxObj == "M" && ComTopicObj != tct)
                             {
                                 if (tct.ABoxStartAdder <= curtopic.ABoxStartAdder && curtopic.ABoxStartAdder <= tct.ABoxEndAdder)
                                 {
@@ -1542,7 +1542,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         curtopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic tct in topiclist)
                         {
-                            if (tct.ABoxObj == "D" && tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (tct.ABoxObj == "D" && ComTopicObj != tct)
                             {
                                 if (tct.ABoxStartAdder <= curtopic.ABoxStartAdder && curtopic.ABoxStartAdder <= tct.ABoxEndAdder)
                                 {
