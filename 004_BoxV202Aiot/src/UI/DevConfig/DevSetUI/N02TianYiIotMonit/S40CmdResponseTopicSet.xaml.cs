@@ -966,12 +966,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
         private void SiemensCheck()
         {
-            // Applies only when the protocol file name contains SIEMENS, ignoring case. The stored
-            // type name from GetMqttObjType is then tested by substring: Word must contain INT16U
-            // or enum, and DWord must contain INT32U, Int32 or float.
+            // Applies only when the protocol file name contains SIEMENS, ignoring case. The type
+            // from GetMqttObjType, mapped back to its display name, is then tested by substring:
+            // Word must contain INT16U or enum, and DWord must contain INT32U, Int32 or float.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string mqtttype = GetMqttObjType();
+                string mqtttype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if(cmbxObjFormat.Text.ToUpper() == "WORD") {
                     if (!mqtttype.Contains("INT16U") && !mqtttype.Contains("enum"))
                     {
