@@ -1271,10 +1271,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             // letter case.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                // The type compared here is the device spelling from GetMqttObjType, not the combo
-                // text. Word accepts only types containing INT16U or enum, DWORD only those
-                // containing INT32U, Int32 or float, and other formats pass.
-                string mqtotype = GetMqttObjType();
+                // The type compared here is the device spelling from GetMqttObjType mapped back to
+                // the combo's name. Word accepts only types containing INT16U or enum, DWORD only
+                // those containing INT32U, Int32 or float, and other formats pass.
+                string mqtotype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
                     if (!mqtotype.Contains("INT16U") && !mqtotype.Contains("enum"))
