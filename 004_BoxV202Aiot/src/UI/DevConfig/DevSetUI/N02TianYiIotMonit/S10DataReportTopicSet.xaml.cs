@@ -946,12 +946,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void SiemensCheck()
         {
             // Applies only when the device's protocol file name contains the tested marker,
-            // compared case-insensitively. The type is checked in its device-side form from
-            // GetMqttObjType. Under Word it must contain INT16U or enum, and under DWORD it must
+            // compared case-insensitively. The type from GetMqttObjType is checked mapped back to
+            // its display name. Under Word it must contain INT16U or enum, and under DWORD it must
             // contain INT32U, Int32 or float; Bit is not restricted.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string sieobjtype = GetMqttObjType();
+                string sieobjtype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
                     if (!sieobjtype.Contains("INT16U") && !sieobjtype.Contains("enum"))
