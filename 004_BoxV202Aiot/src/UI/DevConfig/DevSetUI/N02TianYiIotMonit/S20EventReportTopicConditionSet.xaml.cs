@@ -1101,11 +1101,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void SiemensCheck()
         {
             // Applies only to protocols whose file name contains the checked tag. Word format then
-            // needs INT16U or enum, and DWORD needs INT32U, Int32 or float. GetMqttObjType
-            // supplies the device-side type, for example "INT16S" for enum.
+            // needs INT16U or enum, and DWORD needs INT32U, Int32 or float. The device-side type
+            // from GetMqttObjType, for example "INT16S", is mapped back to its name, here enum.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string objtype = GetMqttObjType();
+                string objtype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
 
