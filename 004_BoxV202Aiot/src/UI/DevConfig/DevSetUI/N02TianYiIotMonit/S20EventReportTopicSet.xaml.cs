@@ -1038,10 +1038,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             // Applies only to protocols whose file name contains SIEMENS. A Word or DWORD format
             // must pair with one of the listed type names, searched in the stored form returned by
-            // GetMqttObjType; Bit is not checked.
+            // GetMqttObjType mapped back to its display name; Bit is not checked.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string mtype = GetMqttObjType();
+                string mtype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
 
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
