@@ -1071,8 +1071,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             {
                 // Applies only when the device's protocol file name contains the marker tested
                 // above, in any case. The type compared is the converted name from GetMqttObjType,
-                // not the combo text.
-                string mqtttype = GetMqttObjType();
+                // mapped back to the combo's name.
+                string mqtttype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
 
                 //判断西门子对象长度是否一致
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
