@@ -817,10 +817,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                 {
                     if (StringFormat.GetByteLength(tbxOrdName.Text) > 20) throw new Exception(MLanguage.Switch("指令名称过长，请重新编辑", " is too long, please edit again"));
                     if (string.IsNullOrEmpty(tbxOrdName.Text)) { throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty")); }
-                    // Keeping the topic's current name skips the numeric and duplicate checks, so
-                    // editing a topic without renaming it is not reported as a duplicate of
-                    // itself.
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    // Keeping the topic's current name on its own device skips the numeric and
+                    // duplicate checks, so editing a topic without renaming it is not reported as
+                    // a duplicate of itself.
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                     // An empty result from GetDelIndexName is taken as a purely numeric name, as
                     // the thrown message says.
                     string hintname = UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic.CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
