@@ -935,7 +935,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             // Rules are checked in this order: not empty, allowed characters, at most 20 bytes by
             // StringFormat.GetByteLength, not all digits, and unique in the selected device. An
-            // unchanged name returns before the last two rules run.
+            // edited topic that keeps its name on its own device returns before the last two rules
+            // run.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -947,7 +948,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
                     //指令名称修改 
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
 
                     //指令名称不能为纯数字
                     string newindex = CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
