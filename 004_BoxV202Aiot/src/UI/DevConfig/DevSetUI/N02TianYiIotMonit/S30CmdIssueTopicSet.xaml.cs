@@ -900,9 +900,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void OrdNameCheck()
         {
             // Name rules, in order: not empty, only characters that IsChineseName03 accepts, at
-            // most 20 bytes by GetByteLength. Unless the name is unchanged, it must also not be
-            // purely numeric and not already used by a topic in the selected device's
-            // MonitorTopicGroup.
+            // most 20 bytes by GetByteLength. Unless an edited topic keeps its name on its own
+            // device, it must also not be purely numeric and not already used by a topic in the
+            // selected device's MonitorTopicGroup.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -915,9 +915,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
                     else
                     {
-                        // An unchanged name returns before the duplicate search, so editing a
-                        // topic without renaming it does not collide with its own entry.
-                        if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                        // An unchanged name on the topic's own device returns before the duplicate
+                        // search, so editing a topic without renaming it does not collide with its
+                        // own entry.
+                        if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
 
                         // An empty result from GetDelIndexName is taken to mean the name is purely
                         // numeric, and it is rejected.
