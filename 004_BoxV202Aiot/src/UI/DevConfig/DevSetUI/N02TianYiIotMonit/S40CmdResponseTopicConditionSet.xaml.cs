@@ -1096,15 +1096,15 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
 
                     // 编辑命令
-                    if (tbxOrdName.Text == ComTopicObj.CmdName)
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName)
                         return;
 
                     // 检查纯数字
                     var num = UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic.CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
                     // An empty result from GetDelIndexName is treated as a purely numeric name.
-                    // This check and the duplicate scan run only when the name differs from the
-                    // topic's current CmdName, because an unchanged name returns earlier. That way
-                    // an edited topic is not rejected as a duplicate of itself.
+                    // This check and the duplicate scan are skipped only for an edited topic that
+                    // keeps its CmdName on its own device, which returns earlier. That way an
+                    // edited topic is not rejected as a duplicate of itself.
                     if (string.IsNullOrEmpty(num))
                         throw new Exception(MLanguage.Switch("指令名称不能为纯数字", "The command name cannot be a pure number"));
 
