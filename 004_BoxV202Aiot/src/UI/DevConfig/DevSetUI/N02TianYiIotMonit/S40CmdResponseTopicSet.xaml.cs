@@ -830,8 +830,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void OrdNameCheck()
         {
             // Throws a user-facing message on the first rule broken. A name equal to the topic's
-            // current name returns early, so an edited topic can keep its own name without the
-            // numeric and duplicate checks.
+            // current name on its own device returns early, so an edited topic can keep its own
+            // name without the numeric and duplicate checks.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -845,7 +845,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
                     else
                     {
-                        if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                        if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                         // CommandBatchAdd.GetDelIndexName returning empty is reported as a purely
                         // numeric name and rejected.
                         string delname = CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
