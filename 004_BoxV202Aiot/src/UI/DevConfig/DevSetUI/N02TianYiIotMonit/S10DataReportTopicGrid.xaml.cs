@@ -111,9 +111,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         InitWinShow();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MsgHint.Show(ex.Message);
                 }
             }
         }
