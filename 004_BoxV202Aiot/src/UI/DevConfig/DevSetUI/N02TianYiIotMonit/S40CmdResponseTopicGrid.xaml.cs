@@ -109,7 +109,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         }
                     }
                 }
-                catch { }
+                catch (Exception error)
+                {
+                    MsgHint.Show(error.Message);
+                }
             }
         }
 
