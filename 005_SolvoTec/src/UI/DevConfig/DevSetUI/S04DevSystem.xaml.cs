@@ -44,6 +44,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
         /// uploaded unchanged.
         /// </summary>
         private bool isbin = false;
+        private volatile bool uploadEnded = false;
 
         /// <summary>
         /// Replaces the Chinese XAML captions with English ones when the UI language is not
@@ -207,6 +208,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
             try
             {
                 DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
+                if (Directory.Exists(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update"))
+                    throw new Exception(MLanguage.Switch("无法清除旧的升级文件", "Old update files could not be removed"));
                 FastZip fast = new FastZip();
                 fast.ExtractZip(filepath, GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update", "");
                 XmlDataDocument xdd = new XmlDataDocument();
@@ -287,6 +290,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
                         // WPF windows need an STA thread. The progress window gets its own thread
                         // so the UI thread stays free, and it decides when to close by polling the
                         // FileTransfer.Init counters.
+                        uploadEnded = false;
                         Thread threadUpdate = new Thread(new ThreadStart(Thread_ShowMsgWinProcess));
                         threadUpdate.SetApartmentState(ApartmentState.STA);
                         threadUpdate.Start();
@@ -337,6 +341,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
             }
             finally
             {
+                uploadEnded = true;
                 // Dispatcher.Invoke is needed because ConfigView.Winself belongs to the UI thread.
                 // This runs on success and failure alike.
                 this.Dispatcher.Invoke(new Action(() =>
@@ -349,7 +354,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
         /// Owns the progress window on its own thread. Progress is PackageNow divided by
         /// PackageTotal as a percentage; for example, 250 of 1000 packages gives 25. While
         /// PackageTotal is 0 no size has been reported, so the loop only waits. It exits once both
-        /// counters are equal and nonzero.
+        /// counters are equal and nonzero, or once the upload has ended.
         /// </summary>
         private void Thread_ShowMsgWinProcess()
         {
@@ -368,7 +373,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
                 {
                     Thread.Sleep(500);
                 }
-                if (FileTransfer.Init.PackageTotal == FileTransfer.Init.PackageNow && FileTransfer.Init.PackageTotal != 0)
+                if ((FileTransfer.Init.PackageTotal == FileTransfer.Init.PackageNow && FileTransfer.Init.PackageTotal != 0) || uploadEnded)
                 {
                     winProcess.Close();
                     break;
