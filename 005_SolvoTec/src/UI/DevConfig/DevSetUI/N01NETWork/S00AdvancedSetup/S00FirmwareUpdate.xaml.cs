@@ -28,6 +28,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
     /// </summary>
     public partial class S00FirmwareUpdate : Page
     {
+        private volatile bool uploadEnded = false;
         private void LanguangeHint()
         {
             if (MLanguage.IsChinese)
@@ -66,6 +67,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
                     // Both threads are STA because each creates a WPF window (S00MsgWinProcess),
                     // and WPF needs an STA thread to create UI objects.
                     th.SetApartmentState(ApartmentState.STA);
+                    uploadEnded = false;
                     th.Start();
                     // Disabling the grid blocks input in the advanced-setup window while the
                     // upgrade runs; it is re-enabled only in the failure paths.
@@ -77,10 +79,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
             }
             catch (Exception ev)
             {
-                // Setting PackageNow equal to PackageTotal meets the exit test in
-                // Thread_ShowMsgWinProcess, so a started upload window closes, provided
-                // PackageTotal is non-zero.
+                // Setting PackageNow equal to PackageTotal, or uploadEnded, meets the exit test in
+                // Thread_ShowMsgWinProcess, so a started upload window closes.
                 SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageNow = SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal;
+                uploadEnded = true;
                 S00AdvancedSetupWin.Winself.gridroot.IsEnabled = true;
                 MsgHint.Show(ev.Message);
             }
@@ -144,6 +146,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
             catch (Exception ev)
             {
                 SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageNow = SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal;
+                uploadEnded = true;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     S00AdvancedSetupWin.Winself.gridroot.IsEnabled = true;
@@ -173,8 +176,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
         /// Owns the upload window on its own STA thread and waits 500 ms before the first check.
         /// While PackageTotal is non-zero, the bar is set to PackageNow / PackageTotal × 100,
         /// truncated, and checked again a second later; for example, 37 of 120 packages gives 30.
-        /// While PackageTotal is 0 it rechecks every 500 ms. The loop ends only when PackageNow
-        /// equals a non-zero PackageTotal.
+        /// While PackageTotal is 0 it rechecks every 500 ms. The loop ends when PackageNow
+        /// equals a non-zero PackageTotal, or when the upload has failed.
         /// </summary>
         private void Thread_ShowMsgWinProcess()
         {
@@ -194,7 +197,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
                     Thread.Sleep(500);
                 }
                 // 退出Win
-                if ((SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal == SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageNow) && SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0)
+                if (((SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal == SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageNow) && SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0) || uploadEnded)
                 {
                     msgWinProcess01.Close();
                     break;
