@@ -826,9 +826,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
 
-                    // Without this early return, an edited topic that keeps its name would match
-                    // itself in the duplicate loop below.
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    // Without this early return, an edited topic that keeps its name on its own
+                    // device would match itself in the duplicate loop below.
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
 
                     //纯数字检测
                     string sKey = CommandBatchAdd21.GetDelIndexName(tbxOrdName.Text);
@@ -1508,9 +1508,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         nt.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic t in allabox)
                         {
-                            // In edit mode, topics whose end address equals the edited topic's are
-                            // skipped, which keeps the topic from clashing with its own old range.
-                            if (t.ABoxObj == "M" && t.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // In edit mode, the edited topic itself is skipped, which keeps it from
+                            // clashing with its own old range.
+                            if (t.ABoxObj == "M" && ComTopicObj != t)
                             {
                                 if (t.ABoxStartAdder <= nt.ABoxStartAdder && nt.ABoxStartAdder <= t.ABoxEndAdder)
                                 {
@@ -1542,8 +1542,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         nt.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic t in allabox)
                         {
-                            // The same self-exclusion by end address applies in the D area.
-                            if (t.ABoxObj == "D" && t.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // The same self-exclusion applies in the D area.
+                            if (t.ABoxObj == "D" && ComTopicObj != t)
                             {
                                 if (t.ABoxStartAdder <= nt.ABoxStartAdder && nt.ABoxStartAdder <= t.ABoxEndAdder)
                                 {
