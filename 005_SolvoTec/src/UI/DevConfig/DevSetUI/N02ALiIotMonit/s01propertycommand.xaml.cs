@@ -850,9 +850,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                     {
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
-                    // Keeping the topic's own name ends the check here, so an edited topic isn't
-                    // flagged as a duplicate of itself.
-                    if (tbxOrdName.Text == ComTopicObj.CmdName)
+                    // Keeping the topic's own name on its own device ends the check here, so an
+                    // edited topic isn't flagged as a duplicate of itself.
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName)
                         return;
 
                     // An empty result from GetDelIndexName is reported as a name made only of
@@ -1531,7 +1531,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
 
                         foreach (ComTopic ctObj in alltopicslist)
                         {
-                            if (ctObj.ABoxObj == "M" && ctObj.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (ctObj.ABoxObj == "M" && ComTopicObj != ctObj)
                             {
                                 if (ctObj.ABoxStartAdder <= newtopicObj.ABoxStartAdder && newtopicObj.ABoxStartAdder <= ctObj.ABoxEndAdder)
                                 {
@@ -1564,7 +1564,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
 
                         foreach (ComTopic ctObj in alltopicslist)
                         {
-                            if (ctObj.ABoxObj == "D" && ctObj.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (ctObj.ABoxObj == "D" && ComTopicObj != ctObj)
                             {
                                 if (ctObj.ABoxStartAdder <= newtopicObj.ABoxStartAdder && newtopicObj.ABoxStartAdder <= ctObj.ABoxEndAdder)
                                 {
