@@ -806,9 +806,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                     {
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
-                    // An unchanged name on an edited topic skips the remaining checks, so the
-                    // topic does not clash with itself in the duplicate search.
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    // An unchanged name on an edited topic on its own device skips the remaining
+                    // checks, so the topic does not clash with itself in the duplicate search.
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                     // An empty result from GetDelIndexName is reported as a name made only of
                     // digits.
                     string delindexName = CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
@@ -1442,10 +1442,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         newtopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic tem in aliobjlist)
                         {
-                            // Edit: topics ending at the edited topic's end address are skipped,
-                            // so the topic's own current slot does not block re-entering the same
-                            // or an overlapping address.
-                            if (tem.ABoxObj == "M" && tem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // Edit: the edited topic itself is skipped, so its own current slot
+                            // does not block re-entering the same or an overlapping address.
+                            if (tem.ABoxObj == "M" && ComTopicObj != tem)
                             {
                                 if (tem.ABoxStartAdder <= newtopic.ABoxStartAdder && newtopic.ABoxStartAdder <= tem.ABoxEndAdder)
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
@@ -1471,7 +1470,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         {
                             // D-area edit check, with the same rule for skipping the edited
                             // topic's slot.
-                            if (tem.ABoxObj == "D" && tem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (tem.ABoxObj == "D" && ComTopicObj != tem)
                             {
                                 if (tem.ABoxStartAdder <= newtopic.ABoxStartAdder && newtopic.ABoxStartAdder <= tem.ABoxEndAdder)
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
