@@ -406,7 +406,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     // depends on the resulting order.
                                     MTopicGroup.Sort();
                                     // Starting from the lowest entry, with i running up to Count -
-                                    // 3, the first pair whose gap exceeds tempTopic.NumABox wins.
+                                    // 2, the first pair whose gap exceeds tempTopic.NumABox wins.
                                     // E.g. an end of 1010 followed by a start of 1050 gives a gap
                                     // of 40; with NumABox 4 the result is "1011".
                                     for (int i = 0; i < MTopicGroup.Count - 1; i++)
