@@ -376,9 +376,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             {
                 if (AboxInfo21.Init.UserMqtt.ServiceType == "0")
                     BtnCreatBatch.Visibility = Visibility.Visible;
-                // On the read side, service type "10" from VersionInfo 15 hides the add button
-                // again.
-                if (AboxInfo21.Init.UserMqtt.ServiceType == "10" && AboxInfo21.Init.VersionInfo >= 15)
+                // On the read side, service types "1" and "10" from VersionInfo 15 hide the add
+                // button again.
+                if ((AboxInfo21.Init.UserMqtt.ServiceType == "1" || AboxInfo21.Init.UserMqtt.ServiceType == "10") && AboxInfo21.Init.VersionInfo >= 15)
                 {
                     BtnCreatOrder.Visibility = Visibility.Hidden;
                 }
