@@ -173,7 +173,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
                 else
                 {
                     #region 安装虚拟串口
-                    // Installation runs only when neither XNET0 nor XNET1 appears in the serial
+                    // Installation runs unless both XNET0 and XNET1 appear in the serial
                     // device map. Each install call adds one XNETn/IDLEn pair.
                     if (CheckVcomInstallOld() == false)  //虚拟串口未安装，进行安装
                     {
@@ -629,7 +629,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
             // or a read error gives false.
             try
             {
-                RegistryKey serialCOMMkey = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
+                using (RegistryKey serialCOMMkey = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm"))
                 if (serialCOMMkey != null)
                 {
                     string[] keyDll = serialCOMMkey.GetValueNames();
@@ -764,7 +764,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
         {
             try
             {
-                // Reports installed when either XNET0 or XNET1 appears, compared
+                // Reports installed when both XNET0 and XNET1 appear, compared
                 // case-insensitively. A missing key makes GetValueNames throw, which is reported
                 // as not installed.
                 RegistryKey serialCOMMkey = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
@@ -782,7 +782,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
                         b1 = true;
                     }
                 }
-                if (b0 || b1)
+                if (b0 && b1)
                 {
                     return true;
                 }
@@ -800,6 +800,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
         /// </summary>
         public static bool InstallDriverOld(string _xnet, string _idle)
         {
+            // A pair whose _xnet end already exists is not installed again.
+            if (InstallOverOld(_xnet, _xnet)) return true;
             // Chooses the setupc.exe folder by the Sysx86 flag.
             string path = GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\VCom_x86";
             if (GlbObj.Init.Sysx86)
