@@ -217,7 +217,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
         }
         /// <summary>
         /// Start and stop share this handler, and IsUsbStart chooses the branch. Any exception is
-        /// shown in a message box, after which the progress window is hidden and IsVpning is
+        /// shown in a message box, after which the progress window is closed and IsVpning is
         /// cleared.
         /// </summary>
         private void BtnStartUsb_Click(object sender, RoutedEventArgs e)
@@ -348,7 +348,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
             }
             if (MsgProcessWin != null)
             {
-                MsgProcessWin.Hide();
+                MsgProcessWin.Close();
             }
             IsVpning = false;
         }
