@@ -57,7 +57,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// </summary>
         private static string[] deviceStrCompare;//存储设备列表
         private static bool listFlag = false;//列表出项标志
+        private static Thread listThread;//当前列表刷新线程
         private static bool pingFlag = false;//延时显示标志
+        private static Thread pingThread;//当前网络延时线程
         /// <summary>
         /// Set while the USB VPN start is in progress or running; ReciveUsbVpnPrint only shows the
         /// green connected dot when it is true.
@@ -152,6 +154,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     ParameterizedThreadStart timeStart = new ParameterizedThreadStart(NetTime);
                     Thread timeThread = new Thread(timeStart);
                     timeThread.IsBackground = true;
+                    pingThread = timeThread;
                     // The thread pings the gateway's LAN address, the same address used as the VPN
                     // gateway in UsbVPNStart.
                     timeThread.Start(AboxInfo.Init.Network.IPLan);
@@ -214,7 +217,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
         }
         /// <summary>
         /// Start and stop share this handler, and IsUsbStart chooses the branch. Any exception is
-        /// shown in a message box, after which the progress window is hidden and IsVpning is
+        /// shown in a message box, after which the progress window is closed and IsVpning is
         /// cleared.
         /// </summary>
         private void BtnStartUsb_Click(object sender, RoutedEventArgs e)
@@ -275,6 +278,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     ThreadStart start3 = new ThreadStart(ResultRcive);
                     Thread thread3 = new Thread(start3);
                     thread3.IsBackground = true;
+                    listThread = thread3;
                     thread3.Start();
 
                     // Other tabs, the main menu and the settings rectangle are locked until the
@@ -333,6 +337,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     hlbNetTime.Visibility = System.Windows.Visibility.Hidden;
                     labNetTime.Visibility = System.Windows.Visibility.Hidden;
                     btnNetTime.Content = MLanguage.Switch("启动网络测试", "Start Net Test");
+                    IsNetTest = false;
                     ConfigView.Winself.IsVirtrulTrans = false;
                     ConfigView.Winself.notifyIcon.Visible = false;
                 }
@@ -343,7 +348,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             }
             if (MsgProcessWin != null)
             {
-                MsgProcessWin.Hide();
+                MsgProcessWin.Close();
             }
             IsVpning = false;
         }
@@ -532,7 +537,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// </summary>
         private void ResultRcive()
         {
-            while (listFlag)
+            while (listFlag && Thread.CurrentThread == listThread)
             {
                 if (deviceStrTemp != deviceStrCompare)
                 {
@@ -561,7 +566,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
         /// <param name="targetIP"></param>
         public void NetTime(object targetIP)
         {
-            while (pingFlag)
+            while (pingFlag && Thread.CurrentThread == pingThread)
             {
                 try
                 {
@@ -573,7 +578,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     string data = "test data abcabc";
                     byte[] buffer = Encoding.ASCII.GetBytes(data);
                     int timeout = 3200; // Timeout 时间，单位：毫秒 
-                    PingReply reply = pingSender.Send(strTarget, timeout, buffer, options);
+                    PingReply reply;
+                    using (pingSender)
+                    {
+                        reply = pingSender.Send(strTarget, timeout, buffer, options);
+                    }
                     if (reply.Status == IPStatus.Success)
                     {
                         if (reply.RoundtripTime == 0)
