@@ -61,6 +61,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
 
         MsgWinProcess MsgProcessWin;
 
+        int scanId = 0;
+
         #region 函数说明
         public VirVpnCom()
         {
@@ -230,6 +232,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                 }
                 //3.ping扫描
                 IpInfo.Init.ObjList.Clear();
+                scanId++;
                 string ipheadstr = ipbxVpnGate.Text.Substring(0, ipbxVpnGate.Text.LastIndexOf('.') + 1);
                 for (int i = 1; i <= 255; i++)
                 {
@@ -241,7 +244,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     SinglePing.IpAddre = strTemp;//网段内IP按顺序
                     // All 255 pings are sent asynchronously at once, each with a 1500 ms timeout.
                     // Replies reach Ping_PingCompleted in any order.
-                    SinglePing.SendAsync(strTemp, 1500, null);
+                    SinglePing.SendAsync(strTemp, 1500, scanId);
 
                 }
 
@@ -259,6 +262,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
             {
                 // Only successful replies are listed, and anything thrown in this handler is
                 // swallowed by the empty catch.
+                if (!Equals(e.UserState, scanId)) return;
                 if (e.Reply.Status == IPStatus.Success)
                 {
                     IpInfoObj objafter = new IpInfoObj();
