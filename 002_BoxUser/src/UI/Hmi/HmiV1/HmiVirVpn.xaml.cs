@@ -33,6 +33,7 @@ namespace BoxUser.UI.Hmi.HmiV1
         /// must exist before OpenVPN starts printing.
         /// </summary>
         MsgWinProcess MsgProcessWin;
+        int scanId = 0;
         /// <summary>
         /// Static, so every instance shares it. It decides whether the start button runs the start
         /// path or the stop path.
@@ -80,9 +81,10 @@ namespace BoxUser.UI.Hmi.HmiV1
                         }
                     }
                 }
-                // The list is emptied before any ping is sent, so results from an earlier scan
-                // never mix with this one.
+                // The list is emptied before any ping is sent, and replies of an earlier scan are
+                // ignored, so its results never mix with this one.
                 IpInfo.Init.ObjList.Clear();
+                scanId++;
                 string ipHeader = ipbxVpnGate.Text.Substring(0, ipbxVpnGate.Text.LastIndexOf('.') + 1);
                 for (int i = 1; i <= 255; i++)
                 {
@@ -93,7 +95,7 @@ namespace BoxUser.UI.Hmi.HmiV1
                     p.PingCompleted += new PingCompletedEventHandler(Ping_PingCompleted);
                     string ip = ipHeader + i.ToString();
                     p.IpAddre = ip;
-                    p.SendAsync(ip, 1500, null);
+                    p.SendAsync(ip, 1500, scanId);
                 }
             }
             catch (Exception ex)
@@ -293,6 +295,7 @@ namespace BoxUser.UI.Hmi.HmiV1
         {
             try
             {
+                if (!Equals(e.UserState, scanId)) return;
                 if (e.Reply.Status == IPStatus.Success)
                 {
                     IpInfoObj IpInfoObj = new IpInfoObj();
