@@ -54,6 +54,14 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         /// </summary>
         private ScrollViewer DGridScroll;
         /// <summary>
+        /// Set once the monitor rows have started loading, so a later Loaded only restarts the read loop.
+        /// </summary>
+        private bool IsLoadStarted = false;
+        /// <summary>
+        /// The ReadDevData polling thread, restarted on a later Loaded when it has ended.
+        /// </summary>
+        private Thread MonitThread;
+        /// <summary>
         /// 页面构造器
         /// </summary>
         public S30TotalTopic()
@@ -146,11 +154,21 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 this.btnMonit.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF000000"));
 
                 //启动后台线程加载数据
-                Thread th = new Thread(BackgroudLoad);
-                // As a background thread it cannot keep the process alive; the monitor list is
-                // built there while this method fills the write grid in parallel.
-                th.IsBackground = true;
-                th.Start();
+                if (!IsLoadStarted)
+                {
+                    IsLoadStarted = true;
+                    Thread th = new Thread(BackgroudLoad);
+                    // As a background thread it cannot keep the process alive; the monitor list is
+                    // built there while this method fills the write grid in parallel.
+                    th.IsBackground = true;
+                    th.Start();
+                }
+                else if (MonitThread != null && !MonitThread.IsAlive)
+                {
+                    MonitThread = new Thread(ReadDevData);
+                    MonitThread.IsBackground = true;
+                    MonitThread.Start();
+                }
 
                 SwbtnTopic.Visibility = Visibility.Visible;
                 //指令集加载
@@ -302,6 +320,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 // The poll loop starts here rather than in Page_Loaded so that it never runs
                 // against a half-built list.
                 Thread th = new Thread(ReadDevData);
+                MonitThread = th;
                 th.IsBackground = true;
                 th.Start();
                 // Grid binding, the loading overlay and the scroll hook touch UI objects, so they
@@ -372,7 +391,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         private void Page_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Once the page is hidden, for example when another page replaces it in the frame, the
-            // poll loop ends on its next check; nothing here sets IsMonit back to true.
+            // poll loop ends on its next check; a later Loaded sets IsMonit again and restarts it.
             if (this.IsVisible == false)
             {
                 IsMonit = false;
