@@ -54,7 +54,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
         private void LanguangeHint()
         {
             // Only label text changes here; the Chinese branch restates the XAML defaults, and the
-            // English branch also sets lbtitle and the wired DNS radio buttons.
+            // English branch also sets lbtitle.
             if (MLanguage.IsChinese)
             {
                 this.lbWantitle.Content = "广域网";
@@ -76,8 +76,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N01NETWork
                 this.clbWanIP.Content = "IP地址：";
                 this.clbWanMask.Content = "子网掩码：";
                 this.clbWanGate.Content = "默认网关：";
-                this.rdoDnsAuto.Content = "自动获取DNS服务器地址";
-                this.rdoDnsStatic.Content = "手动指定";
+                this.crdoDnsAuto.Content = "自动获取DNS服务器地址";
+                this.crdoDnsStatic.Content = "手动指定";
                 this.btnExtendSet.Content = "高级设置";
                 this.btnNext.Content = "下一步";
             }
