@@ -1997,9 +1997,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 }
                 else
                 {
-                    // Edit mode compares with all blocks of the area except any whose end address
-                    // equals the edited command's, so its own old block never clashes with its new
-                    // one.
+                    // Edit mode compares with all blocks of the area except the edited command
+                    // itself, so its own old block never clashes with its new one.
                     if (cmbxObjFormat.Text.ToUpper().Contains("BIT"))
                     {
                         ComTopic TopicObj = new ComTopic();
@@ -2009,7 +2008,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                         TopicObj.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic eachsave in topicGroup)
                         {
-                            if (eachsave.ABoxObj == "M" && eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (eachsave.ABoxObj == "M" && eachsave != ComTopicObj)
                             {
                                 if (eachsave.ABoxStartAdder <= TopicObj.ABoxStartAdder && TopicObj.ABoxStartAdder <= eachsave.ABoxEndAdder)
                                 {
@@ -2040,7 +2039,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                         TopicObj.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic eachsave in topicGroup)
                         {
-                            if (eachsave.ABoxObj == "D" && eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (eachsave.ABoxObj == "D" && eachsave != ComTopicObj)
                             {
                                 if (eachsave.ABoxStartAdder <= TopicObj.ABoxStartAdder && TopicObj.ABoxStartAdder <= eachsave.ABoxEndAdder)
                                 {
