@@ -463,11 +463,20 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                     {
                         // A rejected name throws, and the catch below shows the rule text.
                         if (!StringFormat.IsChineseName02(tbxDevName.Text))throw new Exception(MLanguage.Switch("设备名只允许为数字和英文字母以及中文", "The device name can contain only letters, digits, and Chinese characters"));
+                        string oldName = ConfigDoc.AboxInfo.Init.LocalName;
                         ConfigDoc.AboxInfo.Init.LocalName = tbxDevName.Text;
                         // LocalName is set on the shared AboxInfo first because WriteConfig
                         // receives the whole object, with ConfigType.LocalName selecting what to
-                        // write.
-                        DevComm.Init.WriteConfig(ConfigDoc.ConfigType.LocalName, ConfigDoc.AboxInfo.Init);
+                        // write. A failed write puts the old name back.
+                        try
+                        {
+                            DevComm.Init.WriteConfig(ConfigDoc.ConfigType.LocalName, ConfigDoc.AboxInfo.Init);
+                        }
+                        catch
+                        {
+                            ConfigDoc.AboxInfo.Init.LocalName = oldName;
+                            throw;
+                        }
                     }
                     IsModify = false;
                 }
