@@ -456,10 +456,19 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
                         if (tbxDevName.Text.Length > 32)
                             throw new Exception(MLanguage.Switch("设备名不能超过32个字符", "The device name contains a maximum of 32 characters"));
 
-                        // The local info is updated before WriteConfig, so if the write throws,
-                        // AboxInfo.Init already holds the new name.
+                        // The local info is updated before WriteConfig, which is given that
+                        // whole object; if the write throws, the old name is put back.
+                        string oldName = AboxInfo.Init.LocalName;
                         AboxInfo.Init.LocalName = tbxDevName.Text;
-                        DevComm.Init.WriteConfig(ConfigType.LocalName, AboxInfo.Init);
+                        try
+                        {
+                            DevComm.Init.WriteConfig(ConfigType.LocalName, AboxInfo.Init);
+                        }
+                        catch
+                        {
+                            AboxInfo.Init.LocalName = oldName;
+                            throw;
+                        }
                     }
                     IsModify = false;
                 }
