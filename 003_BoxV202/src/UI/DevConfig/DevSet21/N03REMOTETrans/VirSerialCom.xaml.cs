@@ -148,6 +148,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
                             ComToTcp0 = new ComToTcp();
                             ComToTcp0.Start("COM210", ip, 1199, cmbxC0CheckBit.SelectedIndex);
                         }
+                        else { MsgHint.Show(MLanguage.Switch("COM0虚拟失败，请更换虚拟端口重试。", "COM0 virtualization failed. Please replace the virtual port and try again.")); }
                     }
                     mwp.ProScale = 70;
                     if (Coms[1].Length > 1)
@@ -157,6 +158,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
                             ComToTcp1 = new ComToTcp();
                             ComToTcp1.Start("COM211", ip, 1200, cmbxC1CheckBit.SelectedIndex);
                         }
+                        else { MsgHint.Show(MLanguage.Switch("COM1虚拟失败，请更换虚拟端口重试。", "COM1 virtualization failed. Please replace the virtual port and try again.")); }
                     }
                     #endregion
                     mwp.ProScale = 80;
@@ -282,7 +284,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
                     try
                     {
                         // A failure to delete the pairs is reported but does not stop the exit.
-                        VSPD.DeleteAll();
+                        if (!VSPD.DeleteAll())
+                            throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                     }
                     catch (Exception ex)
                     {
