@@ -915,6 +915,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp0 = new ComToTcp();
                                 ComToTcp0.Start("COM210", "127.0.0.1", 1199, cmbxC0CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM0虚拟失败，请更换虚拟端口重试。", "COM0 virtualization failed. Please replace the virtual port and try again.")); }
                         }
 
                         msw.ProScale = 70;
@@ -925,6 +926,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp1 = new ComToTcp();
                                 ComToTcp1.Start("COM211", "127.0.0.1", 1200, cmbxC1CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM1虚拟失败，请更换虚拟端口重试。", "COM1 virtualization failed. Please replace the virtual port and try again.")); }
                         }
                         msw.ProScale = 80;
                         // Creates the tray icon and enables only menu item 0. The USB start
@@ -960,6 +962,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp0 = new ComToTcp();
                                 ComToTcp0.Start("COM210", ConfigDoc.DevConfig.Configdoc.Init.LanIP, 1199, cmbxC0CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM0虚拟失败，请更换虚拟端口重试。", "COM0 virtualization failed. Please replace the virtual port and try again.")); }
                         }
 
                         msw.ProScale = 60;
@@ -970,6 +973,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp1 = new ComToTcp();
                                 ComToTcp1.Start("COM211", ConfigDoc.DevConfig.Configdoc.Init.LanIP, 1200, cmbxC1CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM1虚拟失败，请更换虚拟端口重试。", "COM1 virtualization failed. Please replace the virtual port and try again.")); }
                         }
                         msw.ProScale = 70;
                         ConfigView.Winself.CreatNotify();
@@ -1182,7 +1186,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         com2tcpClose();
                         try
                         {
-                            VSPD.DeleteAll();
+                            if (!VSPD.DeleteAll())
+                                throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                         }
                         catch (Exception ex)
                         {
@@ -1224,7 +1229,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         com2tcpClose();
                         try
                         {
-                            VSPD.DeleteAll();
+                            if (!VSPD.DeleteAll())
+                                throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                         }
                         catch (Exception ex)
                         {
