@@ -518,8 +518,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
 
         #region VCom Version2.0等待更换==>X
         /// <summary>
-        /// Returns true when any SerialComm value contains XNET0 or XNET1, ignoring case, so either
-        /// port alone counts as installed. BtnStaVcom_Click then skips both InstallDriverOld calls.
+        /// Returns true when SerialComm values contain both XNET0 and XNET1, ignoring case.
+        /// BtnStaVcom_Click then skips both InstallDriverOld calls.
         /// A missing key or any exception gives false.
         /// </summary>
         private bool CheckVcomInstallOld()
@@ -535,7 +535,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     if (value.ToUpper().Contains("XNET0")) vcom0 = true;
                     if (value.ToUpper().Contains("XNET1")) vcom1 = true;
                 }
-                if (vcom0 || vcom1)
+                if (vcom0 && vcom1)
                     return true;
                 else
                     return false;
@@ -553,7 +553,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         {
             // Installs one port pair with setupc.exe "--silent install PortName=<_xnet>
             // PortName=<_idle>" and then waits for both names to appear in the registry. The
-            // callers pass fixed pairs: XNET0/IDLE0 and XNET1/IDLE1.
+            // callers pass fixed pairs: XNET0/IDLE0 and XNET1/IDLE1. A pair whose _xnet end
+            // already exists is not installed again.
+            if (InstallOverOld(_xnet, _xnet)) return true;
             string setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x86";
             if (GlbObj.Init.Sysx86)
                 setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x86";
@@ -1019,7 +1021,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     msw.ProScale = 5;
                     Thread.Sleep(100);
 
-                    // Installs both pairs only when neither XNET port is registered. An install
+                    // Installs the pairs unless both XNET ports are registered. An install
                     // timeout or error closes the progress window and stops before anything is
                     // sent to the box.
                     if (!CheckVcomInstallOld())
