@@ -546,6 +546,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             try
             {
                 DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
+                if (Directory.Exists(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update"))
+                    throw new Exception(MLanguage.Switch("无法清除旧的升级文件", "Old update files could not be removed"));
                 ExtractZipInto(filepath, GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
                 XmlDataDocument Doc = new XmlDataDocument();
                 Doc.XmlResolver = null;
