@@ -379,6 +379,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
 				// Cleared first so that files left from an earlier package cannot satisfy the
 				// checks.
 				DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
+				if (Directory.Exists(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update"))
+					throw new Exception(MLanguage.Switch("无法清除旧的升级文件", "Old update files could not be removed"));
 				var fastZip = new FastZip();
 				fastZip.ExtractZip(filepath, GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update", "");
 				var xmlDoc = new XmlDataDocument();
