@@ -967,8 +967,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
         private void OrdNameCheck()
         {
             // The name must be non-empty, pass IsChineseName03 and be at most 20 bytes by
-            // GetByteLength. A name equal to the current one returns before the pure-number and
-            // duplicate checks, so an edited command can keep its name.
+            // GetByteLength. A name equal to the current one on its own device returns before the
+            // pure-number and duplicate checks, so an edited command can keep its name.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -979,7 +979,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                     {
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
 
                     // An empty result from GetDelIndexName is treated as a name made only of
                     // digits.
@@ -1649,8 +1649,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                 }
                 else
                 {
-                    // Edit mode skips topics whose end address equals the edited command's, so its
-                    // own old range does not count as a conflict.
+                    // Edit mode skips the edited command itself, so its own old range does not
+                    // count as a conflict.
                     if (cmbxObjFormat.Text.ToUpper().Contains("BIT"))//添加线圈
                     {
                         ComTopic cotpoadd = new ComTopic();
@@ -1660,7 +1660,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         cotpoadd.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic ct in ctoplist)
                         {
-                            if (ct.ABoxObj == "M" && ct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (ct.ABoxObj == "M" && ComTopicObj != ct)
                             {
                                 if (ct.ABoxStartAdder <= cotpoadd.ABoxStartAdder && cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder)
                                 {
@@ -1691,7 +1691,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         cotpoadd.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic ct in ctoplist)
                         {
-                            if (ct.ABoxObj == "D" && ct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (ct.ABoxObj == "D" && ComTopicObj != ct)
                             {
                                 if (ct.ABoxStartAdder <= cotpoadd.ABoxStartAdder && cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder)
                                 {
