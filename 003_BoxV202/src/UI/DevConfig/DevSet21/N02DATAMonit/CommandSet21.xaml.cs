@@ -1886,11 +1886,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         foreach (ComTopic item in totalTopics)
                         {
                             //自己的排除掉
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
-                                // Editing: ranges whose end address equals the edited command's
-                                // end are skipped, so the command does not collide with its own
-                                // old range.
+                                // Editing: the edited command itself is skipped, so it does not
+                                // collide with its own old range.
                                 if (item.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
@@ -1920,7 +1919,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         newTopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic item in totalTopics)
                         {
-                            if (item.ABoxObj == "D"&& item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D"&& ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
