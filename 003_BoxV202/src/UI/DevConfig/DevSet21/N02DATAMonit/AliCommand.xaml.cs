@@ -1549,9 +1549,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         tmpTopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic item in MonitList)
                         {
-                            // The edited topic's block is left out by comparing end addresses, so
-                            // it may be moved over its own old place.
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // The edited topic itself is left out, so it may be moved over its
+                            // own old place.
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= tmpTopic.ABoxStartAdder && tmpTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
@@ -1582,7 +1582,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         tmpTopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic item in MonitList)
                         {
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= tmpTopic.ABoxStartAdder && tmpTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
