@@ -1296,8 +1296,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 }
                 else
                 {
-                    // Edit mode runs the same overlap tests but ignores any topic whose end
-                    // address equals the edited command's, so its old range does not block itself.
+                    // Edit mode runs the same overlap tests but ignores the edited command itself,
+                    // so its old range does not block itself.
                     if (this.cmbxDataFormat.Text.ToUpper().Contains("BIT"))
                     {
                         MTopic ThisTopicItem = new MTopic();
@@ -1307,7 +1307,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                         foreach (MTopic item in MqttDoc.Init.TopicList)
                         {
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (item.ABoxObj == "M" && item != ComDevObj)
                             {
                                 if (item.ABoxStartAdder <= ThisTopicItem.ABoxStartAdder && ThisTopicItem.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
@@ -1338,7 +1338,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                         foreach (MTopic item in MqttDoc.Init.TopicList)
                         {
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && item != ComDevObj)
                             {
                                 if (item.ABoxStartAdder <= ThisTopicItem.ABoxStartAdder && ThisTopicItem.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
