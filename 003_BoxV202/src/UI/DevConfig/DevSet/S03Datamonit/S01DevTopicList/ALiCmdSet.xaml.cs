@@ -1609,8 +1609,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                     }
                     else
                     {
-                        // For an edit, topics with the same end address as the edited topic are
-                        // skipped, so the entry does not collide with its own old range.
+                        // For an edit, the edited topic itself is skipped, so the entry does not
+                        // collide with its own old range.
                         if (cmbxDataFormat.Text.ToUpper().Contains("BIT"))
                         {
                             MTopic tmpMtp = new MTopic
@@ -1621,9 +1621,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             };
                             foreach (MTopic tmpNode in MqttDoc.Init.TopicList)
                             {
-                                // Exclusion is by end address only, so another M topic that ends
-                                // at the same address is skipped as well.
-                                if (tmpNode.ABoxObj == "M" && tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                if (tmpNode.ABoxObj == "M" && tmpNode != ComDevObj)
                                 {
                                     if (tmpNode.ABoxStartAdder <= tmpMtp.ABoxStartAdder && tmpMtp.ABoxStartAdder <= tmpNode.ABoxEndAdder)
                                     {
@@ -1655,7 +1653,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             };
                             foreach (MTopic tmpNode in MqttDoc.Init.TopicList)
                             {
-                                if (tmpNode.ABoxObj == "D" && tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                if (tmpNode.ABoxObj == "D" && tmpNode != ComDevObj)
                                 {
                                     if (tmpNode.ABoxStartAdder <= tmpMtp.ABoxStartAdder && tmpMtp.ABoxStartAdder <= tmpNode.ABoxEndAdder)
                                     {
