@@ -292,7 +292,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             // or that are not numeric fail in the inner try and are skipped.
             try
             {
-                RegistryKey Vcom = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
+                using (RegistryKey Vcom = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm"))
                 if (Vcom != null)
                 {
                     string[] vnames = Vcom.GetValueNames();
@@ -518,8 +518,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
 
         #region VCom Version2.0等待更换==>X
         /// <summary>
-        /// Returns true when any SerialComm value contains XNET0 or XNET1, ignoring case, so either
-        /// port alone counts as installed. BtnStaVcom_Click then skips both InstallDriverOld calls.
+        /// Returns true when SerialComm values contain both XNET0 and XNET1, ignoring case.
+        /// BtnStaVcom_Click then skips both InstallDriverOld calls.
         /// A missing key or any exception gives false.
         /// </summary>
         private bool CheckVcomInstallOld()
@@ -535,7 +535,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     if (value.ToUpper().Contains("XNET0")) vcom0 = true;
                     if (value.ToUpper().Contains("XNET1")) vcom1 = true;
                 }
-                if (vcom0 || vcom1)
+                if (vcom0 && vcom1)
                     return true;
                 else
                     return false;
@@ -553,7 +553,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         {
             // Installs one port pair with setupc.exe "--silent install PortName=<_xnet>
             // PortName=<_idle>" and then waits for both names to appear in the registry. The
-            // callers pass fixed pairs: XNET0/IDLE0 and XNET1/IDLE1.
+            // callers pass fixed pairs: XNET0/IDLE0 and XNET1/IDLE1. A pair whose _xnet end
+            // already exists is not installed again.
+            if (InstallOverOld(_xnet, _xnet)) return true;
             string setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x86";
             if (GlbObj.Init.Sysx86)
                 setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x86";
@@ -915,6 +917,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp0 = new ComToTcp();
                                 ComToTcp0.Start("COM210", "127.0.0.1", 1199, cmbxC0CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM0虚拟失败，请更换虚拟端口重试。", "COM0 virtualization failed. Please replace the virtual port and try again.")); }
                         }
 
                         msw.ProScale = 70;
@@ -925,6 +928,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp1 = new ComToTcp();
                                 ComToTcp1.Start("COM211", "127.0.0.1", 1200, cmbxC1CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM1虚拟失败，请更换虚拟端口重试。", "COM1 virtualization failed. Please replace the virtual port and try again.")); }
                         }
                         msw.ProScale = 80;
                         // Creates the tray icon and enables only menu item 0. The USB start
@@ -960,6 +964,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp0 = new ComToTcp();
                                 ComToTcp0.Start("COM210", ConfigDoc.DevConfig.Configdoc.Init.LanIP, 1199, cmbxC0CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM0虚拟失败，请更换虚拟端口重试。", "COM0 virtualization failed. Please replace the virtual port and try again.")); }
                         }
 
                         msw.ProScale = 60;
@@ -970,6 +975,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 ComToTcp1 = new ComToTcp();
                                 ComToTcp1.Start("COM211", ConfigDoc.DevConfig.Configdoc.Init.LanIP, 1200, cmbxC1CheckBit.SelectedIndex);
                             }
+                            else { MsgHint.Show(MLanguage.Switch("COM1虚拟失败，请更换虚拟端口重试。", "COM1 virtualization failed. Please replace the virtual port and try again.")); }
                         }
                         msw.ProScale = 70;
                         ConfigView.Winself.CreatNotify();
@@ -1015,7 +1021,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     msw.ProScale = 5;
                     Thread.Sleep(100);
 
-                    // Installs both pairs only when neither XNET port is registered. An install
+                    // Installs the pairs unless both XNET ports are registered. An install
                     // timeout or error closes the progress window and stops before anything is
                     // sent to the box.
                     if (!CheckVcomInstallOld())
@@ -1182,7 +1188,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         com2tcpClose();
                         try
                         {
-                            VSPD.DeleteAll();
+                            if (!VSPD.DeleteAll())
+                                throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                         }
                         catch (Exception ex)
                         {
@@ -1224,7 +1231,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         com2tcpClose();
                         try
                         {
-                            VSPD.DeleteAll();
+                            if (!VSPD.DeleteAll())
+                                throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常", "The virtual serial port driver is abnormal"));
                         }
                         catch (Exception ex)
                         {
@@ -1239,7 +1247,6 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             var vresult = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
                             if (vresult == false) return false;
                         }
-                        AboxCmd20.Init.SendCmdToAbox(2);
                         Coms[0] = "";
                         Coms[1] = "";
                         MsgHint.Show(MLanguage.Switch("退出虚拟串口成功", "Exit virtual serial port successfully"));
@@ -1323,8 +1330,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             var vresult = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
                             if (vresult == false) return false;
                         }
-                        AboxCmd20.Init.SendCmdToAbox(2);
-                        com2tcpClose();
+                        com2tcpCloseOld();
                         MsgHint.Show(MLanguage.Switch("退出虚拟串口成功", "Exit virtual serial port successfully"));
 
                         if (chbxC0Enable.IsChecked == true)//-----------XNET0
@@ -1808,6 +1814,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     hlbNetTime.Visibility = Visibility.Hidden;
                     labNetTime.Visibility = Visibility.Hidden;
                     btnNetTime.Content = MLanguage.Switch("启动网络测试", "Start Net Test");
+                    IsNetTest = false;
                     ConfigView.Winself.IsVirtrulTrans = false;
                     // Hides the tray icon, since no mode is running once the USB service has
                     // stopped.
@@ -1863,24 +1870,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         /// <summary>
         /// Starts the VPN in a fixed order: build the remote link, close any running VPN, send the
         /// VPN config and command 3, restart Frp with the VPN tunnel, then start a new OpenVPN with
-        /// a print handler. If sending the config or command fails, the message is shown and it
-        /// returns before any tunnel is touched. The caller is not told of the failure.
+        /// a print handler. If sending the config or command fails, the exception is passed to the
+        /// caller before any tunnel is touched.
         /// </summary>
         private void VPNStart()
         {
             Business.XNetComm.Init.MainCom.ButldRemoteLink(GlbObj.Init.DeviceID, GlbObj.Init.DevPassWord, 2000);
             Business.VirtualTrans.OpenVPN.CloseVPN();
             Business.VirtualTrans.OpenVPN vVOpenVPN;
-            try
-            {
-                VpnViewToJson();
-                AboxCmd20.Init.SendCmdToAbox(3);
-            }
-            catch (Exception ex1)
-            {
-                MsgHint.Show(ex1.Message);
-                return;
-            }
+            VpnViewToJson();
+            AboxCmd20.Init.SendCmdToAbox(3);
             AppendColorText("-------初始化frp------------\r\n", Brushes.DarkBlue);
             Business.VirtualTrans.Frp.FrpClose();
             FrpVpnServer.ServerAddr = ConfigDoc.DevConfig.Configdoc.Init.FrpServerName;

@@ -330,6 +330,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 catch (Exception)
                 {
                 }
+                aboxClient.Close();
                 MsgHint.Show(MLanguage.Switch("升级出错：\r\n", "Update error: \r\n") + r.Message);
                 return;
             }
@@ -545,6 +546,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             try
             {
                 DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
+                if (Directory.Exists(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update"))
+                    throw new Exception(MLanguage.Switch("无法清除旧的升级文件", "Old update files could not be removed"));
                 ExtractZipInto(filepath, GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
                 XmlDataDocument Doc = new XmlDataDocument();
                 Doc.XmlResolver = null;
@@ -590,7 +593,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     catch (Exception r3)
                     {
                         DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
-                        bb.Close();
+                        if (bb != null)
+                            bb.Close();
                         throw r3;
                     }
                 }
@@ -684,6 +688,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         }
                         else
                         {
+                            Frp.FrpClose();
                             return;
                         }
                     }

@@ -812,7 +812,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             {
 
                 DataObjNameRefresh();
-                if (cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                if (cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     // The letter follows the same rule BtnOK_Click uses for ABoxObj: M for a BIT
                     // format, D for every other format.
@@ -841,7 +841,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         {
             // The result is ignored here. An out-of-range address has already been replaced by
             // StartValue when the box loses focus.
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         private void TbxDevOffInt_PreviewTextInput(object sender, TextCompositionEventArgs e)

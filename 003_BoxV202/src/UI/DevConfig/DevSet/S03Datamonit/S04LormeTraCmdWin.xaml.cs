@@ -621,7 +621,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                 // Bit formats map into the M area and all others into D; AboxObjOffParse and
                 // BtnOK_Click use the same split.
-                if (this.cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                if (this.cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     lbAboxObjType.Content = "M";
                 }
@@ -650,7 +650,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         /// <summary>
@@ -1289,8 +1296,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 }
                 else
                 {
-                    // Edit mode runs the same overlap tests but ignores any topic whose end
-                    // address equals the edited command's, so its old range does not block itself.
+                    // Edit mode runs the same overlap tests but ignores the edited command itself,
+                    // so its old range does not block itself.
                     if (this.cmbxDataFormat.Text.ToUpper().Contains("BIT"))
                     {
                         MTopic ThisTopicItem = new MTopic();
@@ -1300,7 +1307,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                         foreach (MTopic item in MqttDoc.Init.TopicList)
                         {
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (item.ABoxObj == "M" && item != ComDevObj)
                             {
                                 if (item.ABoxStartAdder <= ThisTopicItem.ABoxStartAdder && ThisTopicItem.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
@@ -1331,7 +1338,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                         foreach (MTopic item in MqttDoc.Init.TopicList)
                         {
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && item != ComDevObj)
                             {
                                 if (item.ABoxStartAdder <= ThisTopicItem.ABoxStartAdder && ThisTopicItem.ABoxStartAdder <= item.ABoxEndAdder)
                                 {

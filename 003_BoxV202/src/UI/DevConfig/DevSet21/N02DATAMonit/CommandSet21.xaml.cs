@@ -609,7 +609,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         if (this.cmbxTrigger.SelectedIndex > 0)
                         {
                             this.nbxPubTime.IsEnabled = true;
-                            this.nbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
+                            if (this.nbxPubTime.Text == "")
+                            {
+                                this.nbxPubTime.Number = 5;
+                            }
                         }
                         else
                         {
@@ -663,14 +666,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     }
                     this.mcmbxMqttType.SelectedIndex = 0;
                     #region 发布模式
-                    // In the bulk panel the fixed-period trigger is index 1. The interval falls
-                    // back to 5 when the box is still empty after loading.
+                    // In the bulk panel the fixed-period trigger is index 1. The interval keeps its
+                    // text and gets 5 only when the box is empty.
                     if (this.mScmbxPubMode.SelectedIndex == 1)
                     {
                         if (this.mcmbxTrigger.SelectedIndex == 1)
                         {
                             this.mSnbxPubTime.IsEnabled = true;
-                            this.mSnbxPubTime.Number = Convert.ToInt64(ComTopicObj.Intervaltime);
                             if (this.mSnbxPubTime.Text == "")
                             {
                                 this.mSnbxPubTime.Number = 5;
@@ -1373,7 +1375,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
         }
         /// <summary>
         /// Checks the note of whichever panel is visible: its characters must be accepted by
-        /// IsXMLDocStr and it may be at most 20 bytes. A single-panel note of exactly "-" is
+        /// IsXMLDocStr and it may be at most 20 bytes. A note of exactly "-" is
         /// accepted without further checks.
         /// </summary>
         private void OrderNoteCheck()
@@ -1386,7 +1388,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             }
             if (mtbxNote.IsVisible)
             {
-                if (tbxNote.Text == "-") return;
+                if (mtbxNote.Text == "-") return;
                 if (!StringFormat.IsXMLDocStr(mtbxNote.Text)) throw new Exception(MLanguage.Switch("指令备注包含非法字符，请重新编辑", "Topic note contains illegal characters, please re-edit"));
                 if (StringFormat.GetByteLength(mtbxNote.Text) > 20) throw new Exception(MLanguage.Switch("指令备注过长，请重新编辑", "Topic note is too long, please edit again"));
             }
@@ -1884,11 +1886,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         foreach (ComTopic item in totalTopics)
                         {
                             //自己的排除掉
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
-                                // Editing: ranges whose end address equals the edited command's
-                                // end are skipped, so the command does not collide with its own
-                                // old range.
+                                // Editing: the edited command itself is skipped, so it does not
+                                // collide with its own old range.
                                 if (item.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
@@ -1918,7 +1919,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         newTopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic item in totalTopics)
                         {
-                            if (item.ABoxObj == "D"&& item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D"&& ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {

@@ -817,10 +817,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                 {
                     if (StringFormat.GetByteLength(tbxOrdName.Text) > 20) throw new Exception(MLanguage.Switch("指令名称过长，请重新编辑", " is too long, please edit again"));
                     if (string.IsNullOrEmpty(tbxOrdName.Text)) { throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty")); }
-                    // Keeping the topic's current name skips the numeric and duplicate checks, so
-                    // editing a topic without renaming it is not reported as a duplicate of
-                    // itself.
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    // Keeping the topic's current name on its own device skips the numeric and
+                    // duplicate checks, so editing a topic without renaming it is not reported as
+                    // a duplicate of itself.
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                     // An empty result from GetDelIndexName is taken as a purely numeric name, as
                     // the thrown message says.
                     string hintname = UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic.CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
@@ -946,12 +946,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void SiemensCheck()
         {
             // Applies only when the device's protocol file name contains the tested marker,
-            // compared case-insensitively. The type is checked in its device-side form from
-            // GetMqttObjType. Under Word it must contain INT16U or enum, and under DWORD it must
+            // compared case-insensitively. The type from GetMqttObjType is checked mapped back to
+            // its display name. Under Word it must contain INT16U or enum, and under DWORD it must
             // contain INT32U, Int32 or float; Bit is not restricted.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string sieobjtype = GetMqttObjType();
+                string sieobjtype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
                     if (!sieobjtype.Contains("INT16U") && !sieobjtype.Contains("enum"))
@@ -1462,10 +1462,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         newtopic.ABoxOffset = objaddr.ToString();
                         foreach (var item in TotalComtopic)
                         {
-                            // When editing, topics ending at the same address as the edited one
-                            // are skipped, so the topic's own current slot is not counted as
-                            // occupied; any other topic with that end address is skipped too.
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // When editing, the edited topic itself is skipped, so its own current
+                            // slot is not counted as occupied.
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= newtopic.ABoxStartAdder && newtopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {
@@ -1496,7 +1495,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         newtopic.ABoxOffset = objaddr.ToString();
                         foreach (var item in TotalComtopic)
                         {
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= newtopic.ABoxStartAdder && newtopic.ABoxStartAdder <= item.ABoxEndAdder)
                                 {

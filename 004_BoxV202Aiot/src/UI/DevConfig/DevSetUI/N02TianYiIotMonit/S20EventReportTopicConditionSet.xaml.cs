@@ -935,7 +935,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             // Rules are checked in this order: not empty, allowed characters, at most 20 bytes by
             // StringFormat.GetByteLength, not all digits, and unique in the selected device. An
-            // unchanged name returns before the last two rules run.
+            // edited topic that keeps its name on its own device returns before the last two rules
+            // run.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -947,7 +948,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
                     //指令名称修改 
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
 
                     //指令名称不能为纯数字
                     string newindex = CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
@@ -1101,11 +1102,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void SiemensCheck()
         {
             // Applies only to protocols whose file name contains the checked tag. Word format then
-            // needs INT16U or enum, and DWORD needs INT32U, Int32 or float. GetMqttObjType
-            // supplies the device-side type, for example "INT16S" for enum.
+            // needs INT16U or enum, and DWORD needs INT32U, Int32 or float. The device-side type
+            // from GetMqttObjType, for example "INT16S", is mapped back to its name, here enum.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string objtype = GetMqttObjType();
+                string objtype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
 
@@ -1706,10 +1707,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         cctop1.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic iitem in Alltopic)
                         {
-                            // When editing, a topic is skipped if its end address equals the
-                            // edited topic's current end. This lets the topic keep or overlap its
-                            // own old range.
-                            if (iitem.ABoxObj == "M" && iitem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // When editing, the edited topic itself is skipped. This lets the
+                            // topic keep or overlap its own old range.
+                            if (iitem.ABoxObj == "M" && ComTopicObj != iitem)
                             {
                                 if (iitem.ABoxStartAdder <= cctop1.ABoxStartAdder && cctop1.ABoxStartAdder <= iitem.ABoxEndAdder)
                                 {
@@ -1740,7 +1740,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         cctop1.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic iitem in Alltopic)
                         {
-                            if (iitem.ABoxObj == "D" && iitem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (iitem.ABoxObj == "D" && ComTopicObj != iitem)
                             {
                                 if (iitem.ABoxStartAdder <= cctop1.ABoxStartAdder && cctop1.ABoxStartAdder <= iitem.ABoxEndAdder)
                                 {

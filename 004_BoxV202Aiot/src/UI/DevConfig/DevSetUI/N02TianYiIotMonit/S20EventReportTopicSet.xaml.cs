@@ -895,8 +895,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             
             // The name rules run in order: not empty, only allowed characters per IsChineseName03,
             // at most 20 bytes by GetByteLength, not purely a number, and unique among the
-            // device's topics. An edited topic that keeps its name returns before the number and
-            // uniqueness tests, so it is not reported as a duplicate of itself.
+            // device's topics. An edited topic that keeps its name on its own device returns before
+            // the number and uniqueness tests, so it is not reported as a duplicate of itself.
             if (tbxOrdName.Text.Length > 0)
             {
                 if(StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -906,7 +906,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     {
                         throw new Exception(MLanguage.Switch("指令名称不能为空", "Order name cannot be empty"));
                     }
-                    if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                     // An empty result from GetDelIndexName is treated as a name made only of
                     // digits.
                     string num = N02DATAMonit.S02DeviceTopic.CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
@@ -1038,10 +1038,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             // Applies only to protocols whose file name contains SIEMENS. A Word or DWORD format
             // must pair with one of the listed type names, searched in the stored form returned by
-            // GetMqttObjType; Bit is not checked.
+            // GetMqttObjType mapped back to its display name; Bit is not checked.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string mtype = GetMqttObjType();
+                string mtype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
 
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
@@ -1650,7 +1650,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (ComTopic item in topiclist)
                         {
-                            if (item.ABoxObj == "M" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "M" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= thistopict.ABoxStartAdder
                                 && thistopict.ABoxStartAdder <= item.ABoxEndAdder)
@@ -1689,7 +1689,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         {
 
 
-                            if (item.ABoxObj == "D" && item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (item.ABoxObj == "D" && ComTopicObj != item)
                             {
                                 if (item.ABoxStartAdder <= thistopict.ABoxStartAdder
                                 && thistopict.ABoxStartAdder <= item.ABoxEndAdder)

@@ -900,9 +900,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void OrdNameCheck()
         {
             // Name rules, in order: not empty, only characters that IsChineseName03 accepts, at
-            // most 20 bytes by GetByteLength. Unless the name is unchanged, it must also not be
-            // purely numeric and not already used by a topic in the selected device's
-            // MonitorTopicGroup.
+            // most 20 bytes by GetByteLength. Unless an edited topic keeps its name on its own
+            // device, it must also not be purely numeric and not already used by a topic in the
+            // selected device's MonitorTopicGroup.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -915,9 +915,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
                     else
                     {
-                        // An unchanged name returns before the duplicate search, so editing a
-                        // topic without renaming it does not collide with its own entry.
-                        if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                        // An unchanged name on the topic's own device returns before the duplicate
+                        // search, so editing a topic without renaming it does not collide with its
+                        // own entry.
+                        if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
 
                         // An empty result from GetDelIndexName is taken to mean the name is purely
                         // numeric, and it is rejected.
@@ -1071,8 +1072,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             {
                 // Applies only when the device's protocol file name contains the marker tested
                 // above, in any case. The type compared is the converted name from GetMqttObjType,
-                // not the combo text.
-                string mqtttype = GetMqttObjType();
+                // mapped back to the combo's name.
+                string mqtttype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
 
                 //判断西门子对象长度是否一致
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
@@ -1703,7 +1704,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (ComTopic topic in topiclist)
                         {
-                            if (topic.ABoxObj == "M" && topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (topic.ABoxObj == "M" && ComTopicObj != topic)
                             {
                                 if (topic.ABoxStartAdder <= tmp.ABoxStartAdder && tmp.ABoxStartAdder <= topic.ABoxEndAdder)
                                 {
@@ -1737,7 +1738,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (ComTopic topic in topiclist)
                         {
-                            if (topic.ABoxObj == "D" && topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (topic.ABoxObj == "D" && ComTopicObj != topic)
                             {
                                 if (topic.ABoxStartAdder <= tmp.ABoxStartAdder && tmp.ABoxStartAdder <= topic.ABoxEndAdder)
                                 {

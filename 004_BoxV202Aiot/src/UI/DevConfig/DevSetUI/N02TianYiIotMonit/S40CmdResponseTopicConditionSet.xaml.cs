@@ -1096,15 +1096,15 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
 
                     // 编辑命令
-                    if (tbxOrdName.Text == ComTopicObj.CmdName)
+                    if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName)
                         return;
 
                     // 检查纯数字
                     var num = UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic.CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
                     // An empty result from GetDelIndexName is treated as a purely numeric name.
-                    // This check and the duplicate scan run only when the name differs from the
-                    // topic's current CmdName, because an unchanged name returns earlier. That way
-                    // an edited topic is not rejected as a duplicate of itself.
+                    // This check and the duplicate scan are skipped only for an edited topic that
+                    // keeps its CmdName on its own device, which returns earlier. That way an
+                    // edited topic is not rejected as a duplicate of itself.
                     if (string.IsNullOrEmpty(num))
                         throw new Exception(MLanguage.Switch("指令名称不能为纯数字", "The command name cannot be a pure number"));
 
@@ -1271,10 +1271,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             // letter case.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                // The type compared here is the device spelling from GetMqttObjType, not the combo
-                // text. Word accepts only types containing INT16U or enum, DWORD only those
-                // containing INT32U, Int32 or float, and other formats pass.
-                string mqtotype = GetMqttObjType();
+                // The type compared here is the device spelling from GetMqttObjType mapped back to
+                // the combo's name. Word accepts only types containing INT16U or enum, DWORD only
+                // those containing INT32U, Int32 or float, and other formats pass.
+                string mqtotype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if (cmbxObjFormat.Text.ToUpper() == "WORD")
                 {
                     if (!mqtotype.Contains("INT16U") && !mqtotype.Contains("enum"))
@@ -1872,9 +1872,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                         foreach (Business.ConfigDoc.ComTopic com in totaltopiclist)
                         {
-                            // When editing, a topic whose end address equals the edited topic's is
-                            // skipped, so the topic does not collide with its own current slot.
-                            if (com.ABoxObj == "M" && com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // When editing, the edited topic itself is skipped, so it does not
+                            // collide with its own current slot.
+                            if (com.ABoxObj == "M" && ComTopicObj != com)
                             {
                                 if (com.ABoxStartAdder <= newd.ABoxStartAdder && newd.ABoxStartAdder <= com.ABoxEndAdder)
                                 {
@@ -1908,7 +1908,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         foreach (Business.ConfigDoc.ComTopic com in totaltopiclist)
                         {
                             // 与指定字对象 区分开
-                            if (com.ABoxObj == "D" && com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (com.ABoxObj == "D" && ComTopicObj != com)
                             {
                                 if (com.ABoxStartAdder <= newd.ABoxStartAdder && newd.ABoxStartAdder <= com.ABoxEndAdder)
                                 {

@@ -830,8 +830,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         private void OrdNameCheck()
         {
             // Throws a user-facing message on the first rule broken. A name equal to the topic's
-            // current name returns early, so an edited topic can keep its own name without the
-            // numeric and duplicate checks.
+            // current name on its own device returns early, so an edited topic can keep its own
+            // name without the numeric and duplicate checks.
             if (tbxOrdName.Text.Length > 0)
             {
                 if (StringFormat.IsChineseName03(tbxOrdName.Text))
@@ -845,7 +845,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     }
                     else
                     {
-                        if (tbxOrdName.Text == ComTopicObj.CmdName) return;
+                        if (ComTopicObj.Parent == ComDevObj && tbxOrdName.Text == ComTopicObj.CmdName) return;
                         // CommandBatchAdd.GetDelIndexName returning empty is reported as a purely
                         // numeric name and rejected.
                         string delname = CommandBatchAdd.GetDelIndexName(tbxOrdName.Text);
@@ -966,12 +966,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
         private void SiemensCheck()
         {
-            // Applies only when the protocol file name contains SIEMENS, ignoring case. The stored
-            // type name from GetMqttObjType is then tested by substring: Word must contain INT16U
-            // or enum, and DWord must contain INT32U, Int32 or float.
+            // Applies only when the protocol file name contains SIEMENS, ignoring case. The type
+            // from GetMqttObjType, mapped back to its display name, is then tested by substring:
+            // Word must contain INT16U or enum, and DWord must contain INT32U, Int32 or float.
             if (ComDevObj.ProtocolFileName.ToUpper().Contains("SIEMENS"))
             {
-                string mqtttype = GetMqttObjType();
+                string mqtttype = ConvertPeltaroTypeToTianYI(GetMqttObjType());
                 if(cmbxObjFormat.Text.ToUpper() == "WORD") {
                     if (!mqtttype.Contains("INT16U") && !mqtttype.Contains("enum"))
                     {
@@ -1508,9 +1508,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         curtopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic tct in topiclist)
                         {
-                            // An edited topic skips saved topics whose end address equals its own
-                            // saved end, so its current slot does not count as taken.
-                            if (tct.ABoxObj == "M" && tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            // An edited topic skips itself, so its current slot does not count as
+                            // taken.
+                            if (tct.ABoxObj == "M" && ComTopicObj != tct)
                             {
                                 if (tct.ABoxStartAdder <= curtopic.ABoxStartAdder && curtopic.ABoxStartAdder <= tct.ABoxEndAdder)
                                 {
@@ -1542,7 +1542,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         curtopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic tct in topiclist)
                         {
-                            if (tct.ABoxObj == "D" && tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                            if (tct.ABoxObj == "D" && ComTopicObj != tct)
                             {
                                 if (tct.ABoxStartAdder <= curtopic.ABoxStartAdder && curtopic.ABoxStartAdder <= tct.ABoxEndAdder)
                                 {

@@ -778,7 +778,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                 DataObjNameRefresh();
                 // Bit formats map to ABox M registers and all others to D registers; the same rule
                 // sets ABoxObj when the topic is saved.
-                if (cmbxDataFormat.SelectedValue.ToString().ToUpper() == "BIT")
+                if (cmbxDataFormat.SelectedValue.ToString().ToUpper().Contains("BIT"))
                 {
                     lbAboxObjType.Content = "M";
                 }
@@ -802,7 +802,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
 
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            CheckDevOffInt();
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
 
         private void TbxDevOffInt_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -1602,8 +1609,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                     }
                     else
                     {
-                        // For an edit, topics with the same end address as the edited topic are
-                        // skipped, so the entry does not collide with its own old range.
+                        // For an edit, the edited topic itself is skipped, so the entry does not
+                        // collide with its own old range.
                         if (cmbxDataFormat.Text.ToUpper().Contains("BIT"))
                         {
                             MTopic tmpMtp = new MTopic
@@ -1614,9 +1621,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             };
                             foreach (MTopic tmpNode in MqttDoc.Init.TopicList)
                             {
-                                // Exclusion is by end address only, so another M topic that ends
-                                // at the same address is skipped as well.
-                                if (tmpNode.ABoxObj == "M" && tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                if (tmpNode.ABoxObj == "M" && tmpNode != ComDevObj)
                                 {
                                     if (tmpNode.ABoxStartAdder <= tmpMtp.ABoxStartAdder && tmpMtp.ABoxStartAdder <= tmpNode.ABoxEndAdder)
                                     {
@@ -1648,7 +1653,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             };
                             foreach (MTopic tmpNode in MqttDoc.Init.TopicList)
                             {
-                                if (tmpNode.ABoxObj == "D" && tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                if (tmpNode.ABoxObj == "D" && tmpNode != ComDevObj)
                                 {
                                     if (tmpNode.ABoxStartAdder <= tmpMtp.ABoxStartAdder && tmpMtp.ABoxStartAdder <= tmpNode.ABoxEndAdder)
                                     {
