@@ -12,15 +12,7 @@ namespace BoxV2_02.Business
     public delegate bool DoesHandler();
     public class MethodTimeout
     {
-        private System.Threading.ManualResetEvent mTimeoutObject;
-        private bool IsSuccess;
-        private readonly object mLock = new object();
-
         public DoesHandler Do;
-        public MethodTimeout()
-        {
-            mTimeoutObject = new System.Threading.ManualResetEvent(true);
-        }
 
         //用于超时的方法 
         public bool DoWithTimeout(TimeSpan timeSpan)
@@ -29,46 +21,29 @@ namespace BoxV2_02.Business
             {
                 return false;
             }
-            // Each call waits on its own event, so a Set left over from an earlier
-            // call cannot end this wait early. The delegate is not cancelled on timeout.
+            // Each call waits on its own event and keeps its own result, so a callback left over
+            // from an earlier call can neither end this wait early nor change its result. The
+            // delegate is not cancelled on timeout.
             System.Threading.ManualResetEvent waitEvent = new System.Threading.ManualResetEvent(false);
-            lock (mLock)
-            {
-                mTimeoutObject = waitEvent;
-                IsSuccess = false;
-            }
-            Do.BeginInvoke(new AsyncCallback(DoAsyncCallBack), waitEvent);
-            if (!waitEvent.WaitOne(timeSpan, false))
-            {
-                IsSuccess = false; 
-            } 
-            return IsSuccess;
-        }
-
-        private void DoAsyncCallBack(IAsyncResult result)
-        {
             bool isSucc = false;
-            try
+            Do.BeginInvoke(delegate (IAsyncResult result)
             {
-                // EndInvoke rethrows any exception from Do, and that counts as failure. The Set in
-                // finally releases the waiting caller unless a later call has already started.
-                isSucc = Do.EndInvoke(result); 
-            }
-            catch (Exception)
-            {
-                isSucc = false;
-            }
-            finally
-            {
-                lock (mLock)
+                try
                 {
-                    if (ReferenceEquals(result.AsyncState, mTimeoutObject))
-                    {
-                        IsSuccess = isSucc;
-                        mTimeoutObject.Set();
-                    }
+                    // EndInvoke rethrows any exception from Do, and that counts as failure. The Set
+                    // in finally releases the waiting caller in every case.
+                    isSucc = Do.EndInvoke(result);
                 }
-            }
+                catch (Exception)
+                {
+                    isSucc = false;
+                }
+                finally
+                {
+                    waitEvent.Set();
+                }
+            }, null);
+            return waitEvent.WaitOne(timeSpan, false) && isSucc;
         }
     }
 
