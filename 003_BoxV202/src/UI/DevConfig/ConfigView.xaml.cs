@@ -402,33 +402,6 @@ namespace BoxV2_02.UI.DevConfig
             {
                 e.Cancel = true;
             }
-            else if (Winself == this)
-            {
-                // This teardown runs only if Window_Closing has not already performed it, and any
-                // exception is ignored so the close still goes ahead.
-                try
-                {
-                    if (notifyIcon != null)
-                    {
-                        notifyIcon.Visible = false;
-                    }
-
-                    S03DataMonit.IsFirstLoad = true;
-
-                    if (ClosedWin != null)
-                    {
-                        ClosedWin(this);
-                    }
-                    Business.ConfigDoc.FreeMonitDoc.Init = new Business.ConfigDoc.FreeMonitDoc();
-                    Business.ConfigDoc.DevConfig.Configdoc.Init = new Business.ConfigDoc.DevConfig.Configdoc();
-                    Business.ConfigDoc.DevConfig.MqttDoc.Init = new Business.ConfigDoc.DevConfig.MqttDoc();
-
-                    this.IsWriteStatue = false;      //关闭发送读取请求
-
-                    Winself = null;
-                }
-                catch { }
-            }
         }
 
         private bool Window_Closing()
