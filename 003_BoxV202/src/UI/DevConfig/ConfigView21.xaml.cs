@@ -398,7 +398,6 @@ namespace BoxV2_02.UI.DevConfig
                 FreeMonitDoc.Init = new FreeMonitDoc();
                 IsWriteStatue = false;
                 Winself = null;
-                Close();
             }
             catch { }
         }
