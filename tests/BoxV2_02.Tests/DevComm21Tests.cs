@@ -37,17 +37,28 @@ namespace BoxV2_02.Tests
         }
 
         /// <summary>
-        /// The Modbus side of the device stand-in on 127.0.0.1:502, the port the LAN link uses
-        /// (its information port is 10000); another test run may hold them for a moment.
+        /// Opens a stand-in on one of the box's fixed ports (502, 10000); another test run may
+        /// hold the port for a moment.
         /// </summary>
-        public static ModbusDevice Modbus502()
+        public static void WhenPortFree(Action open)
         {
             DateTime start = DateTime.Now;
             while (true)
             {
-                try { return new ModbusDevice(502); }
+                try { open(); return; }
                 catch (SocketException) when ((DateTime.Now - start).TotalSeconds < 20) { Thread.Sleep(200); }
             }
+        }
+
+        /// <summary>
+        /// The Modbus side of the device stand-in on 127.0.0.1:502, the port the LAN link uses
+        /// (its information port is 10000).
+        /// </summary>
+        public static ModbusDevice Modbus502()
+        {
+            ModbusDevice memory = null;
+            WhenPortFree(() => memory = new ModbusDevice(502));
+            return memory;
         }
     }
 
@@ -126,12 +137,7 @@ namespace BoxV2_02.Tests
         public DevComm21LanTests()
         {
             device = new MqttDevice(Seed.DeviceId, Seed.Password, memory);
-            DateTime start = DateTime.Now;
-            while (true)
-            {
-                try { device.ListenLan(10000); break; }
-                catch (SocketException) when ((DateTime.Now - start).TotalSeconds < 20) { Thread.Sleep(200); }
-            }
+            Seed.WhenPortFree(() => device.ListenLan(10000));
             GlbObj.Init.IsRemote = false;
             DevComm21.Init = null;
         }

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Sockets;
-using System.Threading;
 using ABoxDevice;
 using BoxV2_02.Business;
 using BoxV2_02.Business.ConfigDoc;
@@ -164,12 +162,7 @@ namespace BoxV2_02.Tests
         public DevSet21EnableMonitoringTests()
         {
             device = new MqttDevice(Seed.DeviceId, Seed.Password, memory);
-            DateTime start = DateTime.Now;
-            while (true)
-            {
-                try { device.ListenLan(10000); break; }
-                catch (SocketException) when ((DateTime.Now - start).TotalSeconds < 20) { Thread.Sleep(200); }
-            }
+            Seed.WhenPortFree(() => device.ListenLan(10000));
             GlbObj.Init.IsRemote = false;
             DevComm21.Init = null;
             AboxInfo21.Init = new AboxInfo21();

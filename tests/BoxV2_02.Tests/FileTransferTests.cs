@@ -69,12 +69,7 @@ namespace BoxV2_02.Tests
         /// </summary>
         private void StartBox(int firstDelay)
         {
-            DateTime start = DateTime.Now;
-            while (true)
-            {
-                try { box = new TcpListener(IPAddress.Loopback, 10000); box.Start(); break; }
-                catch (SocketException) when ((DateTime.Now - start).TotalSeconds < 20) { Thread.Sleep(200); }
-            }
+            Seed.WhenPortFree(() => { box = new TcpListener(IPAddress.Loopback, 10000); box.Start(); });
             int delay = firstDelay;
             new Thread(() =>
             {
