@@ -197,8 +197,8 @@ namespace ABoxDevice
         static int U16(byte[] b, int at) { return (b[at] << 8) | b[at + 1]; }
         static int U24(byte[] b, int at) { return (b[at] << 16) | (b[at + 1] << 8) | b[at + 2]; }
 
-        /// <summary>Reads exactly n bytes; throws when the other side closes first. The device's other links use it too.</summary>
-        internal static byte[] ReadExact(Stream ns, int n)
+        /// <summary>Reads exactly n bytes; throws when the other side closes first. The device's other links and the tests use it too.</summary>
+        public static byte[] ReadExact(Stream ns, int n)
         {
             byte[] b = new byte[n];
             int got = 0;

@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using ABoxDevice;
 using BoxV2_02.Business;
 using BoxV2_02.Business.Communication.DevCom22;
 using BoxV2_02.Business.ConfigDoc;
@@ -54,14 +54,6 @@ namespace BoxV2_02.Tests
             Assert.Same(reply, transfer.WaitReciveMsg(request));
         }
 
-        private static byte[] Read(NetworkStream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            for (int got = 0, n; got < count; got += n)
-                if ((n = stream.Read(buffer, got, count - got)) <= 0) throw new EndOfStreamException();
-            return buffer;
-        }
-
         /// <summary>
         /// The box's side of a LAN read: the request, one packet [01 04][task][1][total][1][length]
         /// [op][status 0] holding [op][file length][file], then the 14-byte acknowledgment. The
@@ -85,8 +77,8 @@ namespace BoxV2_02.Tests
                             NetworkStream stream = client.GetStream();
                             while (true)
                             {
-                                byte[] head = Read(stream, 19);
-                                Read(stream, BitConverter.ToInt32(head, 15));
+                                byte[] head = ModbusDevice.ReadExact(stream, 19);
+                                ModbusDevice.ReadExact(stream, BitConverter.ToInt32(head, 15));
                                 Thread.Sleep(Interlocked.Exchange(ref delay, 0));
                                 byte[] payload = new[] { head[14] }.Concat(BitConverter.GetBytes(Content.Length)).Concat(Content).ToArray();
                                 byte[] packet = new byte[24 + payload.Length];
@@ -100,7 +92,7 @@ namespace BoxV2_02.Tests
                                 packet[22] = head[14];
                                 payload.CopyTo(packet, 24);
                                 stream.Write(packet, 0, packet.Length);
-                                Read(stream, 14);
+                                ModbusDevice.ReadExact(stream, 14);
                             }
                         }
                         catch { client.Close(); }
