@@ -70,14 +70,6 @@ namespace BoxV2_02.Tests
             Assert.StartsWith(MLanguage.Switch("解析配置文件失败", "Parse configuration file failed"), ex.Message);
         }
 
-        [Fact]
-        public void AnMqttConfigWithoutUserNameIsWritten()
-        {
-            var doc = new MqttDoc { ServiceType = "0", HostName = "127.0.0.1", PortNumber = "1883", KeepAlive = "60", QOS = "0", MqttEnable = "1" };
-            JObject written = JObject.Parse(doc.WriteObjectToJsonFile());
-            Assert.Equal("127.0.0.1", written["MQTT"]["ServiceSet"]["hostname"].ToString());
-        }
-
         /// <summary>
         /// The V2.0 remote path as BoxUser's connect opens it: log on through the XNet service,
         /// find the box on the remote port, then the configuration pages read the box's config
@@ -119,7 +111,8 @@ namespace BoxV2_02.Tests
                     Configdoc.Init.ReciveByteToABoxObj(id);
                     Assert.Equal("Plant", Configdoc.Init.StaSSID);
 
-                    var sent = new MqttDoc { ServiceType = "0", HostName = "127.0.0.1", PortNumber = "1883", KeepAlive = "60", QOS = "0", MqttUser = "user", MqttPassword = "pwd", MqttEnable = "1" };
+                    // No user name is set: the document is written all the same.
+                    var sent = new MqttDoc { ServiceType = "0", HostName = "127.0.0.1", PortNumber = "1883", KeepAlive = "60", QOS = "0", MqttPassword = "pwd", MqttEnable = "1" };
                     sent.DeviceList.Add(new MTopic { DeviceName = "PLC1", Protocol = "Modbus", ProtocolFileName = "ModbusRTU", SerialNo = "ttyS1", DeviceStation = "1", LinkFlag = "0" });
                     sent.SendJsonObject();
                     var read = new MqttDoc();
