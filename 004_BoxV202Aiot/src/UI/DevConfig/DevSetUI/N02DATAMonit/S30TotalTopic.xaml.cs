@@ -290,19 +290,25 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                                 if (objname.Contains("FD8000") && objname.Length == 6) objname = objname.Substring(0, 2);
                                 WOder.ObjAddre = objname + GetDevObjOff(obj, sfomu, obj.Parent.ProtocolFileName);
                             }
+                            // Integer division splits the box count evenly, e.g. NumABox 8 over 4
+                            // elements gives 2 each; any remainder is dropped.
+                            WOder.NumABox = obj.NumABox/MultiModu;//bit或者文本分两个
+                            // Elements sit back to back in the box area, e.g. ABoxOffset 100,
+                            // ObjLength 2 and element 2 give 104; this reads ObjLength from the
+                            // new TMObj21 after NumABox is set.
+                            WOder.ObjOffAddr = Convert.ToInt32(obj.ABoxOffset) + WOder.ObjLength * sfomu;
                             //过滤错误类型定义
                             string mqtttype = "";
                             if (AboxInfo.Init.UserMqtt.ServiceType == "11")
                             {
                                 mqtttype = ConvertPeltaroTypeToTianYI(obj.MqttType);
-                                WOder.NumABox = obj.NumABox / MultiModu;
                                 //检查重复
                                 if (obj.TianYiPropertyIdentifier != "--" && obj.TianYiPropertyIdentifier != "")
                                 {
                                     bool isHas = false;
                                     foreach (TMObj21 item in MonitorTotal21.Init.TMObjList)
                                     {
-                                        if (item.AboxObjType == obj.ABoxObj && item.ObjOffAddr == Convert.ToInt32(obj.ABoxOffset) + WOder.ObjLength * sfomu && item.OrderName == WOder.OrderName && item.NumABox == WOder.NumABox)
+                                        if (item.AboxObjType == obj.ABoxObj && item.ObjOffAddr == WOder.ObjOffAddr && item.OrderName == WOder.OrderName && item.NumABox == WOder.NumABox)
                                         {
                                             isHas = true;
                                             break;
@@ -318,13 +324,6 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                             WOder.MqttType = mqtttype;
 
                             WOder.AboxObjType = obj.ABoxObj;
-                            // Integer division splits the box count evenly, e.g. NumABox 8 over 4
-                            // elements gives 2 each; any remainder is dropped.
-                            WOder.NumABox = obj.NumABox/MultiModu;//bit或者文本分两个
-                            // Elements sit back to back in the box area, e.g. ABoxOffset 100,
-                            // ObjLength 2 and element 2 give 104; this reads ObjLength from the
-                            // new TMObj21 after DataFormat and MqttType are set.
-                            WOder.ObjOffAddr = Convert.ToInt32(obj.ABoxOffset) + WOder.ObjLength * sfomu;
                             MonitorTotal21.Init.TMObjList.Add(WOder);
                         }
                     }
