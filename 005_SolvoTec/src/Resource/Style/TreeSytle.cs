@@ -29,11 +29,12 @@ namespace SolvoTec.Resource.Style
     public class CustomPanel : StackPanel
     {
         public static readonly DependencyProperty LineBrushProperty =
-            DependencyProperty.Register("LineBrush", typeof(Brush), typeof(CustomPanel), new PropertyMetadata(null));
+            DependencyProperty.Register("LineBrush", typeof(Brush), typeof(CustomPanel),
+                new PropertyMetadata(null, (o, e) => { (o as Panel).InvalidateVisual(); }));
 
         /// <summary>
-        /// Changing the thickness or the offset invalidates the visual, so OnRender draws the lines
-        /// again.
+        /// Changing the brush, the thickness or the offset invalidates the visual, so OnRender draws
+        /// the lines again.
         /// </summary>
         public static readonly DependencyProperty LineThinessProperty =
             DependencyProperty.Register("LineThiness", typeof(double), typeof(CustomPanel),
