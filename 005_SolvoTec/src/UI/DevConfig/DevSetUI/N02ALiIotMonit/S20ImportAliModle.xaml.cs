@@ -100,9 +100,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                     this.Close();
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                MsgHint.Show(MLanguage.Switch("物模型Json文件格式不正确", "Object model Json file is incorrect"));
+                MsgHint.Show(MLanguage.Switch("物模型Json文件格式不正确", "Object model Json file is incorrect") + "\n" + ex.Message);
             }
         }
 
@@ -127,9 +127,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                     this.Close();
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                MsgHint.Show(MLanguage.Switch("物模型Json文本格式不正确", "Object model Json file is incorrect"));
+                MsgHint.Show(MLanguage.Switch("物模型Json文本格式不正确", "Object model Json file is incorrect") + "\n" + ex.Message);
             }
         }
     }
