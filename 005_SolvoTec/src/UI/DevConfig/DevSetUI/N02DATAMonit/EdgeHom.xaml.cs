@@ -205,6 +205,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
 
         private void swEnable_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            bool oldEdge = AboxInfo.Init.IsEdgeComputer;
             try
             {
                 // Presses outside the switch's bord2 part are ignored.
@@ -225,6 +226,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
             }
             catch (Exception)
             {
+                AboxInfo.Init.IsEdgeComputer = oldEdge;
                 MsgHint.Show(MLanguage.Switch("写入配置失败！", "Failed to write configuration!"));
                 // Marking the preview event handled stops it from routing on to the switch's own
                 // handlers after a failed write.
