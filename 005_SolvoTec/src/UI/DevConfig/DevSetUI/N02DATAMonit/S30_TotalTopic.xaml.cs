@@ -592,7 +592,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 {
                     // Called before IsStart is set, so the poll loop does not read until this
                     // initialisation has run.
-                    TopicMonitDoc.Init.InitMonitObjValue();
+                    MonitorTotal21.Init.InitMonitObjValue();
                     this.btnMonit.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#248DFA"));
                     this.btnMonit.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
                     IsStart = true;
