@@ -28,8 +28,8 @@ namespace FileCloudClient
         {
             if (value.Length < 1)
                 return false;
-            Regex r = new Regex(@"[^0-9-]");
-            return !r.IsMatch(value);
+            Regex r = new Regex(@"^-?[0-9]+$");
+            return r.IsMatch(value);
         }
 
         /// <summary>
@@ -41,8 +41,8 @@ namespace FileCloudClient
         {
             if (value.Length < 1)
                 return false;
-            Regex r = new Regex(@"[^0-9-.]");
-            return !r.IsMatch(value);
+            Regex r = new Regex(@"^-?([0-9]+\.?[0-9]*|\.[0-9]+)$");
+            return r.IsMatch(value);
         }
 
         /// <summary>
@@ -525,7 +525,7 @@ namespace FileCloudClient
             try
             {
                 var tmp = value * Math.Pow(10, retainNum);
-                Int64 tmp2 = (Int64)tmp;
+                double tmp2 = Math.Round(tmp);
                 double tmp3 = tmp2 / Math.Pow(10, retainNum);
                 return tmp3;
             }
