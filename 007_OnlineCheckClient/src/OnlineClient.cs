@@ -42,12 +42,17 @@ namespace OnlineCheckClient
 
                 byte[] bodybuffer = TcpHelper.GetRequestData(checklist);
 
-                ComSocket.Send(bodybuffer);
+                OnlineResult onlineresult = null;
 
-                OnlineResult onlineresult = TcpHelper.ReciveAndParseReply(ComSocket, bodybuffer);
+                if (bodybuffer != null)
+                {
+                    ComSocket.Send(bodybuffer);
 
-                if (!onlineresult.IsSuccess)
-                    return onlineresult;
+                    onlineresult = TcpHelper.ReciveAndParseReply(ComSocket, bodybuffer);
+
+                    if (!onlineresult.IsSuccess)
+                        return onlineresult;
+                }
 
                 Dictionary<string, DeviceInfo> outputlist = new Dictionary<string, DeviceInfo>();
 
@@ -60,9 +65,12 @@ namespace OnlineCheckClient
                     }
                 }
 
-                foreach (var item in onlineresult.OnlineList)
+                if (onlineresult != null)
                 {
-                    outputlist[item.ID] = item;
+                    foreach (var item in onlineresult.OnlineList)
+                    {
+                        outputlist[item.ID] = item;
+                    }
                 }
 
                 queryResult.IsSuccess = true;
