@@ -117,6 +117,9 @@ namespace ZenriFen.Business
                         string[] pubtop = new string[] { prefixtop + "/pub_data" };
                         MqttDataClient.ClientObj.Subscribe(pubtop, qosLevels);
 
+                        string[] rpltop = new string[] { prefixtop + "/write_reply" };
+                        MqttDataClient.ClientObj.Subscribe(rpltop, qosLevels);
+
 
                         Thread.Sleep(20);
                     }
