@@ -113,11 +113,14 @@ namespace ZenriFen.Business
                 bool check = MqttComTask.Init.MqttWriteValue(tag, ref Value);
                 if (check == false)
                 {
+                    ResultCode = 0x80004005;
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ResultCode = 0x80004005;
+                LogRunInfo.CreateNotifyMsg(new MsgLog("Opc客户端写入标签失败：" + e.Message));
             }
         }
 
