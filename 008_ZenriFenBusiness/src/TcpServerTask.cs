@@ -36,9 +36,10 @@ namespace ZenriFen.Business
         public void StartTask()
         {
 
+            Socket comsocket = null;
             try
             {
-                Socket comsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                comsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint olcl = new IPEndPoint(IPAddress.Any, ConfigInfo.Init.TcpComPort);
                 comsocket.Bind(olcl);
                 comsocket.Listen(10);
@@ -61,6 +62,7 @@ namespace ZenriFen.Business
             }
             catch (Exception olae)
             {
+                comsocket?.Close();
                 LogRecord.WriteLog("Tcp服务初始化失败：" + olae.Message, LogType.ERROR);
                 throw new Exception("Tcp服务初始化失败：" + olae.Message);
             }
@@ -266,6 +268,7 @@ namespace ZenriFen.Business
             }
             catch (Exception oe)
             {
+                logsocket.Dispose();
                 LogRecord.WriteLog("TCP日志通信客户端发生异常：" + oe.Message, oe, LogType.DEBUG);
             }
         }
@@ -307,6 +310,7 @@ namespace ZenriFen.Business
                     }
 
                 }
+                return true;
             }
             catch (Exception)
             {
