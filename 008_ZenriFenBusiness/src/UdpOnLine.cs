@@ -92,7 +92,8 @@ namespace ZenriFen.Business
                 CheckIdList.Add(i.Key);
             }
 
-            OnLineObj = new UdpCheckOnLine(ConfigInfo.Init.MqttSysHost, 602);
+            if (OnLineObj == null)
+                OnLineObj = new UdpCheckOnLine(ConfigInfo.Init.MqttSysHost, 602);
             Thread thd = new Thread(BackDoneTask);
             thd.IsBackground = true;
             thd.Start();
@@ -144,9 +145,9 @@ namespace ZenriFen.Business
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    LogRecord.WriteLog("UDP处理设备在线状态异常:" + ex.Message, LogType.DEBUG);
                 }
                 Thread.Sleep(20000);
             }
