@@ -141,10 +141,21 @@ namespace XNetClient
                 DeviceInfo.serial = 0;
                 DeviceInfo.model = 0;
 
-                tcpClient.Close();
-                tcpClient = new TcpClient();
+                sema.WaitOne();
+                try
+                {
+                    tcpClient.Close();
+                    tcpClient = new TcpClient();
 
-                tcpClient.Connect("127.0.0.1", 2323);
+                    tcpClient.Connect("127.0.0.1", 2323);
+                    tcpClient.ReceiveTimeout = TimeoutValue;
+                }
+                finally
+                {
+                    sema.Release();
+                }
+                ReleaseThread = false;
+                StartAliveThread();
             }
             else
             {
@@ -233,6 +244,9 @@ namespace XNetClient
             byte[] pssword = System.Text.Encoding.UTF8.GetBytes(_password);
 
             System.Array.Copy(pssword, 0, sendbuf, 53, pssword.Length);
+            sema.WaitOne();
+            try
+            {
             tcpClient.Client.Send(sendbuf, 61, SocketFlags.None);
 
             int recv_number = 0;
@@ -241,7 +255,7 @@ namespace XNetClient
             while (recv_number < 2)
             {
                 int number = 0;
-                number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                 if (number == 0)
                 {
                     throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -256,7 +270,7 @@ namespace XNetClient
             {
                 int number = 0;
 
-                number = tcpClient.Client.Receive(receivebuf, 2, bufferLength - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, bufferLength - recv_number, SocketFlags.None);
 
 
                 if (number == 0)
@@ -299,6 +313,11 @@ namespace XNetClient
                 }
             }
             tcpClient.Client.ReceiveTimeout = TimeoutValue;
+            }
+            finally
+            {
+                sema.Release();
+            }
         }
         #endregion
 
@@ -317,6 +336,9 @@ namespace XNetClient
             sendbuf[3] = _com;
 
 
+            sema.WaitOne();
+            try
+            {
             tcpClient.Client.Send(sendbuf, 4, SocketFlags.None);
 
 
@@ -326,7 +348,7 @@ namespace XNetClient
             while (recv_number < 2)
             {
                 int number = 0;
-                number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                 if (number == 0)
                 {
                     throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -341,7 +363,7 @@ namespace XNetClient
             {
                 int number = 0;
 
-                number = tcpClient.Client.Receive(receivebuf, 2, iTempLen - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, iTempLen - recv_number, SocketFlags.None);
 
 
                 if (number == 0)
@@ -355,6 +377,11 @@ namespace XNetClient
             if (receivebuf[2] != 0)
             {
                 throw new Exception("Error code:" + receivebuf[2].ToString());
+            }
+            }
+            finally
+            {
+                sema.Release();
             }
         }
         public void SetComPort(string _comPort)
@@ -394,6 +421,9 @@ namespace XNetClient
             sendbuf[3] = _com;
 
 
+            sema.WaitOne();
+            try
+            {
             tcpClient.Client.Send(sendbuf, 4, SocketFlags.None);
 
 
@@ -403,7 +433,7 @@ namespace XNetClient
             while (recv_number < 2)
             {
                 int number = 0;
-                number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                 if (number == 0)
                 {
                     throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -418,7 +448,7 @@ namespace XNetClient
             {
                 int number = 0;
 
-                number = tcpClient.Client.Receive(receivebuf, 2, iTempLen - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, iTempLen - recv_number, SocketFlags.None);
 
 
                 if (number == 0)
@@ -432,6 +462,11 @@ namespace XNetClient
             if (receivebuf[2] != 0)
             {
                 throw new Exception("Error code:" + receivebuf[2].ToString());
+            }
+            }
+            finally
+            {
+                sema.Release();
             }
         }
         public void ReleaseComPort()
@@ -476,6 +511,9 @@ namespace XNetClient
             sendbuf[6] = _model;
 
 
+            sema.WaitOne();
+            try
+            {
             tcpClient.Client.Send(sendbuf, 7, SocketFlags.None);
 
 
@@ -485,7 +523,7 @@ namespace XNetClient
             while (recv_number < 2)
             {
                 int number = 0;
-                number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                 if (number == 0)
                 {
                     throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -500,7 +538,7 @@ namespace XNetClient
             {
                 int number = 0;
 
-                number = tcpClient.Client.Receive(receivebuf, 2, iTempLen - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, iTempLen - recv_number, SocketFlags.None);
 
 
                 if (number == 0)
@@ -538,6 +576,11 @@ namespace XNetClient
                 default:
                     throw new Exception("Default error.");
             }
+            }
+            finally
+            {
+                sema.Release();
+            }
         }
         public DeviceInfo FindDevice(byte _comPort, string _id)
         {
@@ -574,6 +617,9 @@ namespace XNetClient
             {
                 throw new Exception(_e.Message);
             }
+            sema.WaitOne();
+            try
+            {
             tcpClient.Client.Send(sendbuf, 14, SocketFlags.None);
 
 
@@ -583,7 +629,7 @@ namespace XNetClient
             while (recv_number < 2)
             {
                 int number = 0;
-                number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                 if (number == 0)
                 {
                     throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -598,7 +644,7 @@ namespace XNetClient
             {
                 int number = 0;
 
-                number = tcpClient.Client.Receive(receivebuf, 2, iTempLen - recv_number, SocketFlags.None);
+                number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, iTempLen - recv_number, SocketFlags.None);
 
 
                 if (number == 0)
@@ -644,6 +690,11 @@ namespace XNetClient
                     throw new Exception("Find timeout.");
                 default:
                     throw new Exception("Default error.");
+            }
+            }
+            finally
+            {
+                sema.Release();
             }
         }
         public void FindDevice(string _commuPort, string _id)
@@ -802,7 +853,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -817,7 +868,7 @@ namespace XNetClient
                 {
                     int number = 0;
 
-                    number = tcpClient.Client.Receive(receivebuf, 2, iTempLen - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, iTempLen - recv_number, SocketFlags.None);
 
 
                     if (number == 0)
@@ -882,7 +933,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -998,7 +1049,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -1013,7 +1064,7 @@ namespace XNetClient
                 {
                     int number = 0;
 
-                    number = tcpClient.Client.Receive(receivebuf, 2, iTempLen - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf, 2 + recv_number, iTempLen - recv_number, SocketFlags.None);
 
 
                     if (number == 0)
@@ -1107,7 +1158,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("Socket异常，远程主机积极拒绝。",
@@ -1195,7 +1246,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读取寄存器失败 ,tcpClient recv到0个字节",
@@ -1306,7 +1357,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读取寄存器失败,tcpClient recv到0个字节",
@@ -1395,7 +1446,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节",
@@ -1512,7 +1563,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节",
@@ -1609,7 +1660,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读取线圈失败,tcpClient recv到0个字节",
@@ -1717,7 +1768,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读取线圈失败,tcpClient recv到0个字节",
@@ -1816,7 +1867,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节",
@@ -1939,7 +1990,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("写寄存器失败,tcpClient recv到0个字节",
@@ -1982,16 +2033,9 @@ namespace XNetClient
             for (int i = 0; i < _num; i++)
             {
                 byte temp = 0;
-                if (_startBit != 0)
-                {
-                    _startBit--;
-                    continue;
-                }
-                else
-                {
-                    temp = (byte)((_buf[_bufStartIndex + i / 8] >> (i % 8)) & 0x1);
-                    _coils[i] = temp;
-                }
+                int bit = i + _startBit;
+                temp = (byte)((_buf[_bufStartIndex + bit / 8] >> (bit % 8)) & 0x1);
+                _coils[i] = temp;
             }
         }
         private void CoilsToBuf(ushort[] _coils, byte[] _buf, int _bufStartIndex, int _num)
@@ -2068,7 +2112,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2159,7 +2203,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2265,7 +2309,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2396,7 +2440,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2535,7 +2579,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2632,7 +2676,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2738,7 +2782,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -2866,7 +2910,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     int number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -3000,7 +3044,7 @@ namespace XNetClient
                 while (recv_number < 2)
                 {
                     number = 0;
-                    number = tcpClient.Client.Receive(receivebuf_head, 2 - recv_number, SocketFlags.None);
+                    number = tcpClient.Client.Receive(receivebuf_head, recv_number, 2 - recv_number, SocketFlags.None);
                     if (number == 0)
                     {
                         throw new Exception(Language.GetString("读失败,tcpClient recv到0个字节",
@@ -3055,15 +3099,17 @@ namespace XNetClient
         #region 连接维持
         void StartAliveThread()
         {
-            Thread tab = new Thread(new ThreadStart(KeepAliveThread));
+            TcpClient client = tcpClient;
+            Thread tab = new Thread(() => KeepAliveThread(client));
+            tab.IsBackground = true;
             tab.Start();
         }
-        void KeepAliveThread()
+        void KeepAliveThread(TcpClient client)
         {
             try
             {
                 int secCount = 0;
-                while (ReleaseThread == false)
+                while (ReleaseThread == false && client == tcpClient)
                 {
                     Thread.Sleep(1000);
                     secCount++;
@@ -3079,12 +3125,12 @@ namespace XNetClient
                             sendbuf[1] = 1;
                             sendbuf[2] = 0xff;
                             int number = 0;
-                            number = tcpClient.Client.Send(sendbuf, 3, SocketFlags.None);
-                            if (number == 0) return;
+                            number = client.Client.Send(sendbuf, 3, SocketFlags.None);
+                            if (number == 0) { sema.Release(); return; }
 
                             number = 0;
-                            number = tcpClient.Client.Receive(receivebuf, 3, SocketFlags.None);
-                            if (number == 0) return;
+                            number = client.Client.Receive(receivebuf, 3, SocketFlags.None);
+                            if (number == 0) { sema.Release(); return; }
                         }
                         catch
                         {
