@@ -35,7 +35,7 @@ namespace XNetClient
     {
         SafeMode1 = 1,
         SafeMode2,
-        SafeMode3 = 2
+        SafeMode3 = 3
     }
 
     /// Defines constant types of regs
