@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BoxV2_02_Aiot.Business.ConfigDoc.DevConfig;
 using System.Xml;
+using System.Globalization;
 
 namespace BoxV2_02_Aiot.Business.ConfigDoc
 {
@@ -77,6 +78,8 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                         XmlNode fmtnode = protocoldoc.SelectSingleNode("/Info/DataFormat");
                         foreach (XmlNode prt in fmtnode)
                         {
+                            if (prt.NodeType != XmlNodeType.Element)
+                                continue;
                             PlcObjFormat objfmt = new PlcObjFormat();
                             objfmt.FormatName = prt.Name;
                             objfmt.Protocol = protocol;
@@ -94,7 +97,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                                 switch (attr.Name)
                                 {
                                     case "increment":
-                                        objfmt.Increment = Convert.ToDouble(attr.Value);
+                                        objfmt.Increment = Convert.ToDouble(attr.Value, CultureInfo.InvariantCulture);
                                         break;
                                     case "maxDecimalNum":
                                         objfmt.MaxDecimalNum = Convert.ToInt32(attr.Value);
@@ -115,6 +118,8 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
 
                             foreach (XmlNode obj in prt)
                             {
+                                if (obj.NodeType != XmlNodeType.Element)
+                                    continue;
                                 PlcObject plco = new PlcObject();
                                 plco.ObjectName = obj.Name;
                                 // Every child whose name contains "DB", such as DB1 or DB2, is
@@ -381,7 +386,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                 if (IncrementStr == null)
                     return ObjFormat.Increment;
                 else
-                    return Convert.ToDouble(IncrementStr);
+                    return Convert.ToDouble(IncrementStr, CultureInfo.InvariantCulture);
             }
         }
         /// <summary>
