@@ -10,6 +10,7 @@ using BoxV2_02.Business.ConfigDoc.DevConfig;
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 namespace BoxV2_02.Business.ConfigDoc
 {
@@ -76,6 +77,7 @@ namespace BoxV2_02.Business.ConfigDoc
                         // protocol is dropped.
                         foreach (XmlNode format in formatNode)
                         {
+                            if (format.NodeType != XmlNodeType.Element) continue;
                             PlcObjFormat plcformat = new PlcObjFormat();
                             plcformat.FormatName = format.Name;
                             plcformat.Protocol = plc;
@@ -98,7 +100,7 @@ namespace BoxV2_02.Business.ConfigDoc
                                     case "increment":
                                         // A non-numeric attribute value throws here and drops the
                                         // whole protocol.
-                                        plcformat.Increment = Convert.ToDouble(fe.Value);
+                                        plcformat.Increment = Convert.ToDouble(fe.Value, CultureInfo.InvariantCulture);
                                         break;
                                     case "maxDecimalNum":
                                         plcformat.MaxDecimalNum = Convert.ToInt32(fe.Value);
@@ -119,6 +121,7 @@ namespace BoxV2_02.Business.ConfigDoc
                             }
                             foreach (XmlNode formNode in format)
                             {
+                                if (formNode.NodeType != XmlNodeType.Element) continue;
                                 PlcObject plcobj = new PlcObject();
                                 plcobj.ObjectName = formNode.Name;
                                 // Every element whose name contains "DB" becomes one object named
@@ -329,7 +332,7 @@ namespace BoxV2_02.Business.ConfigDoc
         {
             get { 
                 if (IncrementStr==null) return ObjFormat.Increment;
-                else return Convert.ToDouble(IncrementStr);
+                else return Convert.ToDouble(IncrementStr, CultureInfo.InvariantCulture);
             }
         }
 
