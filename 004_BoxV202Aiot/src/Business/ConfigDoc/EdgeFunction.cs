@@ -119,15 +119,15 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                 throw new Exception("函数信息不能拷贝空值！");
             }
 
-            // ParentList and Triggers are shared by reference, not copied. After the copy, both
-            // functions edit the same trigger collection.
+            // ParentList is shared by reference. Triggers is copied into a new collection holding
+            // the same trigger items, so each function edits its own trigger collection.
             ParentList = func.ParentList;
             FuncName = func.FuncName;
             ModifyTime = func.ModifyTime;
             Author = func.Author;
             Remake = func.Remake;
             Content = func.Content;
-            Triggers = func.Triggers;
+            Triggers = new ObservableCollection<TriggerMode>(func.Triggers);
         }
     }
 }
