@@ -78,11 +78,13 @@ namespace BoxV2_02.Resource.Style
         }
 
         public static readonly DependencyProperty LineBrushProperty =
-            DependencyProperty.Register("LineBrush", typeof(Brush), typeof(CustomPanel), new PropertyMetadata(null));
+            DependencyProperty.Register("LineBrush", typeof(Brush), typeof(CustomPanel),
+                                        new PropertyMetadata(null,
+                                                             (o, e) => (o as Panel).InvalidateVisual()));
 
         /// <summary>
-        /// A change to LineThiness or Offset invalidates the visual, so OnRender draws the line
-        /// again.
+        /// A change to LineBrush, LineThiness or Offset invalidates the visual, so OnRender draws
+        /// the line again.
         /// </summary>
         public static readonly DependencyProperty LineThinessProperty =
             DependencyProperty.Register("LineThiness", typeof(double), typeof(CustomPanel),
