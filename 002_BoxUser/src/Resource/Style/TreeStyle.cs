@@ -31,15 +31,18 @@ namespace BoxUser.Resource.Style
     public class CustomPanel : StackPanel
     {
         /// <summary>
-        /// Registered without a change callback, unlike LineThiness and Offset, so a new brush
-        /// appears only at the panel's next render.
+        /// Like LineThiness and Offset, a new brush invalidates the visual, so the lines are
+        /// redrawn with it.
         /// </summary>
         public static readonly DependencyProperty LineBrushProperty =
 DependencyProperty.Register(
    "LineBrush",
    typeof(Brush),
    typeof(CustomPanel),
-   new PropertyMetadata(null));
+   new PropertyMetadata(null, (o, e) =>
+   {
+       (o as Panel).InvalidateVisual();
+   }));
 
         /// <summary>
         /// 重写父类方法
