@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
+using System.Xml;
 using Newtonsoft.Json.Linq;
 using SolvoTec.Business.ConfigDoc;
+using SolvoTec.Business.ConfigDoc.DevConfig;
 using Xunit;
 
 namespace SolvoTec.Tests
@@ -124,6 +128,51 @@ namespace SolvoTec.Tests
         public void Dispose()
         {
             AboxInfo.Init = new AboxInfo();
+        }
+    }
+
+    /// <summary>
+    /// The protocol catalogue (PlcComm) built from the protocol description files.
+    /// </summary>
+    public class PlcCommTests : IDisposable
+    {
+        private const string Protocol = @"<Info>
+  <Protocol>ModbusTcp</Protocol><Brand>MODBUS</Brand><BusName>TCP</BusName><Interface>Ethernet</Interface>
+  <AboxVersion>V2.1.0</AboxVersion>
+  <DataFormat>
+    <!-- coils -->
+    <Bit increment=""0.5"">
+      <!-- read and write -->
+      <Coil increment=""0.25""><ViewPower>10</ViewPower></Coil>
+    </Bit>
+  </DataFormat>
+</Info>";
+
+        [Fact]
+        public void ACommentedFileWithFractionalIncrementsLoadsUnderACommaCulture()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(Protocol);
+            DevComProtocol.Init = new DevComProtocol { ProtocolXmlDoc = new Dictionary<string, XmlDocument> { { "E-MODBUS-ModbusTcp", doc } } };
+            PlcComm.Init = null;
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                PlcObjFormat format = Assert.Single(Assert.Single(PlcComm.Init.ProtocolList).DataFormat);
+                Assert.Equal(0.5, format.Increment);
+                Assert.Equal(0.25, Assert.Single(format.PlcObjectList).Increment);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        public void Dispose()
+        {
+            DevComProtocol.Init = null;
+            PlcComm.Init = null;
         }
     }
 }
