@@ -175,4 +175,27 @@ namespace SolvoTec.Tests
             PlcComm.Init = null;
         }
     }
+
+    /// <summary>
+    /// Editing an edge-computing function works on a copy (AddFunction), so Cancel leaves the
+    /// original as it was.
+    /// </summary>
+    public class EdgeFunctionTests
+    {
+        [Fact]
+        public void TriggersAddedToTheWorkingCopyStayOffTheOriginal()
+        {
+            var list = new System.Collections.ObjectModel.ObservableCollection<EdgeFunction>();
+            var original = new EdgeFunction(list) { FuncName = "Pump" };
+            original.Triggers.Add(new TriggerMode { Type = "Clock", Time = 10 });
+            list.Add(original);
+
+            var copy = new EdgeFunction(list);
+            copy.CopyFunction(original);
+            copy.Triggers.Add(new TriggerMode { Type = "Clock", Time = 20 });
+
+            Assert.Equal(1, original.UsingNum);
+            Assert.Equal(2, copy.UsingNum);
+        }
+    }
 }
