@@ -416,7 +416,9 @@ namespace SolvoTec.UI.DevConfig
                     {
                         notifyIcon.ContextMenu.Dispose();
                     }
+                    System.Drawing.Icon trayIcon = notifyIcon.Icon;
                     notifyIcon.Dispose();
+                    if (trayIcon != null) trayIcon.Dispose();
                     notifyIcon = null;
                 }
 
