@@ -417,7 +417,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig
                     {
                         notifyIcon.ContextMenu.Dispose();
                     }
+                    System.Drawing.Icon trayIcon = notifyIcon.Icon;
                     notifyIcon.Dispose();
+                    if (trayIcon != null) trayIcon.Dispose();
                     notifyIcon = null;
                 }
 
