@@ -431,7 +431,9 @@ namespace BoxUser.UI.Hmi
                 {
                     notifyIcon.ContextMenu.Dispose();
                 }
+                System.Drawing.Icon trayIcon = notifyIcon.Icon;
                 notifyIcon.Dispose();
+                if (trayIcon != null) trayIcon.Dispose();
                 notifyIcon = null;
             }
 
