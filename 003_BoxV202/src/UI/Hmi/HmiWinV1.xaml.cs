@@ -333,7 +333,9 @@ namespace BoxV2_02.UI.Hmi
                     {
                         notifyIcon.ContextMenu.Dispose();
                     }
+                    System.Drawing.Icon trayIcon = notifyIcon.Icon;
                     notifyIcon.Dispose();
+                    if (trayIcon != null) trayIcon.Dispose();
                     notifyIcon = null;
                 }
                 // The device reference and the static instance are cleared so that a later window
