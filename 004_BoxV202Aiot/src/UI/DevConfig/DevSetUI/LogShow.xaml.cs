@@ -364,6 +364,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
         /// </summary>
         private void butLV_OK_Click(object sender, RoutedEventArgs e)
         {
+            string oldLevel = Business.ConfigDoc.AboxInfo.Init.LogLevel;
             try
             {
                 if (cmbxLevel.Text != Business.ConfigDoc.AboxInfo.Init.LogLevel)
@@ -378,6 +379,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             }
             catch (Exception ex)
             {
+                Business.ConfigDoc.AboxInfo.Init.LogLevel = oldLevel;
                 MsgHint.Show(ex.Message);
             }
         }
