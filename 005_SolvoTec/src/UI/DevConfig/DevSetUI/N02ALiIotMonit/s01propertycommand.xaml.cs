@@ -1283,12 +1283,12 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         {
                             foreach (ComTopic ctObj in alltopicslist)
                             {
-                                // Topics are skipped if they are this topic or have the same end
-                                // address, so the topic's current space is left out of the
-                                // highest-end search.
+                                // Topics are skipped if they are this topic, or have the same end
+                                // address while this topic is in the M area, so the topic's
+                                // current space is left out of the highest-end search.
                                 if (ctObj.ABoxObj == "M" && ctObj.ABoxEndAdder > NewOff && ctObj != ComTopicObj)
                                 {
-                                    if (ctObj.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || ctObj.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         NewOff = ctObj.ABoxEndAdder;
                                     }
@@ -1345,12 +1345,12 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         else
                         {
                             // Here topics are left out only when they end at the same address as
-                            // this topic.
+                            // this topic while this topic is in the D area.
                             foreach (ComTopic ctObj in alltopicslist)
                             {
                                 if (ctObj.ABoxObj == "D" && ctObj.ABoxEndAdder > NewOff)
                                 {
-                                    if (ctObj.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || ctObj.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         NewOff = ctObj.ABoxEndAdder;
                                     }
