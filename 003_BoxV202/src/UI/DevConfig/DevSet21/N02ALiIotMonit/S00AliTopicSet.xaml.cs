@@ -1244,7 +1244,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                 // the new address upward.
                                 if (r.ABoxObj == "M" && r.ABoxEndAdder > maxaddr && r != ComTopicObj)
                                 {
-                                    if (r.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || r.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         maxaddr = r.ABoxEndAdder;
                                     }
@@ -1312,10 +1312,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                             foreach (ComTopic r in allabox)
                             {
                                 // Here only the end address is compared to the edited topic's, so
-                                // any D topic sharing that end is skipped as well.
+                                // any D topic sharing that end is skipped as well while the edited
+                                // topic is in D.
                                 if (r.ABoxObj == "D" && r.ABoxEndAdder > maxaddr)
                                 {
-                                    if (r.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || r.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         maxaddr = r.ABoxEndAdder;
                                     }
