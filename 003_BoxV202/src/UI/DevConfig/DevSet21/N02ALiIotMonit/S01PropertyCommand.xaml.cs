@@ -1418,7 +1418,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     // maximum.
                                     if (ct.ABoxObj == "M" && ct.ABoxEndAdder > maxend && !object.ReferenceEquals(ct, ComTopicObj))
                                     {
-                                        if (ct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "M" || ct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                             maxend = ct.ABoxEndAdder;
                                     }
                                 }
@@ -1486,7 +1486,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     // In area D, entries are skipped by end address only.
                                     if (ct.ABoxObj == "D" && ct.ABoxEndAdder > maxend)
                                     {
-                                        if (ct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "D" || ct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                             maxend = ct.ABoxEndAdder;
                                     }
                                 }
