@@ -1229,10 +1229,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     // The edited topic is left out of the highest-address search
                                     // both by reference and by its end address, so its old slot
                                     // does not push the new one further up; any other topic ending
-                                    // at the same address is left out too.
+                                    // at the same address is left out too while the edited topic is
+                                    // in M.
                                     if (item.ABoxObj == "M" && item.ABoxEndAdder > maxnum && item != ComTopicObj)
                                     {
-                                        if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "M" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxnum = item.ABoxEndAdder;
                                         }
@@ -1291,7 +1292,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     // topic out.
                                     if (item.ABoxObj == "D" && item.ABoxEndAdder > maxnum)
                                     {
-                                        if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "D" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxnum = item.ABoxEndAdder;
                                         }
