@@ -1437,12 +1437,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                             {
                                 // The edited topic is left out both by reference and by its end
                                 // address, so any other topic ending at the same address is also
-                                // ignored for the maximum.
+                                // ignored for the maximum while the edited topic is in M.
                                 if (top.ABoxObj == "M" && ComTopicObj != top)
                                 {
                                     if (top.ABoxEndAdder > maxadder)
                                     {
-                                        if (top.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "M" || top.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxadder = top.ABoxEndAdder;
                                         }
@@ -1514,7 +1514,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     {
                                         // In the D area only the end-address test excludes the
                                         // edited topic when the maximum is found.
-                                        if (top.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "D" || top.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxadder = top.ABoxEndAdder;
                                         }
