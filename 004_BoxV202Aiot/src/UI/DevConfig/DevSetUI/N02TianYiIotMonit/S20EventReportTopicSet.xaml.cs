@@ -1365,11 +1365,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                             foreach (ComTopic item in topiclist)
                             {
-                                // The edited topic, and any topic ending where it ends, is
-                                // skipped, so its own old span does not raise maxadder.
+                                // The edited topic, and while it is in M any topic ending where it
+                                // ends, is skipped, so its own old span does not raise maxadder.
                                 if (item.ABoxObj == "M" && item.ABoxEndAdder > maxadder && item != ComTopicObj)
                                 {
-                                    if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         maxadder = item.ABoxEndAdder;
                                     }
@@ -1434,12 +1434,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                         else
                         {
                             // In D space only topics ending at the same address as the edited one
-                            // are skipped.
+                            // are skipped while the edited one is in D.
                             foreach (ComTopic item in topiclist)
                             {
                                 if (item.ABoxObj == "D" && item.ABoxEndAdder > maxadder)
                                 {
-                                    if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         maxadder = item.ABoxEndAdder;
                                     }
