@@ -1428,9 +1428,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     {
                                         // The edited topic is skipped both by reference and by end
                                         // address, so its old slot does not push the new address
-                                        // upward; any other topic ending at the same address is
-                                        // skipped too.
-                                        if (topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        // upward; while it is in M any other topic ending at the
+                                        // same address is skipped too.
+                                        if (ComTopicObj.ABoxObj != "M" || topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             max = topic.ABoxEndAdder;
                                         }
@@ -1498,13 +1498,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                             else
                             {
                                 // In the D area the maximum skips every topic whose end equals the
-                                // edited topic's end address.
+                                // edited topic's end address while that topic is in D.
                                 foreach (ComTopic topic in topiclist)
                                 {
                                     //查找当前最大结束地址
                                     if (topic.ABoxObj == "D" && topic.ABoxEndAdder > max)
                                     {
-                                        if (topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "D" || topic.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             max = topic.ABoxEndAdder;
                                         }
