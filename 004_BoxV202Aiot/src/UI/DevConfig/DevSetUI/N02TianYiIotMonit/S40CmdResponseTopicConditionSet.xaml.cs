@@ -1606,11 +1606,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 {
                                     // The edited topic is left out of the maximum, both by
                                     // reference and by its own end address, so its old slot can be
-                                    // reused. Any other topic ending at that same address is
-                                    // skipped as well.
+                                    // reused. While it is in M any other topic ending at that same
+                                    // address is skipped as well.
                                     if (com.ABoxObj == "M" && com.ABoxEndAdder > maxAddr && com != ComTopicObj)
                                     {
-                                        if (com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "M" || com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxAddr = com.ABoxEndAdder;
                                         }
@@ -1679,7 +1679,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 {
                                     if (com.ABoxObj == "D" && com.ABoxEndAdder > maxAddr)
                                     {
-                                        if (com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "D" || com.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxAddr = com.ABoxEndAdder;
                                         }
