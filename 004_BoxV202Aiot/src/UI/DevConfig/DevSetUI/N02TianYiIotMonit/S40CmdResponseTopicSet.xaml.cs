@@ -1255,13 +1255,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                             //开关对象处理
                             foreach (ComTopic tct in topiclist)
                             {
-                                // Otherwise it is placed again with the same search as a new
-                                // topic. Topics whose end address equals the edited topic's saved
-                                // end are left out of the maximum, so its old slot does not push
-                                // the new one further.
+                                // Otherwise it is placed again with the same search as a new topic.
+                                // While the edited topic stays in M, topics whose end address
+                                // equals its saved end are left out of the maximum, so its old slot
+                                // does not push the new one further.
                                 if (tct.ABoxObj == "M" && tct.ABoxEndAdder > Minobjadder && tct != ComTopicObj)
                                 {
-                                    if (tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         Minobjadder = tct.ABoxEndAdder;
                                     }
@@ -1326,7 +1326,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 // end address in the same way before taking the maximum.
                                 if (tct.ABoxObj == "D" && tct.ABoxEndAdder > Minobjadder)
                                 {
-                                    if (tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || tct.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         Minobjadder = tct.ABoxEndAdder;
                                     }
