@@ -1206,10 +1206,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                                 if (tem.ABoxObj == "M")
                                 {
                                     // The edited topic is left out of the maximum by reference,
-                                    // and so is any topic ending at the same address as it.
+                                    // and, while it is in M, so is any topic ending at the same
+                                    // address as it.
                                     if (tem.ABoxEndAdder > maxnum&& tem != ComTopicObj)
                                     {
-                                        if (tem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "M" || tem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxnum= tem.ABoxEndAdder;
                                         }
@@ -1270,14 +1271,14 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         else
                         {
                             // In the D area the maximum leaves out only topics ending where the
-                            // edited topic ends.
+                            // edited topic ends, while that topic is in D.
                             foreach (ComTopic tem in aliobjlist)
                             {
                                 if (tem.ABoxObj == "D")
                                 {
                                     if (tem.ABoxEndAdder > maxnum)
                                     {
-                                        if (tem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                        if (ComTopicObj.ABoxObj != "D" || tem.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                         {
                                             maxnum = tem.ABoxEndAdder;
                                         }
