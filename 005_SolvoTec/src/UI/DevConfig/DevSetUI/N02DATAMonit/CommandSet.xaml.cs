@@ -1622,7 +1622,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 // address, so its old block does not raise the maximum.
                                 if (eachsave.ABoxObj == "M" && eachsave.ABoxEndAdder > MaxOff && eachsave != ComTopicObj)
                                 {
-                                    if (eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         MaxOff = eachsave.ABoxEndAdder;
                                     }
@@ -1699,7 +1699,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                             {
                                 if (eachsave.ABoxObj == "D" && eachsave.ABoxEndAdder > MaxOff)
                                 {
-                                    if (eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         MaxOff = eachsave.ABoxEndAdder;
                                     }
