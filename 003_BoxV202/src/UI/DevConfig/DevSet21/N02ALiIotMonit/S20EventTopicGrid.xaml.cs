@@ -115,7 +115,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         InitWinShow();
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MsgHint.Show(ex.Message);
+                }
             }
         }
     }
