@@ -140,15 +140,15 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                     S01PropertyCommand PropCommWin = new S01PropertyCommand(  addObj.ComTopicObj);
                     PropCommWin.ShowDialog();
                     // The list is rebuilt only when the modal editor reports IsEdit; any exception
-                    // in this handler is swallowed without a message.
+                    // in this handler is shown.
                     if (PropCommWin.IsEdit)
                     {
                         InitWinShow();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MsgHint.Show(ex.Message);
                 }
             }
         }
