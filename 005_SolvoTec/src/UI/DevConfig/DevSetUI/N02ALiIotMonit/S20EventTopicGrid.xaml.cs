@@ -118,8 +118,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         InitWinShow();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MsgHint.Show(ex.Message);
                 }
             }
         }
