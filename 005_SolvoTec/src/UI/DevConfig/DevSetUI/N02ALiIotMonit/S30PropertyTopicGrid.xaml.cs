@@ -115,7 +115,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                 try
                 {
                     // If sender is not a DataGridRow, the cast yields null and reading Item
-                    // throws, which the empty catch swallows.
+                    // throws, which the catch shows.
                     AliTopicShow DevShowObj = (sender as DataGridRow).Item as AliTopicShow;
                     if (DevShowObj == null)
                     {
@@ -135,7 +135,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                         InitWinShow();
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MsgHint.Show(ex.Message);
+                }
             }
         }
 
