@@ -109,9 +109,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                     this.Close();
                 }
             }
-            catch 
+            catch (Exception ex)
             {
-                MsgHint.Show(MLanguage.Switch("物模型Json文件格式不正确","Object model Json file is incorrect"));
+                MsgHint.Show(MLanguage.Switch("物模型Json文件格式不正确","Object model Json file is incorrect") + "\n" + ex.Message);
             }
         }
 
@@ -134,11 +134,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                 MsgHint.Show(MLanguage.Switch("导入成功！","Import succeeded!"));
                 this.Close();
             }
-            catch
+            catch (Exception ex)
             {
                 // Any exception in the block, from parsing through the refresh, shows this format
-                // message.
-                MsgHint.Show(MLanguage.Switch("物模型Json文本格式不正确","Object model Json file is incorrect"));
+                // message with the exception's own.
+                MsgHint.Show(MLanguage.Switch("物模型Json文本格式不正确","Object model Json file is incorrect") + "\n" + ex.Message);
             }
         }
     }
