@@ -3,9 +3,9 @@
  * progress shown in windows owned by worker threads. The click handler starts one STA thread that
  * polls the PackageNow and PackageTotal counters of FileTransfer.Init to drive an upload window.
  * It starts a second STA thread that uploads the file, sends the upgrade command and runs a fixed
- * 180-second countdown window. The two threads share only those counters: once PackageNow equals a
- * non-zero PackageTotal, the upload window closes. On success ExitDeviceConfiig tears down the
- * connection and closes the config windows.
+ * 180-second countdown window. The two threads share those counters and a flag: once PackageNow
+ * equals a non-zero PackageTotal, or the upload has ended in a failure, the upload window closes.
+ * On success ExitDeviceConfiig tears down the connection and closes the config windows.
  */
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
