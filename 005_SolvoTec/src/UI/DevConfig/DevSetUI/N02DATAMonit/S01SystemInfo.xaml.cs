@@ -114,10 +114,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     string _SumElectre_Use = UintToFloat(RegBuf[6], RegBuf[7]).ToString();
                     string _MontEnerConsum = UintToFloat(RegBuf[8], RegBuf[9]).ToString();//月电量
                     string _MontTempConsum = UintToFloat(RegBuf[10], RegBuf[11]).ToString();//月热量
-                    // Convert.ToInt16 shows the register as a signed value but throws
-                    // OverflowException for register values above 32767, which ends this read in
-                    // the catch.
-                    string _DeviceType = Convert.ToInt16(RegBuf[20]).ToString();
+                    // The unchecked Int16 cast reads the register as a signed value, so register
+                    // values above 32767 become negative numbers.
+                    string _DeviceType = unchecked((short)RegBuf[20]).ToString();
                     string _Monitor_dt = RegBuf[21].ToString();
 
                     string _SoftVerMain = RegBuf[30].ToString();
