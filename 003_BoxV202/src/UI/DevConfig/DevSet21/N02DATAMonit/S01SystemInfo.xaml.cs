@@ -116,10 +116,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     string SatuS = UintToFloat(sysInfo[6], sysInfo[7]).ToString();
                     string DatuS = UintToFloat(sysInfo[8], sysInfo[9]).ToString();
                     string FreeRam = UintToFloat(sysInfo[10], sysInfo[11]).ToString();
-                    // Convert.ToInt16 on a ushort throws OverflowException above 32767. That
-                    // applies here, so such a value sends the read to
-                    // the error hint and no row is updated this time.
-                    string DevID = Convert.ToInt16(sysInfo[20]).ToString();
+                    // The unchecked Int16 cast reads the register as a signed value, so a raw
+                    // 0xFFFF shows as -1.
+                    string DevID = unchecked((short)sysInfo[20]).ToString();
                     string DevIDCh = sysInfo[21].ToString();
                     string HardVer = sysInfo[30].ToString();
                     string SoftVer = sysInfo[31].ToString();
