@@ -225,6 +225,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
 
         private void swEnable_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            bool oldEdge = AboxInfo.Init.IsEdgeComputer;
             try
             {
                 // Only reacts when the pointer is over bord2. The status read here is the one
@@ -245,8 +246,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
             catch (Exception)
             {
                 // Marking the event handled stops the switch's own handling of this press.
-                // AboxInfo.Init.IsEdgeComputer has already been changed before the write was
-                // tried.
+                // AboxInfo.Init.IsEdgeComputer goes back to its state before the failed write.
+                AboxInfo.Init.IsEdgeComputer = oldEdge;
                 MsgHint.Show(MLanguage.Switch("写入配置失败！", "Failed to write configuration!"));
                 e.Handled = true;
             }
