@@ -315,7 +315,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S06EdgeComput
             cmbxTriggerType.SelectedIndex = 0;
             cmbxDataObj.SelectedIndex= 0;
             cmbxDataType.SelectedIndex= 0;
-            cmbxCondition.SelectedItem = 0;
+            cmbxCondition.SelectedIndex = 0;
 
             if (TgInitObj != null)
             {
@@ -453,7 +453,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S06EdgeComput
                     throw new Exception("数据对象没有选择！");
                 if (cmbxDataType.SelectedIndex < 0)
                     throw new Exception("数据类型没有选择！");
-                if (cmbxTriggerType.SelectedIndex < 0)
+                if (cmbxCondition.SelectedIndex < 0)
                     throw new Exception("触发条件没有选择！");
             }
         }
