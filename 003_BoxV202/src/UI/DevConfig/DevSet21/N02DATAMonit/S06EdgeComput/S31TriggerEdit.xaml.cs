@@ -286,7 +286,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S06EdgeComput
             cmbxTriggerType.SelectedIndex = 0;
             cmbxDataObj.SelectedIndex = 0;
             cmbxDataType.SelectedIndex = 0;
-            cmbxCondition.SelectedItem = 0;
+            cmbxCondition.SelectedIndex = 0;
 
             if (TgInitObj != null)
             {
