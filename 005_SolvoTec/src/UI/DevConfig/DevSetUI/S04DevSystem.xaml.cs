@@ -3,8 +3,8 @@
  * DevComm.Init and then end the configuration session. Firmware upload first validates the
  * package, then starts two STA threads: one writes the file through FileTransfer.Init, and the
  * other polls its PackageNow and PackageTotal counters to drive a progress window. Those counters
- * are the only link between the threads, so every exit path of the upload forces PackageNow to
- * PackageTotal to let the window close. The SIM and log tabs build their child pages the first
+ * and an end flag link the threads, so every exit path of the upload forces PackageNow to
+ * PackageTotal and sets the flag to let the window close. The SIM and log tabs build their child pages the first
  * time they are shown.
  */
 using SolvoTec.Business;
@@ -21,6 +21,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Threading;
 using System.Xml;
 
 namespace SolvoTec.UI.DevConfig.DevSetUI
@@ -364,6 +365,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
             Thread.Sleep(500);
             while (true)
             {
+                winProcess.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
                 if (FileTransfer.Init.PackageTotal != 0)
                 {
                     winProcess.ProScale = (int)(((double)FileTransfer.Init.PackageNow) / ((double)FileTransfer.Init.PackageTotal) * 100);
