@@ -16,6 +16,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Microsoft.Win32;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
@@ -376,6 +377,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
             Thread.Sleep(500);
             while (true)
             {
+                processbar.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
                 if (BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0)
                 {
                     processbar.ProScale = (int)((double)BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageNow / (double)BoxV2_02_Aiot.Business.Communication.DevCom.FileTransfer.Init.PackageTotal * 100);
