@@ -531,7 +531,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
 
         /// <summary>
         /// Toggles IsStart and the button colours; starting resets the monitor values in
-        /// TopicMonitDoc.Init before the read loop is allowed to run.
+        /// MonitorTotal21.Init before the read loop is allowed to run.
         /// </summary>
         private void BtnMonit_Click(object sender, RoutedEventArgs e)
         {
@@ -545,7 +545,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                 }
                 else
                 {
-                    TopicMonitDoc.Init.InitMonitObjValue();
+                    MonitorTotal21.Init.InitMonitObjValue();
                     btnMonit.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#248DFA"));
                     btnMonit.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
                     IsStart = true;
