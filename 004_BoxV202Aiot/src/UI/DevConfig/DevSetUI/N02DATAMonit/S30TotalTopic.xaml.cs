@@ -562,7 +562,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
         private void BtnMonit_Click(object sender, RoutedEventArgs e)
         {
             // Toggles IsStart, which the polling thread checks on each pass; starting first resets
-            // the monitor data state through TopicMonitDoc, then switches the button to its active
+            // the monitor data state through MonitorTotal21, then switches the button to its active
             // colors.
             try
             {
@@ -575,7 +575,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                 else
                 {
                     //重置数据状态
-                    TopicMonitDoc.Init.InitMonitObjValue();
+                    MonitorTotal21.Init.InitMonitObjValue();
                     btnMonit.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#248DFA"));
                     btnMonit.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
                     IsStart = true;
