@@ -817,7 +817,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            this.CheckDevOffInt();
+            try
+            {
+                this.CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
         private void TbxDevOffInt_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
