@@ -1153,9 +1153,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Its result is ignored here: an out-of-range address is silently replaced by the
-            // object's StartValue.
-            CheckDevOffInt();
+            // Its result is ignored here: an out-of-range or unreadable address is silently
+            // replaced by the object's StartValue.
+            try
+            {
+                CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
         /// <summary>
         /// 输入数字限制--设备地址设置框内
