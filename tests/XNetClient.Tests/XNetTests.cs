@@ -1,4 +1,7 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using XNetClient;
 using Xunit;
 
@@ -68,6 +71,41 @@ namespace XNetClient.Tests
             xnet.WriteConfig_Remote(DevId, 1, 2, new byte[] { 9 }, 1);
             Assert.Equal("<Config/>", System.Text.Encoding.UTF8.GetString(xnet.ReadConfig_Remote(DevId, 6, 0)).TrimEnd('\0'));
             Assert.Equal(9, xnet.ReadConfig_Remote(DevId, 1, 2)[0]);
+        }
+
+        /// <summary>
+        /// A relay's reply may come in pieces: the length a byte at a time, the body in two parts.
+        /// </summary>
+        [Fact]
+        public void FindByTypeWithReplyInPieces()
+        {
+            TcpListener relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            new Thread(() =>
+            {
+                using (Socket s = relay.AcceptSocket())
+                {
+                    s.NoDelay = true;
+                    s.Receive(new byte[7]);
+                    byte[] reply = { 0, 9, 0, 20, 3, 0, 127, 0, 0, 1, 0x81 };
+                    foreach (int[] part in new[] { new[] { 0, 1 }, new[] { 1, 1 }, new[] { 2, 4 }, new[] { 6, 5 } })
+                    {
+                        s.Send(reply, part[0], part[1], SocketFlags.None);
+                        Thread.Sleep(50);
+                    }
+                }
+            }) { IsBackground = true }.Start();
+
+            XNet piecewise = Connect(((IPEndPoint)relay.LocalEndpoint).Port);
+            try
+            {
+                Assert.Equal("127.0.0.1", piecewise.FindDevice(XNet.ComPortNo.UsbComPort, 20, 3, 0));
+            }
+            finally
+            {
+                piecewise.CloseXNet();
+                relay.Stop();
+            }
         }
 
         [Fact]
