@@ -34,5 +34,19 @@ namespace OnlineCheckClient.Tests
             Assert.Equal(lastOn, known.LastOnTime);
             Assert.Equal(2, result.Content["0011223344556677F"].State);
         }
+
+        /// <summary>
+        /// The device list's auto refresh sends every saved ID; when none is a valid ID (or the list
+        /// is empty) nothing goes to the server and each ID comes back without a record.
+        /// </summary>
+        [Fact]
+        public void QueryWithNoValidIdGivesNoRecordEntries()
+        {
+            OnlineClient client = new OnlineClient("127.0.0.1", server.Port);
+            OnlineResult result = client.QueryOnlineInfo(new List<string> { "box-1" });
+
+            Assert.True(result.IsSuccess, result.Message);
+            Assert.Equal(2, result.Content["box-1"].State);
+        }
     }
 }
