@@ -157,6 +157,7 @@ namespace ZenriFen.Business
             OnLineCode r_code = OnLineCode.TooMuchDevs;
             if (_checkdevs.Count > 10000)
             {
+                r.ResultCode = r_code;
                 return r;
             }
             if (_checkdevs.Count <= 60)

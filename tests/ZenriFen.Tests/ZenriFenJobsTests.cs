@@ -182,6 +182,15 @@ namespace ZenriFen.Tests
         }
 
         [Fact]
+        public void OnlineCheckRefusesMoreThanTenThousandIds()
+        {
+            UdpCheckOnLine check = new UdpCheckOnLine(ConfigInfo.Init.MqttSysHost, 602);
+            ResultOnLine r = check.CheckOnLineListLarge(Enumerable.Range(0, 10001).Select(i => i.ToString()).ToList());
+            check.Dispose();
+            Assert.Equal(OnLineCode.TooMuchDevs, r.ResultCode);
+        }
+
+        [Fact]
         public void LicenceRefusalStopsOpcManager()
         {
             Exception ex = Assert.Throws<Exception>(() => OpcManager.Init.StartTask());
