@@ -101,9 +101,14 @@ namespace ZenriFen.Tests
 
         private static Socket Connect()
         {
+            return Connect(ConfigInfo.Init.TcpComPort);
+        }
+
+        private static Socket Connect(int port)
+        {
             Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             s.ReceiveTimeout = 5000;
-            s.Connect(IPAddress.Loopback, ConfigInfo.Init.TcpComPort);
+            s.Connect(IPAddress.Loopback, port);
             return s;
         }
 
@@ -136,6 +141,25 @@ namespace ZenriFen.Tests
             using (Socket s = Connect())
             {
                 Assert.Equal("2", Exchange(s, 2, 11, Handshake(user + "x", pwd))["ConnectHandshakeReply"].ToString());
+            }
+        }
+
+        [Fact]
+        public void LogPortPushesNewLogsAndClosesABadHandshake()
+        {
+            using (Socket s = Connect(ConfigInfo.Init.TcpLogPort))
+            {
+                Assert.Equal("0", Exchange(s, 2, 12, Handshake(ConfigInfo.Init.UserName, ConfigInfo.Init.LoginPassword))["ConnectHandshakeReply"].ToString());
+                Assert.True(ZenriFenFixture.Wait(() => TcpServerTask.Init.SendNewLogMsg(new MsgLog("log test")) && s.Poll(100000, SelectMode.SelectRead)));
+                byte[] log = TcpDataPacket.ReciveTcpPacket(s);
+                Assert.Equal(5, log[8]);
+                Assert.NotNull(JObject.Parse(Encoding.UTF8.GetString(log, 16, log.Length - 16))["NewLogInfo"]);
+            }
+            // A request in place of the handshake: the server drops the link.
+            using (Socket s = Connect(ConfigInfo.Init.TcpLogPort))
+            {
+                s.Send(Frame(3, 13, "{\"RunInfo\":{\"Command\":\"Read\"}}"));
+                Assert.Equal(0, s.Receive(new byte[16]));
             }
         }
 
