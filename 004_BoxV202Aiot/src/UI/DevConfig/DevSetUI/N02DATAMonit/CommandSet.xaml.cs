@@ -1631,7 +1631,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                                 // address, so its old block does not raise the maximum.
                                 if (eachsave.ABoxObj == "M" && eachsave.ABoxEndAdder > MaxOff && eachsave != ComTopicObj)
                                 {
-                                    if (eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         MaxOff = eachsave.ABoxEndAdder;
                                     }
@@ -1708,7 +1708,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                             {
                                 if (eachsave.ABoxObj == "D" && eachsave.ABoxEndAdder > MaxOff)
                                 {
-                                    if (eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || eachsave.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         MaxOff = eachsave.ABoxEndAdder;
                                     }
