@@ -1656,9 +1656,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     if (newTopic.NumABox <= ComTopicObj.NumABox && newTopic.ObjFormat == ComTopicObj.ObjFormat) { return ComTopicObj.ABoxOffset; }
                     //---------------------
                     List<ComTopic> totalTopics = AboxInfo21.Init.TopicParam.GetTotalMonitorTopic();
-                    // Otherwise the highest end is searched among the other topics. Topics sharing
-                    // the edited command's end address are skipped, so its old range does not push
-                    // the new one further out.
+                    // Otherwise the highest end is searched among the other topics. While the
+                    // command stays in its area, topics sharing its end address are skipped, so its
+                    // old range does not push the new one further out.
                     if (totalTopics.Count > 1)
                     {
                         int offsetEnd = 0;
@@ -1668,7 +1668,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                             {
                                 if (item.ABoxObj == "M" && item.ABoxEndAdder > offsetEnd && item != ComTopicObj)
                                 {
-                                    if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "M" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         offsetEnd = item.ABoxEndAdder;
                                     }
@@ -1725,7 +1725,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                             {
                                 if (item.ABoxObj == "D" && item.ABoxEndAdder > offsetEnd)
                                 {
-                                    if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                    if (ComTopicObj.ABoxObj != "D" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                     {
                                         offsetEnd = item.ABoxEndAdder;
                                     }
