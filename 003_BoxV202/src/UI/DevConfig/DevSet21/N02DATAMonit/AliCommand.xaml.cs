@@ -1326,7 +1326,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                         {
                                             // The edited topic's own block is skipped by comparing
                                             // end addresses with it.
-                                            if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                            if (ComTopicObj.ABoxObj != "M" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                                 LastEndAddr = item.ABoxEndAdder;
                                         }
                                     }
@@ -1389,7 +1389,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     {
                                         if (item.ABoxEndAdder > LastEndAddr)
                                         {
-                                            if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                            if (ComTopicObj.ABoxObj != "D" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                                 LastEndAddr = item.ABoxEndAdder;
                                         }
                                     }
