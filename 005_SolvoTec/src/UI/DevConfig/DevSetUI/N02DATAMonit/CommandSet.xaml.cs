@@ -887,8 +887,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
         {
             // The range applies only when the object defines both ValueMin and ValueMax. The text
             // is read in the object's radix through SysConvert and compared with ShowValueMin and
-            // ShowValueMax. An empty or out-of-range entry is replaced by StartValue and false is
-            // returned, so callers can tell the user the address was reset.
+            // ShowValueMax. An empty, unreadable or out-of-range entry is replaced by StartValue and
+            // false is returned, so callers can tell the user the address was reset.
             if (OrderPrtol.ValueMin != "" && OrderPrtol.ValueMax != "")
             {
                 if (tbxDevOffInt.Text == "")
@@ -898,7 +898,16 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                 }
                 else
                 {
-                    long value = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));
+                    long value;
+                    try
+                    {
+                        value = Convert.ToInt64(PrtolNode.SysConvert(tbxDevOffInt.Text, OrderPrtol.ViewPower));
+                    }
+                    catch
+                    {
+                        tbxDevOffInt.Text = OrderPrtol.StartValue;
+                        return false;
+                    }
                     if (OrderPrtol.ShowValueMin > value || value > OrderPrtol.ShowValueMax)
                     {
                         tbxDevOffInt.Text = OrderPrtol.StartValue;
