@@ -1587,7 +1587,9 @@ namespace BoxUser.UI.User
                                     // Reached through WinSelf, so a failure here, for example
                                     // after WinSelf was cleared, is swallowed.
                                     WinSelf.notifyIcon.Visible = false;
+                                    System.Drawing.Icon trayIcon = WinSelf.notifyIcon.Icon;
                                     WinSelf.notifyIcon.Dispose();
+                                    trayIcon.Dispose();
                                 }
                                 catch
                                 {
@@ -1650,7 +1652,9 @@ namespace BoxUser.UI.User
                 try
                 {
                     WinSelf.notifyIcon.Visible = false;
+                    System.Drawing.Icon trayIcon = WinSelf.notifyIcon.Icon;
                     WinSelf.notifyIcon.Dispose();
+                    trayIcon.Dispose();
                 }
                 catch { }
                 WinSelf = null;
