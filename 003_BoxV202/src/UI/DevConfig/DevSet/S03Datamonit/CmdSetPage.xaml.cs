@@ -1925,10 +1925,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 {
                                     if (item.ABoxObj == "M" && item.ABoxEndAdder > curOffset)
                                     {
-                                        // The edited topic and any entry ending where it ends are
-                                        // skipped, so its old space is not counted as taken.
+                                        // The edited topic and, while it stays in the M area, any
+                                        // entry ending where it ends are skipped, so its old space
+                                        // is not counted as taken.
                                         if (item == ComDevObj) { continue; }
-                                        if (item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                        if (ComDevObj.ABoxObj != "M" || item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                         { curOffset = item.ABoxEndAdder; }
                                     }
                                 }
@@ -1994,7 +1995,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     if (item.ABoxObj == "D" && item.ABoxEndAdder > curOffset)
                                     {
                                         if (item == ComDevObj) { continue; }
-                                        if (item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                        if (ComDevObj.ABoxObj != "D" || item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                         { curOffset = item.ABoxEndAdder; }
                                     }
                                 }
