@@ -1259,12 +1259,12 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                         if (mTopic.ABoxEndAdder > maxNum)
                                         {
                                             // The edited topic is left out of the maximum, both by
-                                            // reference and by any topic sharing its end address,
-                                            // so its old range does not push the new one further
-                                            // out.
+                                            // reference and, while it stays in the M area, by any
+                                            // topic sharing its end address, so its old range does
+                                            // not push the new one further out.
                                             if (mTopic != ComDevObj)
                                             {
-                                                if (mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                                if (ComDevObj.ABoxObj != "M" || mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                                 {
                                                     maxNum = mTopic.ABoxEndAdder;
                                                 }
@@ -1327,7 +1327,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 return (maxNum + 1).ToString();
                             }
                             // Area D for an edited command: the edited topic is again left out of
-                            // the maximum, by reference and by matching end address.
+                            // the maximum, by reference and, while it stays in area D, by matching
+                            // end address.
                             foreach (MTopic mTopic in MqttDoc.Init.TopicList)
                             {
                                 if (mTopic.ABoxObj == "D")
@@ -1336,7 +1337,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     {
                                         if (mTopic != ComDevObj)
                                         {
-                                            if (mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                            if (ComDevObj.ABoxObj != "D" || mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                             {
                                                 maxNum = mTopic.ABoxEndAdder;
                                             }
