@@ -899,11 +899,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                 foreach (NornedorMTopic nowTopic in NornedorMqttDoc.Init.TopicList)     //循环已有列表中位对象数据
                                 {
                                     // The edited command is left out of the search, both by
-                                    // reference and by its end address, so its own old slot does
-                                    // not push the new one upward.
+                                    // reference and, while it stays in the M area, by its end
+                                    // address, so its own old slot does not push the new one upward.
                                     if (nowTopic.ABoxObj == "M" && nowTopic.ABoxEndAdder > tmpBoxEndAdder && nowTopic != ComDevObj)
                                     {
-                                        if (nowTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                        if (ComDevObj.ABoxObj != "M" || nowTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                         {
                                             tmpBoxEndAdder = nowTopic.ABoxEndAdder;     //获取最大结束偏移量
                                         }
