@@ -1051,12 +1051,12 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             {
                                 foreach (MTopic item in MqttDoc.Init.TopicList)
                                 {
-                                    // The edited topic is skipped both by reference and by its end
-                                    // address, so its own old range never pushes the new one
-                                    // further.
+                                    // The edited topic is skipped both by reference and, while it
+                                    // stays in the M area, by its end address, so its own old range
+                                    // never pushes the new one further.
                                     if (item.ABoxObj == "M" && item.ABoxEndAdder > eaddr && item != ComDevObj)
                                     {
-                                        if (item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                        if (ComDevObj.ABoxObj != "M" || item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                         {
                                             eaddr = item.ABoxEndAdder;
                                         }
@@ -1116,13 +1116,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             }
                             else
                             {
-                                // D area in edit mode; topics whose end address equals the edited
-                                // command's end are skipped.
+                                // D area in edit mode; while the edited command stays in D, topics
+                                // whose end address equals its end are skipped.
                                 foreach (MTopic item in MqttDoc.Init.TopicList)
                                 {
                                     if (item.ABoxObj == "D" && item.ABoxEndAdder > eaddr)
                                     {
-                                        if (item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                        if (ComDevObj.ABoxObj != "D" || item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                         {
                                             eaddr = item.ABoxEndAdder;
                                         }
