@@ -925,10 +925,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                             foreach (OldTopic mTopic in OldTopicDoc.Init.TopicList)
                             {
                                 // The edited command is left out of this search, both by reference
-                                // and by its end address, so its own old block does not set
-                                // endOffset. Any other M command that ends at the same address is
-                                // skipped as well.
-                                if (mTopic.ABoxObj == "M" && mTopic.ABoxEndAdder > endOffset && mTopic != ComDevObj && mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                // and, while it stays in the M area, by its end address, so its own
+                                // old block does not set endOffset. Any other M command that ends
+                                // at the same address is then skipped as well.
+                                if (mTopic.ABoxObj == "M" && mTopic.ABoxEndAdder > endOffset && mTopic != ComDevObj && (ComDevObj.ABoxObj != "M" || mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder))
                                 {
                                     endOffset = mTopic.ABoxEndAdder;
                                 }
