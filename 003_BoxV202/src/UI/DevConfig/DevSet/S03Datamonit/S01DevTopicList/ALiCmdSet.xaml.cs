@@ -1362,11 +1362,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                 foreach (MTopic tmpNode in MqttDoc.Init.TopicList)
                                 {
                                     // The edited topic is left out of the search, both by
-                                    // reference and by its end address, so its old range does not
-                                    // push the new address upward.
+                                    // reference and, while it stays in the M area, by its end
+                                    // address, so its old range does not push the new address upward.
                                     if (tmpNode.ABoxObj == "M" && tmpNode.ABoxEndAdder > intOffset
                                         && tmpNode != ComDevObj
-                                        && tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder
+                                        && (ComDevObj.ABoxObj != "M" || tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder)
                                         )
                                     {
                                         intOffset = tmpNode.ABoxEndAdder;
@@ -1435,10 +1435,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                                 foreach (MTopic tmpNode in MqttDoc.Init.TopicList)
                                 {
                                     // Same exclusion for D registers: the edited topic is skipped
-                                    // by reference and by end address.
+                                    // by reference and, while it stays in D, by end address.
                                     if (tmpNode.ABoxObj == "D" && tmpNode.ABoxEndAdder > intOffset
                                         && tmpNode != ComDevObj
-                                        && tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                        && (ComDevObj.ABoxObj != "D" || tmpNode.ABoxEndAdder != ComDevObj.ABoxEndAdder))
                                     {
                                         intOffset = tmpNode.ABoxEndAdder;
                                     }
