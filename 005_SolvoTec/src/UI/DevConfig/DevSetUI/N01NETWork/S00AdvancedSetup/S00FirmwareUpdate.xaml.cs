@@ -187,6 +187,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
             Thread.Sleep(500);
             while (true)
             {
+                msgWinProcess01.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));
                 if (SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0)
                 {
                     msgWinProcess01.ProScale = (int)((double)SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageNow / (double)SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal * 100);
