@@ -817,7 +817,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
         /// </summary>
         private void TbxDevOffInt_LostFocus(object sender, RoutedEventArgs e)
         {
-            this.CheckDevOffInt();
+            try
+            {
+                this.CheckDevOffInt();
+            }
+            catch
+            {
+                tbxDevOffInt.Text = OrderPrtol.StartValue;
+            }
         }
         private void TbxDevOffInt_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
@@ -1319,7 +1326,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                         {
                                             // The edited topic's own block is skipped by comparing
                                             // end addresses with it.
-                                            if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                            if (ComTopicObj.ABoxObj != "M" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                                 LastEndAddr = item.ABoxEndAdder;
                                         }
                                     }
@@ -1382,7 +1389,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                                     {
                                         if (item.ABoxEndAdder > LastEndAddr)
                                         {
-                                            if (item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
+                                            if (ComTopicObj.ABoxObj != "D" || item.ABoxEndAdder != ComTopicObj.ABoxEndAdder)
                                                 LastEndAddr = item.ABoxEndAdder;
                                         }
                                     }

@@ -3,9 +3,9 @@
  * progress shown in windows owned by worker threads. The click handler starts one STA thread that
  * polls the PackageNow and PackageTotal counters of FileTransfer.Init to drive an upload window.
  * It starts a second STA thread that uploads the file, sends the upgrade command and runs a fixed
- * 180-second countdown window. The two threads share only those counters: once PackageNow equals a
- * non-zero PackageTotal, the upload window closes. On success ExitDeviceConfiig tears down the
- * connection and closes the config windows.
+ * 180-second countdown window. The two threads share those counters and a flag: once PackageNow
+ * equals a non-zero PackageTotal, or the upload has ended in a failure, the upload window closes.
+ * On success ExitDeviceConfiig tears down the connection and closes the config windows.
  */
 using SolvoTec.Business;
 using SolvoTec.Business.ConfigDoc;
@@ -187,6 +187,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
             Thread.Sleep(500);
             while (true)
             {
+                msgWinProcess01.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));
                 if (SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal != 0)
                 {
                     msgWinProcess01.ProScale = (int)((double)SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageNow / (double)SolvoTec.Business.Communication.DevCom.FileTransfer.Init.PackageTotal * 100);
