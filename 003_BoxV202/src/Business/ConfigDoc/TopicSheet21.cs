@@ -225,7 +225,8 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 // A row that throws while it is read, for example because a cell holds text where
                 // a number is expected, stops at that point; an entry already added stays in the
-                // list with the fields it had so far.
+                // list with the fields it had so far and the exception's message as its ErrorMsg.
+                ExcelTopic21 extopic = null;
                 try
                 {
                     IRow currentrow = sheet1.GetRow(i);
@@ -238,7 +239,7 @@ namespace BoxV2_02.Business.ConfigDoc
                     }
                     if (notemptycounter < 3) continue;
                     //校验每行数据
-                    ExcelTopic21 extopic = new ExcelTopic21
+                    extopic = new ExcelTopic21
                     {
                         RowIndex = i+1
                     };
@@ -396,9 +397,8 @@ namespace BoxV2_02.Business.ConfigDoc
                 }
                 catch (Exception e)
                 {
-                    ExcelTopic21 lasttopic = totaltopic.LastOrDefault();
-                    if (lasttopic != null && lasttopic.RowIndex == i + 1)
-                        lasttopic.ErrorMsg = e.Message;
+                    if (extopic != null)
+                        extopic.ErrorMsg = e.Message;
                 }
             }
             //检查每条数据项是否合法
