@@ -407,7 +407,7 @@ namespace BoxUser.Business {
             AboxInfo21.Init.Basinfo = null;
             if (mqttComObj != null) {
                 if (mqttComObj.Client != null) mqttComObj.Client.MqttMsgPublishReceived -= MqttReciveMsg;
-                try { mqttComObj.Dispose(); } catch (Exception) { }
+                mqttComObj.Dispose();
             }
             mqttComObj = new MqttComObj();
             mqttComObj.Client = new uPLibrary.Networking.M2Mqtt.MqttClient(ParamLoad.Init.MqttHost, ParamLoad.Init.MqttPort, false, null, null, uPLibrary.Networking.M2Mqtt.MqttSslProtocols.None);
