@@ -60,11 +60,11 @@ namespace ZenriFen.Business
 
                 IsBind = true;
             }
-            catch (Exception olae)
+            catch (Exception ex)
             {
                 comsocket?.Close();
-                LogRecord.WriteLog("Tcp服务初始化失败：" + olae.Message, LogType.ERROR);
-                throw new Exception("Tcp服务初始化失败：" + olae.Message);
+                LogRecord.WriteLog("Tcp服务初始化失败：" + ex.Message, LogType.ERROR);
+                throw new Exception("Tcp服务初始化失败：" + ex.Message);
             }
 
 
@@ -81,9 +81,9 @@ namespace ZenriFen.Business
                     th.IsBackground = true;
                     th.Start(susocket);
                 }
-                catch (Exception ola)
+                catch (Exception ex)
                 {
-                    LogRecord.WriteLog("TCP通信交互监听服务发生异常：" + ola.Message, ola, LogType.DEBUG);
+                    LogRecord.WriteLog("TCP通信交互监听服务发生异常：" + ex.Message, ex, LogType.DEBUG);
                     Thread.Sleep(10);
                 }
             }
@@ -116,10 +116,10 @@ namespace ZenriFen.Business
                     }
                 }
             }
-            catch (Exception olb)
+            catch (Exception ex)
             {
                 comsocket.Dispose();
-                LogRecord.WriteLog("TCP通信交互客户端发生异常：" + olb.Message, olb, LogType.DEBUG);
+                LogRecord.WriteLog("TCP通信交互客户端发生异常：" + ex.Message, ex, LogType.DEBUG);
             }
         }
 
@@ -245,9 +245,9 @@ namespace ZenriFen.Business
                     th.IsBackground = true;
                     th.Start(susocket);
                 }
-                catch (Exception olc)
+                catch (Exception ex)
                 {
-                    LogRecord.WriteLog("TCP日志通信监听服务发生异常：" + olc.Message, olc, LogType.DEBUG);
+                    LogRecord.WriteLog("TCP日志通信监听服务发生异常：" + ex.Message, ex, LogType.DEBUG);
                     Thread.Sleep(10);
                 }
             }
@@ -266,10 +266,10 @@ namespace ZenriFen.Business
                 byte[] tmpbyte = new byte[10];
                 logsocket.Receive(tmpbyte);
             }
-            catch (Exception oe)
+            catch (Exception ex)
             {
                 logsocket.Dispose();
-                LogRecord.WriteLog("TCP日志通信客户端发生异常：" + oe.Message, oe, LogType.DEBUG);
+                LogRecord.WriteLog("TCP日志通信客户端发生异常：" + ex.Message, ex, LogType.DEBUG);
             }
         }
 
