@@ -40,8 +40,8 @@ namespace ZenriFen.Business
             try
             {
                 comsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                IPEndPoint olcl = new IPEndPoint(IPAddress.Any, ConfigInfo.Init.TcpComPort);
-                comsocket.Bind(olcl);
+                IPEndPoint comlcl = new IPEndPoint(IPAddress.Any, ConfigInfo.Init.TcpComPort);
+                comsocket.Bind(comlcl);
                 comsocket.Listen(10);
 
                 Socket logsocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
