@@ -40,7 +40,7 @@ namespace ZenriFen.Business
 
         private string OpcHostInfo = "3b12207c-e31c-4042-8d9b-f01a2718c82d";
         private long RunTimeSecond = 0;
-        private uint FlagOpcId;
+        private uint RunTimeOpcId;
 
         public int ClientCount = 0;
         private DateTime StartTime;
@@ -70,8 +70,8 @@ namespace ZenriFen.Business
 
             OPCServerAPI.CreateTag("OpcServer.Info.RunFlag", true, 192, false);
 
-            FlagOpcId = OPCServerAPI.CreateTag("OpcServer.Info.RunTime", RunTimeSecond, 192, false);
-            if (FlagOpcId == uint.MaxValue)
+            RunTimeOpcId = OPCServerAPI.CreateTag("OpcServer.Info.RunTime", RunTimeSecond, 192, false);
+            if (RunTimeOpcId == uint.MaxValue)
                 throw new Exception("创建Opc服务标签失败！");
 
             Thread t = new Thread(new ThreadStart(BackgroundTimeTask));
@@ -87,7 +87,7 @@ namespace ZenriFen.Business
                 try
                 {
                     RunTimeSecond = Convert.ToInt64((DateTime.Now - StartTime).TotalSeconds);
-                    OPCServerAPI.UpdateTag(FlagOpcId, RunTimeSecond, 192);
+                    OPCServerAPI.UpdateTag(RunTimeOpcId, RunTimeSecond, 192);
 
                     int count = OPCServerAPI.NumbrClientConnections();
                     if (count > ClientCount)
