@@ -249,21 +249,21 @@ namespace ZenriFen.Business
 
         public void InitNewOpcTag(OpcTag tag)
         {
-            uint userId = 0;
+            uint tagId = 0;
             if(tag.TagValue == null)
             {
                 tag.TagValue = GetInitValue(tag.DataType);
-                userId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, 0, true);
+                tagId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, 0, true);
             }
             else
             {
-                userId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, 192, false);
+                tagId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, 192, false);
             }
 
-            if (userId == uint.MaxValue)
+            if (tagId == uint.MaxValue)
                 throw new Exception("初始化Opc标签对象失败！");
 
-            tag.TagId = userId;
+            tag.TagId = tagId;
         }
 
     }
