@@ -68,9 +68,9 @@ namespace ZenriFen.Business
             if (!brc)
                 throw new Exception("OPC服务器注册写数据接口失败！");
 
-            OPCServerAPI.CreateTag("OpcServer.Info.RunFlag", true, 192, false);
+            OPCServerAPI.CreateTag("OpcServer.Info.RunFlag", true, (ushort)OpcQos.Good, false);
 
-            RunTimeOpcId = OPCServerAPI.CreateTag("OpcServer.Info.RunTime", RunTimeSecond, 192, false);
+            RunTimeOpcId = OPCServerAPI.CreateTag("OpcServer.Info.RunTime", RunTimeSecond, (ushort)OpcQos.Good, false);
             if (RunTimeOpcId == uint.MaxValue)
                 throw new Exception("创建Opc服务标签失败！");
 
@@ -87,7 +87,7 @@ namespace ZenriFen.Business
                 try
                 {
                     RunTimeSecond = Convert.ToInt64((DateTime.Now - StartTime).TotalSeconds);
-                    OPCServerAPI.UpdateTag(RunTimeOpcId, RunTimeSecond, 192);
+                    OPCServerAPI.UpdateTag(RunTimeOpcId, RunTimeSecond, (ushort)OpcQos.Good);
 
                     int count = OPCServerAPI.NumbrClientConnections();
                     if (count > ClientCount)
@@ -253,11 +253,11 @@ namespace ZenriFen.Business
             if(tag.TagValue == null)
             {
                 tag.TagValue = GetInitValue(tag.DataType);
-                tagId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, 0, true);
+                tagId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, (ushort)OpcQos.Bad, true);
             }
             else
             {
-                tagId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, 192, false);
+                tagId = OPCServerAPI.CreateTag(tag.TagPath, tag.TagValue, (ushort)OpcQos.Good, false);
             }
 
             if (tagId == uint.MaxValue)
