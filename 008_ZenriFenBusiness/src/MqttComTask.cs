@@ -312,9 +312,7 @@ namespace ZenriFen.Business
             JProperty p5 = new JProperty("Write_Data", j4);
             jall.Add(p5);
 
-            byte[] bytearray = Encoding.UTF8.GetBytes(jall.ToString());
-
-            return bytearray;
+            return Encoding.UTF8.GetBytes(jall.ToString());
 
         }
 
