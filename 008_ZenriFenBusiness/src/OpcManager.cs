@@ -51,9 +51,9 @@ namespace ZenriFen.Business
             if (check != 1)
                 throw new Exception("OPC服务器激活失败！");
 
-            string url = "ZenriFen 1.0.0.0";
+            string description = "ZenriFen 1.0.0.0";
             string file = "C:\\Program Files (x86)\\Process IT OPC Simulation Server\\OpcSimSvr.exe";
-            bool success = OPCServerAPI.UpdateRegistry(OpcHostInfo, "ZenriFen", url, file);
+            bool success = OPCServerAPI.UpdateRegistry(OpcHostInfo, "ZenriFen", description, file);
             if (!success)
                 throw new Exception("OPC服务器注册失败！");
 
