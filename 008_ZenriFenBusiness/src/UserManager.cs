@@ -23,10 +23,10 @@ namespace ZenriFen.Business
             string eTag;
             sf1Client.PullFile("UserInfoAes", out buff, out eTag);
 
-            string jsonStr = System.Text.Encoding.GetEncoding("gb2312").GetString(buff);
+            string aesStr = System.Text.Encoding.GetEncoding("gb2312").GetString(buff);
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
-            xmldoc.LoadXml(AESHelper.Decrypt(jsonStr));
+            xmldoc.LoadXml(AESHelper.Decrypt(aesStr));
 
             XmlNode nodelist = xmldoc.SelectSingleNode("/UserInfo/DevTeamList");
             if (nodelist.ChildNodes.Count == 0)
