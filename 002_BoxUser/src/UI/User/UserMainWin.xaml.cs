@@ -90,13 +90,13 @@ namespace BoxUser.UI.User
                 // The card data is refreshed before UserDevCardInfo is read, so the banner
                 // reflects the latest state rather than the state at login.
                 IotCardRead.Init.RefreshCardInfo();
-                List<string> resultList1 = new List<string>();
-                List<string> resultList2 = new List<string>();
-                List<string> resultList3 = new List<string>();
-                List<string> resultList4 = new List<string>();
-                // Sorts card numbers by UseStata. Values below 2 are skipped, 2 goes to
-                // resultList1 (expired), 3 to resultList3 (limit reached), 4 to resultList2 (about
-                // to expire) and 5 to resultList4 (data nearly used). Any value above 5 falls
+                List<string> dueCards = new List<string>();
+                List<string> dueSoonCards = new List<string>();
+                List<string> limitReachedCards = new List<string>();
+                List<string> dataNearlyUsedCards = new List<string>();
+                // Sorts card numbers by UseStata. Values below 2 are skipped, 2 goes to dueCards
+                // (expired), 3 to limitReachedCards (limit reached), 4 to dueSoonCards (about to
+                // expire) and 5 to dataNearlyUsedCards (data nearly used). Any value above 5 falls
                 // through every branch and is not shown.
                 foreach (var keyVa in IotCardRead.Init.UserDevCardInfo)
                 {
@@ -107,28 +107,28 @@ namespace BoxUser.UI.User
                     }
                     else if (item.UseStata == 2)
                     {
-                        resultList1.Add(item.CardNumber);
+                        dueCards.Add(item.CardNumber);
                         continue;
                     }
                     else if (item.UseStata == 3)
                     {
-                        resultList3.Add(item.CardNumber);
+                        limitReachedCards.Add(item.CardNumber);
                         continue;
                     }
                     else if (item.UseStata == 4)
                     {
-                        resultList2.Add(item.CardNumber);
+                        dueSoonCards.Add(item.CardNumber);
                         continue;
                     }
                     else if (item.UseStata == 5)
                     {
-                        resultList4.Add(item.CardNumber);
+                        dataNearlyUsedCards.Add(item.CardNumber);
                         continue;
                     }
                 }
                 // With nothing flagged the method returns early, and the banner keeps the hidden
                 // state set at the start.
-                if (resultList1.Count + resultList2.Count + resultList3.Count + resultList4.Count == 0)
+                if (dueCards.Count + dueSoonCards.Count + limitReachedCards.Count + dataNearlyUsedCards.Count == 0)
                 {
                     return;
                 }
@@ -137,10 +137,10 @@ namespace BoxUser.UI.User
                     // Builds one sentence per non-empty group after a common lead-in, always in
                     // the order expired, limit reached, about to expire, data nearly used.
                     StringBuilder msgAlarm = new StringBuilder(MLanguage.Switch("您当前账号下的", "Under your current account"));
-                    if (resultList1.Count > 0)
+                    if (dueCards.Count > 0)
                     {
                         msgAlarm.Append(MLanguage.Switch("流量卡:", "data SIM card:"));
-                        foreach (string str in resultList1)
+                        foreach (string str in dueCards)
                         {
                             msgAlarm.Append(str + "、");
                         }
@@ -150,30 +150,30 @@ namespace BoxUser.UI.User
                         msgAlarm.Remove(msgAlarm.Length - 1, 1);
                         msgAlarm.Append(MLanguage.Switch("已到期；", "was due;"));
                     }
-                    if (resultList3.Count > 0)
+                    if (limitReachedCards.Count > 0)
                     {
                         msgAlarm.Append(MLanguage.Switch("流量卡:", "data SIM card:"));
-                        foreach (string str in resultList3)
+                        foreach (string str in limitReachedCards)
                         {
                             msgAlarm.Append(str + "、");
                         }
                         msgAlarm.Remove(msgAlarm.Length - 1, 1);
                         msgAlarm.Append(MLanguage.Switch("已达量；", "Reached quantity;"));
                     }
-                    if (resultList2.Count > 0)
+                    if (dueSoonCards.Count > 0)
                     {
                         msgAlarm.Append(MLanguage.Switch("流量卡:", "data SIM card:"));
-                        foreach (string str in resultList2)
+                        foreach (string str in dueSoonCards)
                         {
                             msgAlarm.Append(str + "、");
                         }
                         msgAlarm.Remove(msgAlarm.Length - 1, 1);
                         msgAlarm.Append(MLanguage.Switch("即将到期；", "about to expire;"));
                     }
-                    if (resultList4.Count > 0)
+                    if (dataNearlyUsedCards.Count > 0)
                     {
                         msgAlarm.Append(MLanguage.Switch("流量卡:", "data SIM card:"));
-                        foreach (string str in resultList4)
+                        foreach (string str in dataNearlyUsedCards)
                         {
                             msgAlarm.Append(str + "、");
                         }
