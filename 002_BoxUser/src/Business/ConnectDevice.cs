@@ -597,10 +597,10 @@ namespace BoxUser.Business
                     // A connection error keeps its own text only when that text contains the
                     // Chinese or English word for password. A wrong password is therefore named,
                     // while other causes show only the generic message.
-                    string ddsd = "";
+                    string passwordError = "";
                     if (err.Message.Contains("密码") || err.Message.Contains("Password"))
-                        ddsd = err.Message;
-                    throw new Exception(MLanguage.Switch("连接设备失败: \r\n", "Connected device fail :\r\n") + ddsd);
+                        passwordError = err.Message;
+                    throw new Exception(MLanguage.Switch("连接设备失败: \r\n", "Connected device fail :\r\n") + passwordError);
                 }
                 else
                     throw err;
