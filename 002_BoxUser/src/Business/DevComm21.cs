@@ -315,25 +315,25 @@ namespace BoxUser.Business {
         private string CreatReadJson(List<ConfigType> configlist, AboxInfo21 boxInfo, out JObject jsread) {
             string unixval = StringFormat.CreateOnlyUnix();
             jsread = new JObject(new JProperty("Unix", unixval));
-            JProperty tmpjp = new JProperty("Type", "Read");
-            JProperty tmppa = new JProperty("DeviceParam", new JObject());
-            jsread.Add(tmpjp);
-            jsread.Add(tmppa);
+            JProperty typeProp = new JProperty("Type", "Read");
+            JProperty deviceParam = new JProperty("DeviceParam", new JObject());
+            jsread.Add(typeProp);
+            jsread.Add(deviceParam);
             foreach (ConfigType type in configlist) {
                 if (type == ConfigType.MonitorCom0) {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort0", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort0", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (deviceParam.Value as JObject).Add(deviceTopic);
                 }
                 else if (type == ConfigType.MonitorCom1) {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort1", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort1", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (deviceParam.Value as JObject).Add(deviceTopic);
                 }
                 else
-                    (tmppa.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
+                    (deviceParam.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
             }
             return unixval;
         }
