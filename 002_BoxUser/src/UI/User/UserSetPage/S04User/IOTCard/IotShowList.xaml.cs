@@ -230,7 +230,7 @@ namespace BoxUser.UI.User.UserSetPage.S04User.IOTCard
             {
                 // Only rows with PeltaroCard equal to "是" that are also checked count toward
                 // renewal. Checked rows of other cards are ignored.
-                if (item.PeltaroCard == "是" && (bool)item.IsSelected)
+                if (item.PeltaroCard == "是" && item.IsSelected)
                 {
                     list.Add(item.CardNumber);
                 }
