@@ -83,8 +83,7 @@ namespace BoxUser.Business
 
             ICryptoTransform cTransform = rDel.CreateDecryptor();
             byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
-            string result = System.Text.Encoding.UTF8.GetString(resultArray);
-            return result;
+            return System.Text.Encoding.UTF8.GetString(resultArray);
         }
 
         static string GetToken(string userid, string data = "")

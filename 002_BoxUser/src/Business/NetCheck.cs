@@ -19,8 +19,7 @@ namespace BoxUser.Business
             {
                 MethodTimeout mt = new MethodTimeout();
                 mt.Do = new DoesHandler(PingHost);
-                var isSuccess = mt.DoWithTimeout(new TimeSpan(0, 0, 0, 0, timeout));
-                return isSuccess;
+                return mt.DoWithTimeout(new TimeSpan(0, 0, 0, 0, timeout));
             }
             catch
             {

@@ -262,8 +262,7 @@ namespace BoxUser.Business.ConfigDoc
                 int length = 6;
                 int res = SendARP(dest, 0, mac, ref length);
                 if (res != 0) return "";
-                string mac_src = BitConverter.ToString(mac, 0, 6);
-                return mac_src;
+                return BitConverter.ToString(mac, 0, 6);
             }
             catch (Exception ex){}
             return "";
