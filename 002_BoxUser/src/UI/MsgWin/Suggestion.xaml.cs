@@ -237,26 +237,26 @@ namespace BoxUser.UI.MsgWin
             Topic.InnerText = tbxProblem.Text;
             Expression.InnerText = tbxExpression.Text;
 
-            // m1 counts UTF-8 bytes, not characters; common Chinese characters take three bytes
-            // each.
-            Byte[] mm1 = Encoding.UTF8.GetBytes(xmlDoc.InnerXml);
-            int m1 = mm1.Length;
-            int m2 = FileBytes.Length;
+            // xmlLength counts UTF-8 bytes, not characters; common Chinese characters take three
+            // bytes each.
+            Byte[] xmlBytes = Encoding.UTF8.GetBytes(xmlDoc.InnerXml);
+            int xmlLength = xmlBytes.Length;
+            int fileLength = FileBytes.Length;
             // BitConverter writes each int in the byte order of the running machine, which is
             // little-endian on typical x86 PCs.
-            Byte[] iSize1 = BitConverter.GetBytes(m1);
-            Byte[] iSize2 = BitConverter.GetBytes(m2);
+            Byte[] iSize1 = BitConverter.GetBytes(xmlLength);
+            Byte[] iSize2 = BitConverter.GetBytes(fileLength);
 
 
             // The layout is [XML length][XML][file length][file]. With 300 bytes of XML and a
             // 1000-byte file, the array is 1308 bytes, the second length sits at offset 304 and
             // the file starts at 308. Without a file, the array is 308 bytes and ends in four zero
             // bytes.
-            Byte[] sendBytes = new Byte[m1 + m2 + 8];//4个字节标识报文内容的大小，接着后面是报文内容
+            Byte[] sendBytes = new Byte[xmlLength + fileLength + 8];//4个字节标识报文内容的大小，接着后面是报文内容
             Array.Copy(iSize1, sendBytes, 4);
-            Array.Copy(mm1, 0, sendBytes, 4, mm1.Length);
-            Array.Copy(iSize2, 0, sendBytes, 4 + mm1.Length, 4);
-            Array.Copy(FileBytes, 0, sendBytes, 4 + mm1.Length + 4, FileBytes.Length);
+            Array.Copy(xmlBytes, 0, sendBytes, 4, xmlBytes.Length);
+            Array.Copy(iSize2, 0, sendBytes, 4 + xmlBytes.Length, 4);
+            Array.Copy(FileBytes, 0, sendBytes, 4 + xmlBytes.Length + 4, FileBytes.Length);
 
             return sendBytes;
         }
