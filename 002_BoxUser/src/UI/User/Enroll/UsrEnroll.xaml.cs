@@ -124,9 +124,9 @@ namespace BoxUser.UI.User.Enroll
                         {
                             throw new Exception(MLanguage.Switch("用户名首字符不能是数字，请重新编辑", "The first character of username cannot be a number. Please edit it again"));
                         }
-                        foreach (char Haha in chararry)
+                        foreach (char ch in chararry)
                         {
-                            int Asiccode = Haha;
+                            int Asiccode = ch;
                             // Accepts ASCII digits, A to Z, a to z, and code units 19968 to 40869,
                             // which the message calls Chinese characters; "张三abc" passes, while
                             // "bob_1" throws at the underscore and a space throws too.

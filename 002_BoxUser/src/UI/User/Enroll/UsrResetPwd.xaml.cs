@@ -111,9 +111,9 @@ namespace BoxUser.UI.User.Enroll
                         if (intlength < 40)
                         {
                             char[] chararry = strchk.ToCharArray();
-                            foreach (char Haha in chararry)
+                            foreach (char ch in chararry)
                             {
-                                int Asiccode = Haha;
+                                int Asiccode = ch;
                                 if ((48 <= Asiccode && Asiccode <= 57)
                                     || (65 <= Asiccode && Asiccode <= 90)
                                     || (97 <= Asiccode && Asiccode <= 122)
