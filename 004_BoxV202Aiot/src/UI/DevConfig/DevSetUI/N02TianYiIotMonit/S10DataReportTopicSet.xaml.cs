@@ -515,8 +515,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             // SysConvert and compared with ShowValueMin and ShowValueMax.
             if (OrderPrtol.ValueMin != "" && OrderPrtol.ValueMax != "")
             {
-                long ccc = System.Convert.ToInt64(PrtolNode.SysConvert(this.tbxDevOffInt.Text, OrderPrtol.ViewPower));
-                if (OrderPrtol.ShowValueMin <= ccc && ccc <= OrderPrtol.ShowValueMax)
+                long addr = System.Convert.ToInt64(PrtolNode.SysConvert(this.tbxDevOffInt.Text, OrderPrtol.ViewPower));
+                if (OrderPrtol.ShowValueMin <= addr && addr <= OrderPrtol.ShowValueMax)
                 {
                     return true;
                 }
@@ -988,9 +988,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             }
             else
             {
-                string bbb = (System.Convert.ToInt64(offaddr) + System.Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
-                if (OrderPrtol.Increment == "0.1") return bbb + "." + cmbxDevOffDeci.Text;
-                else return bbb;
+                string outaddr = (System.Convert.ToInt64(offaddr) + System.Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
+                if (OrderPrtol.Increment == "0.1") return outaddr + "." + cmbxDevOffDeci.Text;
+                else return outaddr;
             }
         }
         //获取mqtt对象数量
@@ -1048,10 +1048,10 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
             // A bare "string" converts to "Char" with no length, so any Char result is rebuilt
             // from the length box: string with length 20 gives "Char[20]". This throws when no
             // type is selected.
-            string ccc = ConvertTianYITypeToPeltaro(cmbxMqttType.SelectedValue.ToString());
-            if (ccc.Contains("Char"))
+            string mqtttype = ConvertTianYITypeToPeltaro(cmbxMqttType.SelectedValue.ToString());
+            if (mqtttype.Contains("Char"))
                 return "Char[" + nbxMTypeLen.Number.ToString() + "]";//判断是否为字符串数据类型
-            else return ccc;
+            else return mqtttype;
         }
         //解析ABOX偏移量（使用自动分配）
         private string AboxObjOffParse()
