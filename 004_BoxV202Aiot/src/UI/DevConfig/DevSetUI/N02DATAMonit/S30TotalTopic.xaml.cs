@@ -380,8 +380,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                 int istart = (int)DGridScroll.VerticalOffset; //起始显示项目
                 // Row count is derived from the grid height, e.g. ActualHeight 530 gives (530 -
                 // 30) / 25 = 20; with offset 40 the rows taken are 40 to 59.
-                double lll = (dgridGather.ActualHeight - 30) / 25;
-                int iend = istart + (int)(lll / 1); //显示条数
+                double rowcount = (dgridGather.ActualHeight - 30) / 25;
+                int iend = istart + (int)(rowcount / 1); //显示条数
                 // 当前列表显示控件
                 List<TMObj21> TMObjList = new List<TMObj21>();
                 // The Items.Count bound stops the range at the end of the list when the last page
@@ -487,9 +487,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                             {
                                 XmlDocument xmlDoc = DevConfig.DevComProtocol.GetProtocolXmlObj(topicObj.Parent.ProtocolFileName);
                                 string xpath = "/Info/DataFormat/Bit/" + topicObj.ShowObjName + "/ViewPower";
-                                string xxx = xmlDoc.SelectSingleNode(xpath).InnerXml;
-                                if (xxx == "8") scale = 8;
-                                if (xxx == "16") scale = 16;
+                                string viewpower = xmlDoc.SelectSingleNode(xpath).InnerXml;
+                                if (viewpower == "8") scale = 8;
+                                if (viewpower == "16") scale = 16;
                             }
                             catch { }
                             //10进制
@@ -683,8 +683,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                         if (RestPage)
                         {
                             //刷新界面
-                            S30TotalTopic xxx = new S30TotalTopic();
-                            S02DataMonit.Winself.FramePage.Content = xxx;
+                            S30TotalTopic newpage = new S30TotalTopic();
+                            S02DataMonit.Winself.FramePage.Content = newpage;
                         }
                     }
                     catch (Exception ex)
