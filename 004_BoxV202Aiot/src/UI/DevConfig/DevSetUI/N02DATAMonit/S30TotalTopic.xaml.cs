@@ -597,11 +597,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit
                     if (!IsStart) { MsgHint.Show(BoxV2_02_Aiot.MLanguage.Switch("只有处于监控状态下才能进行写值操作！", "Only in the monitoring state can write operation！")); return; }
                     // Compared against the localized header text, so only a double-click in the
                     // monitor value column opens an editor.
-                    string header = ((DataGrid)dgridGather).CurrentCell.Column.Header.ToString();
+                    string header = dgridGather.CurrentCell.Column.Header.ToString();
                     if (header == BoxV2_02_Aiot.MLanguage.Switch("监控值", "Monitor Value"))
                     {
                         //获取监控缓存地址
-                        DataGridCellInfo cell = ((DataGrid)dgridGather).SelectedCells[0];
+                        DataGridCellInfo cell = dgridGather.SelectedCells[0];
                         TMObj21 item = cell.Item as TMObj21;
 
                         #region 构建对象
