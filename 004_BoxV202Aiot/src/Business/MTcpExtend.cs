@@ -360,7 +360,7 @@ namespace BoxV2_02_Aiot.Business
         public Result<ushort[]> ReadRegsUshort(XNetType mobjtype, int startaddr, ushort length)
         {
             // Typed reads inherit every validation and error result from ReadRegsByte.
-            Result<byte[]> bytersuir = ReadRegsByte(mobjtype, (int)startaddr, length);
+            Result<byte[]> bytersuir = ReadRegsByte(mobjtype, startaddr, length);
             Result<ushort[]> resuir = new Result<ushort[]>
             {
                 IsSuccess = bytersuir.IsSuccess,
@@ -381,7 +381,7 @@ namespace BoxV2_02_Aiot.Business
         }
         public Result<short[]> ReadRegsShort(XNetType mobjtype, int startaddr, ushort length)
         {
-            Result<byte[]> bytersuir = ReadRegsByte(mobjtype, (int)startaddr, length);
+            Result<byte[]> bytersuir = ReadRegsByte(mobjtype, startaddr, length);
             Result<short[]> resuir = new Result<short[]>
             {
                 IsSuccess = bytersuir.IsSuccess,
@@ -405,7 +405,7 @@ namespace BoxV2_02_Aiot.Business
         public Result<float[]> ReadRegsFloat(XNetType mobjtype, int startaddr, ushort length)
         {
             // Two registers per float; the 120-register limit caps one call at 60 floats.
-            Result<byte[]> bytersuir = ReadRegsByte(mobjtype, (int)startaddr, (ushort)(length * 2));
+            Result<byte[]> bytersuir = ReadRegsByte(mobjtype, startaddr, (ushort)(length * 2));
             Result<float[]> resuir = new Result<float[]>
             {
                 IsSuccess = bytersuir.IsSuccess,
