@@ -519,7 +519,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 // When a top-level node is selected, the parent is not a TreeViewItem, and the
                 // resulting exception is shown by the catch.
                 string devname = (treMonitData.SelectedItem as TreeViewItem).Header.ToString();
-                string port = ((TreeViewItem)(treMonitData.SelectedItem as TreeViewItem).Parent as TreeViewItem).Tag.ToString();
+                string port = ((TreeViewItem)(treMonitData.SelectedItem as TreeViewItem).Parent).Tag.ToString();
                 ComDevice shangquan = null;
                 // A Tag holding "COM" but neither "COM0" nor "COM1" matches no group, so the
                 // device stays null and the exception below is raised.
