@@ -484,28 +484,28 @@ namespace BoxV2_02_Aiot.Business
         {
             string unixval = StringFormat.CreateOnlyUnix();
             jsread = new JObject(new JProperty("Unix", unixval));
-            JProperty tmpjp = new JProperty("Type", "Read");
-            JProperty tmppa = new JProperty("DeviceParam", new JObject());
-            jsread.Add(tmpjp);
-            jsread.Add(tmppa);
+            JProperty typeprop = new JProperty("Type", "Read");
+            JProperty deviceparam = new JProperty("DeviceParam", new JObject());
+            jsread.Add(typeprop);
+            jsread.Add(deviceparam);
             foreach (ConfigType type in configlist)
             {
                 if (type == ConfigType.MonitorCom0)
                 {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort0", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialparam = new JProperty("SerialParam", new JObject());
+                    JProperty serialport = new JProperty("SerialPort0", new JObject(serialparam));
+                    JProperty devicetopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialport));
+                    (deviceparam.Value as JObject).Add(devicetopic);
                 }
                 else if (type == ConfigType.MonitorCom1)
                 {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort1", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialparam = new JProperty("SerialParam", new JObject());
+                    JProperty serialport = new JProperty("SerialPort1", new JObject(serialparam));
+                    JProperty devicetopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialport));
+                    (deviceparam.Value as JObject).Add(devicetopic);
                 }
                 else
-                    (tmppa.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
+                    (deviceparam.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
             }
             return unixval;
         }
