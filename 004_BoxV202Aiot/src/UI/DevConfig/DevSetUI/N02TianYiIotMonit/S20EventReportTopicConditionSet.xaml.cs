@@ -1292,16 +1292,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     lingchen.MqttType = "bool";
                                     lingchen.MqttNum = "1";
                                     templsit.Add(lingchen);
-                                    foreach (ComTopic qq1 in Alltopic)
+                                    foreach (ComTopic topic in Alltopic)
                                     {
-                                        if (qq1.ABoxObj == "M")
+                                        if (topic.ABoxObj == "M")
                                         {
                                             ComTopic lingchen1 = new ComTopic();
-                                            lingchen1.ABoxObj = qq1.ABoxObj;
-                                            lingchen1.ObjFormat = qq1.ObjFormat;
-                                            lingchen1.ABoxOffset = qq1.ABoxOffset;
-                                            lingchen1.MqttType = qq1.MqttType;
-                                            lingchen1.MqttNum = qq1.MqttNum;
+                                            lingchen1.ABoxObj = topic.ABoxObj;
+                                            lingchen1.ObjFormat = topic.ObjFormat;
+                                            lingchen1.ABoxOffset = topic.ABoxOffset;
+                                            lingchen1.MqttType = topic.MqttType;
+                                            lingchen1.MqttNum = topic.MqttNum;
                                             templsit.Add(lingchen1);
                                         }
                                     }
@@ -1367,16 +1367,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     lingchen.MqttType = "enum";
                                     lingchen.MqttNum = "1";
                                     templsit.Add(lingchen);
-                                    foreach (ComTopic qq1 in Alltopic)
+                                    foreach (ComTopic topic in Alltopic)
                                     {
-                                        if (qq1.ABoxObj == "D")
+                                        if (topic.ABoxObj == "D")
                                         {
                                             ComTopic lingchen1 = new ComTopic();
-                                            lingchen1.ABoxObj = qq1.ABoxObj;
-                                            lingchen1.ObjFormat = qq1.ObjFormat;
-                                            lingchen1.ABoxOffset = qq1.ABoxOffset;
-                                            lingchen1.MqttType = qq1.MqttType;
-                                            lingchen1.MqttNum = qq1.MqttNum;
+                                            lingchen1.ABoxObj = topic.ABoxObj;
+                                            lingchen1.ObjFormat = topic.ObjFormat;
+                                            lingchen1.ABoxOffset = topic.ABoxOffset;
+                                            lingchen1.MqttType = topic.MqttType;
+                                            lingchen1.MqttNum = topic.MqttNum;
                                             templsit.Add(lingchen1);
                                         }
                                     }
@@ -1474,16 +1474,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     lingchen.MqttType = "bool";
                                     lingchen.MqttNum = "1";
                                     templsit.Add(lingchen);
-                                    foreach (ComTopic qq1 in Alltopic)
+                                    foreach (ComTopic topic in Alltopic)
                                     {
-                                        if (qq1.ABoxObj == "M" && ComTopicObj != qq1)
+                                        if (topic.ABoxObj == "M" && ComTopicObj != topic)
                                         {
                                             ComTopic lingchen1 = new ComTopic();
-                                            lingchen1.ABoxObj = qq1.ABoxObj;
-                                            lingchen1.ObjFormat = qq1.ObjFormat;
-                                            lingchen1.ABoxOffset = qq1.ABoxOffset;
-                                            lingchen1.MqttType = qq1.MqttType;
-                                            lingchen1.MqttNum = qq1.MqttNum;
+                                            lingchen1.ABoxObj = topic.ABoxObj;
+                                            lingchen1.ObjFormat = topic.ObjFormat;
+                                            lingchen1.ABoxOffset = topic.ABoxOffset;
+                                            lingchen1.MqttType = topic.MqttType;
+                                            lingchen1.MqttNum = topic.MqttNum;
                                             templsit.Add(lingchen1);
                                         }
                                     }
@@ -1543,16 +1543,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     lingchen.MqttType = "enum";
                                     lingchen.MqttNum = "1";
                                     templsit.Add(lingchen);
-                                    foreach (ComTopic qq1 in Alltopic)
+                                    foreach (ComTopic topic in Alltopic)
                                     {
-                                        if (qq1.ABoxObj == "D" && ComTopicObj != qq1)
+                                        if (topic.ABoxObj == "D" && ComTopicObj != topic)
                                         {
                                             ComTopic lingchen1 = new ComTopic();
-                                            lingchen1.ABoxObj = qq1.ABoxObj;
-                                            lingchen1.ObjFormat = qq1.ObjFormat;
-                                            lingchen1.ABoxOffset = qq1.ABoxOffset;
-                                            lingchen1.MqttType = qq1.MqttType;
-                                            lingchen1.MqttNum = qq1.MqttNum;
+                                            lingchen1.ABoxObj = topic.ABoxObj;
+                                            lingchen1.ObjFormat = topic.ObjFormat;
+                                            lingchen1.ABoxOffset = topic.ABoxOffset;
+                                            lingchen1.MqttType = topic.MqttType;
+                                            lingchen1.MqttNum = topic.MqttNum;
                                             templsit.Add(lingchen1);
                                         }
                                     }
