@@ -985,8 +985,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
             if (OrderPrtol.StartValue != "0")
             {
                 string sValueMin = PrtolNode.SysConvert(OrderPrtol.StartValue, OrderPrtol.ViewPower);
-                long addr2940 = addr_cur - Convert.ToInt64(sValueMin);
-                return (addr2940 + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
+                long addr_rebased = addr_cur - Convert.ToInt64(sValueMin);
+                return (addr_rebased + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
             }
             else
             {
