@@ -49,8 +49,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                 // SysConvert returns "" for a digit that is invalid in the base, and
                 // Convert.ToInt64("") then throws FormatException. For example, StartValue "1A"
                 // with ViewPower "16" gives 26.
-                long ret = System.Convert.ToInt64(SysConvert(StartValuetool, ViewPower));
-                return ret;
+                return System.Convert.ToInt64(SysConvert(StartValuetool, ViewPower));
             }
         }
         /// <summary>
@@ -231,8 +230,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         public static string ScaleConver(long num, string scale)
         {
             int jinzhi = System.Convert.ToInt32(scale);
-            string returnstr = System.Convert.ToString(num, jinzhi);
-            return returnstr;
+            return System.Convert.ToString(num, jinzhi);
         }
         #endregion
     }
