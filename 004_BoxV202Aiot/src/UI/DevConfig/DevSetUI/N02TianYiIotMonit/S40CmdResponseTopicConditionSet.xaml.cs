@@ -1490,8 +1490,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     // the next start address is larger than NumABox. An end of 20
                                     // and a next start of 40 give 20, which beats a NumABox of 4,
                                     // so 21 is returned: the first fitting gap in list order.
-                                    int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
-                                    if (ddf > newd.NumABox)
+                                    int spacenum = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
+                                    if (spacenum > newd.NumABox)
                                     {
                                         return (temptopiclist[i].ABoxEndAdder + 1).ToString();      // 取的较小值
                                     }
@@ -1558,8 +1558,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                 for (int i = 0; i < temptopiclist.Count - 1; i++)
                                 {
-                                    int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
-                                    if (ddf > newd.NumABox)
+                                    int spacenum = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
+                                    if (spacenum > newd.NumABox)
                                     {
                                         return (temptopiclist[i].ABoxEndAdder + 1).ToString();      // 取的较小值
                                     }
@@ -1659,8 +1659,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                     for (int i = 0; i < temptopiclist.Count - 1; i++)
                                     {
-                                        int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
-                                        if (ddf > newd.NumABox)
+                                        int spacenum = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
+                                        if (spacenum > newd.NumABox)
                                         {
                                             return (temptopiclist[i].ABoxEndAdder + 1).ToString();      // 取的较小值
                                         }
@@ -1727,8 +1727,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
 
                                     for (int i = 0; i < temptopiclist.Count - 1; i++)
                                     {
-                                        int ddf = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
-                                        if (ddf > newd.NumABox)
+                                        int spacenum = temptopiclist[i + 1].ABoxStartAdder - temptopiclist[i].ABoxEndAdder;
+                                        if (spacenum > newd.NumABox)
                                         {
                                             return (temptopiclist[i].ABoxEndAdder + 1).ToString();      // 取的较小值
                                         }
