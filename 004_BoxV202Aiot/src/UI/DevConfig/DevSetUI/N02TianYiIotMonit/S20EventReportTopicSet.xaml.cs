@@ -1231,13 +1231,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 {
                                     if (comtopic.ABoxObj == "M")
                                     {
-                                        ComTopic obj = new ComTopic();
-                                        obj.ABoxObj = comtopic.ABoxObj;
-                                        obj.ObjFormat = comtopic.ObjFormat;
-                                        obj.ABoxOffset = comtopic.ABoxOffset;
-                                        obj.MqttType = comtopic.MqttType;
-                                        obj.MqttNum = comtopic.MqttNum;
-                                        topiclst.Add(obj);
+                                        ComTopic topiccopy = new ComTopic();
+                                        topiccopy.ABoxObj = comtopic.ABoxObj;
+                                        topiccopy.ObjFormat = comtopic.ObjFormat;
+                                        topiccopy.ABoxOffset = comtopic.ABoxOffset;
+                                        topiccopy.MqttType = comtopic.MqttType;
+                                        topiccopy.MqttNum = comtopic.MqttNum;
+                                        topiclst.Add(topiccopy);
                                     }
 
                                 }
@@ -1304,13 +1304,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 {
                                     if (comtopic.ABoxObj == "D")
                                     {
-                                        ComTopic obj = new ComTopic();
-                                        obj.ABoxObj = comtopic.ABoxObj;
-                                        obj.ObjFormat = comtopic.ObjFormat;
-                                        obj.ABoxOffset = comtopic.ABoxOffset;
-                                        obj.MqttType = comtopic.MqttType;
-                                        obj.MqttNum = comtopic.MqttNum;
-                                        topiclst.Add(obj);
+                                        ComTopic topiccopy = new ComTopic();
+                                        topiccopy.ABoxObj = comtopic.ABoxObj;
+                                        topiccopy.ObjFormat = comtopic.ObjFormat;
+                                        topiccopy.ABoxOffset = comtopic.ABoxOffset;
+                                        topiccopy.MqttType = comtopic.MqttType;
+                                        topiccopy.MqttNum = comtopic.MqttNum;
+                                        topiclst.Add(topiccopy);
                                     }
 
                                 }
@@ -1404,13 +1404,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                     // span counts as free.
                                     if (comtopic.ABoxObj == "M" && comtopic != ComTopicObj)
                                     {
-                                        ComTopic obj = new ComTopic();
-                                        obj.ABoxObj = comtopic.ABoxObj;
-                                        obj.ObjFormat = comtopic.ObjFormat;
-                                        obj.ABoxOffset = comtopic.ABoxOffset;
-                                        obj.MqttType = comtopic.MqttType;
-                                        obj.MqttNum = comtopic.MqttNum;
-                                        topiclst.Add(obj);
+                                        ComTopic topiccopy = new ComTopic();
+                                        topiccopy.ABoxObj = comtopic.ABoxObj;
+                                        topiccopy.ObjFormat = comtopic.ObjFormat;
+                                        topiccopy.ABoxOffset = comtopic.ABoxOffset;
+                                        topiccopy.MqttType = comtopic.MqttType;
+                                        topiccopy.MqttNum = comtopic.MqttNum;
+                                        topiclst.Add(topiccopy);
                                     }
 
                                 }
@@ -1478,13 +1478,13 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                                 {
                                     if (comtopic.ABoxObj == "D" && comtopic != ComTopicObj)
                                     {
-                                        ComTopic obj = new ComTopic();
-                                        obj.ABoxObj = comtopic.ABoxObj;
-                                        obj.ObjFormat = comtopic.ObjFormat;
-                                        obj.ABoxOffset = comtopic.ABoxOffset;
-                                        obj.MqttType = comtopic.MqttType;
-                                        obj.MqttNum = comtopic.MqttNum;
-                                        topiclst.Add(obj);
+                                        ComTopic topiccopy = new ComTopic();
+                                        topiccopy.ABoxObj = comtopic.ABoxObj;
+                                        topiccopy.ObjFormat = comtopic.ObjFormat;
+                                        topiccopy.ABoxOffset = comtopic.ABoxOffset;
+                                        topiccopy.MqttType = comtopic.MqttType;
+                                        topiccopy.MqttNum = comtopic.MqttNum;
+                                        topiclst.Add(topiccopy);
                                     }
 
                                 }
