@@ -701,14 +701,14 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
         {
             // Name of the XML object element to look up for the current selection. It is DB0 for
             // data blocks; otherwise it is taken from the selected item inside the loop.
-            string obj = "";
+            string objname = "";
             if (cmbxObjName.SelectedItem != null && cmbxObjName.SelectedItem.ToString() == "DB")
             {
                 // Every DB entry uses the rules of the DB0 element, and the block number goes into
                 // the extra box shown here. That box shares the address input filter and focus
                 // check, so block numbers are limited to the digits of the current radix.
                 tbxDBOffset.Visibility = Visibility.Visible;
-                obj = "DB0";
+                objname = "DB0";
             }
             else
                 tbxDBOffset.Visibility = Visibility.Hidden;
@@ -727,8 +727,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                     {
                         // With nothing selected, ToString throws and the per-node catch skips that
                         // node, so no rules change.
-                        if (obj != "DB0")
-                            obj = cmbxObjName.SelectedItem.ToString();
+                        if (objname != "DB0")
+                            objname = cmbxObjName.SelectedItem.ToString();
 
                         // Only the format element whose name equals the current format is
                         // searched.
@@ -738,7 +738,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02TianYiIotMonit
                             {
                                 // If no child carries this name, OrderPrtol keeps the rules of the
                                 // previous object.
-                                if (cobj.Name == obj)
+                                if (cobj.Name == objname)
                                 {
                                     // 获得递增量
                                     if (DataFormatIncrement == "1")    // 没设置进制时
