@@ -27,7 +27,7 @@ namespace BasePublicLib.Comm
             // Example: id 1, station 1, start 100, length 10 and function 3 give 00 01 00 00 00 06
             // 01 03 00 64 00 0A.
             byte[] nbytes = new byte[12];
-            byte[] rtubytes = BitConverter.GetBytes((ushort)id);
+            byte[] rtubytes = BitConverter.GetBytes(id);
             // On a little-endian host GetBytes puts the low byte first, so copying index 1 and
             // then index 0 writes the id high byte first.
             nbytes[0] = rtubytes[1];
@@ -38,10 +38,10 @@ namespace BasePublicLib.Comm
             nbytes[5] = 6;//长度
             nbytes[6] = station;
             nbytes[7] = function;
-            byte[] rtubytes2 = BitConverter.GetBytes((ushort)startAddress);
+            byte[] rtubytes2 = BitConverter.GetBytes(startAddress);
             nbytes[8] = rtubytes2[1];
             nbytes[9] = rtubytes2[0];
-            byte[] rtubytes3 = BitConverter.GetBytes((ushort)length);
+            byte[] rtubytes3 = BitConverter.GetBytes(length);
             nbytes[10] = rtubytes3[1];
             nbytes[11] = rtubytes3[0];
             return nbytes;
@@ -53,7 +53,7 @@ namespace BasePublicLib.Comm
         public static byte[] CreateReadHeader(XNetType mobjtype, ushort id, int startAddress, ushort length)
         {
             byte[] nbytes = new byte[14];
-            byte[] rtubytes = BitConverter.GetBytes((ushort)id);
+            byte[] rtubytes = BitConverter.GetBytes(id);
             nbytes[0] = rtubytes[1];
             nbytes[1] = rtubytes[0];
             nbytes[4] = 0;
@@ -71,7 +71,7 @@ namespace BasePublicLib.Comm
             nbytes[9] = rtubytes2[2];
             nbytes[10] = rtubytes2[1];
             nbytes[11] = rtubytes2[0];
-            byte[] rtubytes3 = BitConverter.GetBytes((ushort)length);
+            byte[] rtubytes3 = BitConverter.GetBytes(length);
             nbytes[12] = rtubytes3[1];
             nbytes[13] = rtubytes3[0];
             return nbytes;
@@ -85,7 +85,7 @@ namespace BasePublicLib.Comm
             // Thirteen header bytes come before the data: the 12-byte read layout plus one
             // byte-count byte.
             byte[] nbytes = new byte[13 + writebytes.Length];
-            byte[] rtubytes = BitConverter.GetBytes((ushort)id);
+            byte[] rtubytes = BitConverter.GetBytes(id);
             nbytes[0] = rtubytes[1];
             nbytes[1] = rtubytes[0];
             nbytes[4] = 0;
@@ -94,10 +94,10 @@ namespace BasePublicLib.Comm
             nbytes[5] = (byte)(7 + writebytes.Length);//长度
             nbytes[6] = station;
             nbytes[7] = function;
-            byte[] rtubytes2 = BitConverter.GetBytes((ushort)startAddress);
+            byte[] rtubytes2 = BitConverter.GetBytes(startAddress);
             nbytes[8] = rtubytes2[1];
             nbytes[9] = rtubytes2[0];
-            byte[] rtubytes3 = BitConverter.GetBytes((ushort)writelength);
+            byte[] rtubytes3 = BitConverter.GetBytes(writelength);
             nbytes[10] = rtubytes3[1];
             nbytes[11] = rtubytes3[0];
             // This is the byte count of the data itself. It is separate from the quantity in bytes
@@ -113,7 +113,7 @@ namespace BasePublicLib.Comm
         public static byte[] CreateWriteHeader(XNetType mobjtype,ushort id, int startAddress,ushort writelength, byte[] writebytes)
         {
             byte[] nbytes = new byte[15 + writebytes.Length];
-            byte[] rtubytes = BitConverter.GetBytes((ushort)id);
+            byte[] rtubytes = BitConverter.GetBytes(id);
             nbytes[0] = rtubytes[1];
             nbytes[1] = rtubytes[0];
             nbytes[4] = 0;
@@ -125,7 +125,7 @@ namespace BasePublicLib.Comm
             nbytes[9] = rtubytes2[2];
             nbytes[10] = rtubytes2[1];
             nbytes[11] = rtubytes2[0];
-            byte[] rtubytes3 = BitConverter.GetBytes((ushort)writelength);
+            byte[] rtubytes3 = BitConverter.GetBytes(writelength);
             nbytes[12] = rtubytes3[1];
             nbytes[13] = rtubytes3[0];
             nbytes[14] = (byte)writebytes.Length;
