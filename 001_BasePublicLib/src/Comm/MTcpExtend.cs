@@ -154,13 +154,13 @@ namespace BasePublicLib.Comm
                 }
                 // Register kinds must have an XNetType value of 128 or more and coil kinds a value
                 // below 128, so a coil type passed to a register method is rejected here.
-                if (isreg == true && (int)mobjtype < 128)
+                if (isreg == true && (int)mobjtype < (int)XNetType.D)
                 {
                     rt.ErrorCode = ModbusErrorType.TypeError;
                     rt.Message = "通信对象的类型错误！";
                     return rt;
                 }
-                else if (isreg == false && (int)mobjtype >= 128)
+                else if (isreg == false && (int)mobjtype >= (int)XNetType.D)
                 {
                     rt.ErrorCode = ModbusErrorType.TypeError;
                     rt.Message = "通信对象的类型错误！";
