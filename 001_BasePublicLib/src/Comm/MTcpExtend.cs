@@ -594,12 +594,12 @@ namespace BasePublicLib.Comm
         /// <summary>写寄存器（float[]）</summary>
         /// <param name="mobjtype">寄存器对象类型</param>
         /// <param name="startaddr">寄存器的起始地址</param>
-        /// <param name="writeshort">写入寄存器的数组</param>
+        /// <param name="writefloat">写入寄存器的数组</param>
         /// <returns>通信操作的结果</returns>
-        public ModbusResult WriteRegsFloat(XNetType mobjtype, int startaddr, float[] writeshort)
+        public ModbusResult WriteRegsFloat(XNetType mobjtype, int startaddr, float[] writefloat)
         {
             ModbusResult rt = new ModbusResult();
-            if (writeshort == null)
+            if (writefloat == null)
             {
                 rt.ErrorCode = ModbusErrorType.ParamIsNull;
                 rt.Message = "参数不能为空";
@@ -607,12 +607,12 @@ namespace BasePublicLib.Comm
             }
             // Each float takes four bytes, which is two registers, so 60 floats is the most that
             // passes the 120-register check in WriteRegsByte.
-            byte[] sendbytes = new byte[writeshort.Length * 4];
-            for (int i = 0; i < writeshort.Length; i++)
+            byte[] sendbytes = new byte[writefloat.Length * 4];
+            for (int i = 0; i < writefloat.Length; i++)
             {
                 // BitConverter.GetBytes returns bytes in machine order, which on a little-endian
                 // machine puts the least significant byte first.
-                byte[] temparray = BitConverter.GetBytes(writeshort[i]);
+                byte[] temparray = BitConverter.GetBytes(writefloat[i]);
                 // The bytes are reordered as 1,0,3,2; on a little-endian machine this sends the
                 // low-order register first, each register with its high byte first.
                 sendbytes[i * 4] = temparray[1];

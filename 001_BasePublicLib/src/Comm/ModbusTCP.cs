@@ -625,20 +625,20 @@ namespace BasePublicLib.Comm
             nresult = WriteRegsByte(startaddr, nwritebytes);
             return nresult;
         }
-        public ModbusResult WriteRegsFloat(ushort startaddr, float[] writeshort)
+        public ModbusResult WriteRegsFloat(ushort startaddr, float[] writefloat)
         {
             ModbusResult nresult = new ModbusResult();
-            if (writeshort == null)
+            if (writefloat == null)
             {
                 nresult.ErrorCode = ModbusErrorType.ParamIsNull;
                 nresult.Message = "参数不能为空";
                 return nresult;
             }
             // Four bytes per float, so each value occupies two registers.
-            byte[] nwritebytes = new byte[writeshort.Length * 4];
-            for (int i = 0; i < writeshort.Length; i++)
+            byte[] nwritebytes = new byte[writefloat.Length * 4];
+            for (int i = 0; i < writefloat.Length; i++)
             {
-                byte[] nsourcebytes = BitConverter.GetBytes(writeshort[i]);
+                byte[] nsourcebytes = BitConverter.GetBytes(writefloat[i]);
                 // Host bytes b0 to b3 (low first) go out as b1 b0 b3 b2: the low word goes in the
                 // first register and each word is high byte first, matching ReadRegsFloat.
                 // Example: 1.0f has host bytes 00 00 80 3F and is written as registers 0000 and

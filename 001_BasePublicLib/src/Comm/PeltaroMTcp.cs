@@ -1074,23 +1074,23 @@ namespace BasePublicLib.Comm
         /// Writes each float as two registers, low word first, each register high byte first; the
         /// bytes then go through RegWrite_Byte.
         /// </summary>
-        public ModbusResult RegWrite_Float(XNetType mobjtype, int startaddr, float[] writeshort)
+        public ModbusResult RegWrite_Float(XNetType mobjtype, int startaddr, float[] writefloat)
         {
             ModbusResult result = new ModbusResult();
-            if (writeshort == null)
+            if (writefloat == null)
             {
                 result.ErrorCode = ModbusErrorType.ParamIsNull;
                 result.Message = "参数不能为空";
                 return result;
             }
 
-            byte[] writebytes = new byte[writeshort.Length * 4];//浮点数占用4个字节
-            for (int i = 0; i < writeshort.Length; i++)
+            byte[] writebytes = new byte[writefloat.Length * 4];//浮点数占用4个字节
+            for (int i = 0; i < writefloat.Length; i++)
             {
                 // BitConverter gives the least significant byte first on a little-endian host, so
                 // b0 b1 b2 b3 are stored as b1 b0 b3 b2. For 1.0f (0x3F800000) that is 0x00 0x00
                 // 0x3F 0x80: the first register is 0x0000 and the second 0x3F80.
-                byte[] sake = BitConverter.GetBytes(writeshort[i]);
+                byte[] sake = BitConverter.GetBytes(writefloat[i]);
                 writebytes[i * 4] = sake[1];
                 writebytes[i * 4 + 1] = sake[0];
                 writebytes[i * 4 + 2] = sake[3];
