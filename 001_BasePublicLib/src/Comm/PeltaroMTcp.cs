@@ -969,14 +969,14 @@ namespace BasePublicLib.Comm
 
             if (ret.IsSuccess)
             {
-                float[] shortret = new float[length];
+                float[] floatret = new float[length];
                 byte[] bys1 = TcpCom.ByteDuanXU(reg1.Content);
                 for (int i = 0; i < length; i++)
                 {
-                    shortret[i] = BitConverter.ToSingle(bys1, 4 * i);
+                    floatret[i] = BitConverter.ToSingle(bys1, 4 * i);
                 }
 
-                ret.Content = shortret;
+                ret.Content = floatret;
             }
             return ret;
         }
