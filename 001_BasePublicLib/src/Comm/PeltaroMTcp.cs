@@ -1090,11 +1090,11 @@ namespace BasePublicLib.Comm
                 // BitConverter gives the least significant byte first on a little-endian host, so
                 // b0 b1 b2 b3 are stored as b1 b0 b3 b2. For 1.0f (0x3F800000) that is 0x00 0x00
                 // 0x3F 0x80: the first register is 0x0000 and the second 0x3F80.
-                byte[] sake = BitConverter.GetBytes(writefloat[i]);
-                writebytes[i * 4] = sake[1];
-                writebytes[i * 4 + 1] = sake[0];
-                writebytes[i * 4 + 2] = sake[3];
-                writebytes[i * 4 + 3] = sake[2];
+                byte[] floatbytes = BitConverter.GetBytes(writefloat[i]);
+                writebytes[i * 4] = floatbytes[1];
+                writebytes[i * 4 + 1] = floatbytes[0];
+                writebytes[i * 4 + 2] = floatbytes[3];
+                writebytes[i * 4 + 3] = floatbytes[2];
 
             }
 
