@@ -849,7 +849,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 // so a Contains test on "nnnn--" matches only an exact earlier flag, e.g.
                 // "1001--1000--" holds 1000 but not 1010.
                 string flagstr = "";
-                bool istrue = false;
+                bool needrefresh = false;
                 // Starts at 1000, so when no device has a flag in range the first new flag is
                 // 1001.
                 int maxflg = 1000;
@@ -866,7 +866,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                         }
                         else
                         {
-                            istrue = true;//标识重复--需要重新刷新
+                            needrefresh = true;//标识重复--需要重新刷新
                             // The scan stops at the first duplicate or out-of-range flag, since a
                             // full renumber follows anyway.
                             break;
@@ -876,14 +876,14 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                     {
                         if (mdevice.LinkFlagInt >= 2000)
                         {
-                            istrue = true;//标识超出范围--需要重新刷新
+                            needrefresh = true;//标识超出范围--需要重新刷新
                             break;
                         }
                     }
                 }
                 // On a clash, all flags are rebuilt from 1000. Otherwise the valid flags stay and
                 // only the unassigned ones are filled in.
-                if (istrue)
+                if (needrefresh)
                 {
                     RefreshDevSDFlag(true);
                 }
