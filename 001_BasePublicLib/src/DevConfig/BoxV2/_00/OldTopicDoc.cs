@@ -218,7 +218,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
             if (DeviceList.Count > 0)
             {
                 string haveNum = "";
-                bool Isreult = false;
+                bool needrefresh = false;
                 int SDNum = 1000;
 
                 //首先将1000-2000 SD的这个范围的SD拿出来，并判断相同的SD
@@ -236,18 +236,18 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                         }
                         else
                         {
-                            Isreult = true;
+                            needrefresh = true;
                             break;
                         }
                     }
                     else if (2000 <= tempObj.LinkFlagInt)
                     {
-                        Isreult = true;
+                        needrefresh = true;
                         break;
                     }
                 }
                 //如果范围内有相同的SD则从新分配
-                if (Isreult == true)
+                if (needrefresh == true)
                 {
                     RefreshDevSDFlag(true);
                 }
