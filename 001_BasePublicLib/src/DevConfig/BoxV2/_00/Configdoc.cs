@@ -138,8 +138,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
         {
             get
             {
-                string dth = DateTime.Now.ToString("yyyyMMddHHmmss");
-                return dth;
+                return DateTime.Now.ToString("yyyyMMddHHmmss");
             }
         }
 
