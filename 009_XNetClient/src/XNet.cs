@@ -3186,8 +3186,7 @@ namespace XNetClient
             int TempData;
             TempData = (low & 0x00FF);
             TempData = TempData | (high << 8 & 0xFF00);
-            ushort dat = (ushort)(0xFFFF & TempData);
-            return dat;
+            return (ushort)(0xFFFF & TempData);
         }
     }
 }
