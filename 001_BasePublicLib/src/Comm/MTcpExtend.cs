@@ -469,9 +469,9 @@ namespace BasePublicLib.Comm
             // example, 3 bytes become 4, which is 2 registers.
             if (sourcebyte.Length % 2 == 1)
             {
-                byte[] buy = new byte[sourcebyte.Length + 1];
-                Array.Copy(sourcebyte, buy, sourcebyte.Length);
-                return buy;
+                byte[] newbytes = new byte[sourcebyte.Length + 1];
+                Array.Copy(sourcebyte, newbytes, sourcebyte.Length);
+                return newbytes;
             }
             else
                 return sourcebyte;
