@@ -79,10 +79,10 @@ namespace XNetClient
             {
                 StringBuilder WinPath = new StringBuilder(260);
                 SHGetSpecialFolderPath(IntPtr.Zero, WinPath, CSIDL_COMMON_DOCUMENTS, false);
-                string sLogPath = WinPath + "\\PELTARO\\XNET\\DeviceInfo.xml";
+                string sInfoPath = WinPath + "\\PELTARO\\XNET\\DeviceInfo.xml";
 
                 XmlDocument doc = new XmlDocument();
-                doc.Load(sLogPath);
+                doc.Load(sInfoPath);
                 // Matching walks the DeviceClass children by typeNum, then their children by
                 // serialNum, then theirs by modelNum, comparing with the decimal strings of the
                 // byte arguments. For type 4, serial 3, model 7 it needs typeNum "3/4", serialNum
