@@ -526,8 +526,7 @@ namespace FileCloudClient
             {
                 var tmp = value * Math.Pow(10, retainNum);
                 double tmp2 = Math.Round(tmp);
-                double tmp3 = tmp2 / Math.Pow(10, retainNum);
-                return tmp3;
+                return tmp2 / Math.Pow(10, retainNum);
             }
             catch
             {
