@@ -26,7 +26,7 @@ namespace FileCloudClient
                     throw new Exception("Error[0203]:用户名长度不能大于40个字节");
                 char[] charArr = strchk.ToCharArray();
                 int asc = charArr[0];
-                if (((int)48 <= asc) && (asc <= (int)57))                      //用户名首字符检查
+                if ((48 <= asc) && (asc <= 57))                      //用户名首字符检查
                     throw new Exception("Error[0201]:用户名首字符不能是数字");
                 foreach (char CkChr in charArr)                             //字符规范性验证
                 {
