@@ -28,10 +28,10 @@ namespace FileCloudClient
         internal bool Sendto(byte[] _content, string _returnInfo)//byte[] _content为封装好的二进制数据
         {
  
-            int temp = TcpSock.Send(_content);
+            int sentcount = TcpSock.Send(_content);
             // A short count from Send is reported as false, and the remaining bytes are not sent
             // again.
-            if (temp != _content.Length)
+            if (sentcount != _content.Length)
             {
                 return false;
             }
