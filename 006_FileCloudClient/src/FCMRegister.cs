@@ -41,7 +41,7 @@ namespace FileCloudClient
         /// <summary>
         /// 手机号码
         /// </summary>
-        private string _contract;
+        private string _contact;
 
         /// <summary>
         /// 声明用户密码，当密码被设置时检查是否符合规范，只允许包含大小写字母、数位，3-16字符。
@@ -96,15 +96,15 @@ namespace FileCloudClient
         /// <summary>
         /// 手机号码
         /// </summary>
-        internal string Contract
+        internal string Contact
         {
             get
             {
-                return _contract;
+                return _contact;
             }
             set
             {
-                _contract = value;
+                _contact = value;
             }
         }
 
@@ -227,7 +227,7 @@ namespace FileCloudClient
         {
             // 判断数据合法性
             UseName  = usename;
-            Contract = telphone;
+            Contact  = telphone;
             Password = password;
 
             Socket _clientSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream,ProtocolType.Tcp);
@@ -243,7 +243,7 @@ namespace FileCloudClient
                 xmlDoc.SelectSingleNode("XmlField/SF/p").InnerXml = Password;
                 xmlDoc.SelectSingleNode("XmlField/SF/t").InnerXml = ServerToken;
                 xmlDoc.SelectSingleNode("XmlField/SF").InnerXml = RsaHelper.Encrypt(xmlDoc.SelectSingleNode("XmlField/SF").InnerXml);
-                xmlDoc.SelectSingleNode("XmlField/CF/Message/TelPhone").InnerXml = Contract;
+                xmlDoc.SelectSingleNode("XmlField/CF/Message/TelPhone").InnerXml = Contact;
                 // 发送xml请求数据
                 _clientSock.Send(ClientAPPXml.ProtocolWork(xmlDoc.InnerXml));
                 // 接收xml回馈数据
@@ -305,7 +305,7 @@ namespace FileCloudClient
                 xmlDoc.SelectSingleNode("XmlField/SF/p").InnerXml = Password;
                 xmlDoc.SelectSingleNode("XmlField/SF/t").InnerXml = ServerToken;
                 xmlDoc.SelectSingleNode("XmlField/SF").InnerXml = RsaHelper.Encrypt(xmlDoc.SelectSingleNode("XmlField/SF").InnerXml);
-                xmlDoc.SelectSingleNode("XmlField/CF/Message/TelPhone").InnerXml = Contract;
+                xmlDoc.SelectSingleNode("XmlField/CF/Message/TelPhone").InnerXml = Contact;
                 xmlDoc.SelectSingleNode("XmlField/CF/Message/VerifyCode").InnerXml = vcode;
                 // 发送xml请求数据
                 _clientSock.Send(ClientAPPXml.ProtocolWork(xmlDoc.InnerXml));
