@@ -73,8 +73,7 @@ namespace BasePublicLib.DevConfig.BoxV2._03
                 if (ver > 4) throw new Exception("设备版本信息不匹配！");
                 // The as-cast gives null when Content is missing or is not an object, and that
                 // null goes back to the caller unchecked.
-                JObject jbconfig = jb["Content"] as JObject;
-                return jbconfig;
+                return jb["Content"] as JObject;
             }
             else if (filepath.EndsWith(".ajcfg"))
             {
