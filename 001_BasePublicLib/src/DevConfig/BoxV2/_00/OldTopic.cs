@@ -451,8 +451,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
             {
                 try
                 {
-                    int X = Convert.ToInt32(ABoxOffset) + NumABox - 1;
-                    return X;
+                    return Convert.ToInt32(ABoxOffset) + NumABox - 1;
                 }
                 catch
                 {
