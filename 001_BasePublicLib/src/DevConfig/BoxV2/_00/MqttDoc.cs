@@ -931,8 +931,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
             // The bytes get the opposite swap, so every '＆' becomes '&', including any that were
             // full-width in the data itself. Characters outside GB2312 are replaced by the
             // encoder's fallback, '?' by default.
-            byte[] bytes = System.Text.Encoding.GetEncoding("gb2312").GetBytes(jsonstr.Replace("＆", "&"));
-            return bytes;
+            return System.Text.Encoding.GetEncoding("gb2312").GetBytes(jsonstr.Replace("＆", "&"));
 
         }
         #endregion
