@@ -323,8 +323,8 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                                         if (MapObjectValueMin <= xishuA && xishuA <= MapObjectValueMax)
                                         {
                                             string StartValueConvert = SysConvert(StartValue, JinZhiInfo);
-                                            long ioo2dd = Convert.ToInt64(DeviceOffset) - MapObjectValueMin + Convert.ToInt64(StartValueConvert);
-                                            string xishua = StringFormat.JinZhiConvert(ioo2dd, JinZhiInfo);
+                                            long showoffsetvalue = Convert.ToInt64(DeviceOffset) - MapObjectValueMin + Convert.ToInt64(StartValueConvert);
+                                            string xishua = StringFormat.JinZhiConvert(showoffsetvalue, JinZhiInfo);
                                             if (StartValue == "0") {
                                                 StartValue = " ";
                                             }
