@@ -796,11 +796,11 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 jsonMqtt.MQTT.DataMonit.topicList.objnum = ObjNum.ToString();
                 jsonMqtt.MQTT.DataMonit.topicList.topicnum = TopicNum.ToString();
 
-                var str = new JsonSerializerSettings();
+                var settings = new JsonSerializerSettings();
                 // Ignoring nulls is what removes the cloud block and any other unset field from
                 // the output.
-                str.NullValueHandling = NullValueHandling.Ignore;
-                return JsonConvert.SerializeObject(jsonMqtt, Newtonsoft.Json.Formatting.Indented, str);
+                settings.NullValueHandling = NullValueHandling.Ignore;
+                return JsonConvert.SerializeObject(jsonMqtt, Newtonsoft.Json.Formatting.Indented, settings);
             }
             catch (Exception ex)
             {
