@@ -3100,9 +3100,9 @@ namespace XNetClient
         void StartAliveThread()
         {
             TcpClient client = tcpClient;
-            Thread tab = new Thread(() => KeepAliveThread(client));
-            tab.IsBackground = true;
-            tab.Start();
+            Thread aliveThread = new Thread(() => KeepAliveThread(client));
+            aliveThread.IsBackground = true;
+            aliveThread.Start();
         }
         void KeepAliveThread(TcpClient client)
         {
