@@ -63,7 +63,7 @@ namespace BasePublicLib.Comm
             nbytes[6] = 1;//站号，固定为1
             // Area type codes below 128 use function 0x1E and the rest use 0x20; the write header
             // chooses 0x1F or 0x21 the same way.
-            if ((int)mobjtype < 128) { nbytes[7] = 0x1e; } else { nbytes[7] = 0x20; }
+            if ((int)mobjtype < (int)XNetType.D) { nbytes[7] = 0x1e; } else { nbytes[7] = 0x20; }
             nbytes[8] = (byte)(int)mobjtype;
             byte[] rtubytes2 = BitConverter.GetBytes(startAddress);
             // Only the low 24 bits of the address are sent, high byte first; the int's top byte is
@@ -119,7 +119,7 @@ namespace BasePublicLib.Comm
             nbytes[4] = 0;
             nbytes[5] = (byte)(9 + writebytes.Length);//长度
             nbytes[6] = 1;//站号，固定为1
-            if ((int)mobjtype < 128) { nbytes[7] = 0x1f; } else { nbytes[7] = 0x21; }
+            if ((int)mobjtype < (int)XNetType.D) { nbytes[7] = 0x1f; } else { nbytes[7] = 0x21; }
             nbytes[8] = (byte)(int)mobjtype;
             byte[] rtubytes2 = BitConverter.GetBytes(startAddress);
             nbytes[9] = rtubytes2[2];
