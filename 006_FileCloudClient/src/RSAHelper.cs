@@ -11,15 +11,15 @@ namespace FileCloudClient
         /// <summary>
         /// 公钥，只用于加密
         /// </summary>
-        internal string internalKey;
+        internal string publicKey;
 
         /// <summary>
         /// 构造RSAHelper类，初始化公钥对
         /// </summary>
-        /// <param name="_internalKey">XML的字符串格式_公钥</param>
-        internal RSAHelper(string _internalKey) 
+        /// <param name="_publicKey">XML的字符串格式_公钥</param>
+        internal RSAHelper(string _publicKey) 
         {
-            internalKey = _internalKey;
+            publicKey = _publicKey;
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace FileCloudClient
             byte[] cipherbytes;
             using (var rsa = new RSACryptoServiceProvider())
             {
-                rsa.FromXmlString(internalKey);
+                rsa.FromXmlString(publicKey);
                 cipherbytes = rsa.Encrypt(System.Text.Encoding.UTF8.GetBytes(_plainString), false);
             }
             return ToHexString(cipherbytes);
