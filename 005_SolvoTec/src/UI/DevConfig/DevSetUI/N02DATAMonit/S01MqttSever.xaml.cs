@@ -365,9 +365,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     // assumed.
                     if (tbxSevAddre.Text.Contains(":"))
                     {
-                        string[] sssss = tbxSevAddre.Text.Split(':');
-                        mqttUserObj.PeltaroMqtt.HostName = sssss[0];
-                        mqttUserObj.PeltaroMqtt.Port = sssss[1];
+                        string[] hostPort = tbxSevAddre.Text.Split(':');
+                        mqttUserObj.PeltaroMqtt.HostName = hostPort[0];
+                        mqttUserObj.PeltaroMqtt.Port = hostPort[1];
                     }
                     else
                     {
