@@ -194,10 +194,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     // dashes, as in 1-2-3, the dashes are simply removed, giving 123.
                     if (Tobj.ShowOffset.Contains("-"))
                     {
-                        string[] xx = Tobj.ShowOffset.Split('-');
-                        if (xx.Length == 2)
+                        string[] offsetParts = Tobj.ShowOffset.Split('-');
+                        if (offsetParts.Length == 2)
                         {
-                            oinfo.ObjAddre = xx[0] + "[" + xx[1] + "]";
+                            oinfo.ObjAddre = offsetParts[0] + "[" + offsetParts[1] + "]";
                         }
                         else
                         {
@@ -480,42 +480,42 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                         else
                         {
                             //会有16进制的概念了
-                            int x = 10;
+                            int radix = 10;
                             // The ViewPower text in the protocol XML selects the numbering base;
                             // only the exact texts 8 and 16 change it, and anything else,
                             // including a missing node, keeps decimal.
                             try
                             {
                                 XmlDocument xmldoc = DevComProtocol.GetProtocolXmlObj(topicObj.Parent.ProtocolFileName);
-                                string fff = "/Info/DataFormat/Bit/" + topicObj.ShowObjName + "/ViewPower";
-                                string findstr = xmldoc.SelectSingleNode(fff).InnerXml;
+                                string viewPowerPath = "/Info/DataFormat/Bit/" + topicObj.ShowObjName + "/ViewPower";
+                                string findstr = xmldoc.SelectSingleNode(viewPowerPath).InnerXml;
                                 if (findstr == "8")
-                                    x = 8;
+                                    radix = 8;
                                 if (findstr == "16")
-                                    x = 16;
+                                    radix = 16;
                             }
                             catch
                             {
                             }
-                            // Every path in this branch returns, because x can only be 10, 8 or
+                            // Every path in this branch returns, because radix can only be 10, 8 or
                             // 16.
-                            if (x == 10)
+                            if (radix == 10)
                             {
                                 return (Convert.ToInt32(topicObj.ShowOffsetNum) + objidex).ToString();
                             }
-                            else if (x == 8)
+                            else if (radix == 8)
                             {
                                 // Octal offsets are parsed and re-printed in base 8, so 17 plus
                                 // element 2 is 15 + 2 = 17 decimal, shown as 21.
-                                int xx = Convert.ToInt32(topicObj.ShowOffsetNum, 8) + objidex;
-                                return Convert.ToString(xx, 8);
+                                int offsetValue = Convert.ToInt32(topicObj.ShowOffsetNum, 8) + objidex;
+                                return Convert.ToString(offsetValue, 8);
                             }
-                            else if (x == 16)
+                            else if (radix == 16)
                             {
                                 // Hex offsets are handled the same way in base 16 and returned in
                                 // upper case, so 1F plus element 1 gives 20, and 9 plus 1 gives A.
-                                int xx = Convert.ToInt32(topicObj.ShowOffsetNum, 16) + objidex;
-                                return Convert.ToString(xx, 16).ToUpper();
+                                int offsetValue = Convert.ToInt32(topicObj.ShowOffsetNum, 16) + objidex;
+                                return Convert.ToString(offsetValue, 16).ToUpper();
                             }
                         }
                     }
