@@ -204,17 +204,17 @@ namespace SolvoTec.Business
             {
                 if (type == ConfigType.MonitorCom0)
                 {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort0", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort0", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (tmppa.Value as JObject).Add(deviceTopic);
                 }
                 else if (type == ConfigType.MonitorCom1)
                 {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort1", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort1", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (tmppa.Value as JObject).Add(deviceTopic);
                 }
                 else
                     (tmppa.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
