@@ -852,11 +852,11 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
         {
             if (cmbxMqttType.SelectedIndex >= 0)
             {
-                string d1 = cmbxMqttType.SelectedValue.ToString();
+                string mqttType = cmbxMqttType.SelectedValue.ToString();
                 // BOOL and the 8-bit types always take one object, whatever the format.
-                if (d1 == "BOOL" || d1 == "INT8U" || d1 == "INT8S")
+                if (mqttType == "BOOL" || mqttType == "INT8U" || mqttType == "INT8S")
                     return 1;
-                if (d1 == "INT16U" || d1== "INT16S")
+                if (mqttType == "INT16U" || mqttType== "INT16S")
                 {
                     // 16-bit types take two objects only when the format name contains BYTE; any
                     // other format counts as one.
@@ -865,7 +865,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                     else
                         return 1;
                 }
-                if (d1 == "INT32U" || d1 == "INT32S" || d1 == "Float")
+                if (mqttType == "INT32U" || mqttType == "INT32S" || mqttType == "Float")
                 {
                     // 32-bit types and 64-bit types match only the exact format names BYTE, WORD
                     // and DWORD; any other format falls through to the exception below.
@@ -879,7 +879,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
                             return 1;
                     }
                 }
-                if (d1 == "INT64S" || d1 == "Double")
+                if (mqttType == "INT64S" || mqttType == "Double")
                 {
                     switch (cmbxObjFormat.Text.ToUpper())
                     {
