@@ -985,8 +985,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
             if (OrderPrtol.StartValue != "0")
             {
                 string sValueMin = PrtolNode.SysConvert(OrderPrtol.StartValue, OrderPrtol.ViewPower);
-                long addr2940 = addr_cur - Convert.ToInt64(sValueMin);
-                return (addr2940 + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
+                long offsetFromStart = addr_cur - Convert.ToInt64(sValueMin);
+                return (offsetFromStart + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
             }
             else
             {
@@ -1085,8 +1085,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                             // end, e.g. previous end 20 and next start 30 give 10;
                                             // a gap larger than the trial's NumABox puts the slot
                                             // at 21.
-                                            int indv = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
-                                            if (indv > ct2.NumABox)
+                                            int gap = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
+                                            if (gap > ct2.NumABox)
                                             {
                                                 ABoxStartObj[index] = offad2[i].ABoxEndAdder + 1;
                                                 break;
@@ -1150,8 +1150,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                         offad2.Sort();
                                         for (int i = 0; i < (offad2.Count - 1); i++)
                                         {
-                                            int indv = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
-                                            if (indv > ct2.NumABox)
+                                            int gap = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
+                                            if (gap > ct2.NumABox)
                                             {
                                                 ABoxStartObj[index] = offad2[i].ABoxEndAdder + 1;
                                                 break;
