@@ -514,8 +514,7 @@ namespace SolvoTec.Business.ConfigDoc
             if (string.IsNullOrEmpty(startobj)) startobj = "0";
             if (startobj == "0")
             {
-                double xx = Convert.ToDouble(viewvalue) + Convert.ToDouble(plcobj.ValueMin);
-                return xx;
+                return Convert.ToDouble(viewvalue) + Convert.ToDouble(plcobj.ValueMin);
             }
             else
             {
