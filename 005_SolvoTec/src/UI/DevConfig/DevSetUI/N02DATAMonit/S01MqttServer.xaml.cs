@@ -419,7 +419,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                     }
                     // The device version picks which cloud service type code is stored; both codes
                     // open the cloud page in InitWinShow.
-                    if ((int)(AboxInfo.Init.VersionInfo) >= 15)
+                    if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_3_0)
                     {
                         mqttUserObj.ServiceType = "10";
                     }
