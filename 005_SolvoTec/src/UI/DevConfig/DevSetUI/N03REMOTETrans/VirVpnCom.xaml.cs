@@ -171,8 +171,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     }
                     catch
                     {
-                        bool ebool = MsgHint.Show(MLanguage.Switch("ABox停止VPN模式失败，是否继续退出?", "ABox failed to stop VPN mode. Do you want to exit?"),"",MessageBoxButton.OKCancel);
-                        if(!ebool)return;
+                        bool continueExit = MsgHint.Show(MLanguage.Switch("ABox停止VPN模式失败，是否继续退出?", "ABox failed to stop VPN mode. Do you want to exit?"),"",MessageBoxButton.OKCancel);
+                        if(!continueExit)return;
                     }                   
 
                     ConfigView.Winself.IsVirtrulTrans = false;
