@@ -133,31 +133,31 @@ namespace SolvoTec.Business.ConfigDoc
                 long result = 0;
                 for (int i = ConverNum.Length - 1, j = 0; i >= 0; i--, j++)
                 {
-                    var a = 0;
+                    var digit = 0;
                     if (jinzhi == 16)
                     {
                         switch (ConverNum.Substring(i, 1).ToUpper())
                         {
                             case "A":
-                                a = 10;
+                                digit = 10;
                                 break;
                             case "B":
-                                a = 11;
+                                digit = 11;
                                 break;
                             case "C":
-                                a = 12;
+                                digit = 12;
                                 break;
                             case "D":
-                                a = 13;
+                                digit = 13;
                                 break;
                             case "E":
-                                a = 14;
+                                digit = 14;
                                 break;
                             case "F":
-                                a = 15;
+                                digit = 15;
                                 break;
                             default:
-                                a = Convert.ToInt32(ConverNum.Substring(i, 1));
+                                digit = Convert.ToInt32(ConverNum.Substring(i, 1));
                                 break;
                         }
                     }
@@ -168,13 +168,13 @@ namespace SolvoTec.Business.ConfigDoc
                             var num = Convert.ToDouble(ConverNum);
                             return num.ToString();
                         }
-                        a = Convert.ToInt32(ConverNum.Substring(i, 1));
-                        if (a >= jinzhi)
+                        digit = Convert.ToInt32(ConverNum.Substring(i, 1));
+                        if (digit >= jinzhi)
                         {
                             return "";
                         }
                     }
-                    result = Convert.ToInt64(result + a * Math.Pow(jinzhi, j));
+                    result = Convert.ToInt64(result + digit * Math.Pow(jinzhi, j));
                 }
                 return result.ToString();
             }
