@@ -91,8 +91,7 @@ namespace SolvoTec.Business.ConfigDoc
                 {
                     startnum = StartValue.Substring(0, StartValue.IndexOf("."));
                 } 
-                var mins = Convert.ToInt64(SysConvert(startnum, ViewPower));
-                return mins;
+                return Convert.ToInt64(SysConvert(startnum, ViewPower));
             }
         }
         /// <summary>
@@ -201,8 +200,7 @@ namespace SolvoTec.Business.ConfigDoc
         {
             // Convert.ToString accepts only bases 2, 8, 10 and 16 and throws for any other.
             var jz = Convert.ToInt32(scale);
-            string result = Convert.ToString(num, jz);
-            return result;
+            return Convert.ToString(num, jz);
         }
     }
 }
