@@ -1004,8 +1004,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
         /// </summary>
         private string GetMqttObjType()
         {
-            string mqttType = cmbxMqttType.SelectedValue.ToString();
-            return mqttType;
+            return cmbxMqttType.SelectedValue.ToString();
         }
 
         /// <summary>

@@ -1097,8 +1097,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
         /// </summary>
         private string GetMqttObjType()
         {
-            string type = cmbxMqttType.SelectedValue.ToString();
-            return type;
+            return cmbxMqttType.SelectedValue.ToString();
         }
         #endregion
 
