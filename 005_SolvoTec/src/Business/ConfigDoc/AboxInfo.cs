@@ -139,14 +139,12 @@ namespace SolvoTec.Business.ConfigDoc
         public JProperty SaveCom0Config()
         {
             var devJsonobj = new JObject(new JProperty(ConfigType.DeviceTopic.ToString(), TopicParam.CreatCom0Json()));
-            var devJProperty = new JProperty("DeviceParam", devJsonobj);
-            return devJProperty;
+            return new JProperty("DeviceParam", devJsonobj);
         }
         public JProperty SaveCom1Config()
         {
             var devJsonobj = new JObject(new JProperty(ConfigType.DeviceTopic.ToString(), TopicParam.CreatCom1Json()));
-            var devJProperty = new JProperty("DeviceParam", devJsonobj);
-            return devJProperty;
+            return new JProperty("DeviceParam", devJsonobj);
         }
         private void LoadEdgeEnableJson(JObject jsobj)
         {
