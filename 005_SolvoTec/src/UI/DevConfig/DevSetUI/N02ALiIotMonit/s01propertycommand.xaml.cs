@@ -863,9 +863,9 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02ALiIotMonit
 
                     // Duplicates are searched only among the selected device's topics, so the same
                     // name may exist on another device.
-                    foreach (ComTopic cpxgObj in ComDevObj.MonitorTopicGroup)
+                    foreach (ComTopic existing in ComDevObj.MonitorTopicGroup)
                     {
-                        if (tbxOrdName.Text == cpxgObj.CmdName)
+                        if (tbxOrdName.Text == existing.CmdName)
                             throw new Exception(MLanguage.Switch("该指令名称已存在，请重新编辑", "This Order name already exists"));
                     }
                 }
