@@ -108,7 +108,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     // A copy of the device fields is stored, so the per-port list keeps its own
                     // object rather than the document's entry, and JudgeIsContain can compare it
                     // against copies that are already stored.
-                    var ttt = new NornedorMTopic
+                    var deviceCopy = new NornedorMTopic
                     {
                         DeviceName = folder.DeviceName,
                         Protocol = folder.Protocol,
@@ -130,25 +130,25 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             // A device that matches an entry already in this port's list on name,
                             // protocol and serial name is not added a second time. If the document
                             // repeats a device, the tree shows it only once.
-                            if (!JudgeIsContain(ttt, NornedorDevObjListCom0))
+                            if (!JudgeIsContain(deviceCopy, NornedorDevObjListCom0))
                             {
-                                NornedorDevObjListCom0.Add(ttt);
+                                NornedorDevObjListCom0.Add(deviceCopy);
                                 AddTreeDevItem(folder.DeviceName, ref titemCom0);
                                 ProtocolCom0 = folder.ProtocolFileName;
                             }
                             break;
                         case "ttyS1":
-                            if (!JudgeIsContain(ttt, NornedorDevObjListCom1))
+                            if (!JudgeIsContain(deviceCopy, NornedorDevObjListCom1))
                             {
-                                NornedorDevObjListCom1.Add(ttt);
+                                NornedorDevObjListCom1.Add(deviceCopy);
                                 AddTreeDevItem(folder.DeviceName, ref titemCom1);
                                 ProtocolCom1 = folder.ProtocolFileName;
                             }
                             break;
                         case "Ethernet":
-                            if (!JudgeIsContain(ttt, NornedorDevObjListNet))
+                            if (!JudgeIsContain(deviceCopy, NornedorDevObjListNet))
                             {
-                                NornedorDevObjListNet.Add(ttt);
+                                NornedorDevObjListNet.Add(deviceCopy);
                                 AddTreeDevItem(folder.DeviceName, ref titemNet);
                                 ProtocolEthernet = folder.ProtocolFileName;
                             }
@@ -217,7 +217,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 {
                     if (folder.DeviceName.Length < 1)
                         continue;
-                    var ttt = new MTopic
+                    var deviceCopy = new MTopic
                     {
                         DeviceName = folder.DeviceName,
                         Protocol = folder.Protocol,
@@ -233,25 +233,25 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     switch (folder.SerialNo)
                     {
                         case "ttyS0":
-                            if (!JudgeIsContain(ttt, DevObjListCom0))
+                            if (!JudgeIsContain(deviceCopy, DevObjListCom0))
                             {
-                                DevObjListCom0.Add(ttt);
+                                DevObjListCom0.Add(deviceCopy);
                                 AddTreeDevItem(folder.DeviceName, ref titemCom0);
                                 ProtocolCom0 = folder.ProtocolFileName;
                             }
                             break;
                         case "ttyS1":
-                            if (!JudgeIsContain(ttt, DevObjListCom1))
+                            if (!JudgeIsContain(deviceCopy, DevObjListCom1))
                             {
-                                DevObjListCom1.Add(ttt);
+                                DevObjListCom1.Add(deviceCopy);
                                 AddTreeDevItem(folder.DeviceName, ref titemCom1);
                                 ProtocolCom1 = folder.ProtocolFileName;
                             }
                             break;
                         case "Ethernet":
-                            if (!JudgeIsContain(ttt, DevObjListNet))
+                            if (!JudgeIsContain(deviceCopy, DevObjListNet))
                             {
-                                DevObjListNet.Add(ttt);
+                                DevObjListNet.Add(deviceCopy);
                                 AddTreeDevItem(folder.DeviceName, ref titemNet);
                                 ProtocolEthernet = folder.ProtocolFileName;
                             }
