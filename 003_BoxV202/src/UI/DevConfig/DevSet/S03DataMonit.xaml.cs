@@ -314,24 +314,19 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             switch (value)
                             {
                                 case 1:
-                                    var pagepage1 = new S03Datamonit.SolveNo.Nornedor1DevOrderList();
-                                    FramePage.Content = pagepage1;
+                                    FramePage.Content = new S03Datamonit.SolveNo.Nornedor1DevOrderList();
                                     break;
                                 case 2:
-                                    var pagepage2 = new S03Datamonit.SolveNo.Nornedor2AllOrderList();
-                                    FramePage.Content = pagepage2;
+                                    FramePage.Content = new S03Datamonit.SolveNo.Nornedor2AllOrderList();
                                     break;
                                 case 3:
-                                    var pagepage3 = new S03Datamonit.S03SerialPortSet();
-                                    FramePage.Content = pagepage3;
+                                    FramePage.Content = new S03Datamonit.S03SerialPortSet();
                                     break;
                                 case 4:
-                                    var pagepage4 = new S03Datamonit.S04FreeMonitor();
-                                    FramePage.Content = pagepage4;
+                                    FramePage.Content = new S03Datamonit.S04FreeMonitor();
                                     break;
                                 case 5:
-                                    var pagepage5 = new S03Datamonit.SolveNo.Nornedor5SysInfo();
-                                    FramePage.Content = pagepage5;
+                                    FramePage.Content = new S03Datamonit.SolveNo.Nornedor5SysInfo();
                                     hlbSysInfo.Visibility = Visibility.Visible;
                                     break;
                             }
@@ -348,28 +343,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         switch (value)
                         {
                             case 0:
-                                var pagepage0 = new S03Datamonit.S00AliIotInfo();
-                                FramePage.Content = pagepage0;
+                                FramePage.Content = new S03Datamonit.S00AliIotInfo();
                                 break;
                             case 1:
-                                var pagepage1 = new S03Datamonit.S01DevOrderList();
-                                FramePage.Content = pagepage1;
+                                FramePage.Content = new S03Datamonit.S01DevOrderList();
                                 break;
                             case 2:
-                                var pagepage2 = new S03Datamonit.S02AllOrderList();
-                                FramePage.Content = pagepage2;
+                                FramePage.Content = new S03Datamonit.S02AllOrderList();
                                 break;
                             case 3:
-                                var pagepage3 = new S03Datamonit.S03SerialPortSet();
-                                FramePage.Content = pagepage3;
+                                FramePage.Content = new S03Datamonit.S03SerialPortSet();
                                 break;
                             case 4:
-                                var pagepage4 = new S03Datamonit.S04FreeMonitor();
-                                FramePage.Content = pagepage4;
+                                FramePage.Content = new S03Datamonit.S04FreeMonitor();
                                 break;
                             case 5:
-                                var pagepage5 = new S03Datamonit.S05SysInfo();
-                                FramePage.Content = pagepage5;
+                                FramePage.Content = new S03Datamonit.S05SysInfo();
                                 hlbSysInfo.Visibility = Visibility.Visible;
                                 break;
                         }
