@@ -1215,8 +1215,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 // is opened.
                                 if (IsSameInface((device.Parent as TreeViewItem).Tag.ToString(), folder.SerialNo))
                                 {
-                                    var a = new S03Datamonit.ModifyNetDev(folder);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.ModifyNetDev(folder);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
                             }
@@ -1230,8 +1230,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             {
                                 if (IsSameInface((device.Parent as TreeViewItem).Tag.ToString(), folder.SerialNo))
                                 {
-                                    var a = new S03Datamonit.ModifySerialDev(folder);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.ModifySerialDev(folder);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
                             }
@@ -1252,8 +1252,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 10;
-                                    var a = new S03Datamonit.ModifySerialDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.ModifySerialDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
                             }
@@ -1264,8 +1264,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 11;
-                                    var a = new S03Datamonit.ModifySerialDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.ModifySerialDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
                             }
@@ -1276,8 +1276,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 12;
-                                    var a = new S03Datamonit.ModifyNetDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.ModifyNetDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
 
@@ -1289,8 +1289,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 12;
-                                    var a = new S03Datamonit.ModifyNetDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.ModifyNetDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
 
@@ -1309,8 +1309,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 10;
-                                    var a = new S03Datamonit.SolveNo.NornedorModifySerialDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.SolveNo.NornedorModifySerialDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
                             }
@@ -1321,8 +1321,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 11;
-                                    var a = new S03Datamonit.SolveNo.NornedorModifySerialDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.SolveNo.NornedorModifySerialDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
                             }
@@ -1333,8 +1333,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                                 if (device.Header.ToString() == mTopic.DeviceName)
                                 {
                                     InterfaceSelect = 12;
-                                    var a = new S03Datamonit.SolveNo.NornedorModifyNetDev(mTopic);
-                                    a.ShowDialog();
+                                    var modifyWin = new S03Datamonit.SolveNo.NornedorModifyNetDev(mTopic);
+                                    modifyWin.ShowDialog();
                                     break;
                                 }
 
