@@ -653,15 +653,15 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             var menuitem = new MenuItem();
             menuitem.Header = MLanguage.Switch("删除设备", "Delete Device");
             menuitem.Click += DeleteComDev_Click;
-            var mn = new MenuItem();
-            mn.Header = MLanguage.Switch("配置设备", "Device Config"); ;
-            mn.Click += ConfigComDev_Click;
-            var mq = new MenuItem();
-            mq.Header = MLanguage.Switch("添加指令", "Add Oeder"); ;
-            mq.Click += AddComOrder_Click;
+            var configMenuItem = new MenuItem();
+            configMenuItem.Header = MLanguage.Switch("配置设备", "Device Config"); ;
+            configMenuItem.Click += ConfigComDev_Click;
+            var addOrderMenuItem = new MenuItem();
+            addOrderMenuItem.Header = MLanguage.Switch("添加指令", "Add Oeder"); ;
+            addOrderMenuItem.Click += AddComOrder_Click;
             subitemmenu.Items.Add(menuitem);
-            subitemmenu.Items.Add(mn);
-            subitemmenu.Items.Add(mq);
+            subitemmenu.Items.Add(configMenuItem);
+            subitemmenu.Items.Add(addOrderMenuItem);
             subitemcom.ContextMenu = subitemmenu;
             // Selecting the node refreshes the order list for this device. Because the right-click
             // handler focuses the node, and focusing a TreeViewItem selects it, a right-click also
