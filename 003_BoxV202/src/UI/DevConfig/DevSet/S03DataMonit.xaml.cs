@@ -741,10 +741,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         {
             try
             {
-                var tem = treMonitData.SelectedItem as TreeViewItem;
+                var portItem = treMonitData.SelectedItem as TreeViewItem;
                 // Only COM0 and COM1 set the port here. ProtocolSelect is not reset first, so a
                 // node with another tag keeps the values left by the previous action.
-                switch (tem.Tag as string)
+                switch (portItem.Tag as string)
                 {
                     case "COM0":
                         InterfaceSelect = 10;
@@ -761,7 +761,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                 // opens the dialog.
                 if (ProtocolSelect.Length > 2)
                 {
-                    if (tem.Items.Count > 0)
+                    if (portItem.Items.Count > 0)
                     {
                         MsgHint.Show(MLanguage.Switch("修改通信协议前请先删除该串口的通讯设备", 
                             "Please delete the communication device of the serial port before modifying the communication protocol"));
@@ -784,13 +784,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             try
             {
                 IsModifyDev = false;
-                var tem = treMonitData.SelectedItem as TreeViewItem;
+                var portItem = treMonitData.SelectedItem as TreeViewItem;
                 // Cleared first so an unmatched tag cannot reuse the previous port's protocol. An
                 // empty value then fails the length test below and shows the prompt to choose a
                 // protocol.
                 ProtocolSelect = "";
 
-                switch (tem.Tag as string)
+                switch (portItem.Tag as string)
                 {
                     case "COM0":
                         InterfaceSelect = 10;
