@@ -36,13 +36,13 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             // For example, "B01---SplitCaltaTia---t/a---SplitCaltaTia---t/b---SplitCaltaTia---30" splits into
             // B01, t/a, t/b and 30. Any other part count, such as a plain "1" or "2" mode, gives
             // one part and leaves these four boxes empty.
-            var abc = System.Text.RegularExpressions.Regex.Split(BoxSynCloudClass.MqttDoc.Init.CloudMode, "---SplitCaltaTia---");
-            if (abc.Length == 4)
+            var cloudModeParts = System.Text.RegularExpressions.Regex.Split(BoxSynCloudClass.MqttDoc.Init.CloudMode, "---SplitCaltaTia---");
+            if (cloudModeParts.Length == 4)
             {
-                tbxDeviceId.Text = abc[0];
-                tbxMqttTopic1.Text = abc[1];
-                tbxMqttTopic2.Text = abc[2];
-                tbxPubTime.Text = abc[3];
+                tbxDeviceId.Text = cloudModeParts[0];
+                tbxMqttTopic1.Text = cloudModeParts[1];
+                tbxMqttTopic2.Text = cloudModeParts[2];
+                tbxPubTime.Text = cloudModeParts[3];
             }
             // Host and port are shown joined with ':' so that RefreshSetParam can split them back.
             tbxMqttUrl.Text = BoxSynCloudClass.MqttDoc.Init.HostName + ":"+ BoxSynCloudClass.MqttDoc.Init.PortNumber;
