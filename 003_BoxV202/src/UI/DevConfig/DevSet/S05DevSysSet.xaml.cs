@@ -212,8 +212,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     long totalPackages = _File.Length / 1000 + ((_File.Length % 1000) == 0 ? 0 : 1);
                     long finishPackages = 0;
                     string fileName = "";
-                    string[] str111 = updataFilePath.Split('\\');
-                    fileName = str111[str111.Length - 1].Split('.')[0];
+                    string[] pathParts = updataFilePath.Split('\\');
+                    fileName = pathParts[pathParts.Length - 1].Split('.')[0];
 
                     byte[] buff = new byte[1024];
                     byte[] receivebuff = new byte[1024];
@@ -352,8 +352,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     long totalPackages = _File.Length / 10000 + ((_File.Length % 10000) == 0 ? 0 : 1);
                     long finishPackages = 0;
                     string fileName = "";
-                    string[] str111 = updataFilePath.Split('\\');
-                    fileName = str111[str111.Length - 1].Split('.')[0];
+                    string[] pathParts = updataFilePath.Split('\\');
+                    fileName = pathParts[pathParts.Length - 1].Split('.')[0];
                     fileName = "updatefile.zip";
                     byte[] buff = new byte[10024];
                     byte[] receivebuff = new byte[10024];
