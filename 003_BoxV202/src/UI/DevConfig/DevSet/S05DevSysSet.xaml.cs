@@ -565,19 +565,19 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     issub = true;
                 if (issub)
                 {
-                    FileStream bb = null;
+                    FileStream xnetStream = null;
                     try
                     {
                         #region MD5 校验
-                        string a = GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update\updatefile\XnetNew";
-                        bb = new FileStream(a, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        string xnetFilePath = GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update\updatefile\XnetNew";
+                        xnetStream = new FileStream(xnetFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                         MD5CryptoServiceProvider get_md5 = new MD5CryptoServiceProvider();
-                        Byte[] result1 = get_md5.ComputeHash(bb);
+                        Byte[] result1 = get_md5.ComputeHash(xnetStream);
                         string CheckSub = BitConverter.ToString(result1);
                         CheckSub = CheckSub.Replace("-", "").ToLower();   //结果string
 
                         string md5 = File.ReadAllText(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update\updatefile\XnetNew.md5").Trim();
-                        bb.Close();
+                        xnetStream.Close();
                         if (CheckSub == md5)
                         {
                             DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
@@ -593,8 +593,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     catch (Exception r3)
                     {
                         DeleteDir(GlbObj.Init.PublicDocPath + @"\PELTARO\BoxManager\Temp\Update");
-                        if (bb != null)
-                            bb.Close();
+                        if (xnetStream != null)
+                            xnetStream.Close();
                         throw r3;
                     }
                 }
