@@ -343,10 +343,10 @@ namespace BoxV2_02.UI.DevConfig
                 case 4: s04RemoteTrans.RefreshSetParam(); break;  //将数据切换为初始设置
             }
 
-            var borde = sender as Border;
+            var clickedBorder = sender as Border;
             // Every click, even on the current page, builds a new page instance and puts it into
             // the frame.
-            switch (borde.Name)
+            switch (clickedBorder.Name)
             {
                 case "bord01Baseset":
                     TopMenuSelectID = 1;
