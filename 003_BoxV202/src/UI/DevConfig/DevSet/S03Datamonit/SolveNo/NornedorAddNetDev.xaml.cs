@@ -51,16 +51,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                     // only if the box does not already hold it, so several protocol files of one
                     // brand give a single entry.
                     string brand = DevComProtocol.SplitProtocolName(fnstr, 2);
-                    bool bld = true;
+                    bool isNewBrand = true;
                     foreach (var cmbitem in cmbxBrand.Items)
                     {
                         if (brand == cmbitem.ToString())
                         {
-                            bld = false;
+                            isNewBrand = false;
                             break;
                         }
                     }
-                    if (bld)
+                    if (isNewBrand)
                         cmbxBrand.Items.Add(brand);
                 }
             }
