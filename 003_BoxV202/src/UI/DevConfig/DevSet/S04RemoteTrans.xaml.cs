@@ -592,7 +592,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             try
             {
                 RegistryKey Vcom = Registry.LocalMachine.OpenSubKey(@"Hardware\DeviceMap\SerialComm");
-                bool fg1 = false, fg2 = false;
+                bool foundValue1 = false, foundValue2 = false;
                 if (Vcom != null)
                 {
                     string[] vnames = Vcom.GetValueNames();
@@ -600,12 +600,12 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     {
                         string value = (string)Vcom.GetValue(vname);
                         if (value == _value1)
-                            fg1 = true;
+                            foundValue1 = true;
                         if (value == _value2)
-                            fg2 = true;
+                            foundValue2 = true;
                     }
                 }
-                if (fg1 && fg2)
+                if (foundValue1 && foundValue2)
                     return true;
                 else
                     return false;
