@@ -1043,8 +1043,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
 
                     // com2tcp always opens the fixed XNET names. The user's chosen port name goes
                     // to the CNCB side through GetVittualCom0Old and GetVittualCom1Old.
-                    string sq0 = "XNET0";
-                    string sq1 = "XNET1";
+                    string xnetPort0 = "XNET0";
+                    string xnetPort1 = "XNET1";
                     if (GlbObj.Init.IsRemote)
                     {
                         msw.ProScale = 30;
@@ -1083,7 +1083,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             // without a message. The local branch below shows one.
                             if (GetVittualCom0Old(cmbxC0SelectSNo.Text))
                             {
-                                com2tcpOld(sq0, "127.0.0.1", "1199");
+                                com2tcpOld(xnetPort0, "127.0.0.1", "1199");
                             }
                         }
 
@@ -1092,7 +1092,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         {
                             if (GetVittualCom1Old(cmbxC1SelectSNo.Text))
                             {
-                                com2tcpOld(sq1, "127.0.0.1", "1200");
+                                com2tcpOld(xnetPort1, "127.0.0.1", "1200");
                             }
                         }
                         msw.ProScale = 80;
@@ -1121,7 +1121,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             {
                                 // Local mode points com2tcp at the box's LanIP instead of
                                 // loopback, so no tunnel is involved.
-                                com2tcpOld(sq0, ConfigDoc.DevConfig.Configdoc.Init.LanIP, "1199");
+                                com2tcpOld(xnetPort0, ConfigDoc.DevConfig.Configdoc.Init.LanIP, "1199");
                             }
                             else
                             {
@@ -1136,7 +1136,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
 
                             if (GetVittualCom1Old(cmbxC1SelectSNo.Text))
                             {
-                                com2tcpOld(sq1, ConfigDoc.DevConfig.Configdoc.Init.LanIP, "1200");
+                                com2tcpOld(xnetPort1, ConfigDoc.DevConfig.Configdoc.Init.LanIP, "1200");
                             }
                             else
                             {
