@@ -975,22 +975,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                     // one-object entry at offset 999. That entry acts as a lower
                                     // bound, so a gap just above 999 can also be found.
                                     List<MTopic> clist = new List<MTopic>();
-                                    MTopic i0 = new MTopic();
-                                    i0.ABoxObj = "M";
-                                    i0.DataFormat = "Bit";
-                                    i0.ABoxOffset = "999";
-                                    i0.Num = "1";
-                                    clist.Add(i0);
+                                    MTopic mTopicDefault = new MTopic();
+                                    mTopicDefault.ABoxObj = "M";
+                                    mTopicDefault.DataFormat = "Bit";
+                                    mTopicDefault.ABoxOffset = "999";
+                                    mTopicDefault.Num = "1";
+                                    clist.Add(mTopicDefault);
                                     foreach (var item in MqttDoc.Init.TopicList)
                                     {
                                         if (item.ABoxObj == "M")
                                         {
-                                            MTopic i1 = new MTopic();
-                                            i1.ABoxObj = item.ABoxObj;
-                                            i1.DataFormat = item.DataFormat;
-                                            i1.ABoxOffset = item.ABoxOffset;
-                                            i1.Num = item.Num;
-                                            clist.Add(i1);
+                                            MTopic mTopicAdd = new MTopic();
+                                            mTopicAdd.ABoxObj = item.ABoxObj;
+                                            mTopicAdd.DataFormat = item.DataFormat;
+                                            mTopicAdd.ABoxOffset = item.ABoxOffset;
+                                            mTopicAdd.Num = item.Num;
+                                            clist.Add(mTopicAdd);
                                         }
                                     }
                                     // List.Sort with the default comparer uses MTopic's own
@@ -1041,24 +1041,24 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 if (dataObj.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                 {
                                     List<MTopic> clist = new List<MTopic>();
-                                    MTopic i0 = new MTopic();
-                                    i0.ABoxObj = "D";
+                                    MTopic mTopicDefault = new MTopic();
+                                    mTopicDefault.ABoxObj = "D";
                                     // The D lower-bound entry at 999 uses the "Word" format with
                                     // one object.
-                                    i0.DataFormat = "Word";
-                                    i0.ABoxOffset = "999";
-                                    i0.Num = "1";
-                                    clist.Add(i0);
+                                    mTopicDefault.DataFormat = "Word";
+                                    mTopicDefault.ABoxOffset = "999";
+                                    mTopicDefault.Num = "1";
+                                    clist.Add(mTopicDefault);
                                     foreach (var item in MqttDoc.Init.TopicList)
                                     {
                                         if (item.ABoxObj == "D")
                                         {
-                                            MTopic i1 = new MTopic();
-                                            i1.ABoxObj = item.ABoxObj;
-                                            i1.DataFormat = item.DataFormat;
-                                            i1.ABoxOffset = item.ABoxOffset;
-                                            i1.Num = item.Num;
-                                            clist.Add(i1);
+                                            MTopic mTopicAdd = new MTopic();
+                                            mTopicAdd.ABoxObj = item.ABoxObj;
+                                            mTopicAdd.DataFormat = item.DataFormat;
+                                            mTopicAdd.ABoxOffset = item.ABoxOffset;
+                                            mTopicAdd.Num = item.Num;
+                                            clist.Add(mTopicAdd);
                                         }
                                     }
                                     clist.Sort();
@@ -1118,22 +1118,22 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 if (dataObjTemp.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                 {
                                     List<MTopic> clist = new List<MTopic>();
-                                    MTopic i0 = new MTopic();
-                                    i0.ABoxObj = "M";
-                                    i0.DataFormat = "Bit";
-                                    i0.ABoxOffset = "999";
-                                    i0.Num = "1";
-                                    clist.Add(i0);
+                                    MTopic mTopicDefault = new MTopic();
+                                    mTopicDefault.ABoxObj = "M";
+                                    mTopicDefault.DataFormat = "Bit";
+                                    mTopicDefault.ABoxOffset = "999";
+                                    mTopicDefault.Num = "1";
+                                    clist.Add(mTopicDefault);
                                     foreach (var item in MqttDoc.Init.TopicList)
                                     {
                                         if (item.ABoxObj == "M" && item != this.ComDevObj)
                                         {
-                                            MTopic i1 = new MTopic();
-                                            i1.ABoxObj = item.ABoxObj;
-                                            i1.DataFormat = item.DataFormat;
-                                            i1.ABoxOffset = item.ABoxOffset;
-                                            i1.Num = item.Num;
-                                            clist.Add(i1);
+                                            MTopic mTopicAdd = new MTopic();
+                                            mTopicAdd.ABoxObj = item.ABoxObj;
+                                            mTopicAdd.DataFormat = item.DataFormat;
+                                            mTopicAdd.ABoxOffset = item.ABoxOffset;
+                                            mTopicAdd.Num = item.Num;
+                                            clist.Add(mTopicAdd);
                                         }
                                     }
                                     clist.Sort();
@@ -1177,24 +1177,24 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 if (dataObjTemp.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                 {
                                     List<MTopic> clist = new List<MTopic>();
-                                    MTopic i0 = new MTopic();
-                                    i0.ABoxObj = "D";
-                                    i0.DataFormat = "Word";
-                                    i0.ABoxOffset = "999";
-                                    i0.Num = "1";
-                                    clist.Add(i0);
+                                    MTopic mTopicDefault = new MTopic();
+                                    mTopicDefault.ABoxObj = "D";
+                                    mTopicDefault.DataFormat = "Word";
+                                    mTopicDefault.ABoxOffset = "999";
+                                    mTopicDefault.Num = "1";
+                                    clist.Add(mTopicDefault);
                                     foreach (var item in MqttDoc.Init.TopicList)
                                     {
                                         // The gap search here excludes the edited topic by
                                         // reference, unlike the MaxOffset loop above.
                                         if (item.ABoxObj == "D" && item != this.ComDevObj)
                                         {
-                                            MTopic i1 = new MTopic();
-                                            i1.ABoxObj = item.ABoxObj;
-                                            i1.DataFormat = item.DataFormat;
-                                            i1.ABoxOffset = item.ABoxOffset;
-                                            i1.Num = item.Num;
-                                            clist.Add(i1);
+                                            MTopic mTopicAdd = new MTopic();
+                                            mTopicAdd.ABoxObj = item.ABoxObj;
+                                            mTopicAdd.DataFormat = item.DataFormat;
+                                            mTopicAdd.ABoxOffset = item.ABoxOffset;
+                                            mTopicAdd.Num = item.Num;
+                                            clist.Add(mTopicAdd);
                                         }
                                     }
                                     clist.Sort();
