@@ -634,50 +634,50 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     //long（双字十进制数二个寄存器）,ulong（双字无符号数二个寄存器）,
                     //longlong（四字十进制数四个寄存器）,longlong（四字无符号数四个寄存器）
 
-                    int i2 = 1;
+                    int aboxTypeWidth = 1;
 
-                    // i2 is the byte width of the selected ABox type: byte 1, short and ushort 2,
+                    // aboxTypeWidth is the byte width of the selected ABox type: byte 1, short and ushort 2,
                     // long, ulong and float 4, longlong and double 8.
                     if (selectstr == cmbxItm2Short || selectstr == cmbxItm3UShort)
                     {
-                        i2 = 2;
+                        aboxTypeWidth = 2;
                     }
                     else if (selectstr == cmbxItm4Long || selectstr == cmbxItm5ULong || selectstr == cmbxItm7Float)
                     {
-                        i2 = 4;
+                        aboxTypeWidth = 4;
                     }
                     else if (selectstr == cmbxItm6Longlong || selectstr == cmbxItm8Double)
                     {
-                        i2 = 8;
+                        aboxTypeWidth = 8;
                     }
 
                     foreach (XmlNode node in Listnode)
                     {
                         try
                         {
-                            // i1 is the byte width of the device format; any other format,
-                            // including BIT, keeps 88, which exceeds every i2, so it is never
+                            // devFormatWidth is the byte width of the device format; any other format,
+                            // including BIT, keeps 88, which exceeds every aboxTypeWidth, so it is never
                             // offered here.
-                            int i1 = 88;
+                            int devFormatWidth = 88;
                             switch (node.Name.ToUpper())
                             {
                                 case "BYTE":
-                                    i1 = 1;
+                                    devFormatWidth = 1;
                                     break;
                                 case "WORD":
-                                    i1 = 2;
+                                    devFormatWidth = 2;
                                     break;
                                 case "DWORD":
-                                    i1 = 4;
+                                    devFormatWidth = 4;
                                     break;
                                 default:
                                     break;
                             }
 
                             // A device format is listed only when it is no wider than the ABox
-                            // type; choosing short (i2 = 2) offers BYTE and WORD objects, while
+                            // type; choosing short (aboxTypeWidth = 2) offers BYTE and WORD objects, while
                             // DWORD (4) needs long, ulong, float or a wider type.
-                            if (i1 <= i2)
+                            if (devFormatWidth <= aboxTypeWidth)
                             {
                                 foreach (XmlNode node2 in node)
                                 {
