@@ -129,7 +129,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             // When "properties" is missing or is not an array, this gives null and the Count
             // access throws to the caller's catch before any setting is touched.
             JArray jarr = jobjInfo["properties"] as JArray;
-            int nn = jarr.Count;
+            int propertyCount = jarr.Count;
             JArray PropertyArr = new JArray();
             // PropertyArr is wrapped here and only filled by the loop; it has no parent yet, so
             // Json.NET attaches it rather than copying it, and later additions appear in the
@@ -138,7 +138,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             JProperty jpPropertyList = new JProperty("propertyList", new JObject(jtPropertyJson));
             List<AliTopic> ALiObjTopicList = new List<AliTopic>();
 
-            for (int i = 0; i < nn; i++)
+            for (int i = 0; i < propertyCount; i++)
             {
                 // Each entry has its own try: an entry that lacks dataType.type or one of the
                 // three fields throws and is skipped while the rest still import, so 5 properties
