@@ -41,15 +41,15 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
             try
             {
                 dbxValue.Text = FreeObj.MonitValue;
-                this.lbObjType.Content = (string)(FreeObj.ShowObjType + " " + FreeObj.ShowNumScale);
+                this.lbObjType.Content = FreeObj.ShowObjType + " " + FreeObj.ShowNumScale;
 
                 //语言选择
                 if(!MLanguage.IsChinese)
                 {
-                    this.lbRegValue.Content = (string)("Reg Value：");
-                    this.lbValueType.Content = (string)("Value Type：");
-                    this.btnCancel.Content = (string)("Cancel");
-                    this.btnOK.Content = (string)("OK");
+                    this.lbRegValue.Content = "Reg Value：";
+                    this.lbValueType.Content = "Value Type：";
+                    this.btnCancel.Content = "Cancel";
+                    this.btnOK.Content = "OK";
                 }
             }
             catch (Exception Err)
