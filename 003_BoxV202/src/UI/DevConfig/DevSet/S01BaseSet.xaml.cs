@@ -66,7 +66,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         btnRestart.Visibility = Visibility.Visible;
                         // Other Mode appears only when VersionInfo is at least 14 and the
                         // configuration's Priority is anything other than "0".
-                        if ((int)GlbObj.Init.VersionInfo >= 14)
+                        if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_2_0)
                             if (Business.ConfigDoc.DevConfig.Configdoc.Init.Priority != "0")
                                 btnOtherMode.Visibility = Visibility.Visible;
 

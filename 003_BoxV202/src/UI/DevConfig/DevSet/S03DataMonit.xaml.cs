@@ -273,7 +273,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             // the Ali IoT node on reload. Qualifying needs all three conditions: a version value
             // of 12 or more, a version that is not NornedorABox, and ServiceType "1".
             IsAliDevice = false;
-            if ((int) GlbObj.Init.VersionInfo >= 12 && GlbObj.Init.VersionInfo != ABoxVersion.NornedorABox)
+            if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_0_20 && GlbObj.Init.VersionInfo != ABoxVersion.NornedorABox)
             {
                 //12为阿里云定制版Abox
                 //Bconfigdoc中有是否为阿里云
@@ -496,7 +496,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         pageLxset.ShowDialog();
                     }
                     //V1.0.0专版设置界面，
-                    else if ((int)GlbObj.Init.VersionInfo < 12)
+                    else if (GlbObj.Init.VersionInfo < ABoxVersion.MQTT2_0_20)
                     {
                         var mqttserviceset = new MqttService();
                         mqttserviceset.ShowDialog();

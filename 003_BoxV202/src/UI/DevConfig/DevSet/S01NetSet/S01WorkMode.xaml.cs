@@ -96,7 +96,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S01NetSet
             }
 
             // Below version 14 the link is hidden and the buttons keep the positions set above.
-            if ((int)Init.VersionInfo >= 14)//版本号14之前不支持
+            if (Init.VersionInfo >= Business.ABoxVersion.MQTT2_2_0)//版本号14之前不支持
             {
                 tbkNetMode.Visibility = Visibility.Visible;
 

@@ -91,7 +91,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S01NetSet
 
             // Only from version 13 is the box enabled and loaded from IsRemote; below that it
             // stays checked and disabled.
-            if ((int)GlbObj.Init.VersionInfo >= 13)
+            if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_1_0)
             {
                 // 看门狗使能
                 chbxRemoteAble.IsEnabled = true;

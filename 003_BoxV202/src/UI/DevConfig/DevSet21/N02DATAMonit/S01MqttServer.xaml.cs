@@ -440,7 +440,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     }
                     // A VersionInfo below 15 stores ServiceType "1", otherwise "10"; InitWinShow
                     // treats both as the Alibaba mode.
-                    if ((int)AboxInfo21.Init.VersionInfo < 15)
+                    if (AboxInfo21.Init.VersionInfo < ABoxVersion.MQTT2_3_0)
                     {
                         mqttUserObj.ServiceType = "1";
                     }
