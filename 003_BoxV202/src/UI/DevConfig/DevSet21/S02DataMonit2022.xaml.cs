@@ -129,32 +129,26 @@ namespace BoxV2_02.UI.DevConfig.DevSet21
                         case 1:
                             // Every selection builds a new page instance, so a page's state is not
                             // kept when the user switches away and back.
-                            var f0 = new N02ALiIotMonit.S10ALiIotHome();
-                            FramePage.Content = f0;
+                            FramePage.Content = new N02ALiIotMonit.S10ALiIotHome();
                             break;
                         case 2://主题清单列表
                             // SelectDevice is read here, so it must be set before the value 2 is
                             // assigned.
-                            var f1 = new N02DATAMonit.S20DevTopicList(SelectDevice,this);
-                            FramePage.Content = f1;
+                            FramePage.Content = new N02DATAMonit.S20DevTopicList(SelectDevice,this);
                             break;
                         case 3://汇总列表
-                            var f2 = new N02DATAMonit.S30TotalTopic();
-                            FramePage.Content = f2;
+                            FramePage.Content = new N02DATAMonit.S30TotalTopic();
                             break;
                         case 4://自由监听
-                            var f3 = new N02DATAMonit.S40FreeMonitor();
-                            FramePage.Content = f3;
+                            FramePage.Content = new N02DATAMonit.S40FreeMonitor();
 
                             break;
                         case 5://S50系统信息
-                            var f5 = new N02DATAMonit.S50SysInfo();
-                            FramePage.Content = f5;
+                            FramePage.Content = new N02DATAMonit.S50SysInfo();
                             hlbSysInfo.Visibility = Visibility.Visible;
                             break;
                         case 6://S60边缘计算
-                            var f6 = new N02DATAMonit.EdgeHom();
-                            FramePage.Content = f6;
+                            FramePage.Content = new N02DATAMonit.EdgeHom();
                             break;
                     }
                     _frameDataSelect = value;
