@@ -1035,9 +1035,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
         {
             // Throws a NullReferenceException when no type is selected; the save path catches it
             // and shows it as a format error.
-            string objtype = cmbxMqttType.SelectedValue.ToString();
-
-            return objtype;
+            return cmbxMqttType.SelectedValue.ToString();
         }
 
         /// <summary>

@@ -1212,8 +1212,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
         {
             // Throws if no type is selected; the callers run after RefreshMDataType has selected
             // one.
-            string mqttmbtype = cmbxMqttType.SelectedValue.ToString();
-            return mqttmbtype;
+            return cmbxMqttType.SelectedValue.ToString();
         }
 
         /// <summary>

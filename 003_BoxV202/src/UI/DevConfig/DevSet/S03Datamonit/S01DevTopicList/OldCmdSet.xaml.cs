@@ -1233,8 +1233,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
         /// </summary>
         private int GetObjNum()
         {
-            int intTemp = (int)nbxObjNum.Number;
-            return intTemp;
+            return (int)nbxObjNum.Number;
         }
         #region 界面参数合法性验证
         /// <summary>
