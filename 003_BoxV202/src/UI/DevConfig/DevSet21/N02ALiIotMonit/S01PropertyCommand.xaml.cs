@@ -1295,8 +1295,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         // end is compared with the footprint. For example, end 11
                                         // and next start 30 give 19, and if 19 > NumABox the
                                         // result is "12".
-                                        int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                        if (abxstartadd > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                        int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
+                                        if (spacevalue > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
                                     }
 
                                     // No pair leaves enough room; the caller shows this as a
@@ -1367,8 +1367,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     abcotplist.Sort();
                                     for (int i = 0; i < abcotplist.Count - 1; i++)
                                     {
-                                        int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                        if (abxstartadd > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                        int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
+                                        if (spacevalue > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
                                     }
 
                                     throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
@@ -1462,8 +1462,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         abcotplist.Sort();
                                         for (int i = 0; i < abcotplist.Count - 1; i++)
                                         {
-                                            int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                            if (abxstartadd > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                            int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
+                                            if (spacevalue > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
                                         }
 
                                         throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
@@ -1529,8 +1529,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         abcotplist.Sort();
                                         for (int i = 0; i < abcotplist.Count - 1; i++)
                                         {
-                                            int abxstartadd = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                            if (abxstartadd > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                            int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
+                                            if (spacevalue > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
                                         }
 
                                         throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
