@@ -99,17 +99,17 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                 CheckInput();
                 // The target is chosen by ObjNameType: "SD" objects go to XNetType.SD, and all
                 // others go to XNetType.CPU.
-                XNetType aa = XNetType.CPU;
+                XNetType targetType = XNetType.CPU;
                 if (FreeObj.ObjNameType == "SD")
                 {
-                    aa = XNetType.SD;
+                    targetType = XNetType.SD;
                 }
                 FreeObj.WriteValue = dbxValue.Text;
                 // WriteValue is set before ObjWriteChar is read. When ObjWriteChar is null nothing
                 // is written, no message appears and the dialog stays open.
                 if (FreeObj.ObjWriteChar != null)
                 {
-                        Init.WriteRegs(aa, FreeObj.ObjOffAddr, FreeObj.ObjWriteChar);
+                        Init.WriteRegs(targetType, FreeObj.ObjOffAddr, FreeObj.ObjWriteChar);
                         MsgHint.Show(MLanguage.Switch("写入成功", "Succeed'"), 500);
                         this.Close();
                 }
