@@ -511,8 +511,8 @@ namespace BoxV2_02.UI.DevConfig
                 {
                     // A separate short-lived client asks for a server reset; if that fails, the
                     // error is ignored and the restart carries on.
-                    XNetClient.XNet bbb = new XNetClient.XNet();
-                    bbb.ReSetServer(false);
+                    XNetClient.XNet resetClient = new XNetClient.XNet();
+                    resetClient.ReSetServer(false);
                 }
                 catch { }
 
