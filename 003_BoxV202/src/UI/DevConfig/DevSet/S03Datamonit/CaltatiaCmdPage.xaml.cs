@@ -507,7 +507,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             // When GlbObj.Init.VersionInfo is 0x0D or higher, a maxnum2 attribute
                             // replaces the per-command limit. If that attribute is absent, the
                             // value read just above is kept.
-                            if (GlbObj.Init.VersionInfo >= 0x0D)
+                            if (GlbObj.Init.VersionInfo >= GlbObj.EnumVersionInfo.V021M)
                             {
                                 try
                                 {

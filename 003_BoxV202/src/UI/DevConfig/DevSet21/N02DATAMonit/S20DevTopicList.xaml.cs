@@ -51,7 +51,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
             if (AboxInfo21.Init.UserMqtt.ServiceType == "1" || AboxInfo21.Init.UserMqtt.ServiceType == "10")
             {
                 BtnCreatBatch.Visibility = Visibility.Hidden;
-                if (AboxInfo21.Init.VersionInfo >= 15)
+                if (AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_3_0)
                 {
                     BtnCreatOrder.Visibility = Visibility.Hidden;
                 }
@@ -259,7 +259,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                         // still runs.
                         if (AboxInfo21.Init.UserMqtt.ServiceType == "1" || AboxInfo21.Init.UserMqtt.ServiceType == "10")
                         {
-                            if (AboxInfo21.Init.VersionInfo <= 14)
+                            if (AboxInfo21.Init.VersionInfo <= ABoxVersion.MQTT2_2_0)
                             {
                                 AliCommand AliTopic = new AliCommand(SelectComDev, objTopic);
                                 AliTopic.ShowDialog();
@@ -378,7 +378,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit
                     BtnCreatBatch.Visibility = Visibility.Visible;
                 // On the read side, service types "1" and "10" from VersionInfo 15 hide the add
                 // button again.
-                if ((AboxInfo21.Init.UserMqtt.ServiceType == "1" || AboxInfo21.Init.UserMqtt.ServiceType == "10") && AboxInfo21.Init.VersionInfo >= 15)
+                if ((AboxInfo21.Init.UserMqtt.ServiceType == "1" || AboxInfo21.Init.UserMqtt.ServiceType == "10") && AboxInfo21.Init.VersionInfo >= ABoxVersion.MQTT2_3_0)
                 {
                     BtnCreatOrder.Visibility = Visibility.Hidden;
                 }
