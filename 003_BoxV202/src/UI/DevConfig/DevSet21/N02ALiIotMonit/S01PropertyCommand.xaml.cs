@@ -1245,18 +1245,18 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                             {
                                 // This trial topic exists only to read its ABoxEndAdder and
                                 // NumABox; it is not stored.
-                                ComTopic cotpoadd = new ComTopic();
-                                cotpoadd.ABoxObj = "M";
-                                cotpoadd.ObjFormat = "Bit";
-                                cotpoadd.MqttType = GetMqttObjType();
-                                cotpoadd.MqttNum = GetMqttCount();
+                                ComTopic newTopic = new ComTopic();
+                                newTopic.ABoxObj = "M";
+                                newTopic.ObjFormat = "Bit";
+                                newTopic.MqttType = GetMqttObjType();
+                                newTopic.MqttNum = GetMqttCount();
 
-                                cotpoadd.ABoxOffset = (maxend + 1).ToString();
+                                newTopic.ABoxOffset = (maxend + 1).ToString();
                                 // Past the area limit, the search falls back to gaps between
                                 // existing entries.
-                                if (cotpoadd.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
+                                if (newTopic.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                 {
-                                    List<ComTopic> abcotplist = new List<ComTopic>();
+                                    List<ComTopic> sortTopics = new List<ComTopic>();
 
                                     //起始偏移量
                                     {
@@ -1269,7 +1269,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         ct.ABoxOffset = "9";
                                         ct.MqttType = "BOOL";
                                         ct.MqttNum = "1";
-                                        abcotplist.Add(ct);
+                                        sortTopics.Add(ct);
                                     }
                                     // Field values are copied into new topics, so sorting works on
                                     // a separate list without touching the shared topic objects.
@@ -1284,19 +1284,19 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                             tempct.MqttType = ct.MqttType;
                                             tempct.MqttNum = ct.MqttNum;
 
-                                            abcotplist.Add(tempct);
+                                            sortTopics.Add(tempct);
                                         }
                                     }
                                     // Sorting uses ComTopic's own comparison.
-                                    abcotplist.Sort();
-                                    for (int i = 0; i < abcotplist.Count - 1; i++)
+                                    sortTopics.Sort();
+                                    for (int i = 0; i < sortTopics.Count - 1; i++)
                                     {
                                         // For a neighbour pair, the next start minus the current
                                         // end is compared with the footprint. For example, end 11
                                         // and next start 30 give 19, and if 19 > NumABox the
                                         // result is "12".
-                                        int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                        if (spacevalue > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                        int spacevalue = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
+                                        if (spacevalue > newTopic.NumABox) return (sortTopics[i].ABoxEndAdder + 1).ToString();
                                     }
 
                                     // No pair leaves enough room; the caller shows this as a
@@ -1329,16 +1329,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                             if (maxend > 9)
                             {
 
-                                ComTopic cotpoadd = new ComTopic();
-                                cotpoadd.ABoxObj = "D";
-                                cotpoadd.ObjFormat = cmbxObjFormat.Text;
-                                cotpoadd.MqttType = GetMqttObjType();
-                                cotpoadd.MqttNum = GetMqttCount();
+                                ComTopic newTopic = new ComTopic();
+                                newTopic.ABoxObj = "D";
+                                newTopic.ObjFormat = cmbxObjFormat.Text;
+                                newTopic.MqttType = GetMqttObjType();
+                                newTopic.MqttNum = GetMqttCount();
 
-                                cotpoadd.ABoxOffset = (maxend + 1).ToString();
-                                if (cotpoadd.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
+                                newTopic.ABoxOffset = (maxend + 1).ToString();
+                                if (newTopic.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                 {
-                                    List<ComTopic> abcotplist = new List<ComTopic>();
+                                    List<ComTopic> sortTopics = new List<ComTopic>();
 
                                     //起始偏移量10
                                     {
@@ -1348,7 +1348,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                         ct.ABoxOffset = "9";
                                         ct.MqttType = "INT16U";
                                         ct.MqttNum = "1";
-                                        abcotplist.Add(ct);
+                                        sortTopics.Add(ct);
                                     }
                                     foreach (ComTopic ct in ctoplist)
                                     {
@@ -1361,14 +1361,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                             tempct.MqttType = ct.MqttType;
                                             tempct.MqttNum = ct.MqttNum;
 
-                                            abcotplist.Add(tempct);
+                                            sortTopics.Add(tempct);
                                         }
                                     }
-                                    abcotplist.Sort();
-                                    for (int i = 0; i < abcotplist.Count - 1; i++)
+                                    sortTopics.Sort();
+                                    for (int i = 0; i < sortTopics.Count - 1; i++)
                                     {
-                                        int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                        if (spacevalue > cotpoadd.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                        int spacevalue = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
+                                        if (spacevalue > newTopic.NumABox) return (sortTopics[i].ABoxEndAdder + 1).ToString();
                                     }
 
                                     throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
@@ -1431,7 +1431,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     checktop.ABoxOffset = (maxend + 1).ToString();
                                     if (checktop.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                     {
-                                        List<ComTopic> abcotplist = new List<ComTopic>();
+                                        List<ComTopic> sortTopics = new List<ComTopic>();
 
                                         //起始偏移量10
                                         {
@@ -1441,7 +1441,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                             ct.ABoxOffset = "9";
                                             ct.MqttType = "BOOL";
                                             ct.MqttNum = "1";
-                                            abcotplist.Add(ct);
+                                            sortTopics.Add(ct);
                                         }
                                         foreach (ComTopic ct in ctoplist)
                                         {
@@ -1456,14 +1456,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                                 tempct.MqttType = ct.MqttType;
                                                 tempct.MqttNum = ct.MqttNum;
 
-                                                abcotplist.Add(tempct);
+                                                sortTopics.Add(tempct);
                                             }
                                         }
-                                        abcotplist.Sort();
-                                        for (int i = 0; i < abcotplist.Count - 1; i++)
+                                        sortTopics.Sort();
+                                        for (int i = 0; i < sortTopics.Count - 1; i++)
                                         {
-                                            int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                            if (spacevalue > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                            int spacevalue = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
+                                            if (spacevalue > checktop.NumABox) return (sortTopics[i].ABoxEndAdder + 1).ToString();
                                         }
 
                                         throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
@@ -1500,7 +1500,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                     checktop.ABoxOffset = (maxend + 1).ToString();
                                     if (checktop.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                     {
-                                        List<ComTopic> abcotplist = new List<ComTopic>();
+                                        List<ComTopic> sortTopics = new List<ComTopic>();
 
                                         //起始偏移量10
                                         {
@@ -1510,7 +1510,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                             ct.ABoxOffset = "9";
                                             ct.MqttType = "INT16U";
                                             ct.MqttNum = "1";
-                                            abcotplist.Add(ct);
+                                            sortTopics.Add(ct);
                                         }
                                         foreach (ComTopic ct in ctoplist)
                                         {
@@ -1523,14 +1523,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                                                 tempct.MqttType = ct.MqttType;
                                                 tempct.MqttNum = ct.MqttNum;
 
-                                                abcotplist.Add(tempct);
+                                                sortTopics.Add(tempct);
                                             }
                                         }
-                                        abcotplist.Sort();
-                                        for (int i = 0; i < abcotplist.Count - 1; i++)
+                                        sortTopics.Sort();
+                                        for (int i = 0; i < sortTopics.Count - 1; i++)
                                         {
-                                            int spacevalue = abcotplist[i + 1].ABoxStartAdder - abcotplist[i].ABoxEndAdder;
-                                            if (spacevalue > checktop.NumABox) return (abcotplist[i].ABoxEndAdder + 1).ToString();
+                                            int spacevalue = sortTopics[i + 1].ABoxStartAdder - sortTopics[i].ABoxEndAdder;
+                                            if (spacevalue > checktop.NumABox) return (sortTopics[i].ABoxEndAdder + 1).ToString();
                                         }
 
                                         throw new Exception(MLanguage.Switch("Abox对象空间不足！", "Abox object space insufficient!"));
@@ -1582,28 +1582,28 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         {
                             // The trial topic only supplies the new range's ABoxStartAdder and
                             // ABoxEndAdder; the area is chosen by which branch runs.
-                            ComTopic cotpoadd = new ComTopic();
-                            cotpoadd.ObjFormat = cmbxObjFormat.Text;
-                            cotpoadd.MqttType = GetMqttObjType();
-                            cotpoadd.MqttNum = GetMqttCount();
-                            cotpoadd.ABoxOffset = objaddr.ToString();
+                            ComTopic newTopic = new ComTopic();
+                            newTopic.ObjFormat = cmbxObjFormat.Text;
+                            newTopic.MqttType = GetMqttObjType();
+                            newTopic.MqttNum = GetMqttCount();
+                            newTopic.ABoxOffset = objaddr.ToString();
                             foreach (ComTopic ct in ctoplist)
                             {
                                 if (ct.ABoxObj == "M")
                                 {
-                                    if (ct.ABoxStartAdder <= cotpoadd.ABoxStartAdder && cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder)
+                                    if (ct.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= ct.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
-                                    if (ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder && cotpoadd.ABoxEndAdder <= ct.ABoxEndAdder)
+                                    if (ct.ABoxStartAdder <= newTopic.ABoxEndAdder && newTopic.ABoxEndAdder <= ct.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
-                                    if (cotpoadd.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder)
+                                    if (newTopic.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= newTopic.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
-                                    if (cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= cotpoadd.ABoxEndAdder)
+                                    if (newTopic.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= newTopic.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
@@ -1613,28 +1613,28 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                         }
                         else//添加数据
                         {
-                            ComTopic cotpoadd = new ComTopic();
-                            cotpoadd.ObjFormat = cmbxObjFormat.Text;
-                            cotpoadd.MqttType = GetMqttObjType();
-                            cotpoadd.MqttNum = GetMqttCount();
-                            cotpoadd.ABoxOffset = objaddr.ToString();
+                            ComTopic newTopic = new ComTopic();
+                            newTopic.ObjFormat = cmbxObjFormat.Text;
+                            newTopic.MqttType = GetMqttObjType();
+                            newTopic.MqttNum = GetMqttCount();
+                            newTopic.ABoxOffset = objaddr.ToString();
                             foreach (ComTopic ct in ctoplist)
                             {
                                 if (ct.ABoxObj == "D")
                                 {
-                                    if (ct.ABoxStartAdder <= cotpoadd.ABoxStartAdder && cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder)
+                                    if (ct.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= ct.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
-                                    if (ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder && cotpoadd.ABoxEndAdder <= ct.ABoxEndAdder)
+                                    if (ct.ABoxStartAdder <= newTopic.ABoxEndAdder && newTopic.ABoxEndAdder <= ct.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
-                                    if (cotpoadd.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder)
+                                    if (newTopic.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= newTopic.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
-                                    if (cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= cotpoadd.ABoxEndAdder)
+                                    if (newTopic.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= newTopic.ABoxEndAdder)
                                     {
                                         throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                     }
@@ -1652,28 +1652,28 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                     // count as a conflict.
                     if (cmbxObjFormat.Text.ToUpper().Contains("BIT"))//添加线圈
                     {
-                        ComTopic cotpoadd = new ComTopic();
-                        cotpoadd.ObjFormat = cmbxObjFormat.Text;
-                        cotpoadd.MqttType = GetMqttObjType();
-                        cotpoadd.MqttNum = GetMqttCount();
-                        cotpoadd.ABoxOffset = objaddr.ToString();
+                        ComTopic newTopic = new ComTopic();
+                        newTopic.ObjFormat = cmbxObjFormat.Text;
+                        newTopic.MqttType = GetMqttObjType();
+                        newTopic.MqttNum = GetMqttCount();
+                        newTopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic ct in ctoplist)
                         {
                             if (ct.ABoxObj == "M" && ComTopicObj != ct)
                             {
-                                if (ct.ABoxStartAdder <= cotpoadd.ABoxStartAdder && cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder)
+                                if (ct.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= ct.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
-                                if (ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder && cotpoadd.ABoxEndAdder <= ct.ABoxEndAdder)
+                                if (ct.ABoxStartAdder <= newTopic.ABoxEndAdder && newTopic.ABoxEndAdder <= ct.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
-                                if (cotpoadd.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder)
+                                if (newTopic.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= newTopic.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
-                                if (cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= cotpoadd.ABoxEndAdder)
+                                if (newTopic.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= newTopic.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
@@ -1683,28 +1683,28 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                     }
                     else//添加数据
                     {
-                        ComTopic cotpoadd = new ComTopic();
-                        cotpoadd.ObjFormat = cmbxObjFormat.Text;
-                        cotpoadd.MqttType = GetMqttObjType();
-                        cotpoadd.MqttNum = GetMqttCount();
-                        cotpoadd.ABoxOffset = objaddr.ToString();
+                        ComTopic newTopic = new ComTopic();
+                        newTopic.ObjFormat = cmbxObjFormat.Text;
+                        newTopic.MqttType = GetMqttObjType();
+                        newTopic.MqttNum = GetMqttCount();
+                        newTopic.ABoxOffset = objaddr.ToString();
                         foreach (ComTopic ct in ctoplist)
                         {
                             if (ct.ABoxObj == "D" && ComTopicObj != ct)
                             {
-                                if (ct.ABoxStartAdder <= cotpoadd.ABoxStartAdder && cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder)
+                                if (ct.ABoxStartAdder <= newTopic.ABoxStartAdder && newTopic.ABoxStartAdder <= ct.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
-                                if (ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder && cotpoadd.ABoxEndAdder <= ct.ABoxEndAdder)
+                                if (ct.ABoxStartAdder <= newTopic.ABoxEndAdder && newTopic.ABoxEndAdder <= ct.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
-                                if (cotpoadd.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= cotpoadd.ABoxEndAdder)
+                                if (newTopic.ABoxStartAdder <= ct.ABoxStartAdder && ct.ABoxStartAdder <= newTopic.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
-                                if (cotpoadd.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= cotpoadd.ABoxEndAdder)
+                                if (newTopic.ABoxStartAdder <= ct.ABoxEndAdder && ct.ABoxEndAdder <= newTopic.ABoxEndAdder)
                                 {
                                     throw new Exception(MLanguage.Switch("该地址已被其它指令占用，请重新填写", "This address is occupied by other orders, please fill in again"));
                                 }
