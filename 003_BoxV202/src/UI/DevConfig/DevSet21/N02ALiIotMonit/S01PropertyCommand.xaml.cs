@@ -350,8 +350,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
                 {
                     // Each child element of /Info/DataFormat is one format, and its element name
                     // is what the combo shows and later compares against.
-                    XmlNode dfnoe = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
-                    foreach (XmlNode node in dfnoe)
+                    XmlNode dataFormatNode = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
+                    foreach (XmlNode node in dataFormatNode)
                     {
                         try
                         {
@@ -601,8 +601,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
             cmbxDevOffDeci.Items.Clear();
             if (XmlProtocolObj != null)
             {
-                XmlNode dfnoe = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
-                foreach (XmlNode node in dfnoe)
+                XmlNode dataFormatNode = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
+                foreach (XmlNode node in dataFormatNode)
                 {
                     try
                     {
