@@ -86,11 +86,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02ALiIotMonit
         {
             try
             {
-                OpenFileDialog dialuf = new OpenFileDialog();
-                dialuf.Filter = "物模型文件|*.json";
-                if (dialuf.ShowDialog() == true)
+                OpenFileDialog fileDialog = new OpenFileDialog();
+                fileDialog.Filter = "物模型文件|*.json";
+                if (fileDialog.ShowDialog() == true)
                 {
-                    string text = System.IO.File.ReadAllText(dialuf.FileName);
+                    string text = System.IO.File.ReadAllText(fileDialog.FileName);
                     // Parsing comes before the confirmation, so malformed JSON reaches the catch
                     // before anything in the current configuration is touched.
                     var topicObjs = Business.ConfigDoc.Config21.AliModeParse.ParseAliModleString(text);
