@@ -45,7 +45,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S05SystemInfo
             List<ComDevice> totaldev = AboxInfo21.Init.TopicParam.GetTotalDevice();
             foreach (var dev in totaldev)
             {
-                SysDevFlagObject sdlo = new SysDevFlagObject
+                SysDevFlagObject flagObject = new SysDevFlagObject
                 {
                     DevName=dev.DeviceName,
                     LinkRegist="SD" + dev.LinkFlag,
@@ -54,8 +54,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S05SystemInfo
                 // skips the device silently. A LinkFlag of "3" gives the register name "SD3".
                 try
                 {
-                    sdlo.LinkIndex = Convert.ToInt32(dev.LinkFlagInt);
-                    DevFlagList.Add(sdlo);
+                    flagObject.LinkIndex = Convert.ToInt32(dev.LinkFlagInt);
+                    DevFlagList.Add(flagObject);
                 }
                 catch{ }
             }
