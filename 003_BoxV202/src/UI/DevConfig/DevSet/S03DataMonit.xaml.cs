@@ -527,8 +527,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                     else
                     {
                         //阿里云IOT版
-                        var windets = new MqttServiceNew();
-                        windets.ShowDialog();
+                        var window = new MqttServiceNew();
+                        window.ShowDialog();
                     }
                 }
             }
