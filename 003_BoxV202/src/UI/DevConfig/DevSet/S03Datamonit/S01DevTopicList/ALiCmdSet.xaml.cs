@@ -83,10 +83,10 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
                 if (XmlProtocolObj.ChildNodes.Count > 1)
                 {
                     //获取数据格式
-                    XmlNode ximpNod = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
+                    XmlNode dataFormatNode = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
                     // Each child element of DataFormat becomes one format entry, listed by element
                     // name in document order.
-                    foreach (XmlNode sxmlNod in ximpNod)
+                    foreach (XmlNode sxmlNod in dataFormatNode)
                     {
                         try
                         {
@@ -130,8 +130,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
             if (XmlProtocolObj.ChildNodes.Count > 1)
             {
                 //获取数据格式
-                XmlNode ximpNod = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
-                foreach (XmlNode sxmlNod in ximpNod)
+                XmlNode dataFormatNode = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
+                foreach (XmlNode sxmlNod in dataFormatNode)
                 {
                     try
                     {
@@ -446,11 +446,11 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
             if (XmlProtocolObj != null)
             {
                 //获取数据格式
-                XmlNode ximpNod = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
+                XmlNode dataFormatNode = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
                 // Records the chosen format in OrderPrtol before the format node is read, so the
                 // value is set even if the node is not found.
                 OrderPrtol.SelsctDataFormat = cmbxDataFormat.SelectedValue.ToString();
-                foreach (XmlNode sxmlNod in ximpNod)
+                foreach (XmlNode sxmlNod in dataFormatNode)
                 {
                     try
                     {
@@ -543,8 +543,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.S01DevTopicList
             if (XmlProtocolObj != null)
             {
                 //获取数据格式
-                XmlNode ximpNod = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
-                foreach (XmlNode sxmlNod in ximpNod)
+                XmlNode dataFormatNode = XmlProtocolObj.SelectSingleNode("/Info/DataFormat");
+                foreach (XmlNode sxmlNod in dataFormatNode)
                 {
                     try
                     {
