@@ -147,7 +147,7 @@ namespace BoxV2_02.Business {
                         if (!res.IsSuccess) throw new Exception(obj.Type + obj.Offest + MLanguage.Switch("读值失败:\r\n", "Read value failed:\r\n") + res.Message);
                         obj.Result = "OK";
                         for (int i = 0; i < res.Content.Length; i++) {
-                            obj.Value[i] = (ushort)res.Content[i];
+                            obj.Value[i] = res.Content[i];
                         }
                     }
                     else if (obj.Type == "SD") {
@@ -155,7 +155,7 @@ namespace BoxV2_02.Business {
                         if (!res.IsSuccess) throw new Exception(obj.Type + obj.Offest + MLanguage.Switch("读值失败:\r\n", "Read value failed:\r\n") + res.Message);
                         obj.Result = "OK";
                         for (int i = 0; i < res.Content.Length; i++) {
-                            obj.Value[i] = (ushort)res.Content[i];
+                            obj.Value[i] = res.Content[i];
                         }
                     }
                     else
