@@ -1034,7 +1034,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             string json;
             json = StringFormat.FormatJsonString(WriteObjectToJsonFile());
             // The XML copy kept in XmlMqtt has every ASCII & replaced by the full-width ＆.
-            _xmlMqtt = (XmlDocument)JsonConvert.DeserializeXmlNode(json.Replace("&", "＆"));
+            _xmlMqtt = JsonConvert.DeserializeXmlNode(json.Replace("&", "＆"));
             // The bytes sent are gb2312 text with every full-width ＆ changed back to &, including
             // the one the MqttUser getter put into the user name.
             var byteData = System.Text.Encoding.GetEncoding("gb2312").GetBytes(json.Replace("＆", "&"));
