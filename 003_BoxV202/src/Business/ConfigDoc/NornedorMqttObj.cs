@@ -677,9 +677,9 @@ namespace BoxV2_02.Business.ConfigDoc
 
             Byte[] buf = ObjectCreateJsonByte();
             if (GlbObj.Init.IsRemote)
-                XNetComm.Init.MainCom.WriteStreamObject_Remote(GlbObj.Init.DeviceID, (Byte)1, (UInt32)2, para, por, (Byte[])buf, null);
+                XNetComm.Init.MainCom.WriteStreamObject_Remote(GlbObj.Init.DeviceID, (Byte)1, (UInt32)2, para, por, buf, null);
             else
-                XNetComm.Init.MainCom.WriteStreamObject((Byte)1, (UInt32)2, para, por, (Byte[])buf, null);
+                XNetComm.Init.MainCom.WriteStreamObject((Byte)1, (UInt32)2, para, por, buf, null);
         }
         #endregion
     }
