@@ -203,53 +203,53 @@ namespace BoxV2_02.UI.MsgWin
 			XmlDocument xmlDocument = new XmlDocument();
 			XmlDeclaration newChild = xmlDocument.CreateXmlDeclaration("1.0", "utf-8", "yes");
 			xmlDocument.AppendChild(newChild);
-			XmlElement xmlElement = xmlDocument.CreateElement("Suggestion");
-			xmlDocument.AppendChild(xmlElement);
-			XmlElement xmlElement2 = xmlDocument.CreateElement("UserInfo");
-			XmlElement xmlElement3 = xmlDocument.CreateElement("TimeFlag");
-			XmlElement xmlElement4 = xmlDocument.CreateElement("Company");
-			XmlElement xmlElement5 = xmlDocument.CreateElement("Name");
-			XmlElement xmlElement6 = xmlDocument.CreateElement("Contact");
-			XmlElement xmlElement7 = xmlDocument.CreateElement("Problem");
-			XmlElement xmlElement8 = xmlDocument.CreateElement("Topic");
-			XmlElement xmlElement9 = xmlDocument.CreateElement("Expression");
-			XmlElement xmlElement10 = xmlDocument.CreateElement("Appendix");
-			XmlElement xmlElement11 = xmlDocument.CreateElement("IsAppend");
-			XmlElement xmlElement12 = xmlDocument.CreateElement("FileName");
-			XmlElement xmlElement13 = xmlDocument.CreateElement("FileSize");
-			xmlElement.AppendChild(xmlElement2);
-			xmlElement.AppendChild(xmlElement7);
-			xmlElement2.AppendChild(xmlElement3);
-			xmlElement2.AppendChild(xmlElement4);
-			xmlElement2.AppendChild(xmlElement5);
-			xmlElement2.AppendChild(xmlElement6);
-			xmlElement7.AppendChild(xmlElement8);
-			xmlElement7.AppendChild(xmlElement9);
-			xmlElement7.AppendChild(xmlElement10);
-			xmlElement10.AppendChild(xmlElement11);
-			xmlElement10.AppendChild(xmlElement12);
-			xmlElement10.AppendChild(xmlElement13);
+			XmlElement suggestionElement = xmlDocument.CreateElement("Suggestion");
+			xmlDocument.AppendChild(suggestionElement);
+			XmlElement userInfoElement = xmlDocument.CreateElement("UserInfo");
+			XmlElement timeFlagElement = xmlDocument.CreateElement("TimeFlag");
+			XmlElement companyElement = xmlDocument.CreateElement("Company");
+			XmlElement nameElement = xmlDocument.CreateElement("Name");
+			XmlElement contactElement = xmlDocument.CreateElement("Contact");
+			XmlElement problemElement = xmlDocument.CreateElement("Problem");
+			XmlElement topicElement = xmlDocument.CreateElement("Topic");
+			XmlElement expressionElement = xmlDocument.CreateElement("Expression");
+			XmlElement appendixElement = xmlDocument.CreateElement("Appendix");
+			XmlElement isAppendElement = xmlDocument.CreateElement("IsAppend");
+			XmlElement fileNameElement = xmlDocument.CreateElement("FileName");
+			XmlElement fileSizeElement = xmlDocument.CreateElement("FileSize");
+			suggestionElement.AppendChild(userInfoElement);
+			suggestionElement.AppendChild(problemElement);
+			userInfoElement.AppendChild(timeFlagElement);
+			userInfoElement.AppendChild(companyElement);
+			userInfoElement.AppendChild(nameElement);
+			userInfoElement.AppendChild(contactElement);
+			problemElement.AppendChild(topicElement);
+			problemElement.AppendChild(expressionElement);
+			problemElement.AppendChild(appendixElement);
+			appendixElement.AppendChild(isAppendElement);
+			appendixElement.AppendChild(fileNameElement);
+			appendixElement.AppendChild(fileSizeElement);
 			
-			xmlElement3.InnerXml = DateTime.Now.ToString();
-			xmlElement4.InnerText = tbxCompany.Text;
-			xmlElement5.InnerText = tbxName.Text;
-			xmlElement6.InnerText = tbxContact.Text;
+			timeFlagElement.InnerXml = DateTime.Now.ToString();
+			companyElement.InnerText = tbxCompany.Text;
+			nameElement.InnerText = tbxName.Text;
+			contactElement.InnerText = tbxContact.Text;
 			if (FileBytes == null)
 			{
                 FileBytes = new byte[0];
 			}
-			xmlElement12.InnerText = tbxFilePath.Text;
-			xmlElement13.InnerXml = FileBytes.Length.ToString();
+			fileNameElement.InnerText = tbxFilePath.Text;
+			fileSizeElement.InnerXml = FileBytes.Length.ToString();
 			if (FileBytes.Length != 0)
 			{
-				xmlElement11.InnerText = "True";
+				isAppendElement.InnerText = "True";
 			}
 			else
 			{
-                xmlElement11.InnerText = "False";
+                isAppendElement.InnerText = "False";
 			}
-			xmlElement8.InnerText = tbxProblem.Text;
-			xmlElement9.InnerText = tbxExpression.Text;
+			topicElement.InnerText = tbxProblem.Text;
+			expressionElement.InnerText = tbxExpression.Text;
 			byte[] bytes = Encoding.UTF8.GetBytes(xmlDocument.InnerXml);
 			int num = bytes.Length;
 			int num2 = FileBytes.Length;
