@@ -250,17 +250,17 @@ namespace BoxV2_02.UI.MsgWin
 			}
 			topicElement.InnerText = tbxProblem.Text;
 			expressionElement.InnerText = tbxExpression.Text;
-			byte[] bytes = Encoding.UTF8.GetBytes(xmlDocument.InnerXml);
-			int num = bytes.Length;
-			int num2 = FileBytes.Length;
-			byte[] bytes2 = BitConverter.GetBytes(num);
-			byte[] bytes3 = BitConverter.GetBytes(num2);
-			byte[] array = new byte[num + num2 + 8];
-			Array.Copy(bytes2, array, 4);
-			Array.Copy(bytes, 0, array, 4, bytes.Length);
-			Array.Copy(bytes3, 0, array, 4 + bytes.Length, 4);
-			Array.Copy(FileBytes, 0, array, 8 + bytes.Length, FileBytes.Length);
-			return array;
+			byte[] xmlBytes = Encoding.UTF8.GetBytes(xmlDocument.InnerXml);
+			int xmlLength = xmlBytes.Length;
+			int fileLength = FileBytes.Length;
+			byte[] xmlLengthBytes = BitConverter.GetBytes(xmlLength);
+			byte[] fileLengthBytes = BitConverter.GetBytes(fileLength);
+			byte[] packet = new byte[xmlLength + fileLength + 8];
+			Array.Copy(xmlLengthBytes, packet, 4);
+			Array.Copy(xmlBytes, 0, packet, 4, xmlBytes.Length);
+			Array.Copy(fileLengthBytes, 0, packet, 4 + xmlBytes.Length, 4);
+			Array.Copy(FileBytes, 0, packet, 8 + xmlBytes.Length, FileBytes.Length);
+			return packet;
 		}
 
 		
