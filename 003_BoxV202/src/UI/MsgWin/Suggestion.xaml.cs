@@ -175,8 +175,7 @@ namespace BoxV2_02.UI.MsgWin
 				}
 				OpenFileDialog openFileDialog = new OpenFileDialog();
 				bool? flag = openFileDialog.ShowDialog();
-				bool flag2 = true;
-				if (flag.GetValueOrDefault() == flag2 && flag.HasValue)
+				if (flag.GetValueOrDefault() == true && flag.HasValue)
 				{
 					FileInfo fileInfo = new FileInfo(openFileDialog.FileName);
 					if (fileInfo.Length > 10485760)
