@@ -174,8 +174,8 @@ namespace BoxV2_02.UI.MsgWin
 					return;
 				}
 				OpenFileDialog openFileDialog = new OpenFileDialog();
-				bool? flag = openFileDialog.ShowDialog();
-				if (flag.GetValueOrDefault() == true && flag.HasValue)
+				bool? dialogResult = openFileDialog.ShowDialog();
+				if (dialogResult.GetValueOrDefault() == true && dialogResult.HasValue)
 				{
 					FileInfo fileInfo = new FileInfo(openFileDialog.FileName);
 					if (fileInfo.Length > 10485760)
