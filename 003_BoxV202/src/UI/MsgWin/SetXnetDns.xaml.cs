@@ -76,12 +76,12 @@ namespace BoxV2_02.UI.MsgWin
 			{
 				if (tbxSerDns.Text != OldServerDns)
 				{
-					string text = GlbObj.Init.PublicDocPath + "\\PELTARO\\XNET\\COMCfg.xml";
+					string comCfgPath = GlbObj.Init.PublicDocPath + "\\PELTARO\\XNET\\COMCfg.xml";
 					XmlDocument xmlDocument = new XmlDocument();
-					xmlDocument.Load(text);
+					xmlDocument.Load(comCfgPath);
 					XmlElement xmlElement = (XmlElement)xmlDocument.SelectSingleNode("Config/RemoteCfg/DispatchServerName");
 					xmlElement.InnerText = tbxSerDns.Text;
-					xmlDocument.Save(text);
+					xmlDocument.Save(comCfgPath);
 					if (XNetComm.Init.MainCom != null)
 					{
 						XNetComm.Init.MainCom.ReSetServer(true);
