@@ -447,8 +447,7 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 try
                 {
-                    int StAd = Convert.ToInt32(ABoxOffset);
-                    return StAd;
+                    return Convert.ToInt32(ABoxOffset);
                 }
                 catch { throw (new Exception(MLanguage.Switch("计算ABox对象起始偏移地址失败", "Failed to compute the start offset address of ABox object"))); }
             }
@@ -463,8 +462,7 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 try
                 {
-                    int EndAd = Convert.ToInt32(ABoxOffset) + NumABox - 1;
-                    return EndAd;
+                    return Convert.ToInt32(ABoxOffset) + NumABox - 1;
                 }
                 catch { throw (new Exception(MLanguage.Switch("计算ABox对象结束偏移地址失败", "Failed to compute the end offset address of ABox object"))); }
             }
@@ -482,8 +480,7 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 try
                 {
-                    var KKt = Convert.ToInt32(LinkFlagSDOffset);
-                    return KKt;
+                    return Convert.ToInt32(LinkFlagSDOffset);
 
                 }
                 catch (Exception ex)
