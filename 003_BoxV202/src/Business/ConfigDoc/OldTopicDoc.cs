@@ -110,10 +110,10 @@ namespace BoxV2_02.Business.ConfigDoc
                             TopicList.Add(tpc);
 
                         tempt = tpc;  //暂存当前指令 用于重复判断
-                        // III stays true unless an existing device has the same device name,
+                        // isNewDevice stays true unless an existing device has the same device name,
                         // protocol, serial port and IP. Reading DeviceName parses CmdName, which
                         // throws when the name has no underscore, once DeviceList is non-empty.
-                        bool III = true;
+                        bool isNewDevice = true;
                         foreach (OldTopic item1 in DeviceList)
                         {
                             if (item1.DeviceName == tpc.DeviceName)     //设备名
@@ -124,14 +124,14 @@ namespace BoxV2_02.Business.ConfigDoc
                                     {
                                         if (item1.NetIP == tpc.NetIP)
                                         {
-                                            III = false;          //不增加
+                                            isNewDevice = false;          //不增加
                                             break;
                                         }
                                     }
                                 }
                             }
                         }
-                        if (III)
+                        if (isNewDevice)
                         {
 
                             // The device entry copies only the link fields and the full CmdName,
