@@ -48,8 +48,8 @@ namespace BoxV2_02.Business.ConfigDoc
             FMOrderList.Clear();
             foreach (FMObject item in FMObjList)
             {
-                bool oka1 = false, oka2 = false;
-                // oka1 means the object's first address lies in the block, oka2 its last address.
+                bool firstCovered = false, lastCovered = false;
+                // firstCovered means the object's first address lies in the block, lastCovered its last address.
                 // Both keep what any earlier block showed, so after the loop they describe all
                 // blocks examined.
                 foreach (FMOrder ord in FMOrderList)
@@ -58,19 +58,19 @@ namespace BoxV2_02.Business.ConfigDoc
                     {
                         if (item.ObjOffAddr >= ord.StartAddr && item.ObjOffAddr <= ord.StartAddr + 99)
                         {
-                            oka1 = true;
+                            firstCovered = true;
                         }
                         if ((item.ObjOffAddr + item.ObjLength - 1) >= ord.StartAddr && (item.ObjOffAddr + item.ObjLength - 1) <= ord.StartAddr + 99)
                         {
-                            oka2 = true;
+                            lastCovered = true;
                         }
                     }
-                    if (oka1 && oka2)
+                    if (firstCovered && lastCovered)
                     {
                         break;
                     }
                 }
-                if (!(oka1 && oka2))
+                if (!(firstCovered && lastCovered))
                 {
                     // When first and last address fall in the same hundred, one block is enough.
                     // Example: offset 150 with length 4 runs 150 to 153, both divide to 1, so a
@@ -88,14 +88,14 @@ namespace BoxV2_02.Business.ConfigDoc
                         // and the next block are added, each unless its flag shows it as covered.
                         // Example: offset 198 with length 4 runs 198 to 201, so blocks 100 and 200
                         // are added.
-                        if (!oka1)
+                        if (!firstCovered)
                         {
                             FMOrder orde1 = new FMOrder();
                             orde1.ObjType = item.ObjNameType;
                             orde1.StartAddr = (item.ObjOffAddr) / 100 * 100;
                             FMOrderList.Add(orde1);
                         }
-                        if (!oka2)
+                        if (!lastCovered)
                         {
                             FMOrder orde1 = new FMOrder();
                             orde1.ObjType = item.ObjNameType;
