@@ -185,15 +185,15 @@ namespace BoxV2_02.Business.ConfigDoc
                     // Collects the device names known to the MQTT document. Commands for any other
                     // name are left out, so OrderNum can be smaller than WOrderList.Count; for
                     // example, 5 commands with one unknown device give OrderNum 4.
-                    List<string> xx = new List<string>();
+                    List<string> knownDeviceNames = new List<string>();
                     foreach (var dev in DevConfig.MqttDoc.Init.DeviceList)
                     {
-                        xx.Add(dev.DeviceName);
+                        knownDeviceNames.Add(dev.DeviceName);
                     }
-                    foreach (WOrder xx_m in WOrderList)
+                    foreach (WOrder worder in WOrderList)
                     {
                         //判断设备是否存在
-                        if (xx.Contains(xx_m.DeviceName))
+                        if (knownDeviceNames.Contains(worder.DeviceName))
                         {
                             XmlElement xmlChild = xmlSave.CreateElement("Order");
                             xmlOrderList.AppendChild(xmlChild);
@@ -225,36 +225,36 @@ namespace BoxV2_02.Business.ConfigDoc
                             // Setting InnerXml parses each value as XML markup, so a value
                             // containing markup characters becomes child nodes or throws instead
                             // of being stored as plain text.
-                            xmlDeviceName.InnerXml = xx_m.DeviceName;
-                            xmlProtocol.InnerXml = xx_m.Protocol;
-                            xmlProtocolFileName.InnerXml = xx_m.ProtocolFileName;
-                            xmlDeviceStation.InnerXml = xx_m.DeviceStation;
-                            xmlNet_Ip.InnerXml = xx_m.Net_Ip;
-                            xmlNet_Port.InnerXml = xx_m.Net_Port;
-                            xmlSerialNo.InnerXml = xx_m.SerialNo;
-                            xmlHighAndLow.InnerXml = xx_m.HighAndLow;
+                            xmlDeviceName.InnerXml = worder.DeviceName;
+                            xmlProtocol.InnerXml = worder.Protocol;
+                            xmlProtocolFileName.InnerXml = worder.ProtocolFileName;
+                            xmlDeviceStation.InnerXml = worder.DeviceStation;
+                            xmlNet_Ip.InnerXml = worder.Net_Ip;
+                            xmlNet_Port.InnerXml = worder.Net_Port;
+                            xmlSerialNo.InnerXml = worder.SerialNo;
+                            xmlHighAndLow.InnerXml = worder.HighAndLow;
                             // LinkFlag comes from the matching MQTT device, not from the command's
                             // own LinkFlag. If several devices share the name, the last one wins;
                             // at least one match exists because the name passed the check above.
                             foreach (var dev in DevConfig.MqttDoc.Init.DeviceList)
                             {
-                                if (xx_m.DeviceName == dev.DeviceName)
+                                if (worder.DeviceName == dev.DeviceName)
                                 {
                                     xmlLinkFlag.InnerXml = dev.LinkFlag;
                                 }
                             }
-                            xmlOrderID.InnerXml = xx_m.OrderID;
-                            xmlOrderName.InnerXml = xx_m.OrderName;
-                            xmlDataFormat.InnerXml = xx_m.DataFormat;
-                            xmlObjName.InnerXml = xx_m.ObjName;
-                            xmlDeviceOffset.InnerXml = xx_m.DeviceOffset;
-                            xmlDataType.InnerXml = xx_m.DataType;
-                            xmlObjNum.InnerXml = xx_m.ObjNum;
-                            xmlShowObjName.InnerXml = xx_m.ShowObjName;
-                            xmlShowOffset.InnerXml = xx_m.ShowOffset;
-                            xmlABoxObj.InnerText = xx_m.ABoxObj;
-                            xmlABoxOffset.InnerXml = xx_m.ABoxOffset;
-                            xmlTimeCycle.InnerXml = xx_m.TimeCycle;
+                            xmlOrderID.InnerXml = worder.OrderID;
+                            xmlOrderName.InnerXml = worder.OrderName;
+                            xmlDataFormat.InnerXml = worder.DataFormat;
+                            xmlObjName.InnerXml = worder.ObjName;
+                            xmlDeviceOffset.InnerXml = worder.DeviceOffset;
+                            xmlDataType.InnerXml = worder.DataType;
+                            xmlObjNum.InnerXml = worder.ObjNum;
+                            xmlShowObjName.InnerXml = worder.ShowObjName;
+                            xmlShowOffset.InnerXml = worder.ShowOffset;
+                            xmlABoxObj.InnerText = worder.ABoxObj;
+                            xmlABoxOffset.InnerXml = worder.ABoxOffset;
+                            xmlTimeCycle.InnerXml = worder.TimeCycle;
 
                             xmlChild.AppendChild(xmlDeviceName);
                             xmlChild.AppendChild(xmlProtocol);
