@@ -504,16 +504,16 @@ namespace BoxV2_02.Business {
             jsread.Add(tmppa);
             foreach (ConfigType type in configlist) {
                 if (type == ConfigType.MonitorCom0) {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort0", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialParamProp = new JProperty("SerialParam", new JObject());
+                    JProperty serialPortProp = new JProperty("SerialPort0", new JObject(serialParamProp));
+                    JProperty deviceTopicProp = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPortProp));
+                    (tmppa.Value as JObject).Add(deviceTopicProp);
                 }
                 else if (type == ConfigType.MonitorCom1) {
-                    JProperty aa1 = new JProperty("SerialParam", new JObject());
-                    JProperty aa2 = new JProperty("SerialPort1", new JObject(aa1));
-                    JProperty aa3 = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(aa2));
-                    (tmppa.Value as JObject).Add(aa3);
+                    JProperty serialParamProp = new JProperty("SerialParam", new JObject());
+                    JProperty serialPortProp = new JProperty("SerialPort1", new JObject(serialParamProp));
+                    JProperty deviceTopicProp = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPortProp));
+                    (tmppa.Value as JObject).Add(deviceTopicProp);
                 }
                 else
                     (tmppa.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
