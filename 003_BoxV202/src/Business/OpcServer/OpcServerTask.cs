@@ -156,8 +156,8 @@ namespace BoxV2_02.Business.OpcServer
             // The JSON body starts right after the 16-byte header.
             string str = System.Text.Encoding.UTF8.GetString(redata, 16, redata.Length - 16);
             JObject jsonObj = JsonConvert.DeserializeObject<JObject>(str);
-            var get3 = jsonObj["ConnectHandshakeReply"].ToString();
-            if (get3 == "1")
+            var replyCode = jsonObj["ConnectHandshakeReply"].ToString();
+            if (replyCode == "1")
             {
                 throw new Exception("密码错误！");
             }
@@ -183,8 +183,8 @@ namespace BoxV2_02.Business.OpcServer
             if (!CompareByteArray(data, 6, redata, 6, 6)) throw new Exception("读取历史日志Tcp报文头错误");
             string str = System.Text.Encoding.UTF8.GetString(redata, 16, redata.Length - 16);
             JObject jsonObj = JsonConvert.DeserializeObject<JObject>(str);
-            var get3 = jsonObj["HistoryLogInfoReply"].ToString();
-            if (get3 != "0")
+            var replyCode = jsonObj["HistoryLogInfoReply"].ToString();
+            if (replyCode != "0")
             {
                 throw new Exception("读取历史日志消息失败！");
             }
@@ -237,8 +237,8 @@ namespace BoxV2_02.Business.OpcServer
             if (!CompareByteArray(data, 6, redata, 6, 6)) throw new Exception("读取运行信息Tcp报文头错误");
             string str = System.Text.Encoding.UTF8.GetString(redata, 16, redata.Length - 16);
             JObject jsonObj = JsonConvert.DeserializeObject<JObject>(str);
-            var get3 = jsonObj["RunInfoReply"].ToString();
-            if (get3 != "0")
+            var replyCode = jsonObj["RunInfoReply"].ToString();
+            if (replyCode != "0")
             {
                 throw new Exception("读取运行状态消息失败！");
             }
