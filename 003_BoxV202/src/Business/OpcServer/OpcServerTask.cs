@@ -480,10 +480,10 @@ namespace BoxV2_02.Business.OpcServer
             if(!IsInit)
             {
                 OpcConfigParam.Init.ReadConfigParam();
-                Thread t12 = new Thread(new ThreadStart(RefreshServerInfo));
-                PollThread = t12;
-                t12.IsBackground = true;
-                t12.Start();
+                Thread pollThread = new Thread(new ThreadStart(RefreshServerInfo));
+                PollThread = pollThread;
+                pollThread.IsBackground = true;
+                pollThread.Start();
                 IsInit = true;
             }
         }
@@ -547,9 +547,9 @@ namespace BoxV2_02.Business.OpcServer
                             {
                                 OpcPacket.HandsharkInfo(LogSocket, ServerInfo);
                                 OpcPacket.ReadLogInfo(ComSocket, ServerInfo);
-                                Thread t12 = new Thread(new ThreadStart(ReadNewLogMsg));
-                                t12.IsBackground = true;
-                                t12.Start();
+                                Thread logThread = new Thread(new ThreadStart(ReadNewLogMsg));
+                                logThread.IsBackground = true;
+                                logThread.Start();
                                 Thread.Sleep(1200);
                             }
                             // If anything above throws, id keeps its old value and the whole
