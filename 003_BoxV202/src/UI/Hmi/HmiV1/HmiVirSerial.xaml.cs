@@ -411,12 +411,12 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                             // becomes "COM3(Using)".
                             if (sValue.Substring(0, 3) == "COM")
                             {
-                                string int1 = sValue.Substring(3, sValue.Length - 3);
+                                string comNumber = sValue.Substring(3, sValue.Length - 3);
                                 try
                                 {
                                     // A number beyond the list's 20 items, such as COM25, throws
                                     // an out-of-range error here; the empty catch skips it.
-                                    ComboBoxItem itemp = cmbxC0SelectSNo.Items[int.Parse(int1) - 1] as ComboBoxItem;
+                                    ComboBoxItem itemp = cmbxC0SelectSNo.Items[int.Parse(comNumber) - 1] as ComboBoxItem;
                                     itemp.Content = itemp.Content + "(Using)";
                                 }
                                 catch
@@ -439,10 +439,10 @@ namespace BoxV2_02.UI.Hmi.HmiV1
 
                             if (sValue.Substring(0, 3) == "COM")
                             {
-                                string int1 = sValue.Substring(3, sValue.Length - 3);
+                                string comNumber = sValue.Substring(3, sValue.Length - 3);
                                 try
                                 {
-                                    ComboBoxItem itemp = cmbxC1SelectSNo.Items[int.Parse(int1) - 1] as ComboBoxItem;
+                                    ComboBoxItem itemp = cmbxC1SelectSNo.Items[int.Parse(comNumber) - 1] as ComboBoxItem;
                                     itemp.Content = itemp.Content + "(Using)";
                                 }
                                 catch
