@@ -40,7 +40,7 @@ namespace BoxV2_02.Business
             {
                 // The IsStart flag blocks a second thread while one runs. Once a stop has cleared
                 // the flag, Start launches a new thread.
-                ThreadStart task = new ThreadStart(Thing);
+                ThreadStart task = new ThreadStart(TickLoop);
                 Thread result = new Thread(task);
                 result.IsBackground = true;
                 current = result;
@@ -49,7 +49,7 @@ namespace BoxV2_02.Business
             }
         }
 
-        private void Thing()
+        private void TickLoop()
         {
             DateTime now = DateTime.Now;
             while (IsStart && current == Thread.CurrentThread)
