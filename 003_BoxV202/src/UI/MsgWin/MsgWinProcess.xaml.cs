@@ -37,11 +37,11 @@ namespace BoxV2_02.UI.MsgWin
 			}
 			set
 			{
-				beginImport(value);
+				ShowProgress(value);
 			}
 		}
 
-		private void beginImport(double scale)
+		private void ShowProgress(double scale)
 		{
 			base.Dispatcher.Invoke(delegate {
 				pgsbarshow.Value = scale;
