@@ -146,7 +146,7 @@ namespace BoxV2_02.Business
     {
         public static string ParshDeviceType(string devstr)
         {
-            return hmipashe.ParseDeviceType(devstr);
+            return hmiParser.ParseDeviceType(devstr);
         }
 
         public HmiDevice(BoxV2_02.Business.ConfigDoc.ABoxBase boxbase)
@@ -183,7 +183,7 @@ namespace BoxV2_02.Business
             Iccid = hminfo.Iccid;
         }
 
-        private static HmiComm hmipashe = new HmiComm();
+        private static HmiComm hmiParser = new HmiComm();
 
         public string DeviceID { get; set; }
         public string DevName { get; set; }
