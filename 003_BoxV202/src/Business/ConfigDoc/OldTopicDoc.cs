@@ -63,7 +63,7 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 if (xcmd.ChildNodes.Count >= 1)
                 {
-                    OldTopic tempt = null;
+                    OldTopic previousTopic = null;
                     // The foreach casts each child to XmlElement, so a comment or text node
                     // directly under CommandList throws InvalidCastException.
                     foreach (XmlElement item in xcmd.ChildNodes)
@@ -96,9 +96,9 @@ namespace BoxV2_02.Business.ConfigDoc
 
                         // Only the entry just before is compared. Example: entries A, A, B keep A
                         // and B, but A, B, A keep all three.
-                        if (tempt != null)
+                        if (previousTopic != null)
                         {
-                            if (tempt.CmdName == tpc.CmdName && tempt.ProtocolName == tpc.ProtocolName && tempt.ObjName == tpc.ObjName && tempt.DeviceOffset == tpc.DeviceOffset)
+                            if (previousTopic.CmdName == tpc.CmdName && previousTopic.ProtocolName == tpc.ProtocolName && previousTopic.ObjName == tpc.ObjName && previousTopic.DeviceOffset == tpc.DeviceOffset)
                             {
                                 continue;    //重复的一句指令配置
                             }
@@ -109,7 +109,7 @@ namespace BoxV2_02.Business.ConfigDoc
                         if (tpc.SerialNo != "ttyS0" || GlbObj.Init.DevType <= 1)
                             TopicList.Add(tpc);
 
-                        tempt = tpc;  //暂存当前指令 用于重复判断
+                        previousTopic = tpc;  //暂存当前指令 用于重复判断
                         // isNewDevice stays true unless an existing device has the same device name,
                         // protocol, serial port and IP. Reading DeviceName parses CmdName, which
                         // throws when the name has no underscore, once DeviceList is non-empty.
