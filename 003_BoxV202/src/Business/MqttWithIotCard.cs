@@ -49,7 +49,7 @@ namespace BoxV2_02.Business
             minfoobj.Client = new MqttClient(ParamLoad.Init.MqttHost, ParamLoad.Init.MqttPort, false, null, null, MqttSslProtocols.None);
             minfoobj.Client.Connect("", "MQTT_USERNAME", "MQTT_PASSWORD");
             minfoobj.Client.MqttMsgPublishReceived += MqttReciveMsg;
-            byte[] Qos = new byte[] { 1 };
+            byte[] Qos = new byte[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE };
 
             foreach (string devstr in devidandpasswordall)
             {
