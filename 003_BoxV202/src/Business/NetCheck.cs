@@ -20,8 +20,7 @@ namespace BoxV2_02.Business
                 temptimeout.Do = PingHost;
                 // The TimeSpan is built from milliseconds, so a timeout of 3000 waits at most
                 // three seconds. On expiry false is returned while the ping goes on running.
-                bool checkres = temptimeout.DoWithTimeout(new TimeSpan(0, 0, 0, 0, timeout));
-                return checkres;
+                return temptimeout.DoWithTimeout(new TimeSpan(0, 0, 0, 0, timeout));
             }
             catch{ }
             return false;
