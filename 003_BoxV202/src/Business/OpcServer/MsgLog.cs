@@ -52,8 +52,7 @@ namespace BoxV2_02.Business.OpcServer
                     // Renders month-day and 24-hour time to the second, with no year, then a space
                     // and colon, the content and CRLF. A null Content adds nothing, so the line
                     // ends right after the colon.
-                    string res = this.Time.ToString("MM-dd HH:mm:ss") + " :" + this.Content + "\r\n";
-                    return res;
+                    return this.Time.ToString("MM-dd HH:mm:ss") + " :" + this.Content + "\r\n";
                 }
                 catch (Exception)
                 {
