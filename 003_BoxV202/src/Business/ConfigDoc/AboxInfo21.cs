@@ -216,8 +216,7 @@ namespace BoxV2_02.Business.ConfigDoc
 		public JProperty SaveCom0Config()
 		{
 			JObject jsobj = new JObject(new JProperty("DeviceTopic", TopicParam.CreatCom0Json()));
-			JProperty devProp = new JProperty("DeviceParam", jsobj);
-			return devProp;
+			return new JProperty("DeviceParam", jsobj);
 		}
 
 		/// <summary>
@@ -226,8 +225,7 @@ namespace BoxV2_02.Business.ConfigDoc
 		public JProperty SaveCom1Config()
 		{
 			JObject jsobj = new JObject(new JProperty("DeviceTopic", TopicParam.CreatCom1Json()));
-			JProperty devProp = new JProperty("DeviceParam", jsobj);
-			return devProp;
+			return new JProperty("DeviceParam", jsobj);
 		}
 
 	}
