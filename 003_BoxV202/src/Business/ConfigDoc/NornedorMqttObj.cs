@@ -660,8 +660,7 @@ namespace BoxV2_02.Business.ConfigDoc
             // expects. Several sibling topic or Device elements become a JSON array, while a
             // single one becomes a plain object.
             String json = JsonConvert.SerializeXmlNode(xmldoc);
-            Byte[] buf = Encoding.UTF8.GetBytes(json);
-            return buf;
+            return Encoding.UTF8.GetBytes(json);
         }
 
         /// <summary>
@@ -957,8 +956,7 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 try
                 {
-                    int ret = Convert.ToInt32(ABoxOffset) + NumABox - 1;
-                    return ret;
+                    return Convert.ToInt32(ABoxOffset) + NumABox - 1;
                 }
                 catch
                 { throw new Exception("计算ABox对象结束偏移地址失败"); }
@@ -1143,8 +1141,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 String zhenshu = StartValue;
                 if (StartValue.Contains("."))
                     zhenshu = StartValue.Substring(0, StartValue.IndexOf("."));
-                long ret =Convert.ToInt64( SysConvert(zhenshu, ViewPower));
-                return ret;
+                return Convert.ToInt64( SysConvert(zhenshu, ViewPower));
             }                
         }
         /// <summary>
