@@ -492,8 +492,7 @@ namespace BoxV2_02.Business.ConfigDoc
             // 100 gives 120.
             if(startvalue == "0")
             {
-                double result = Convert.ToDouble(showoff) + Convert.ToDouble(plcobj.ValueMin);
-                return result;
+                return Convert.ToDouble(showoff) + Convert.ToDouble(plcobj.ValueMin);
             }
             else
             {
