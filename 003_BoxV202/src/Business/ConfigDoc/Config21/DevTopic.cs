@@ -463,8 +463,7 @@ namespace BoxV2_02.Business.ConfigDoc.Config21
                 JProperty topic = new JProperty("Topic", topiclist);
 
                 JObject monitlistobj = new JObject(topic);
-                JProperty monitlist = new JProperty("MonitorList", monitlistobj);
-                return monitlist;
+                return new JProperty("MonitorList", monitlistobj);
             }
             else
             {
