@@ -475,8 +475,7 @@ namespace BoxV2_02.Business.ConfigDoc.Config21
 
             // The three properties are combined in a fresh object built on each call, so the
             // caller owns the returned tree.
-            JObject devCollections = new JObject(DeviceParam, MonitorList,WirteList);
-            return devCollections;
+            return new JObject(DeviceParam, MonitorList,WirteList);
         }
     }
 }
