@@ -95,8 +95,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             {
                 // Formatted from the local clock on every read. Each saved JSON is therefore
                 // stamped with the moment WriteObjectToJsonFile ran, not with any stored value.
-                string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
-                return timestamp;
+                return DateTime.Now.ToString("yyyyMMddHHmmss");
             }
         }
 
@@ -1037,8 +1036,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             _xmlMqtt = JsonConvert.DeserializeXmlNode(json.Replace("&", "＆"));
             // The bytes sent are gb2312 text with every full-width ＆ changed back to &, including
             // the one the MqttUser getter put into the user name.
-            var byteData = System.Text.Encoding.GetEncoding("gb2312").GetBytes(json.Replace("＆", "&"));
-            return byteData;
+            return System.Text.Encoding.GetEncoding("gb2312").GetBytes(json.Replace("＆", "&"));
         }
 
         /// <summary>
