@@ -443,8 +443,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             {
                 try
                 {
-                    int end = Convert.ToInt32(ABoxOffset) + NumABox-1;
-                    return end;
+                    return Convert.ToInt32(ABoxOffset) + NumABox-1;
                 }
                 catch
                 {
