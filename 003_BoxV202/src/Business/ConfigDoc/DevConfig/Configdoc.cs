@@ -137,8 +137,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
         {
             get
             {
-                string dth = DateTime.Now.ToString("yyyyMMddHHmmss");
-                return dth;
+                return DateTime.Now.ToString("yyyyMMddHHmmss");
             }
         }
 
