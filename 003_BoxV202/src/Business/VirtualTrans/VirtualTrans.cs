@@ -591,8 +591,7 @@ namespace BoxV2_02.Business.VirtualTrans
                     string[] sizeArr = IpAddre.Split(new char[] { '.' });
                     if (sizeArr.Length == 4)
                     {
-                        long _value = (Int64.Parse(sizeArr[0]) << 24) + (Int64.Parse(sizeArr[1]) << 16) + Int64.Parse(sizeArr[2]) * 256 + Int64.Parse(sizeArr[3]);
-                        return _value;
+                        return (Int64.Parse(sizeArr[0]) << 24) + (Int64.Parse(sizeArr[1]) << 16) + Int64.Parse(sizeArr[2]) * 256 + Int64.Parse(sizeArr[3]);
                     }
                     // A value with other than four parts, a non-number, or a null IpAddre (the
                     // exception is caught) returns this sentinel. It is larger than any address
