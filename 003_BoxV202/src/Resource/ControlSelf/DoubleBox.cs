@@ -23,8 +23,7 @@ namespace BoxV2_02.Resource.ControlSelf
                 //读取当前的double
                 try
                 {
-                    double p = Convert.ToDouble(Text.Trim());
-                    return p;
+                    return Convert.ToDouble(Text.Trim());
                 }
                 catch
                 {
