@@ -79,16 +79,16 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                 }
 
                 IpInfo.Init.ObjList.Clear();
-                string strObj = ipbxVpnGate.Text.Substring(0, ipbxVpnGate.Text.LastIndexOf('.') + 1);
+                string ipPrefix = ipbxVpnGate.Text.Substring(0, ipbxVpnGate.Text.LastIndexOf('.') + 1);
                 for (int i = 1; i <= 255; i++)
                 {
                     // A new MyPing per address lets all 255 pings run at once, each reporting back
                     // through Ping_PingCompleted.
                     MyPing myPingObj = new MyPing();
                     myPingObj.PingCompleted += new System.Net.NetworkInformation.PingCompletedEventHandler(Ping_PingCompleted);
-                    var nameStr = strObj + i.ToString();
-                    myPingObj.IpAddre = nameStr;
-                    myPingObj.SendAsync(nameStr, 1500, null);
+                    var ipAddress = ipPrefix + i.ToString();
+                    myPingObj.IpAddre = ipAddress;
+                    myPingObj.SendAsync(ipAddress, 1500, null);
                 }
 
             }
