@@ -409,10 +409,10 @@ namespace BoxV2_02.Business.ConfigDoc
             {
                 try
                 {
-                    int ii = Convert.ToInt32(ABoxOffset);
-                    int jj = Convert.ToInt32(ObjNum);
-                    int kk = ii + jj - 1;
-                    return kk.ToString();
+                    int startAddr = Convert.ToInt32(ABoxOffset);
+                    int objCount = Convert.ToInt32(ObjNum);
+                    int endAddr = startAddr + objCount - 1;
+                    return endAddr.ToString();
                 }
                 catch (Exception)
                 {
