@@ -82,18 +82,18 @@ namespace BoxV2_02.UI.Hmi.HmiV1
         {
             // The progress window is created outside the try so that the catch can close it on any
             // failure.
-            MsgWinProcess win1 = new MsgWinProcess();//进度框
+            MsgWinProcess progressWin = new MsgWinProcess();//进度框
             try
             {
                 // Validation runs before the progress window is shown, so a bad selection only
                 // produces the error message.
                 CheckSerialUse();
-                win1.ProScale = 1;
-                win1.Show();
-                win1.ProScale = 5;
+                progressWin.ProScale = 1;
+                progressWin.Show();
+                progressWin.ProScale = 5;
                 DispatcherHelper.Delay(100);
 
-                win1.ProScale = 30;
+                progressWin.ProScale = 30;
                 //卸载进程    
                 if (!VSPD.DeleteAll())
                     throw new Exception(MLanguage.Switch("虚拟串口驱动程序异常，请退出BoxManager重新安装！", "The virtual serial port driver is abnormal, please quit BoxManager and reinstall!"));
@@ -118,7 +118,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                     // Together with the next delay this waits 6.5 s before any ComToTcp relay
                     // starts.
                     DispatcherHelper.Delay(3000);
-                    win1.ProScale = 60;
+                    progressWin.ProScale = 60;
                     DispatcherHelper.Delay(3500);
                 }
 
@@ -136,7 +136,7 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                     else
                         throw new Exception(MLanguage.Switch("Com1虚拟串口创建失败", "Com1 virtual serial port creation failed"));
                 }
-                win1.ProScale = 70;
+                progressWin.ProScale = 70;
 
                 if (Coms[1].Length > 1)
                 {
@@ -148,23 +148,23 @@ namespace BoxV2_02.UI.Hmi.HmiV1
                     else
                         throw new Exception(MLanguage.Switch("Com2虚拟串口创建失败", "Com2 virtual serial port creation failed"));
                 }
-                win1.ProScale = 80;
+                progressWin.ProScale = 80;
 
                 // After at least one pair is set up, the notify icon takes over: the first menu
                 // item is enabled, the second disabled, and the main window is hidden.
                 HmiWinV1.Winself.CreatNotify();
-                win1.ProScale = 100;
+                progressWin.ProScale = 100;
                 HmiWinV1.Winself.notifyIcon.ContextMenu.MenuItems[0].Enabled = true;
                 HmiWinV1.Winself.notifyIcon.ContextMenu.MenuItems[1].Enabled = false;
                 HmiWinV1.Winself.IsVirtrulTrans = true;//显示标签
                 HmiWinV1.Winself.Visibility = Visibility.Hidden;
-                win1.Close();
+                progressWin.Close();
             }
             catch (Exception ee)
             {
                 // Any validation, driver or relay failure ends here; pairs or relays that were
                 // already started are removed again.
-                win1.Close();
+                progressWin.Close();
                 com2tcpClose();
                 try
                 { VSPD.DeleteAll(); }
