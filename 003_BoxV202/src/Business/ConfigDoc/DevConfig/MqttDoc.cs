@@ -887,17 +887,17 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             if (GlbObj.Init.SoftVersion1 == 2 || GlbObj.Init.SoftVersion1 > 1000)
             {
                 byte[] bSrc;
-                byte[] step2 = new byte[32];
+                byte[] publicInfo = new byte[32];
                 if (GlbObj.Init.IsRemote)
                 {
                     // A remote read addresses the gateway by deviceID; a local read does not use
                     // that parameter. Both read the stream object (1, 2u) that SendJsonObject
                     // writes.
-                    bSrc = XNetComm.Init.MainCom.ReadStreamObject_Remote(deviceID, 1, 2u, ref step2);
+                    bSrc = XNetComm.Init.MainCom.ReadStreamObject_Remote(deviceID, 1, 2u, ref publicInfo);
                 }
                 else
                 {
-                    bSrc = XNetComm.Init.MainCom.ReadStreamObject(1, 2u, ref step2);
+                    bSrc = XNetComm.Init.MainCom.ReadStreamObject(1, 2u, ref publicInfo);
                 }
                 // Decoded as gb2312, the same encoding ObjectCreateJsonByte uses, with trailing
                 // NUL characters trimmed before parsing. Parse errors propagate out of
@@ -1047,8 +1047,8 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             // Same version gate as JsonByteLoadAboxObj; for other versions nothing is sent.
             if (GlbObj.Init.SoftVersion1 == 2 || GlbObj.Init.SoftVersion1 > 1000)
             {
-                byte[] step2 = new byte[32];
-                byte[] step3 = new byte[1];
+                byte[] publicInfo = new byte[32];
+                byte[] privateInfo = new byte[1];
                 // The payload is built before the busy check, so link IDs and counters are updated
                 // even if the send is refused.
                 byte[] byteData = ObjectCreateJsonByte();
@@ -1068,14 +1068,14 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                         throw new Exception("ABox正在写配置文件，请稍后操作！");
                     // Writes the same stream object (1, 2u) that JsonByteLoadAboxObj reads, so a
                     // later load returns this payload.
-                    XNetComm.Init.MainCom.WriteStreamObject_Remote(GlbObj.Init.DeviceID, 1, 2u, step2, step3, byteData, null);
+                    XNetComm.Init.MainCom.WriteStreamObject_Remote(GlbObj.Init.DeviceID, 1, 2u, publicInfo, privateInfo, byteData, null);
                 }
                 else
                 {
                     XNetComm.Init.MainCom.ReadRegs(XNetClient.XNetRegs.BA, 30u, mData);
                     if (mData[0] == 1)
                         throw new Exception("ABox正在写配置文件，请稍后操作！");
-                    XNetComm.Init.MainCom.WriteStreamObject(1, 2u, step2, step3, byteData, null);
+                    XNetComm.Init.MainCom.WriteStreamObject(1, 2u, publicInfo, privateInfo, byteData, null);
                 }
                 // When GlbObj.Init.SoftVersion2 is 1, WriteDataDoc.Init.ABoxObjSendDoc runs after
                 // the configuration has been written, in both the local and the remote case.
