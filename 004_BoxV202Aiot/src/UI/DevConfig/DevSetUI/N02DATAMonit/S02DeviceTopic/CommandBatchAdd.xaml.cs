@@ -984,8 +984,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
             // StartValue + ValueMin, e.g. 106 − 1 + 0 = 105; this branch adds no decimal part.
             if (OrderPrtol.StartValue != "0")
             {
-                string sValueMin = PrtolNode.SysConvert(OrderPrtol.StartValue, OrderPrtol.ViewPower);
-                long addr_rebased = addr_cur - Convert.ToInt64(sValueMin);
+                string startvalue = PrtolNode.SysConvert(OrderPrtol.StartValue, OrderPrtol.ViewPower);
+                long addr_rebased = addr_cur - Convert.ToInt64(startvalue);
                 return (addr_rebased + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
             }
             else
