@@ -985,8 +985,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
             if (OrderPrtol.StartValue != "0")
             {
                 string startvalue = PrtolNode.SysConvert(OrderPrtol.StartValue, OrderPrtol.ViewPower);
-                long addr_rebased = addr_cur - Convert.ToInt64(startvalue);
-                return (addr_rebased + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
+                long offsetFromStart = addr_cur - Convert.ToInt64(startvalue);
+                return (offsetFromStart + Convert.ToInt64(OrderPrtol.ValueMin)).ToString();
             }
             else
             {
