@@ -1057,14 +1057,14 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                         // On overrun, copies of the area's topics plus a fixed
                                         // placeholder at offset 9 are sorted, so the gap search
                                         // can start right after the unused first ten offsets.
-                                        List<ComTopic> offad2 = new List<ComTopic>();
+                                        List<ComTopic> areaCopies = new List<ComTopic>();
                                         ComTopic ct3 = new ComTopic();
                                         ct3.ABoxObj = "M";
                                         ct3.ObjFormat = "Bit";
                                         ct3.ABoxOffset = "9";
                                         ct3.MqttType = "BOOL";
                                         ct3.MqttNum = "1";
-                                        offad2.Add(ct3);  //第一个地址面固定为9
+                                        areaCopies.Add(ct3);  //第一个地址面固定为9
                                         foreach (ComTopic ct in topicsum)
                                         {
                                             if(ct.ABoxObj == "M")
@@ -1075,20 +1075,20 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                                 ct4.ABoxOffset = ct.ABoxOffset;
                                                 ct4.MqttType = ct.MqttType;
                                                 ct4.MqttNum = ct.MqttNum;
-                                                offad2.Add(ct4);
+                                                areaCopies.Add(ct4);
                                             }
                                         }
-                                        offad2.Sort();
-                                        for (int i = 0; i < (offad2.Count - 1); i++)
+                                        areaCopies.Sort();
+                                        for (int i = 0; i < (areaCopies.Count - 1); i++)
                                         {
                                             // Gap between neighbours: next start minus previous
                                             // end, e.g. previous end 20 and next start 30 give 10;
                                             // a gap larger than the trial's NumABox puts the slot
                                             // at 21.
-                                            int indv = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
+                                            int indv = areaCopies[i + 1].ABoxStartAdder - areaCopies[i].ABoxEndAdder;
                                             if (indv > ct2.NumABox)
                                             {
-                                                ABoxStartObj[index] = offad2[i].ABoxEndAdder + 1;
+                                                ABoxStartObj[index] = areaCopies[i].ABoxEndAdder + 1;
                                                 break;
                                             }
                                         }
@@ -1126,14 +1126,14 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                     ct2.ABoxOffset = (comx + 1).ToString();//紧接前个字节;
                                     if (ct2.ABoxEndAdder > BasePublicLib.Data.ParamLoad.Init.ABoxMaxAddr)
                                     {
-                                        List<ComTopic> offad2 = new List<ComTopic>();
+                                        List<ComTopic> areaCopies = new List<ComTopic>();
                                         ComTopic ct3 = new ComTopic();
                                         ct3.ABoxObj = "D";
                                         ct3.ObjFormat = "Word";
                                         ct3.ABoxOffset = "9";
                                         ct3.MqttType = "INT16U";
                                         ct3.MqttNum = "1";
-                                        offad2.Add(ct3);  //第一个地址面固定为9
+                                        areaCopies.Add(ct3);  //第一个地址面固定为9
                                         foreach (ComTopic ct in topicsum)
                                         {
                                             if (ct.ABoxObj == "D")
@@ -1144,16 +1144,16 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                                 ct4.ABoxOffset = ct.ABoxOffset;
                                                 ct4.MqttType = ct.MqttType;
                                                 ct4.MqttNum = ct.MqttNum;
-                                                offad2.Add(ct4);
+                                                areaCopies.Add(ct4);
                                             }
                                         }
-                                        offad2.Sort();
-                                        for (int i = 0; i < (offad2.Count - 1); i++)
+                                        areaCopies.Sort();
+                                        for (int i = 0; i < (areaCopies.Count - 1); i++)
                                         {
-                                            int indv = offad2[i + 1].ABoxStartAdder - offad2[i].ABoxEndAdder;
+                                            int indv = areaCopies[i + 1].ABoxStartAdder - areaCopies[i].ABoxEndAdder;
                                             if (indv > ct2.NumABox)
                                             {
-                                                ABoxStartObj[index] = offad2[i].ABoxEndAdder + 1;
+                                                ABoxStartObj[index] = areaCopies[i].ABoxEndAdder + 1;
                                                 break;
                                             }
                                         }
