@@ -555,8 +555,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                     // current end. For example, an end of 1004 followed by a start
                                     // of 1020 gives 16, which is enough for a topic needing up to
                                     // 15 registers, and the copy then starts at 1005.
-                                    int gap = templist[i + 1].ABoxStartAdder - templist[i].ABoxEndAdder;
-                                    if (gap > topic.NumABox)
+                                    int spacenum = templist[i + 1].ABoxStartAdder - templist[i].ABoxEndAdder;
+                                    if (spacenum > topic.NumABox)
                                     {
                                         return (templist[i].ABoxEndAdder + 1).ToString();
                                     }
@@ -627,10 +627,10 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                 templist.Sort();
                                 for (int i = 0; i < templist.Count - 1; i++)
                                 {
-                                    int gap = templist[i + 1].ABoxStartAdder - templist[i].ABoxEndAdder;
+                                    int spacenum = templist[i + 1].ABoxStartAdder - templist[i].ABoxEndAdder;
                                     // Same gap test as the bit branch, with the number of
                                     // registers the new topic's format needs.
-                                    if (gap > topic.NumABox)
+                                    if (spacenum > topic.NumABox)
                                     {
                                         return (templist[i].ABoxEndAdder + 1).ToString();
                                     }
