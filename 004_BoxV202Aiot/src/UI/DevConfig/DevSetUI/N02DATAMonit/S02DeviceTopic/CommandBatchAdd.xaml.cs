@@ -1085,8 +1085,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                             // end, e.g. previous end 20 and next start 30 give 10;
                                             // a gap larger than the trial's NumABox puts the slot
                                             // at 21.
-                                            int indv = areaCopies[i + 1].ABoxStartAdder - areaCopies[i].ABoxEndAdder;
-                                            if (indv > ct2.NumABox)
+                                            int spacenum = areaCopies[i + 1].ABoxStartAdder - areaCopies[i].ABoxEndAdder;
+                                            if (spacenum > ct2.NumABox)
                                             {
                                                 ABoxStartObj[index] = areaCopies[i].ABoxEndAdder + 1;
                                                 break;
@@ -1150,8 +1150,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N02DATAMonit.S02DeviceTopic
                                         areaCopies.Sort();
                                         for (int i = 0; i < (areaCopies.Count - 1); i++)
                                         {
-                                            int indv = areaCopies[i + 1].ABoxStartAdder - areaCopies[i].ABoxEndAdder;
-                                            if (indv > ct2.NumABox)
+                                            int spacenum = areaCopies[i + 1].ABoxStartAdder - areaCopies[i].ABoxEndAdder;
+                                            if (spacenum > ct2.NumABox)
                                             {
                                                 ABoxStartObj[index] = areaCopies[i].ABoxEndAdder + 1;
                                                 break;
