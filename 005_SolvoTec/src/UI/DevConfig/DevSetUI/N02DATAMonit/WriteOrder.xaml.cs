@@ -450,8 +450,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N02DATAMonit
                                     cmbxDevOffDeci.IsEnabled = true;
                                     // A non-numeric maxDecimalNum throws here; the inner catch
                                     // then leaves the decimal combo box cleared and disabled.
-                                    int maxDecimal = Convert.ToInt32(OrderPrtol.MaxDecimalNum);
-                                    for (int n = 0;n<=maxDecimal;n++)
+                                    int maxdecimal = Convert.ToInt32(OrderPrtol.MaxDecimalNum);
+                                    for (int n = 0;n<=maxdecimal;n++)
                                     {
                                         cmbxDevOffDeci.Items.Add(n);
                                     }
