@@ -481,18 +481,18 @@ namespace SolvoTec.Business.Communication.DevCom
                 }
             }
             // Copies the chunks back to back and rejects any chunk that would run past the total.
-            // With a total of 25000 and chunks of 10240, 10240 and 4520, copied ends at exactly
+            // With a total of 25000 and chunks of 10240, 10240 and 4520, copiedlen ends at exactly
             // 25000.
-            int copied = 0;
+            int copiedlen = 0;
             byte[] fullbytes = new byte[pktlen];
             foreach (var item in totalfilepkt)
             {
-                if (item.Length > pktlen - copied) throw new Exception("ErrorCode:" + 50102.ToString());
-                Array.Copy(item, 0, fullbytes, copied, item.Length);
-                copied += item.Length;
+                if (item.Length > pktlen - copiedlen) throw new Exception("ErrorCode:" + 50102.ToString());
+                Array.Copy(item, 0, fullbytes, copiedlen, item.Length);
+                copiedlen += item.Length;
             }
             // The payload needs at least the 5-byte prefix of kind byte plus content length.
-            if (copied != pktlen || pktlen < 5) throw new Exception("ErrorCode:" + 50102.ToString());
+            if (copiedlen != pktlen || pktlen < 5) throw new Exception("ErrorCode:" + 50102.ToString());
             if (fullbytes[0] != requestbuf[14]) throw new Exception("ErrorCode:" + 50102.ToString());
             int contentlen = BitConverter.ToInt32(fullbytes, 1);
             if (contentlen + 5 != pktlen) throw new Exception("ErrorCode:" + 50102.ToString());
@@ -788,15 +788,15 @@ namespace SolvoTec.Business.Communication.DevCom
                     totalfilepkt.Add(newbytbuf);
                 }
             }
-            int copied = 0;
+            int copiedlen = 0;
             byte[] fullbytes = new byte[pktlen];
             foreach (var item in totalfilepkt)
             {
-                if (item.Length > pktlen - copied) throw new Exception("ErrorCode:" + 50102.ToString());
-                Array.Copy(item, 0, fullbytes, copied, item.Length);
-                copied += item.Length;
+                if (item.Length > pktlen - copiedlen) throw new Exception("ErrorCode:" + 50102.ToString());
+                Array.Copy(item, 0, fullbytes, copiedlen, item.Length);
+                copiedlen += item.Length;
             }
-            if (copied != pktlen || pktlen < 5) throw new Exception("ErrorCode:" + 50102.ToString());
+            if (copiedlen != pktlen || pktlen < 5) throw new Exception("ErrorCode:" + 50102.ToString());
             if (fullbytes[0] != requestbuf[14]) throw new Exception("ErrorCode:" + 50102.ToString());
             int contentlen = BitConverter.ToInt32(fullbytes, 1);
             if (contentlen + 5 != pktlen) throw new Exception("ErrorCode:" + 50102.ToString());
