@@ -892,8 +892,7 @@ namespace BoxV2_02_Aiot.Business.Communication.DevCom
             Array.Copy(readconlen, 0, lfullpack, 15, 4);
             Array.Copy(readcontent, 0, lfullpack, 19, readcontent.Length);
             ComSocket.Send(lfullpack);
-            byte[] revbyts = RecvServiceReadLargePacket(lfullpack);
-            return revbyts;
+            return RecvServiceReadLargePacket(lfullpack);
         }
         /// <summary>
         /// Folder listing over TCP; kind 0x04 is at byte 14 and the content is parsed as folder
