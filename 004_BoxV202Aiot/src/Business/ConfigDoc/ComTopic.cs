@@ -102,8 +102,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
                         {
                             // A Char[n] type gives its length n regardless of MqttNum, e.g.
                             // "Char[10]" gives 10.
-                            int len = Convert.ToInt32(mqtype.Replace("Char[", "").Replace("]", ""));
-                            return len;
+                            return Convert.ToInt32(mqtype.Replace("Char[", "").Replace("]", ""));
                         }
                            
                     }
@@ -221,8 +220,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
             {
                 try
                 {
-                    int end = Convert.ToInt32(ABoxOffset) + NumABox-1;
-                    return end;
+                    return Convert.ToInt32(ABoxOffset) + NumABox-1;
                 }
                 catch
                 {
