@@ -90,8 +90,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
                         {
                             // A Char[n] type gives its length n regardless of MqttNum, e.g.
                             // "Char[10]" gives 10.
-                            int len = Convert.ToInt32(mqtype.Replace("Char[", "").Replace("]", ""));
-                            return len;
+                            return Convert.ToInt32(mqtype.Replace("Char[", "").Replace("]", ""));
                         }
                            
                     }
@@ -209,8 +208,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
             {
                 try
                 {
-                    int end = Convert.ToInt32(ABoxOffset) + NumABox-1;
-                    return end;
+                    return Convert.ToInt32(ABoxOffset) + NumABox-1;
                 }
                 catch
                 {
