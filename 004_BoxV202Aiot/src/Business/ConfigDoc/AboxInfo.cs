@@ -145,14 +145,12 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
         public JProperty SaveCom0Config()
         {
             var devJsonobj = new JObject(new JProperty(ConfigType.DeviceTopic.ToString(), TopicParam.CreatCom0Json()));
-            var devJProperty = new JProperty("DeviceParam", devJsonobj);
-            return devJProperty;
+            return new JProperty("DeviceParam", devJsonobj);
         }
         public JProperty SaveCom1Config()
         {
             var devJsonobj = new JObject(new JProperty(ConfigType.DeviceTopic.ToString(), TopicParam.CreatCom1Json()));
-            var devJProperty = new JProperty("DeviceParam", devJsonobj);
-            return devJProperty;
+            return new JProperty("DeviceParam", devJsonobj);
         }
         private void LoadEdgeEnableJson(JObject jsobj)
         {
