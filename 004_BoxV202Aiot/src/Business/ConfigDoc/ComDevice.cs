@@ -495,8 +495,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc
 
             // The three properties are combined in a fresh object built on each call, so the
             // caller owns the returned tree.
-            JObject devCollections = new JObject(DeviceParam, MonitorList,WirteList);
-            return devCollections;
+            return new JObject(DeviceParam, MonitorList,WirteList);
         }
     }
 }
