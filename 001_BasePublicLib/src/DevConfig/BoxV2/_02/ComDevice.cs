@@ -476,8 +476,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
 
             // The three properties are combined in a fresh object built on each call, so the
             // caller owns the returned tree.
-            JObject devCollections = new JObject(DeviceParam, MonitorList,WirteList);
-            return devCollections;
+            return new JObject(DeviceParam, MonitorList,WirteList);
         }
     }
 }
