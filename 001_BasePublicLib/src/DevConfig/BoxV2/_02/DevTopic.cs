@@ -463,8 +463,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
                 JProperty topic = new JProperty("Topic", topiclist);
 
                 JObject monitlistobj = new JObject(topic);
-                JProperty monitlist = new JProperty("MonitorList", monitlistobj);
-                return monitlist;
+                return new JProperty("MonitorList", monitlistobj);
             }
             else
             {
