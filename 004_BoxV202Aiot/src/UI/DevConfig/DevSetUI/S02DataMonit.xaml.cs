@@ -520,7 +520,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 // resulting exception is shown by the catch.
                 string devname = (treMonitData.SelectedItem as TreeViewItem).Header.ToString();
                 string port = ((TreeViewItem)(treMonitData.SelectedItem as TreeViewItem).Parent).Tag.ToString();
-                ComDevice shangquan = null;
+                ComDevice selectedDev = null;
                 // A Tag holding "COM" but neither "COM0" nor "COM1" matches no group, so the
                 // device stays null and the exception below is raised.
                 if (port.Contains("COM"))
@@ -532,7 +532,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                             {
                             if (dev.DeviceName == devname)
                                 {
-                                shangquan = dev;
+                                selectedDev = dev;
                                 break;
                                 }
                             }
@@ -544,7 +544,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                             {
                             if (dev.DeviceName == devname)
                                 {
-                                shangquan = dev;
+                                selectedDev = dev;
                                 break;
                                 }
                             }
@@ -557,15 +557,15 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                         {
                         if (dev.DeviceName == devname)
                             {
-                            shangquan = dev;
+                            selectedDev = dev;
                             break;
                             }
                         }
                     }
-                if (shangquan == null)//选择错误
+                if (selectedDev == null)//选择错误
                     throw new Exception("当前通信设备信息异常");
 
-                SelectDevice = shangquan;
+                SelectDevice = selectedDev;
                 // Setting 888 first makes the next assignment count as a change, so a new
                 // S20DevTopicList is built for the new SelectDevice even when view 2 is already
                 // showing.
@@ -730,21 +730,21 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                     // Chinese and English names.
                     string port = (item.Parent as TreeViewItem).Tag.ToString();
                     string devname = item.Header.ToString();
-                    ComDevice shangquan = null;
+                    ComDevice selectedDev = null;
                     if (port == "COM0")
                         {
                         foreach (ComDevice dev in AboxInfo.Init.TopicParam.Com0DeviceGroup)
                             {
                             if (dev.DeviceName == devname)
                                 {
-                                shangquan = dev;
+                                selectedDev = dev;
                                 break;
                                 }
                             }
                         // Removes the device from the in-memory group and its node from the tree.
                         // Nothing is sent to the box here; BtnStartDataMonit_Click writes the
                         // device topics.
-                        AboxInfo.Init.TopicParam.Com0DeviceGroup.Remove(shangquan);//写入
+                        AboxInfo.Init.TopicParam.Com0DeviceGroup.Remove(selectedDev);//写入
                         titemCom0.Items.Remove(item);
                         }
                     if (port == "COM1")
@@ -753,11 +753,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                             {
                             if (dev.DeviceName == devname)
                                 {
-                                shangquan = dev;
+                                selectedDev = dev;
                                 break;
                                 }
                             }
-                        AboxInfo.Init.TopicParam.Com1DeviceGroup.Remove(shangquan);//写入
+                        AboxInfo.Init.TopicParam.Com1DeviceGroup.Remove(selectedDev);//写入
                         titemCom1.Items.Remove(item);
                         }
                     if (port == "以太网"||port== "Ethernet")
@@ -766,11 +766,11 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                             {
                             if (dev.DeviceName == devname)
                                 {
-                                shangquan = dev;
+                                selectedDev = dev;
                                 break;
                                 }
                             }
-                        AboxInfo.Init.TopicParam.NetDeviceGroup.Remove(shangquan);//写入
+                        AboxInfo.Init.TopicParam.NetDeviceGroup.Remove(selectedDev);//写入
                         titemNet.Items.Remove(item);
                         }
                     // Both order grids on the current S20DevTopicList are emptied so they no
@@ -800,14 +800,14 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 TreeViewItem item = treMonitData.SelectedItem as TreeViewItem;
                 string port = (item.Parent as TreeViewItem).Tag.ToString();
                 string devname = item.Header.ToString();
-                ComDevice shangquan = null;
+                ComDevice selectedDev = null;
                 if (port == "COM0")
                     {
                     foreach (ComDevice dev in AboxInfo.Init.TopicParam.Com0DeviceGroup)
                         {
                         if (dev.DeviceName == devname)
                             {
-                            shangquan = dev;
+                            selectedDev = dev;
                             break;
                             }
                         }
@@ -818,7 +818,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                         {
                         if (dev.DeviceName == devname)
                             {
-                            shangquan = dev;
+                            selectedDev = dev;
                             break;
                             }
                         }
@@ -831,19 +831,19 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                         {
                         if (dev.DeviceName == devname)
                             {
-                            shangquan = dev;
+                            selectedDev = dev;
                             break;
                             }
                         }
-                    if (shangquan == null)//选择不正确
+                    if (selectedDev == null)//选择不正确
                         throw new Exception("选择通信设备异常！");
-                    ModifyNetDev win1 = new ModifyNetDev(shangquan, this);
+                    ModifyNetDev win1 = new ModifyNetDev(selectedDev, this);
                     win1.ShowDialog();
                     return;
                     }
-                if (shangquan == null)//选择不正确
+                if (selectedDev == null)//选择不正确
                     throw new Exception("选择通信设备异常！");
-                ModifySerialDev win = new ModifySerialDev(shangquan, this);
+                ModifySerialDev win = new ModifySerialDev(selectedDev, this);
                 win.ShowDialog();
                 }
             catch (Exception ex)
