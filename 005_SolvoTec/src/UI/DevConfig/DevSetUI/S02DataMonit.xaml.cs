@@ -475,7 +475,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI
                 // When a top-level node is selected, the parent is not a TreeViewItem, and the
                 // resulting exception is shown by the catch.
                 string devname = (treMonitData.SelectedItem as TreeViewItem).Header.ToString();
-                string port = ((TreeViewItem)(treMonitData.SelectedItem as TreeViewItem).Parent as TreeViewItem).Tag.ToString();
+                string port = ((TreeViewItem)(treMonitData.SelectedItem as TreeViewItem).Parent).Tag.ToString();
                 ComDevice selectedDev = null;
                 // A Tag holding "COM" but neither "COM0" nor "COM1" matches no group, so the
                 // device stays null and the exception below is raised.
