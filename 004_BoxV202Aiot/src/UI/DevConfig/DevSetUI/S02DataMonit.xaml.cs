@@ -139,9 +139,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI
                 treMonitData.Items.Remove(titemCom0);
 
             IsAliDevice = false;//开始为非阿里云连接
-            // The Ali IoT node appears only when the version number is at least 15 and the MQTT
+            // The Ali IoT node appears only when the version is at least MQTT2_3_0 (15) and the MQTT
             // service type is "10". For example, version 14 with type "10" stays non-Ali.
-            if ((int)AboxInfo.Init.VersionInfo >= (int)ABoxVersion.MQTT2_3_0 && AboxInfo.Init.UserMqtt.ServiceType == "10")
+            if (AboxInfo.Init.VersionInfo >= ABoxVersion.MQTT2_3_0 && AboxInfo.Init.UserMqtt.ServiceType == "10")
                 IsAliDevice = true;
             // The TianYi node appears when the MQTT service type is "11", the code the MQTT
             // service dialog gives an Aiot box that reports to TianYi.
