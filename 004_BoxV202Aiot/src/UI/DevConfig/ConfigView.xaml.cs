@@ -205,9 +205,9 @@ namespace BoxV2_02_Aiot.UI.DevConfig
 
                 System.Windows.Forms.MenuItem miVpn = new System.Windows.Forms.MenuItem();
                 miVpn.Text = MLanguage.Switch("打开VPN界面", "Open VPN Window");
-                // Despite the handler's name, this item only shows the window again and hides the
-                // tray icon, the same as the USB item.
-                miVpn.Click += ExitVPN_Click;
+                // This item only shows the window again and hides the tray icon, the same as the USB
+                // item.
+                miVpn.Click += OpenVPNWindow_Click;
 
                 notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu();
                 notifyIcon.ContextMenu.MenuItems.Add(miExitVirCom);
@@ -581,7 +581,7 @@ namespace BoxV2_02_Aiot.UI.DevConfig
             this.Visibility = System.Windows.Visibility.Visible;
             notifyIcon.Visible = false;
         }
-        private void ExitVPN_Click(object sender, EventArgs e)
+        private void OpenVPNWindow_Click(object sender, EventArgs e)
         {
             this.Visibility = System.Windows.Visibility.Visible;
             notifyIcon.Visible = false;
