@@ -170,8 +170,8 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
                     }
                     catch
                     {
-                        bool ebool = MsgHint.Show(MLanguage.Switch("ABox停止VPN模式失败，是否继续退出?", "ABox failed to stop VPN mode. Do you want to exit?"),"",MessageBoxButton.OKCancel);
-                        if(!ebool)return;
+                        bool continueExit = MsgHint.Show(MLanguage.Switch("ABox停止VPN模式失败，是否继续退出?", "ABox failed to stop VPN mode. Do you want to exit?"),"",MessageBoxButton.OKCancel);
+                        if(!continueExit)return;
                     }                   
 
                     ConfigView.Winself.IsVirtrulTrans = false;
