@@ -675,9 +675,9 @@ namespace BoxV2_02_Aiot.Business.VirtualTrans
         string DeviceIp;
         public OpenVPN()
         {
-            MyPrintReciveEvent = new RecivePrintHandle(rcvtest);
+            MyPrintReciveEvent = new RecivePrintHandle(IgnoreOutput);
         }
-        private void rcvtest(string printinfo)
+        private void IgnoreOutput(string printinfo)
         {
         }
 
@@ -907,12 +907,12 @@ namespace BoxV2_02_Aiot.Business.VirtualTrans
         {
             FrameTime = 2;
             DataReceived += ComReciveData;
-            MyReciveEvent = new ReciveHandle(rcvtest);
+            MyReciveEvent = new ReciveHandle(IgnoreReceived);
             Thread tdthread = new Thread(RefreshData);
             tdthread.IsBackground = true;
             tdthread.Start();
         }
-        private void rcvtest(byte[] date)
+        private void IgnoreReceived(byte[] date)
         {
         }
 
