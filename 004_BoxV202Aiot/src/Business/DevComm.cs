@@ -484,28 +484,28 @@ namespace BoxV2_02_Aiot.Business
         {
             string unixval = StringFormat.CreateOnlyUnix();
             jsread = new JObject(new JProperty("Unix", unixval));
-            JProperty typeprop = new JProperty("Type", "Read");
-            JProperty deviceparam = new JProperty("DeviceParam", new JObject());
-            jsread.Add(typeprop);
-            jsread.Add(deviceparam);
+            JProperty typeProp = new JProperty("Type", "Read");
+            JProperty deviceParam = new JProperty("DeviceParam", new JObject());
+            jsread.Add(typeProp);
+            jsread.Add(deviceParam);
             foreach (ConfigType type in configlist)
             {
                 if (type == ConfigType.MonitorCom0)
                 {
-                    JProperty serialparam = new JProperty("SerialParam", new JObject());
-                    JProperty serialport = new JProperty("SerialPort0", new JObject(serialparam));
-                    JProperty devicetopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialport));
-                    (deviceparam.Value as JObject).Add(devicetopic);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort0", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (deviceParam.Value as JObject).Add(deviceTopic);
                 }
                 else if (type == ConfigType.MonitorCom1)
                 {
-                    JProperty serialparam = new JProperty("SerialParam", new JObject());
-                    JProperty serialport = new JProperty("SerialPort1", new JObject(serialparam));
-                    JProperty devicetopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialport));
-                    (deviceparam.Value as JObject).Add(devicetopic);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort1", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (deviceParam.Value as JObject).Add(deviceTopic);
                 }
                 else
-                    (deviceparam.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
+                    (deviceParam.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
             }
             return unixval;
         }
