@@ -420,8 +420,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.EdgeCompute
             // Unlike CompileFunction, this throws the raw compiler text without line remapping.
             if (!string.IsNullOrEmpty(compileresult)) throw new Exception(compileresult);
             //读取编译生成的库文件内容
-            byte[] content = System.IO.File.ReadAllBytes(CompilePath + "libedgecomputer.so");
-            return content;
+            return System.IO.File.ReadAllBytes(CompilePath + "libedgecomputer.so");
         }
     }
 }
