@@ -537,10 +537,10 @@ namespace BoxV2_02_Aiot.Business
             }
             return resuir;
         }
-        public Result WriteRegsFloat(XNetType mobjtype, int startaddr, float[] writeshort)
+        public Result WriteRegsFloat(XNetType mobjtype, int startaddr, float[] writefloat)
         {
             Result resuir = new Result();
-            if (writeshort == null)
+            if (writefloat == null)
             {
                 resuir.ErrorCode = ErrorType.ParamIsNull;
                 resuir.Message = "参数不能为空";
@@ -548,13 +548,13 @@ namespace BoxV2_02_Aiot.Business
             }
             else
             {
-                byte[] bytes = new byte[writeshort.Length * 4];
-                for (int i = 0; i < writeshort.Length; i++)
+                byte[] bytes = new byte[writefloat.Length * 4];
+                for (int i = 0; i < writefloat.Length; i++)
                 {
                     // Reordered 1,0,3,2 from GetBytes' platform order. On a little-endian machine
                     // this sends the low word first, each word high byte first; e.g. 2.0f
                     // (0x40000000) becomes 00 00 40 00.
-                    var bys = BitConverter.GetBytes(writeshort[i]);
+                    var bys = BitConverter.GetBytes(writefloat[i]);
                     bytes[i * 4] = bys[1];
                     bytes[i * 4 + 1] = bys[0];
                     bytes[i * 4 + 2] = bys[3];

@@ -705,11 +705,11 @@ namespace BoxV2_02_Aiot.Business
         /// 批量写入单精度的浮点数
         /// </summary>
         /// <param name="startaddr">起始地址</param>
-        /// <param name="writeshort">写入数据</param>
-        public Result WriteRegsFloat(ushort startaddr, float[] writeshort)
+        /// <param name="writefloat">写入数据</param>
+        public Result WriteRegsFloat(ushort startaddr, float[] writefloat)
         {
             Result resuir = new Result();
-            if (writeshort == null)
+            if (writefloat == null)
             {
                 resuir.ErrorCode = ErrorType.ParamIsNull;
                 resuir.Message = "参数不能为空";
@@ -718,13 +718,13 @@ namespace BoxV2_02_Aiot.Business
             else
             {
                 // Four bytes, or two registers, per float.
-                byte[] bytes = new byte[writeshort.Length * 4];
-                for (int i = 0; i < writeshort.Length; i++)
+                byte[] bytes = new byte[writefloat.Length * 4];
+                for (int i = 0; i < writefloat.Length; i++)
                 {
                     // GetBytes returns the platform's byte order. On a little-endian machine, the
                     // 1,0,3,2 reorder sends the low 16-bit word first, each word high byte first;
                     // e.g. 1.0f (0x3F800000) gives 00 00 3F 80, i.e. register 0x0000 then 0x3F80.
-                    var bys = BitConverter.GetBytes(writeshort[i]);
+                    var bys = BitConverter.GetBytes(writefloat[i]);
                     bytes[i * 4] = bys[1];
                     bytes[i * 4 + 1] = bys[0];
                     bytes[i * 4 + 2] = bys[3];

@@ -1247,14 +1247,14 @@ namespace BoxV2_02_Aiot.Business
         /// </summary>
         /// <param name="mobjtype"></param>
         /// <param name="startaddr"></param>
-        /// <param name="writeshort"></param>
+        /// <param name="writefloat"></param>
         /// <returns></returns>
-        public Result RegWrite_Float(XNetType mobjtype, int startaddr, float[] writeshort)
+        public Result RegWrite_Float(XNetType mobjtype, int startaddr, float[] writefloat)
         {
             Result result = new Result();
 
             //参数的校验
-            if (writeshort == null)
+            if (writefloat == null)
             {
                 result.ErrorCode = ErrorType.ParamIsNull;
                 result.Message = "参数不能为空";
@@ -1262,15 +1262,15 @@ namespace BoxV2_02_Aiot.Business
             }
             // Four bytes per float keep the buffer even, so RegWrite_Byte adds no padding and
             // writes two registers per float.
-            byte[] alldata = new byte[writeshort.Length * 4];
+            byte[] alldata = new byte[writefloat.Length * 4];
             //32位浮点数，小端交叉对调
-            for (int i = 0; i < writeshort.Length; i++)
+            for (int i = 0; i < writefloat.Length; i++)
             {
                 // BitConverter gives machine order, which is little-endian on usual Windows hosts.
                 // Bytes b0 b1 b2 b3 are sent as b1 b0 b3 b2, so the first register holds the low
                 // 16 bits and the second the high 16 bits, each high byte first. For example, 1.0f
                 // (00 00 80 3F) goes out as 00 00 3F 80.
-                byte[] bytefloat = BitConverter.GetBytes(writeshort[i]);
+                byte[] bytefloat = BitConverter.GetBytes(writefloat[i]);
                 alldata[i * 4] = bytefloat[1];
                 alldata[i * 4 + 1] = bytefloat[0];
                 alldata[i * 4 + 2] = bytefloat[3];
