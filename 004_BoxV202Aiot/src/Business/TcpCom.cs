@@ -55,7 +55,7 @@ namespace BoxV2_02_Aiot.Business
             buffer[1] = tidBytes[0];
             buffer[5] = 8;
             buffer[6] = 1;
-            if ((int)mobjtype < 128) //128起为字类型数据
+            if ((int)mobjtype < (int)XNetType.D) //128起为字类型数据
                 buffer[7] = 30; //读取线圈命令
             else
                 buffer[7] = 32; //读取寄存器命令
@@ -107,7 +107,7 @@ namespace BoxV2_02_Aiot.Business
             buffer[1] = tidBytes[0];//2字节事务标识
             buffer[5] = (byte)(9 + writebytes.Length);//数据长度
             buffer[6] = 1;//1字节本机站号
-            if ((int)mobjtype < 128) //128起为字类型数据
+            if ((int)mobjtype < (int)XNetType.D) //128起为字类型数据
                 buffer[7] = 31; //写入线圈命令
             else
                 buffer[7] = 33; //写入寄存器命令
