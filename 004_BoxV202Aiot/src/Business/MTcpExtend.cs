@@ -590,8 +590,8 @@ namespace BoxV2_02_Aiot.Business
                 }
                 // Coil objects are XNetType values below 128 and register objects are 128 and
                 // above; e.g. a value of 130 passes for registers but fails for coils.
-                if ((isreg && (int)mobjtype < 128)
-                    || (!isreg && (int)mobjtype >= 128))
+                if ((isreg && (int)mobjtype < (int)XNetType.D)
+                    || (!isreg && (int)mobjtype >= (int)XNetType.D))
                 {
                     resuir.ErrorCode = ErrorType.TypeError;
                     resuir.Message = "通信对象的类型错误！";
