@@ -216,7 +216,7 @@ namespace BoxV2_02_Aiot.Business
                 }
 
                 //判断通信对象类型
-                if (isreg && (int)mobjtype < 128)
+                if (isreg && (int)mobjtype < (int)XNetType.D)
                 {
                     result.ErrorCode = ErrorType.TypeError;
                     result.Message = "通信对象的类型错误！";
@@ -226,7 +226,7 @@ namespace BoxV2_02_Aiot.Business
                 // XNetType values of 128 and above count as register areas, and values below 128
                 // count as bit areas. A register request with a bit type, or the reverse, gets
                 // TypeError.
-                if (!isreg && ((int)mobjtype >= 128))
+                if (!isreg && ((int)mobjtype >= (int)XNetType.D))
                 {
                     result.ErrorCode = ErrorType.TypeError;
                     result.Message = "通信对象的类型错误！";
