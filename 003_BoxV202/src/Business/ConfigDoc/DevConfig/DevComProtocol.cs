@@ -472,22 +472,21 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                         try
                         {
                             doc.Load(item);
-                            // Despite the local names, /Info/AboxVersion supplies the lowest
-                            // supported box version and /Info/AboxMaxVersion the highest. A
-                            // missing AboxVersion node throws here, and the outer catch drops the
-                            // file.
-                            var maxVersion = doc.SelectSingleNode("/Info/AboxVersion").InnerXml;
-                            string miniVersion = "";
+                            // /Info/AboxVersion supplies the lowest supported box version and
+                            // /Info/AboxMaxVersion the highest. A missing AboxVersion node throws
+                            // here, and the outer catch drops the file.
+                            var minVersion = doc.SelectSingleNode("/Info/AboxVersion").InnerXml;
+                            string maxVersion = "";
                             // A missing AboxMaxVersion node makes InnerXml throw on null. The
                             // inner catch leaves the string empty, which below means no upper
                             // limit (ABoxFuture).
-                            try { miniVersion = doc.SelectSingleNode("/Info/AboxMaxVersion").InnerXml; } catch { }
-                            info.MinVersion = DoneAboxVersion(maxVersion);
+                            try { maxVersion = doc.SelectSingleNode("/Info/AboxMaxVersion").InnerXml; } catch { }
+                            info.MinVersion = DoneAboxVersion(minVersion);
                             // An AboxMaxVersion that DoneAboxVersion cannot parse is still stored,
                             // as 0, since only MinVersion is checked before the file is added.
-                            if (string.IsNullOrEmpty(miniVersion))
+                            if (string.IsNullOrEmpty(maxVersion))
                                 info.MaxVersion = ABoxVersion.ABoxFuture;
-                            else info.MaxVersion = DoneAboxVersion(miniVersion);
+                            else info.MaxVersion = DoneAboxVersion(maxVersion);
                             // For example, a file with AboxVersion "V2.1.0" and no AboxMaxVersion
                             // is listed with the range MQTT2_1_0 to ABoxFuture; one with "V3.0.0"
                             // is left out.
@@ -508,13 +507,13 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                         try
                         {
                             doc.Load(item);
-                            var maxVersion = doc.SelectSingleNode("/Info/AboxVersion").InnerXml;
-                            string miniVersion = "";
-                            try { miniVersion = doc.SelectSingleNode("/Info/AboxMaxVersion").InnerXml; } catch { }
-                            info.MinVersion = DevComProtocol.DoneAboxVersion(maxVersion);
-                            if (string.IsNullOrEmpty(miniVersion))
+                            var minVersion = doc.SelectSingleNode("/Info/AboxVersion").InnerXml;
+                            string maxVersion = "";
+                            try { maxVersion = doc.SelectSingleNode("/Info/AboxMaxVersion").InnerXml; } catch { }
+                            info.MinVersion = DevComProtocol.DoneAboxVersion(minVersion);
+                            if (string.IsNullOrEmpty(maxVersion))
                                 info.MaxVersion = ABoxVersion.ABoxFuture;
-                            else info.MaxVersion = DevComProtocol.DoneAboxVersion(miniVersion);
+                            else info.MaxVersion = DevComProtocol.DoneAboxVersion(maxVersion);
                             if (info.MinVersion != 0)
                             {
                                 info.FileIFType = "S";
