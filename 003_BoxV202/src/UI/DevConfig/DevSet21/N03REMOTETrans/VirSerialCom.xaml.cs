@@ -318,7 +318,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
                     {
                         // Each chosen port is opened and closed first. If one cannot be opened, it
                         // is treated as still held by another program and the exit is refused.
-                        CheapReleaseOld();
+                        CheckReleaseOld();
                     }
                     catch (Exception ex)
                     {
@@ -894,7 +894,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N03REMOTETrans
         /// <summary>
         /// Returns true or throws. It never returns false.
         /// </summary>
-        public bool CheapReleaseOld()
+        public bool CheckReleaseOld()
         {
             if (Coms[0].Length > 1)
             {
