@@ -629,7 +629,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         /// <summary>
         /// 关闭虚拟串口
         /// </summary>
-        public bool CheapReleaseOld()
+        public bool CheckReleaseOld()
         {
             //如果VCom启动的，则释放
             if (Coms[0].Length > 1)  //已启动
@@ -1174,7 +1174,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
         public bool VirtualComExit()
         {
             // Tears down the virtual ports for the mode that is currently selected. It returns
-            // false only when CheapReleaseOld fails in old mode, or when the box does not accept
+            // false only when CheckReleaseOld fails in old mode, or when the box does not accept
             // command 2 and the user then cancels. Other exceptions are shown, and the method
             // still returns true and unlocks the mode combo.
             try
@@ -1261,7 +1261,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                             // Old mode checks first that the virtual ports can be opened. If
                             // another program still holds one, it returns false before the box or
                             // com2tcp is touched.
-                            CheapReleaseOld();
+                            CheckReleaseOld();
                         }
                         catch (Exception ex)
                         {
@@ -1314,7 +1314,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet
                         {
                             // Local old mode uses the same release check, then stops the box and
                             // renames the ports back to IDLE, without any tunnel work.
-                            CheapReleaseOld();
+                            CheckReleaseOld();
                         }
                         catch (Exception ex)
                         {
