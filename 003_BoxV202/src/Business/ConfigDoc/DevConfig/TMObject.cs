@@ -313,10 +313,10 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
 
                     // Split into two sums of four bytes each; the listed types reach 8 only in
                     // byte format, so the weights here are always powers of 256.
-                    ulong temp = ObjValueChar[0] + ObjValueChar[1] * 256ul + ObjValueChar[2] * 65536ul + ObjValueChar[3] * 16777216ul;
-                    ulong temp2 = ObjValueChar[4] * 4294967296ul + ObjValueChar[5] * 1099511627776ul + ObjValueChar[6] * 281474976710656ul + ObjValueChar[7] * 72057594037927936ul;
+                    ulong lowHalf = ObjValueChar[0] + ObjValueChar[1] * 256ul + ObjValueChar[2] * 65536ul + ObjValueChar[3] * 16777216ul;
+                    ulong highHalf = ObjValueChar[4] * 4294967296ul + ObjValueChar[5] * 1099511627776ul + ObjValueChar[6] * 281474976710656ul + ObjValueChar[7] * 72057594037927936ul;
 
-                    ObjValue = temp + temp2;
+                    ObjValue = lowHalf + highHalf;
                     break;
             }
 
