@@ -348,8 +348,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
 
                     break;
                 case "ulong":
-                    var temp = (UInt32)(ObjValue & 0xffffffff);
-                    MonitValue = temp.ToString();
+                    MonitValue = ((UInt32)(ObjValue & 0xffffffff)).ToString();
                     break;
                 case "longlong":
                     MonitValue = ((Int64)(ObjValue)).ToString();
