@@ -247,12 +247,12 @@ namespace BoxV2_02.Business.VirtualTrans
         {
             // For example, Sysx86 true selects frpc_32.exe, otherwise frpc_64.exe, under the
             // config tool's modules folder.
-            string x = "";
-            if (GlbObj.Init.Sysx86) x = "32"; else x = "64";
+            string bits = "";
+            if (GlbObj.Init.Sysx86) bits = "32"; else bits = "64";
             // Quotes the settings path so that spaces in ApplicationPath survive as one argument.
             // _fileName must match the name passed to the FrpConfig method.
             string filename = "\"" + GlbObj.Init.ApplicationPath + "\\" + _fileName + "\"";
-            ProcessStartInfo startInfo = new ProcessStartInfo(GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\frpc_" + x + ".exe", "-c " + filename);
+            ProcessStartInfo startInfo = new ProcessStartInfo(GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\frpc_" + bits + ".exe", "-c " + filename);
             startInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Starts the process hidden and does not wait, so a bad config only shows up in the
             // client's own log.
@@ -268,8 +268,8 @@ namespace BoxV2_02.Business.VirtualTrans
             // Errors are swallowed.
             try
             {
-                string x = "";
-                if (GlbObj.Init.Sysx86) x = "32"; else x = "64";
+                string bits = "";
+                if (GlbObj.Init.Sysx86) bits = "32"; else bits = "64";
                 Process[] processes = Process.GetProcesses();
                 foreach (Process process in processes)
                 {
