@@ -673,9 +673,9 @@ namespace BoxV2_02.Business.VirtualTrans
         string DeviceIp;
         public OpenVPN()
         {
-            MyPrintReciveEvent = new RecivePrintHandle(rcvtest);
+            MyPrintReciveEvent = new RecivePrintHandle(IgnoreOutput);
         }
-        private void rcvtest(string printinfo)
+        private void IgnoreOutput(string printinfo)
         {
         }
 
@@ -905,12 +905,12 @@ namespace BoxV2_02.Business.VirtualTrans
         {
             FrameTime = 2;
             DataReceived += ComReciveData;
-            MyReciveEvent = new ReciveHandle(rcvtest);
+            MyReciveEvent = new ReciveHandle(IgnoreReceived);
             Thread tdthread = new Thread(RefreshData);
             tdthread.IsBackground = true;
             tdthread.Start();
         }
-        private void rcvtest(byte[] date)
+        private void IgnoreReceived(byte[] date)
         {
         }
 
