@@ -102,11 +102,11 @@ namespace BoxV2_02.Business.ConfigDoc
 		/// </summary>
 		public void SaveLanNameConfig(JObject jsobj)
 		{
-			JProperty basejobj = jsobj.Parent as JProperty;
-			(basejobj.Value as JObject).RemoveAll();
+			JProperty baseprop = jsobj.Parent as JProperty;
+			(baseprop.Value as JObject).RemoveAll();
 			JProperty jprotity = new JProperty("DeviceName", LocalName);
-			JObject jsold = new JObject(jprotity);
-			basejobj.Value = jsold;
+			JObject newjobj = new JObject(jprotity);
+			baseprop.Value = newjobj;
 		}
 
 
