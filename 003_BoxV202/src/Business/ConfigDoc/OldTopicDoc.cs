@@ -194,7 +194,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 // devlist records each flag seen as "number--" so that a repeat can be found with
                 // Contains.
                 string devlist = "";
-                bool isok = false;
+                bool needrefresh = false;
                 // MaxFlag ends as the highest valid flag found, or stays 1000 when there is none.
                 int MaxFlag = 1000;
 
@@ -215,7 +215,7 @@ namespace BoxV2_02.Business.ConfigDoc
                         else
                         {
                             // A flag shared by two devices forces a full renumbering.
-                            isok = true; 
+                            needrefresh = true; 
                             break;
                         }
                     }
@@ -224,12 +224,12 @@ namespace BoxV2_02.Business.ConfigDoc
                         if (Dev.LinkFlagInt >= 2000)
                         {
                             // A flag of 2000 or more also forces a full renumbering.
-                            isok = true;
+                            needrefresh = true;
                             break;
                         }
                     }
                 }
-                if (isok)
+                if (needrefresh)
                 {
                     RefreshDevSDFlag(true);
                 }
