@@ -504,16 +504,16 @@ namespace BoxV2_02.Business {
             jsread.Add(tmppa);
             foreach (ConfigType type in configlist) {
                 if (type == ConfigType.MonitorCom0) {
-                    JProperty serialParamProp = new JProperty("SerialParam", new JObject());
-                    JProperty serialPortProp = new JProperty("SerialPort0", new JObject(serialParamProp));
-                    JProperty deviceTopicProp = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPortProp));
-                    (tmppa.Value as JObject).Add(deviceTopicProp);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort0", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (tmppa.Value as JObject).Add(deviceTopic);
                 }
                 else if (type == ConfigType.MonitorCom1) {
-                    JProperty serialParamProp = new JProperty("SerialParam", new JObject());
-                    JProperty serialPortProp = new JProperty("SerialPort1", new JObject(serialParamProp));
-                    JProperty deviceTopicProp = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPortProp));
-                    (tmppa.Value as JObject).Add(deviceTopicProp);
+                    JProperty serialParam = new JProperty("SerialParam", new JObject());
+                    JProperty serialPort = new JProperty("SerialPort1", new JObject(serialParam));
+                    JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
+                    (tmppa.Value as JObject).Add(deviceTopic);
                 }
                 else
                     (tmppa.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
