@@ -498,25 +498,25 @@ namespace BoxV2_02.Business {
         private string CreatReadJson(List<ConfigType> configlist, AboxInfo21 boxInfo, out JObject jsread) {
             string unixval = StringFormat.CreateOnlyUnix();
             jsread = new JObject(new JProperty("Unix", unixval));
-            JProperty tmpjp = new JProperty("Type", "Read");
-            JProperty tmppa = new JProperty("DeviceParam", new JObject());
-            jsread.Add(tmpjp);
-            jsread.Add(tmppa);
+            JProperty typeProp = new JProperty("Type", "Read");
+            JProperty deviceParam = new JProperty("DeviceParam", new JObject());
+            jsread.Add(typeProp);
+            jsread.Add(deviceParam);
             foreach (ConfigType type in configlist) {
                 if (type == ConfigType.MonitorCom0) {
                     JProperty serialParam = new JProperty("SerialParam", new JObject());
                     JProperty serialPort = new JProperty("SerialPort0", new JObject(serialParam));
                     JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
-                    (tmppa.Value as JObject).Add(deviceTopic);
+                    (deviceParam.Value as JObject).Add(deviceTopic);
                 }
                 else if (type == ConfigType.MonitorCom1) {
                     JProperty serialParam = new JProperty("SerialParam", new JObject());
                     JProperty serialPort = new JProperty("SerialPort1", new JObject(serialParam));
                     JProperty deviceTopic = new JProperty(ConfigType.DeviceTopic.ToString(), new JObject(serialPort));
-                    (tmppa.Value as JObject).Add(deviceTopic);
+                    (deviceParam.Value as JObject).Add(deviceTopic);
                 }
                 else
-                    (tmppa.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
+                    (deviceParam.Value as JObject).Add(new JProperty(type.ToString(), new JObject()));
             }
             return unixval;
         }
