@@ -1118,8 +1118,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                         alltopics2.Sort();
                                         for (int nn = 0; nn < alltopics2.Count-1; nn++)
                                         {
-                                            int spacevalue = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
-                                            if (spacevalue > checkCmd.NumABox)
+                                            int spacenum = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
+                                            if (spacenum > checkCmd.NumABox)
                                             {
                                                 aboxoffie[i] = alltopics2[nn].ABoxEndAdder + 1;
                                                 break;
@@ -1184,8 +1184,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                         alltopics2.Sort();
                                         for (int nn = 0; nn < alltopics2.Count-1; nn++)
                                         {
-                                            int spacevalue = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
-                                            if (spacevalue > checkCmd.NumABox)
+                                            int spacenum = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
+                                            if (spacenum > checkCmd.NumABox)
                                             {
                                                 aboxoffie[i] = alltopics2[nn].ABoxEndAdder + 1;
                                                 break;
