@@ -175,7 +175,7 @@ namespace BoxV2_02.UI.DevConfig
 
                 System.Windows.Forms.MenuItem exitVPN = new System.Windows.Forms.MenuItem();
                 exitVPN.Text = MLanguage.Switch("打开VPN界面", "Open VPN Window");
-                exitVPN.Click += new EventHandler(ExitVPN_Click);
+                exitVPN.Click += new EventHandler(OpenVPNWindow_Click);
 
                 notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu();
                 notifyIcon.ContextMenu.MenuItems.Add(exitVirtualCom);
@@ -481,7 +481,7 @@ namespace BoxV2_02.UI.DevConfig
             notifyIcon.Visible = false;
         }
 
-        private void ExitVPN_Click(object sender, EventArgs e)
+        private void OpenVPNWindow_Click(object sender, EventArgs e)
         {
             this.Visibility = System.Windows.Visibility.Visible;
             notifyIcon.Visible = false;
