@@ -216,7 +216,7 @@ namespace BoxV2_02.UI.DevConfig
                 miVPN.Text = MLanguage.Switch("打开VPN界面", "Open VPN Window");
                 // Like the USB entry, this item only brings the window back and hides the tray
                 // icon.
-                miVPN.Click += ExitVPN_Click;
+                miVPN.Click += OpenVPNWindow_Click;
                 //关联托盘控件
                 notifyIcon.ContextMenu = new WWinForm.ContextMenu();
                 notifyIcon.ContextMenu.MenuItems.Add(miExit);
@@ -490,7 +490,7 @@ namespace BoxV2_02.UI.DevConfig
             Visibility = Visibility.Visible;
             notifyIcon.Visible = false;
         }
-        private void ExitVPN_Click(object sender, EventArgs e)
+        private void OpenVPNWindow_Click(object sender, EventArgs e)
         {
             Visibility = Visibility.Visible;
             notifyIcon.Visible = false;
