@@ -217,7 +217,7 @@ namespace BoxV2_02.UI.Hmi
             Visibility = System.Windows.Visibility.Visible;
             notifyIcon.Visible = false;
         }
-        private void ExitVPN_Click(object sender, EventArgs e)
+        private void OpenVPNWindow_Click(object sender, EventArgs e)
         {
             Visibility = System.Windows.Visibility.Visible;
             notifyIcon.Visible = false;
@@ -295,7 +295,7 @@ namespace BoxV2_02.UI.Hmi
                 menu1.Click += ExitVirtualCom_Click;
                 System.Windows.Forms.MenuItem menu2 = new System.Windows.Forms.MenuItem();
                 menu2.Text = MLanguage.Switch("打开VPN界面", "Open VPN Window");
-                menu2.Click += ExitVPN_Click;
+                menu2.Click += OpenVPNWindow_Click;
                 notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu();
                 notifyIcon.ContextMenu.MenuItems.Add(menu1);
                 notifyIcon.ContextMenu.MenuItems.Add(menu2);
