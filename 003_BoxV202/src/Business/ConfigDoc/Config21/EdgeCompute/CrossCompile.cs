@@ -417,9 +417,7 @@ namespace BoxV2_02.Business.ConfigDoc.Config21.EdgeCompute
             if (!string.IsNullOrEmpty(tempmsg)) throw new Exception(tempmsg);
 
             //读取交叉编译的库文件并返回
-            byte[] fileData = System.IO.File.ReadAllBytes(CompilePath + "libedgecomputer.so");
-
-            return fileData;
+            return System.IO.File.ReadAllBytes(CompilePath + "libedgecomputer.so");
         }
 
     }
