@@ -1094,14 +1094,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                     // insufficient-space exception.
                                     if (checkCmd.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                     {
-                                        List<ComTopic> alltopics2 = new List<ComTopic>();
+                                        List<ComTopic> areaCopies = new List<ComTopic>();
                                         ComTopic modcmd = new ComTopic();
                                         modcmd.ABoxObj = "M";
                                         modcmd.ObjFormat = "Bit";
                                         modcmd.ABoxOffset = "9";
                                         modcmd.MqttType = "BOOL";
                                         modcmd.MqttNum = "1";
-                                        alltopics2.Add(modcmd);
+                                        areaCopies.Add(modcmd);
                                         foreach (ComTopic itemCmd in alltopics)
                                         {
                                             if (itemCmd.ABoxObj == "M")
@@ -1112,16 +1112,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                                 drectcmd.ABoxOffset = itemCmd.ABoxOffset;
                                                 drectcmd.MqttType = itemCmd.MqttType;
                                                 drectcmd.MqttNum = itemCmd.MqttNum;
-                                                alltopics2.Add(drectcmd);
+                                                areaCopies.Add(drectcmd);
                                             }
                                         }
-                                        alltopics2.Sort();
-                                        for (int nn = 0; nn < alltopics2.Count-1; nn++)
+                                        areaCopies.Sort();
+                                        for (int nn = 0; nn < areaCopies.Count-1; nn++)
                                         {
-                                            int spacenum = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
+                                            int spacenum = areaCopies[nn + 1].ABoxStartAdder - areaCopies[nn].ABoxEndAdder;
                                             if (spacenum > checkCmd.NumABox)
                                             {
-                                                aboxoffie[i] = alltopics2[nn].ABoxEndAdder + 1;
+                                                aboxoffie[i] = areaCopies[nn].ABoxEndAdder + 1;
                                                 break;
                                             }
                                         }
@@ -1160,14 +1160,14 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                     checkCmd.ABoxOffset = (intOffMax + 1).ToString();
                                     if (checkCmd.ABoxEndAdder > LoadParam.Init.ABoxMaxAddr)
                                     {
-                                        List<ComTopic> alltopics2 = new List<ComTopic>();
+                                        List<ComTopic> areaCopies = new List<ComTopic>();
                                         ComTopic modcmd = new ComTopic();
                                         modcmd.ABoxObj = "D";
                                         modcmd.ObjFormat = "Word";
                                         modcmd.ABoxOffset = "9";
                                         modcmd.MqttType = "INT16U";
                                         modcmd.MqttNum = "1";
-                                        alltopics2.Add(modcmd);
+                                        areaCopies.Add(modcmd);
                                         foreach (ComTopic itemCmd in alltopics)
                                         {
                                             if (itemCmd.ABoxObj == "D")
@@ -1178,16 +1178,16 @@ namespace BoxV2_02.UI.DevConfig.DevSet21.N02DATAMonit.S02DeviceTopic
                                                 drectcmd.ABoxOffset = itemCmd.ABoxOffset;
                                                 drectcmd.MqttType = itemCmd.MqttType;
                                                 drectcmd.MqttNum = itemCmd.MqttNum;
-                                                alltopics2.Add(drectcmd);
+                                                areaCopies.Add(drectcmd);
                                             }
                                         }
-                                        alltopics2.Sort();
-                                        for (int nn = 0; nn < alltopics2.Count-1; nn++)
+                                        areaCopies.Sort();
+                                        for (int nn = 0; nn < areaCopies.Count-1; nn++)
                                         {
-                                            int spacenum = alltopics2[nn + 1].ABoxStartAdder - alltopics2[nn].ABoxEndAdder;
+                                            int spacenum = areaCopies[nn + 1].ABoxStartAdder - areaCopies[nn].ABoxEndAdder;
                                             if (spacenum > checkCmd.NumABox)
                                             {
-                                                aboxoffie[i] = alltopics2[nn].ABoxEndAdder + 1;
+                                                aboxoffie[i] = areaCopies[nn].ABoxEndAdder + 1;
                                                 break;
                                             }
                                         }
