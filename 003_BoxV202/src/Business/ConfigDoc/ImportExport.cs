@@ -91,7 +91,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 // A write-data part is read only for VersionInfo 13 or later and only when a third
                 // part exists, the same condition under which ExportConfig appends it; otherwise
                 // import ends successfully after the MQTT part.
-                if ((int)GlbObj.Init.VersionInfo < 13)
+                if (GlbObj.Init.VersionInfo < ABoxVersion.MQTT2_1_0)
                     return true;
                 if (i_string.Length < 3)
                 {
@@ -185,7 +185,7 @@ namespace BoxV2_02.Business.ConfigDoc
                     // The write-data part is appended only for VersionInfo 13 or later with a
                     // non-empty WOrderList, matching the check ImportConfig makes before reading a
                     // third part; AboxObjSaveDoc may leave out commands whose device is unknown.
-                    if ((int)GlbObj.Init.VersionInfo >= 13)
+                    if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_1_0)
                     {
                         if (WriteDataDoc.Init.WOrderList.Count > 0)
                         {

@@ -315,7 +315,7 @@ namespace BoxV2_02.Business.ConfigDoc
                 Byte[] jsonMain = gb2312.GetBytes(StrConfig);
                 // From VersionInfo 13 on, ByteFormat.AddMd5Header is applied to the bytes before
                 // sending.
-                if((int)GlbObj.Init.VersionInfo>=13)
+                if(GlbObj.Init.VersionInfo>=ABoxVersion.MQTT2_1_0)
                     jsonMain = ByteFormat.AddMd5Header(jsonMain);
                 // Remote writes use GlbObj.Init.DeviceID, whereas DocLoadAboxObj receives the
                 // device id as an argument.

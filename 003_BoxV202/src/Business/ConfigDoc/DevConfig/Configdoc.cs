@@ -1484,7 +1484,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                     VpnEndIp = docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/VPN/EndIp").InnerXml;
 
                     /*************************************************1904\1905\1906\1908\1910版本以上兼容DNS手动写入配置*/
-                    if (GlbObj.Init.VersionInfo >= 13)
+                    if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_1_0)
                     {
                         // If any DNS node is missing, the catch assigns defaults (automatic DNS
                         // plus two fixed servers). It then appends a DNSInfo element with those
@@ -1531,7 +1531,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                     }
 
                     /*************************************************1908\1910版本以上 Priority兼容*/
-                    if (GlbObj.Init.VersionInfo >= 14)
+                    if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_2_0)
                     {
                         // A missing Priority node makes the read throw. The catch then stores "0"
                         // and prepends a Priority element as ABoxInfo's first child, so the later
@@ -2034,7 +2034,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/VPN/StartIp").InnerXml = VpnStartIp;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/VPN/EndIp").InnerXml = VpnEndIp;
                 /*DNS参数*/
-                if (GlbObj.Init.VersionInfo >= 13)
+                if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_1_0)
                 {
                     // These nodes exist only because XmlLoadAboxObj found or created them under
                     // the same version test.
@@ -2042,7 +2042,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
                     docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/InterfaceInfo/DNSInfo/MasterDNS").InnerXml = MasterDNS;
                     docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/InterfaceInfo/DNSInfo/SlaveDNS").InnerXml = SlaveDNS;
                 }
-                if (GlbObj.Init.VersionInfo >= 14)
+                if (GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_2_0)
                 {
                     //Priority兼容
                     docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Priority").InnerXml = Priority;
@@ -2374,7 +2374,7 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
             else
             {
                 //v12以后版本，增加时间戳检验
-                if(GlbObj.Init.VersionInfo >= 13)
+                if(GlbObj.Init.VersionInfo >= ABoxVersion.MQTT2_1_0)
                     wbyte = ByteFormat.AddMd5Header(wbyte);
                 // Every other sending version, including 1.x above patch 23, uses the stream
                 // write. For VersionInfo 13 or more, the payload has first passed through
