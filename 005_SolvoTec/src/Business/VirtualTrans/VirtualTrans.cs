@@ -163,16 +163,16 @@ namespace SolvoTec.Business.VirtualTrans
         /// </summary>
         void TcpReciveData()
         {
-            // _go records that the inner loop has run at least once. This separates the state "not
+            // hasRun records that the inner loop has run at least once. This separates the state "not
             // started yet", where the loop keeps waiting, from "stopped", where the thread exits.
-            bool _go = false;
+            bool hasRun = false;
             while (true)
             {
-                if (!IsStart && _go) { return; }
+                if (!IsStart && hasRun) { return; }
 
                 while (IsStart)
                 {
-                    _go = true;
+                    hasRun = true;
                     Thread.Sleep(0);
 
                     try
