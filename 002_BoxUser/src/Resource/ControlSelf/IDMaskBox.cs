@@ -486,18 +486,18 @@ namespace BoxUser.Resource.ControlSelf {
                     if(text.Length == 17) {
                         // 标识可以用
                         isOKforText = true;
-                        string isOKforText17Text = text.Substring(0, 3) + "-" + text.Substring(3, 3) + "-" + text.Substring(6, 3)
+                        string hyphenatedText = text.Substring(0, 3) + "-" + text.Substring(3, 3) + "-" + text.Substring(6, 3)
                             + "-" + text.Substring(9, 4) + "-" + text.Substring(13);
                         // 再验证有效性
-                        for(int i=0; i<isOKforText17Text.Length; i++) {
-                            if(!ValidateInputChar(isOKforText17Text[i], _maskChars[i].ValidationFlags)) {
+                        for(int i=0; i<hyphenatedText.Length; i++) {
+                            if(!ValidateInputChar(hyphenatedText[i], _maskChars[i].ValidationFlags)) {
                                 isOKforText = false;
                                 break;
                             }
                         }
                         // 处理一下
                         if(isOKforText) {
-                            text = isOKforText17Text;
+                            text = hyphenatedText;
                         }
                     }
                     //如果不能使用17的那套算法
