@@ -229,10 +229,10 @@ namespace BoxUser.Business {
         /// <summary>
         /// One shared HmiComm instance, used only to parse device type strings.
         /// </summary>
-        readonly static HmiComm hmipashe = new HmiComm();
+        readonly static HmiComm hmiParser = new HmiComm();
         public static string ParshDeviceType(string devstr)
         {
-            return hmipashe.ParseDeviceType(devstr);
+            return hmiParser.ParseDeviceType(devstr);
         }
     }
 
