@@ -31,11 +31,11 @@ namespace BoxV2_02_Aiot.UI.MsgWin
 			}
 			set
 			{
-				beginImport(value);
+				ShowProgress(value);
 			}
 		}
 
-		private void beginImport(double scale)
+		private void ShowProgress(double scale)
 		{
 			base.Dispatcher.Invoke(delegate {
 				pgsbarshow.Value = scale;
