@@ -33,11 +33,11 @@ namespace SolvoTec.UI.MsgWin
 			}
 			set
 			{
-				this.beginImport(value);
+				this.ShowProgress(value);
 			}
 		}
 
-		private void beginImport(double scale)
+		private void ShowProgress(double scale)
 		{
 			// Invoke is synchronous, so the caller waits. For example, 42.5 shows "Progress:42.5%"
 			// in English. Values outside 0 to 100 are clamped by the bar but appear raw in the
