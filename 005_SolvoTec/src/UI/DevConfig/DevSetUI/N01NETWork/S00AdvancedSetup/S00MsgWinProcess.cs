@@ -43,7 +43,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
         {
             set
             {
-                beginImport(value);
+                ShowProgress(value);
             }
             get 
             {
@@ -56,7 +56,7 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N01NETWork.S00AdvancedSetup
         /// priority, so it returns only after higher-priority queued work such as layout and
         /// rendering, and the new value is drawn before the caller continues.
         /// </summary>
-        private void beginImport(double scale)
+        private void ShowProgress(double scale)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
