@@ -519,8 +519,8 @@ namespace BoxUser.Business {
 
 
         private JObject CreatFreeMonitJson(List<FMTaskObj> monittask) {
-            JArray AWT1 = new JArray();
-            JArray ART1 = new JArray();
+            JArray writeArray = new JArray();
+            JArray readArray = new JArray();
             foreach (FMTaskObj obj in monittask) {
                 if (obj.Action == "Write") {
                     JProperty awo_tp = new JProperty("Type", obj.Type);
@@ -533,7 +533,7 @@ namespace BoxUser.Business {
                     JObject awobj = new JObject(awo_tp);
                     awobj.Add(awo_of);
                     awobj.Add(awo_va);
-                    AWT1.Add(awobj);
+                    writeArray.Add(awobj);
                 }
                 if (obj.Action == "Read") {
                     JProperty arto_ty = new JProperty("Type", obj.Type);
@@ -542,16 +542,16 @@ namespace BoxUser.Business {
                     JObject awobj = new JObject(arto_ty);
                     awobj.Add(arto_of);
                     awobj.Add(arto_co);
-                    ART1.Add(awobj);
+                    readArray.Add(awobj);
                 }
             }
-            JProperty TWT1 = new JProperty("WriteData", AWT1);
-            JProperty TRT1 = new JProperty("ReadData", ART1);
-            JObject TFDat1 = new JObject(TWT1);
-            TFDat1.Add(TRT1);
+            JProperty writeDataProp = new JProperty("WriteData", writeArray);
+            JProperty readDataProp = new JProperty("ReadData", readArray);
+            JObject freeMonitorObj = new JObject(writeDataProp);
+            freeMonitorObj.Add(readDataProp);
             string unixval = StringFormat.CreateOnlyUnix();
             JObject json = new JObject(new JProperty("Unix", unixval));
-            JProperty tmpj = new JProperty("FreeMonitor", TFDat1);
+            JProperty tmpj = new JProperty("FreeMonitor", freeMonitorObj);
             json.Add(tmpj);
             return json;
         }
