@@ -746,8 +746,8 @@ namespace SolvoTec.Business
 
         private JObject CreatFreeMonitJson(List<FMTaskObj> monittask)
         {
-            JArray AWT1 = new JArray();
-            JArray ART1 = new JArray();
+            JArray writeArray = new JArray();
+            JArray readArray = new JArray();
             foreach (FMTaskObj obj in monittask)
             {
                 if (obj.Action == "Write")
@@ -755,20 +755,20 @@ namespace SolvoTec.Business
                     JObject awobj = new JObject(new JProperty("Type", obj.Type));
                     awobj.Add(new JProperty("Offest", obj.Offest));
                     awobj.Add(new JProperty("Value", new JArray(obj.Value.Select(v => (int)v))));
-                    AWT1.Add(awobj);
+                    writeArray.Add(awobj);
                 }
                 if (obj.Action == "Read")
                 {
                     JObject arobj = new JObject(new JProperty("Type", obj.Type));
                     arobj.Add(new JProperty("Offest", obj.Offest));
                     arobj.Add(new JProperty("Count", obj.Count));
-                    ART1.Add(arobj);
+                    readArray.Add(arobj);
                 }
             }
-            JObject TFDat1 = new JObject(new JProperty("WriteData", AWT1));
-            TFDat1.Add(new JProperty("ReadData", ART1));
+            JObject freeMonitorObj = new JObject(new JProperty("WriteData", writeArray));
+            freeMonitorObj.Add(new JProperty("ReadData", readArray));
             JObject json = new JObject(new JProperty("Unix", StringFormat.CreateOnlyUnix()));
-            json.Add(new JProperty("FreeMonitor", TFDat1));
+            json.Add(new JProperty("FreeMonitor", freeMonitorObj));
             return json;
         }
 
