@@ -108,8 +108,8 @@ namespace SolvoTec.Business.ConfigDoc.DevConfig
                             // The key is the file name with its folder and every ".xml" removed:
                             // "...\ProtocolInfo\S-MODBUS-ModbusRtu.xml" becomes
                             // "S-MODBUS-ModbusRtu", the same form GetProtocolXmlObj accepts.
-                            var th = item.Substring(item.LastIndexOf("\\") + 1).Replace(".xml", "");
-                            docs.Add(th, doc);
+                            var protocolKey = item.Substring(item.LastIndexOf("\\") + 1).Replace(".xml", "");
+                            docs.Add(protocolKey, doc);
                         }
                     }
                     _protocolxmldoc = docs;
