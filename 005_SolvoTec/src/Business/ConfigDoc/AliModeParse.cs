@@ -224,10 +224,10 @@ namespace SolvoTec.Business.ConfigDoc
                         // missing dataType or identifier throws into the outer catch at the
                         // service level. That drops the entire service, including the parameters
                         // already read.
-                        JArray ja1 = item["inputData"] as JArray;
-                        if (ja1 != null && ja1.Count > 0)
+                        JArray inputParams = item["inputData"] as JArray;
+                        if (inputParams != null && inputParams.Count > 0)
                         {
-                            foreach (JObject item1 in ja1)
+                            foreach (JObject item1 in inputParams)
                             {
                                 ComTopic t = GetInitComTopic();
 
@@ -269,10 +269,10 @@ namespace SolvoTec.Business.ConfigDoc
                         #region 服务输出
                         // Output parameters are read the same way as inputs, but are tagged
                         // "ServerOut".
-                        JArray ja2 = item["outputData"] as JArray;
-                        if (ja2 != null && ja2.Count > 0)
+                        JArray outputParams = item["outputData"] as JArray;
+                        if (outputParams != null && outputParams.Count > 0)
                         {
-                            foreach (JObject item1 in ja2)
+                            foreach (JObject item1 in outputParams)
                             {
                                 ComTopic t = GetInitComTopic();
 
@@ -356,10 +356,10 @@ namespace SolvoTec.Business.ConfigDoc
                         #region 事件输出
                         // Events read only outputData. Each output parameter becomes an "EventOut"
                         // topic, and the same per-parameter failure rules apply as for services.
-                        JArray ja2 = item["outputData"] as JArray;
-                        if (ja2 != null && ja2.Count > 0)
+                        JArray outputParams = item["outputData"] as JArray;
+                        if (outputParams != null && outputParams.Count > 0)
                         {
-                            foreach (JObject item1 in ja2)
+                            foreach (JObject item1 in outputParams)
                             {
                                 ComTopic t = GetInitComTopic();
 
