@@ -318,13 +318,13 @@ namespace SolvoTec.Business.ConfigDoc
                         // The trigger is a BOOL topic with an empty AliItemID and no CmdName
                         // assigned. It is added after the parameters so it always follows them in
                         // the output.
-                        ComTopic t1 = GetInitComTopic();
+                        ComTopic triggerTopic = GetInitComTopic();
 
-                        t1.MqttType = "BOOL";
-                        t1.AliType = "ServerTrigger";
-                        t1.AliItemID = "";
-                        t1.AliTypeID = serverno;
-                        tls.Add(t1);
+                        triggerTopic.MqttType = "BOOL";
+                        triggerTopic.AliType = "ServerTrigger";
+                        triggerTopic.AliItemID = "";
+                        triggerTopic.AliTypeID = serverno;
+                        tls.Add(triggerTopic);
                         #endregion 服务触发开关
 
                         // Topics reach the result only once the whole service has parsed, so a
@@ -403,13 +403,13 @@ namespace SolvoTec.Business.ConfigDoc
                         #region 事件触发开关
                         // The event trigger mirrors the service trigger: a BOOL topic tagged
                         // "EventTrigger" with the event identifier in AliTypeID.
-                        ComTopic t1 = GetInitComTopic();
+                        ComTopic triggerTopic = GetInitComTopic();
 
-                        t1.MqttType = "BOOL";
-                        t1.AliType = "EventTrigger";
-                        t1.AliItemID = "";
-                        t1.AliTypeID = eventno;
-                        tls.Add(t1);
+                        triggerTopic.MqttType = "BOOL";
+                        triggerTopic.AliType = "EventTrigger";
+                        triggerTopic.AliItemID = "";
+                        triggerTopic.AliTypeID = eventno;
+                        tls.Add(triggerTopic);
                         #endregion 事件触发开关
 
                         topiclist.AddRange(tls);
