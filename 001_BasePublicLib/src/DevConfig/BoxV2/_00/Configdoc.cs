@@ -1326,10 +1326,10 @@ namespace BasePublicLib.DevConfig.BoxV2._00
 
                 //第一步，重定义重名的指令名称
                 List<string> orderNameList = new List<string>();
-                // t1 only ever grows, so no generated name is used twice in one run. For the names
+                // commandRenameNo only ever grows, so no generated name is used twice in one run. For the names
                 // "A", "A" and "", the second "A" gets the rename prefix plus 1 and the empty name
                 // gets the prefix plus 2.
-                int t1 = 1;
+                int commandRenameNo = 1;
                 foreach (OldTopic item in OldTopicDoc.Init.TopicList)
                 {
                     //首先刷新Topic参数
@@ -1343,16 +1343,16 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                             // The candidate is checked against the names seen so far. An original
                             // name met later that equals a generated one is then treated as a
                             // duplicate and renamed as well.
-                            string newName = "重命名指令" + t1.ToString();
+                            string newName = "重命名指令" + commandRenameNo.ToString();
                             if (!orderNameList.Contains(newName))
                             {
                                 item.OrderName = newName;
                                 orderNameList.Add(newName);
-                                t1++;
+                                commandRenameNo++;
                                 break;
                             }
                             // Skips a number already taken and tries the next one.
-                            t1++;
+                            commandRenameNo++;
                         }
                     }
                     else
@@ -1495,7 +1495,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 List<string> deviceNameList = new List<string>();
                 // Uses the same renaming scheme as the commands, with its own counter and the
                 // device prefix.
-                int t2 = 1;
+                int deviceRenameNo = 1;
                 foreach (MTopic item in MqttDoc.Init.DeviceList)
                 {
                     // Unlike the command step, empty device names are not renamed; only repeated
@@ -1504,15 +1504,15 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                     {
                         while (true)
                         {
-                            string newName = "重命名设备" + t2.ToString();
+                            string newName = "重命名设备" + deviceRenameNo.ToString();
                             if (!deviceNameList.Contains(newName))
                             {
                                 item.DeviceName = newName;
                                 deviceNameList.Add(newName);
-                                t2++;
+                                deviceRenameNo++;
                                 break;
                             }
-                            t2++;
+                            deviceRenameNo++;
                         }
                     }
                     else
