@@ -41,11 +41,11 @@ namespace BoxUser.Business
                 // The IsStart flag blocks a second thread while one runs. Once a stop has cleared
                 // the flag, Start launches a new thread.
                 ThreadStart task = new ThreadStart(TickLoop);
-                Thread result = new Thread(task);
-                result.IsBackground = true;
-                current = result;
+                Thread thread = new Thread(task);
+                thread.IsBackground = true;
+                current = thread;
                 IsStart = true;
-                result.Start();
+                thread.Start();
             }
         }
 
