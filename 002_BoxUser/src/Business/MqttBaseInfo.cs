@@ -61,7 +61,7 @@ namespace BoxUser.Business
                         }
                         if (mqttComObj.Client.IsConnected)
                         {
-                            byte[] item1 = new byte[] { 1 };
+                            byte[] qosLevels = new byte[] { 1 };
                             lock (this.tasklock)
                             {
                                 foreach (var item in TaskGroup)
@@ -69,8 +69,8 @@ namespace BoxUser.Business
                                     string subtopic = item.Key + item.Value.DevPassWord + "/Deviceinfo";
                                     if (!subtopiclist.Contains(subtopic))
                                     {
-                                        string[] item2 = new string[] { subtopic };
-                                        mqttComObj.Client.Subscribe(item2, item1);
+                                        string[] subscribeTopics = new string[] { subtopic };
+                                        mqttComObj.Client.Subscribe(subscribeTopics, qosLevels);
                                         subtopiclist.Add(subtopic);
                                     }
                                 }
