@@ -61,7 +61,7 @@ namespace BoxUser.Business
                         }
                         if (mqttComObj.Client.IsConnected)
                         {
-                            byte[] qosLevels = new byte[] { 1 };
+                            byte[] qosLevels = new byte[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE };
                             lock (this.tasklock)
                             {
                                 foreach (var item in TaskGroup)
