@@ -214,8 +214,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
 		public JProperty SaveCom0Config()
 		{
 			JObject jsobj = new JObject(new JProperty("DeviceTopic", TopicParam.CreatCom0Json()));
-			JProperty devProp = new JProperty("DeviceParam", jsobj);
-			return devProp;
+			return new JProperty("DeviceParam", jsobj);
 		}
 
 		/// <summary>
@@ -224,8 +223,7 @@ namespace BasePublicLib.DevConfig.BoxV2._02
 		public JProperty SaveCom1Config()
 		{
 			JObject jsobj = new JObject(new JProperty("DeviceTopic", TopicParam.CreatCom1Json()));
-			JProperty devProp = new JProperty("DeviceParam", jsobj);
-			return devProp;
+			return new JProperty("DeviceParam", jsobj);
 		}
 
 	}
