@@ -60,8 +60,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
         {
             get
             {
-                string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
-                return timestamp;
+                return DateTime.Now.ToString("yyyyMMddHHmmss");
             }
         }
 
