@@ -304,8 +304,8 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                     }
                     catch
                     {
-                        bool dl = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
-                        if (!dl)
+                        bool continueExit = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
+                        if (!continueExit)
                             return false;
                     }
                     Coms[0] = "";
@@ -325,15 +325,15 @@ namespace SolvoTec.UI.DevConfig.DevSetUI.N03REMOTETrans
                         MsgHint.Show(ex.Message + MLanguage.Switch("\r\n请释放后再退出", "\r\n Please release before exiting"));
                         return false;
                     }
-                    bool dl;
+                    bool continueExit;
                     try
                     {
                         DevComm.Init.SendCommand(ABoxCmdName.DataMonitorEnable);
                     }
                     catch
                     {
-                        dl = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
-                        if (!dl)
+                        continueExit = MsgHint.Show(MLanguage.Switch("ABox停止虚拟串口模式失败，是否继续退出?", "ABox failed to stop the virtual serial port mode, do you want to continue to exit?"), "", MessageBoxButton.OKCancel);
+                        if (!continueExit)
                             return false;
                     }
                     // Kills every process named com2tcp, not only the ones this page started.
