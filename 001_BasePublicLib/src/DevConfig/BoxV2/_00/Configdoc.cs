@@ -18,6 +18,7 @@ using System.IO;
 using System.Text;
 using Newtonsoft.Json;
 using System.Xml;
+using BasePublicLib.DevConfig.BoxV2._02;
 
 
 namespace BasePublicLib.DevConfig.BoxV2._00
@@ -1678,7 +1679,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/VPN/StartIp").InnerXml = VpnStartIp;
                 docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/VPN/EndIp").InnerXml = VpnEndIp;
                 /*DNS参数*/
-                if (GlbObj.Init.VersionInfo >= 13)
+                if (GlbObj.Init.VersionInfo >= (int)ABoxVersion.MQTT2_1_0)
                 {
                     // These nodes exist only because XmlLoadAboxObj found or created them under
                     // the same version test.
@@ -1686,7 +1687,7 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                     docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/InterfaceInfo/DNSInfo/MasterDNS").InnerXml = MasterDNS;
                     docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/InterfaceInfo/DNSInfo/SlaveDNS").InnerXml = SlaveDNS;
                 }
-                if (GlbObj.Init.VersionInfo >= 14)
+                if (GlbObj.Init.VersionInfo >= (int)ABoxVersion.MQTT2_2_0)
                 {
                     //Priority兼容
                     docut.SelectSingleNode("/XNetCfg_Linux/ABoxInfo/Priority").InnerXml = Priority;
