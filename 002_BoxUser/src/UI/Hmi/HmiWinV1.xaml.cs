@@ -262,7 +262,7 @@ namespace BoxUser.UI.Hmi
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ExitVPN_Click(object sender, EventArgs e)
+        private void OpenVPNWindow_Click(object sender, EventArgs e)
         {
             // Only brings the window back; IsVirtrulTrans is unchanged, so closing again still
             // hides to the tray.
@@ -380,7 +380,7 @@ namespace BoxUser.UI.Hmi
                 {
                     Text = MLanguage.Switch("打开VPN界面", "Open VPN Window"),
                 };
-                itemExitVPN.Click += ExitVPN_Click;
+                itemExitVPN.Click += OpenVPNWindow_Click;
 
                 notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu();
 
