@@ -108,10 +108,12 @@ namespace BoxV2_02.Tests
             transfer.LanSocketTimeout = 300;
             Assert.ThrowsAny<Exception>(() => transfer.ReadFile(FilePath));
 
-            StartBox(1000);
+            // Mono restarts a receive's timeout when a collection interrupts it, so the late reply
+            // comes ten timeouts after the request.
+            StartBox(3000);
             Exception late = Assert.ThrowsAny<Exception>(() => transfer.ReadFile(FilePath));
             Assert.Equal("ErrorCode:50101", late.Message);
-            Thread.Sleep(1000);
+            Thread.Sleep(3000);
             Assert.Equal(Content, transfer.ReadFile(FilePath));
         }
     }
