@@ -49,9 +49,9 @@ namespace BoxV2_02.Business.ConfigDoc
             foreach (FMObject item in FMObjList)
             {
                 bool firstCovered = false, lastCovered = false;
-                // firstCovered means the object's first address lies in the block, lastCovered its last address.
-                // Both keep what any earlier block showed, so after the loop they describe all
-                // blocks examined.
+                // firstCovered means the object's first address lies in the block, lastCovered its
+                // last address. Both keep what any earlier block showed, so after the loop they
+                // describe all blocks examined.
                 foreach (FMOrder ord in FMOrderList)
                 {
                     if (ord.ObjType == item.ObjNameType)

@@ -1682,9 +1682,9 @@ namespace BoxV2_02.Business.ConfigDoc.DevConfig
 
                 //第一步，重定义重名的指令名称
                 List<string> orderNameList = new List<string>();
-                // commandRenameNo only ever grows, so no generated name is used twice in one run. For the names
-                // "A", "A" and "", the second "A" gets the rename prefix plus 1 and the empty name
-                // gets the prefix plus 2.
+                // commandRenameNo only ever grows, so no generated name is used twice in one run.
+                // For the names "A", "A" and "", the second "A" gets the rename prefix plus 1 and
+                // the empty name gets the prefix plus 2.
                 int commandRenameNo = 1;
                 foreach (OldTopic item in OldTopicDoc.Init.TopicList)
                 {

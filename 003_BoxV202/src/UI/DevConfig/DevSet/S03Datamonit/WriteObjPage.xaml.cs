@@ -636,8 +636,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
 
                     int aboxTypeWidth = 1;
 
-                    // aboxTypeWidth is the byte width of the selected ABox type: byte 1, short and ushort 2,
-                    // long, ulong and float 4, longlong and double 8.
+                    // aboxTypeWidth is the byte width of the selected ABox type: byte 1, short and
+                    // ushort 2, long, ulong and float 4, longlong and double 8.
                     if (selectstr == cmbxItm2Short || selectstr == cmbxItm3UShort)
                     {
                         aboxTypeWidth = 2;
@@ -655,9 +655,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     {
                         try
                         {
-                            // devFormatWidth is the byte width of the device format; any other format,
-                            // including BIT, keeps 88, which exceeds every aboxTypeWidth, so it is never
-                            // offered here.
+                            // devFormatWidth is the byte width of the device format; any other
+                            // format, including BIT, keeps 88, which exceeds every aboxTypeWidth,
+                            // so it is never offered here.
                             int devFormatWidth = 88;
                             switch (node.Name.ToUpper())
                             {
@@ -675,8 +675,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             }
 
                             // A device format is listed only when it is no wider than the ABox
-                            // type; choosing short (aboxTypeWidth = 2) offers BYTE and WORD objects, while
-                            // DWORD (4) needs long, ulong, float or a wider type.
+                            // type; choosing short (aboxTypeWidth = 2) offers BYTE and WORD
+                            // objects, while DWORD (4) needs long, ulong, float or a wider type.
                             if (devFormatWidth <= aboxTypeWidth)
                             {
                                 foreach (XmlNode node2 in node)
