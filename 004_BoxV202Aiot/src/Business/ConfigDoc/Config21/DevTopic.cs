@@ -466,7 +466,7 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.Config21
         {
             // When VersionInfo is below 15, null is returned and CreatConfigJson saves AliDevModel
             // without a MonitorList.
-            if ((int)AboxInfo.Init.VersionInfo < (int)ABoxVersion.MQTT2_3_0)
+            if (AboxInfo.Init.VersionInfo < ABoxVersion.MQTT2_3_0)
             {
                 return null;
             }
