@@ -381,6 +381,20 @@ namespace BoxV2_02_Aiot.Tests
         }
 
         [Fact]
+        public void ABoxWithAnEmptyModelKeepsItsDevices()
+        {
+            // An Ali box saves the empty TianYiTSL that a new configuration holds.
+            Seed.FillAiotBox("10000000000000043", "12345678");
+            AboxInfo.Init.UserMqtt.ServiceType = "10";
+            AboxInfo.Init.TopicParam.TianYiTSL = new JProperty("TianYiTSL", new JObject());
+            JObject saved = (JObject)AboxInfo.Init.SaveConfigInfo(new List<ConfigType> { ConfigType.DeviceTopic }).Value;
+            AboxInfo.Init.TopicParam.LoadJsonInfo((JObject)saved["DeviceTopic"]);
+
+            Assert.Single(AboxInfo.Init.TopicParam.NetDeviceGroup);
+            Assert.Equal(2, AboxInfo.Init.TopicParam.GetTopicNum());
+        }
+
+        [Fact]
         public void ABadCommandOffsetStopsTheLoadBeforeTheDevicesChange()
         {
             Seed.FillAiotBox("10000000000000043", "12345678");

@@ -404,13 +404,17 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.Config21
             }
             catch
             {
-                // Any failure in the TianYi step empties every device group and all monitor
-                // topics, Ali topics included. The warning is shown only when the value of
-                // AboxInfo.Init.TopicParam.TianYiTSL has content.
-                ClearMonitTopic();
-                Com0DeviceGroup.Clear();
-                Com1DeviceGroup.Clear();
-                NetDeviceGroup.Clear();
+                // A failure in the TianYi step empties every device group and all monitor
+                // topics, Ali topics included, only for service type "11", whose devices the
+                // step rebuilds; other types keep the devices loaded above. The warning is shown
+                // only when the value of AboxInfo.Init.TopicParam.TianYiTSL has content.
+                if (AboxInfo.Init.UserMqtt.ServiceType == "11")
+                {
+                    ClearMonitTopic();
+                    Com0DeviceGroup.Clear();
+                    Com1DeviceGroup.Clear();
+                    NetDeviceGroup.Clear();
+                }
                 if (AboxInfo.Init.TopicParam.TianYiTSL.Value.HasValues)
                 {
                     MsgHint.Show(MLanguage.Switch("电信物模型解析及指令匹配出错！", "Telecom object model analysis and instruction matching error!"));
