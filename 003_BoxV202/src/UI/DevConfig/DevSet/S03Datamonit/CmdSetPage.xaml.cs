@@ -2180,9 +2180,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             if (item.ABoxObj == "M")
                             {
-                                // When editing, entries ending where the edited topic currently
-                                // ends are skipped so it does not clash with its own old range.
-                                if (item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                // When editing, the edited topic itself is skipped so it does not
+                                // clash with its own old range.
+                                if (item != ComDevObj)
                                 {
                                     if (item.ABoxStartAdder <= curTopic.ABoxStartAdder && curTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                     {
@@ -2217,7 +2217,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                         {
                             if (item.ABoxObj == "D")
                             {
-                                if (item.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                                if (item != ComDevObj)
                                 {
                                     if (item.ABoxStartAdder <= curTopic.ABoxStartAdder && curTopic.ABoxStartAdder <= item.ABoxEndAdder)
                                     {
