@@ -1517,9 +1517,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 }
 
                 #region   修改模式下检查地址是否与其它指令冲突
-                // Modify mode uses the same overlap tests but skips any topic whose end address
-                // equals the edited command's current end, so the command does not conflict with
-                // its own old range.
+                // Modify mode uses the same overlap tests but skips the edited command itself, so
+                // it does not conflict with its own old range.
                 if (cmbxDataFormat.Text.ToUpper().Contains("BIT"))
                 {
                     MTopic mTopicSetBit = new MTopic();
@@ -1530,9 +1529,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                     {
                         if (mTopic.ABoxObj == "M")
                         {
-                            // The edited topic is recognised only by its end address here, not by
-                            // reference. Any other topic with the same end is skipped as well.
-                            if (mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                            if (mTopic != ComDevObj)
                             {
                                 if (mTopic.ABoxStartAdder <= mTopicSetBit.ABoxStartAdder && mTopicSetBit.ABoxStartAdder <= mTopic.ABoxEndAdder)
                                 {
@@ -1565,7 +1562,7 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                 {
                     if (mTopic.ABoxObj == "D")
                     {
-                        if (mTopic.ABoxEndAdder != ComDevObj.ABoxEndAdder)
+                        if (mTopic != ComDevObj)
                         {
                             if (mTopic.ABoxStartAdder <= mTopicSet2.ABoxStartAdder && mTopicSet2.ABoxStartAdder <= mTopic.ABoxEndAdder)
                             {
