@@ -117,8 +117,9 @@ namespace BoxV2_02.Business.VirtualTrans
             // Serial bytes that stop arriving for 10 ms are passed on as one array, so each pause
             // in the serial stream becomes one TCP send.
             SerialObj.FrameTime = 10;
-            // += combines with SerialCom's default no-op handler, so both run for each frame.
-            SerialObj.MyReciveEvent += new ReciveHandle(ComReciveData);
+            // Assigned, not added, so a Start retried after a failed Open or run again after
+            // Dispose sends each frame once. This replaces SerialCom's default no-op handler.
+            SerialObj.MyReciveEvent = new ReciveHandle(ComReciveData);
             SerialObj.ReadBufferSize = 1024 * 1024;
             SerialObj.WriteBufferSize = 1024 * 1024;
             // If the port is busy or missing, Open throws after TCP is already connected. IsStart
