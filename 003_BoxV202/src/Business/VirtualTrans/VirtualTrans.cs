@@ -179,9 +179,11 @@ namespace BoxV2_02.Business.VirtualTrans
                     try
                     {
                         // Receive blocks until data arrives and fills at most this 1 MB buffer.
-                        // rcvcount is how many bytes to forward.
+                        // rcvcount is how many bytes to forward; zero means the device closed the
+                        // connection, which reconnects as a socket error does.
                         byte[] data = new byte[1024 * 1024];
                         int rcvcount = tcpsocket.Receive(data);
+                        if (rcvcount == 0) { throw new SocketException((int)SocketError.ConnectionReset); }
                         //接收数据
                         SerialObj.Write(data, 0, rcvcount);
                         // The whole chunk must equal the notice exactly, so the hint fires only
