@@ -737,22 +737,20 @@ namespace BoxV2_02.Business.VirtualTrans
                 }
 
                 string filename = path + "\\openvpn.ovpn";
-                // Disposing the Process object releases its handle without stopping the VPN
-                // client. CloseVPN is what ends it.
-                using (Process p = new Process())
-                {
-                    p.StartInfo.FileName = path + "\\openvpn.exe";
-                    p.StartInfo.Arguments = "--config \"" + filename + "\"";
-                    // Output redirection requires UseShellExecute to be false. CreateNoWindow
-                    // hides the console.
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.CreateNoWindow = true;
-                    p.StartInfo.RedirectStandardOutput = true;
-                    p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
-                    p.Start();
-                    p.BeginOutputReadLine();
-                    p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
-                }
+                // The Process object is not disposed, so its redirected output goes on being read
+                // and forwarded while the VPN client runs. CloseVPN is what ends the client.
+                Process p = new Process();
+                p.StartInfo.FileName = path + "\\openvpn.exe";
+                p.StartInfo.Arguments = "--config \"" + filename + "\"";
+                // Output redirection requires UseShellExecute to be false. CreateNoWindow hides
+                // the console.
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
+                p.Start();
+                p.BeginOutputReadLine();
+                p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
             }
             catch (Exception ex)
             {
@@ -795,18 +793,17 @@ namespace BoxV2_02.Business.VirtualTrans
                 // call.
                 filename += "lan";
                 File.WriteAllText(filename, templan);
-                using (Process p = new Process())
-                {
-                    p.StartInfo.FileName = path + "\\openvpn.exe";
-                    p.StartInfo.Arguments = "--config \"" + filename + "\"";
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.CreateNoWindow = true;
-                    p.StartInfo.RedirectStandardOutput = true;
-                    p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
-                    p.Start();
-                    p.BeginOutputReadLine();
-                    p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
-                }
+                // Not disposed either, so the client's output keeps being forwarded.
+                Process p = new Process();
+                p.StartInfo.FileName = path + "\\openvpn.exe";
+                p.StartInfo.Arguments = "--config \"" + filename + "\"";
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
+                p.Start();
+                p.BeginOutputReadLine();
+                p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
             }
             catch (Exception ex)
             {
