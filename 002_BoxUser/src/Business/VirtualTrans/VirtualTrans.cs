@@ -117,8 +117,9 @@ namespace BoxUser.Business.VirtualTrans
             // Serial bytes that stop arriving for 10 ms are passed on as one array, so each pause
             // in the serial stream becomes one TCP send.
             SerialObj.FrameTime = 10;
-            // += combines with SerialCom's default no-op handler, so both run for each frame.
-            SerialObj.MyReciveEvent += new ReciveHandle(ComReciveData);
+            // Assigned, not added, so a Start retried after a failed Open or run again after
+            // Dispose sends each frame once. This replaces SerialCom's default no-op handler.
+            SerialObj.MyReciveEvent = new ReciveHandle(ComReciveData);
             SerialObj.ReadBufferSize = 1024 * 1024;
             SerialObj.WriteBufferSize = 1024 * 1024;
             // If the port is busy or missing, Open throws after TCP is already connected. IsStart
@@ -178,9 +179,11 @@ namespace BoxUser.Business.VirtualTrans
                     try
                     {
                         // Receive blocks until data arrives and fills at most this 1 MB buffer.
-                        // rcvcount is how many bytes to forward.
+                        // rcvcount is how many bytes to forward; zero means the device closed the
+                        // connection, which reconnects as a socket error does.
                         byte[] data = new byte[1024 * 1024];
                         int rcvcount = tcpsocket.Receive(data);
+                        if (rcvcount == 0) { throw new SocketException((int)SocketError.ConnectionReset); }
                         //接收数据
                         SerialObj.Write(data, 0, rcvcount);
                         // The whole chunk must equal the notice exactly, so the hint fires only
@@ -734,22 +737,20 @@ namespace BoxUser.Business.VirtualTrans
                 }
 
                 string filename = path + "\\openvpn.ovpn";
-                // Disposing the Process object releases its handle without stopping the VPN
-                // client. CloseVPN is what ends it.
-                using (Process p = new Process())
-                {
-                    p.StartInfo.FileName = path + "\\openvpn.exe";
-                    p.StartInfo.Arguments = "--config \"" + filename + "\"";
-                    // Output redirection requires UseShellExecute to be false. CreateNoWindow
-                    // hides the console.
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.CreateNoWindow = true;
-                    p.StartInfo.RedirectStandardOutput = true;
-                    p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
-                    p.Start();
-                    p.BeginOutputReadLine();
-                    p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
-                }
+                // The Process object is not disposed, so its redirected output goes on being read
+                // and forwarded while the VPN client runs. CloseVPN is what ends the client.
+                Process p = new Process();
+                p.StartInfo.FileName = path + "\\openvpn.exe";
+                p.StartInfo.Arguments = "--config \"" + filename + "\"";
+                // Output redirection requires UseShellExecute to be false. CreateNoWindow hides
+                // the console.
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
+                p.Start();
+                p.BeginOutputReadLine();
+                p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
             }
             catch (Exception ex)
             {
@@ -792,18 +793,17 @@ namespace BoxUser.Business.VirtualTrans
                 // call.
                 filename += "lan";
                 File.WriteAllText(filename, templan);
-                using (Process p = new Process())
-                {
-                    p.StartInfo.FileName = path + "\\openvpn.exe";
-                    p.StartInfo.Arguments = "--config \"" + filename + "\"";
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.CreateNoWindow = true;
-                    p.StartInfo.RedirectStandardOutput = true;
-                    p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
-                    p.Start();
-                    p.BeginOutputReadLine();
-                    p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
-                }
+                // Not disposed either, so the client's output keeps being forwarded.
+                Process p = new Process();
+                p.StartInfo.FileName = path + "\\openvpn.exe";
+                p.StartInfo.Arguments = "--config \"" + filename + "\"";
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
+                p.Start();
+                p.BeginOutputReadLine();
+                p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
             }
             catch (Exception ex)
             {
