@@ -556,9 +556,9 @@ namespace BoxV2_02.UI.DevConfig.DevSet
             // callers pass fixed pairs: XNET0/IDLE0 and XNET1/IDLE1. A pair whose _xnet end
             // already exists is not installed again.
             if (InstallOverOld(_xnet, _xnet)) return true;
-            string setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x86";
+            string setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x32";
             if (GlbObj.Init.Sysx86)
-                setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x86";
+                setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x32";
             else
                 setup = GlbObj.Init.ConfigToolPath + @"\modules\ABox\element\VCom_x64";
 

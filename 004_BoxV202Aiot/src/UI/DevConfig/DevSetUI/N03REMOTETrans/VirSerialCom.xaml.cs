@@ -805,11 +805,12 @@ namespace BoxV2_02_Aiot.UI.DevConfig.DevSetUI.N03REMOTETrans
         {
             // A pair whose _xnet end already exists is not installed again.
             if (InstallOverOld(_xnet, _xnet)) return true;
-            // Chooses the setupc.exe folder by the Sysx86 flag.
-            string path = GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\VCom_x86";
+            // Chooses the setupc.exe folder by the Sysx86 flag, the same folders that the rename
+            // methods use.
+            string path = GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\VCom_x32";
             if (GlbObj.Init.Sysx86)
             {
-                path = GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\VCom_x86";
+                path = GlbObj.Init.ConfigToolPath + "\\modules\\ABox\\element\\VCom_x32";
             }
             else
             {
