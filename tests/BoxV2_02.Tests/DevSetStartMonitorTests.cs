@@ -92,5 +92,33 @@ namespace BoxV2_02.Tests
                 MqttDoc.Init = saved;
             }
         }
+
+        [Fact]
+        public void SystemRegisterRowsShowTheirAddressInEnglish()
+        {
+            int savedVersion = GlbObj.Init.SoftVersion1, savedType = GlbObj.Init.DevType;
+            try
+            {
+                foreach (var (version, type) in new[] { (1, 1), (2, 1), (2, 2), (2, 3) })
+                {
+                    GlbObj.Init.SoftVersion1 = version;
+                    GlbObj.Init.DevType = type;
+                    MLanguage.IsChinese = true;
+                    DataGridSysInfo.Instance.RefushSysInfo();
+                    var chinese = DataGridSysInfo.Instance.ObjectList.Select(r => r.ObjRegist).ToArray();
+                    MLanguage.IsChinese = false;
+                    DataGridSysInfo.Instance.RefushSysInfo();
+
+                    Assert.Equal(chinese, DataGridSysInfo.Instance.ObjectList.Select(r => r.ObjRegist));
+                    Assert.All(chinese, a => Assert.StartsWith("SD", a));
+                }
+            }
+            finally
+            {
+                MLanguage.IsChinese = true;
+                GlbObj.Init.SoftVersion1 = savedVersion;
+                GlbObj.Init.DevType = savedType;
+            }
+        }
     }
 }
