@@ -150,12 +150,12 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit.SolveNo
                                 SerialNo = "ttyS0"
                             };
                             // In this branch the COM0 list and the titemCom0 tree node are
-                            // updated, and the device joins NornedorMqttDoc's list after
-                            // ObjectCreateJsonByte has run.
+                            // updated, and the device joins NornedorMqttDoc's list before
+                            // ObjectCreateJsonByte runs, so the written document includes it.
                             S03DataMonit.Winself.NornedorDevObjListCom0.Add(mto);
+                            NornedorMqttDoc.Init.DeviceList.Add(mto);
                             NornedorMqttDoc.Init.ObjectCreateJsonByte();
                             S03DataMonit.Winself.AddTreeDevItem(mto.DeviceName, ref S03DataMonit.Winself.titemCom0);
-                            NornedorMqttDoc.Init.DeviceList.Add(mto);
                             break;
                         case 11:
                             foreach (NornedorMTopic mmto in NornedorMqttDoc.Init.DeviceList)
