@@ -438,12 +438,12 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                             // DevObjListCom0 is the per-port object list kept by S03DataMonit,
                             // separate from MqttDoc.Init.DeviceList.
                             S03DataMonit.Winself.DevObjListCom0.Add(newAddMTopic);
+                            MqttDoc.Init.DeviceList.Add(newAddMTopic);
                             MqttDoc.Init.ObjectCreateJsonByte();   // ObjectCreateJsonByte 设备对象变化后必须运行
 
                             // titemCom0 is passed by ref so the new node goes under the COM0
                             // branch of the device tree.
                             S03DataMonit.Winself.AddTreeDevItem(newAddMTopic.DeviceName, ref S03DataMonit.Winself.titemCom0);
-                            MqttDoc.Init.DeviceList.Add(newAddMTopic);
                             MqttDoc.Init.RefushDevFlag();
                             break;
                         case 11:
@@ -472,8 +472,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 HighAndLow = GetDataSwop(),
                             };
 
-                            // Same registration as COM0, but the device goes to DeviceList before
-                            // ObjectCreateJsonByte runs and to DevObjListCom1 after it.
+                            // Same registration as COM0: the device goes to DeviceList before
+                            // ObjectCreateJsonByte runs, and to DevObjListCom1 after it.
                             MqttDoc.Init.DeviceList.Add(newAddMTopic);
                             MqttDoc.Init.ObjectCreateJsonByte();   // ObjectCreateJsonByte 设备对象变化后必须运行
 
