@@ -146,6 +146,8 @@ namespace BoxUser
             //资源释放
             if (WinSelf != null)
             {
+                // Cleared first, so that closing the previous instance does not end the process.
+                WinSelf.IsReallyExit = false;
                 WinSelf.Close();
                 WinSelf = null;
             }
