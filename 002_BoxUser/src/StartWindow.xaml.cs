@@ -292,10 +292,11 @@ namespace BoxUser
             {
                 try
                 {
-                    // Unlike the Login button, this path skips the network probe and the MQTT
-                    // connection. UserLogonDone rethrows failures, and they are shown here as raw
+                    // Unlike the Login button, this path skips the network probe. UserLogonDone
+                    // and the MQTT connection rethrow failures, and they are shown here as raw
                     // messages.
                     UserLogonDone();
+                    BoxUser.Business.HmiCommV1.Init.ConnectMqttHost(BasePublicLib.Data.ParamLoad.Init.MqttHost);
                 }
                 catch(Exception er)
                 {
