@@ -120,9 +120,10 @@ namespace BoxUser.Business.OpcServer
                         ServerInfo.ServerNum = ps.Length;
                         Process sp = ps[0];
 
-                        // Only the command socket is tested; when it is down, both sockets are
-                        // rebuilt together.
-                        if (TcpSocketIsConnect(ComSocket)==false)
+                        // Only the command socket is tested; when it is down, or the last
+                        // handshake failed and left no accepted user, both sockets are rebuilt
+                        // together.
+                        if (TcpSocketIsConnect(ComSocket)==false || !ServerInfo.IsReadName)
                         {
                             // Clears the accepted user so that IsHandShark stays false until the
                             // new handshake succeeds.
