@@ -643,7 +643,12 @@ namespace BasePublicLib.DevConfig.BoxV2._00
                 jsonMqtt.MQTT.Timestamp = Timestamp;
 
                 jsonMqtt.MQTT.ServiceSet.ServiceType = ServiceType;
-                jsonMqtt.MQTT.ServiceSet.clientld = "12345678";
+                // Service type "1" writes the configured ClientID, upper-cased; every other
+                // type writes the current device ID.
+                if (ServiceType == "1")
+                    jsonMqtt.MQTT.ServiceSet.clientld = ClientID;
+                else
+                    jsonMqtt.MQTT.ServiceSet.clientld = GlbObj.Init.DeviceID;
                 jsonMqtt.MQTT.ServiceSet.hostname = HostName;
                 jsonMqtt.MQTT.ServiceSet.keepalive = KeepAlive;
                 jsonMqtt.MQTT.ServiceSet.QoS = QOS;
