@@ -383,15 +383,19 @@ namespace BoxV2_02_Aiot.Tests
         [Fact]
         public void ABoxWithAnEmptyModelKeepsItsDevices()
         {
-            // An Ali box saves the empty TianYiTSL that a new configuration holds.
-            Seed.FillAiotBox("10000000000000043", "12345678");
-            AboxInfo.Init.UserMqtt.ServiceType = "10";
-            AboxInfo.Init.TopicParam.TianYiTSL = new JProperty("TianYiTSL", new JObject());
-            JObject saved = (JObject)AboxInfo.Init.SaveConfigInfo(new List<ConfigType> { ConfigType.DeviceTopic }).Value;
-            AboxInfo.Init.TopicParam.LoadJsonInfo((JObject)saved["DeviceTopic"]);
+            // An Ali box, and a TianYi box with no model yet, save the empty TianYiTSL that a new
+            // configuration holds.
+            foreach (string serviceType in new[] { "10", "11" })
+            {
+                Seed.FillAiotBox("10000000000000043", "12345678");
+                AboxInfo.Init.UserMqtt.ServiceType = serviceType;
+                AboxInfo.Init.TopicParam.TianYiTSL = new JProperty("TianYiTSL", new JObject());
+                JObject saved = (JObject)AboxInfo.Init.SaveConfigInfo(new List<ConfigType> { ConfigType.DeviceTopic }).Value;
+                AboxInfo.Init.TopicParam.LoadJsonInfo((JObject)saved["DeviceTopic"]);
 
-            Assert.Single(AboxInfo.Init.TopicParam.NetDeviceGroup);
-            Assert.Equal(2, AboxInfo.Init.TopicParam.GetTopicNum());
+                Assert.Single(AboxInfo.Init.TopicParam.NetDeviceGroup);
+                Assert.Equal(2, AboxInfo.Init.TopicParam.GetTopicNum());
+            }
         }
 
         [Fact]

@@ -405,10 +405,10 @@ namespace BoxV2_02_Aiot.Business.ConfigDoc.Config21
             catch
             {
                 // A failure in the TianYi step empties every device group and all monitor
-                // topics, Ali topics included, only for service type "11", whose devices the
-                // step rebuilds; other types keep the devices loaded above. The warning is shown
-                // only when the value of AboxInfo.Init.TopicParam.TianYiTSL has content.
-                if (AboxInfo.Init.UserMqtt.ServiceType == "11")
+                // topics, Ali topics included, only for service type "11" with a model that has
+                // content, since the step rebuilds those devices; other boxes keep the devices
+                // loaded above. The warning is shown under the same model condition.
+                if (AboxInfo.Init.UserMqtt.ServiceType == "11" && AboxInfo.Init.TopicParam.TianYiTSL.Value.HasValues)
                 {
                     ClearMonitTopic();
                     Com0DeviceGroup.Clear();
