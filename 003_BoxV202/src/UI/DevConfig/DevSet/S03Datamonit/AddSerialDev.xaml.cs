@@ -472,8 +472,8 @@ namespace BoxV2_02.UI.DevConfig.DevSet.S03Datamonit
                                 HighAndLow = GetDataSwop(),
                             };
 
-                            // Same registration as COM0: the device goes to DeviceList before
-                            // ObjectCreateJsonByte runs, and to DevObjListCom1 after it.
+                            // As on COM0, the device goes to DeviceList before ObjectCreateJsonByte
+                            // runs; here DevObjListCom1 gets it afterwards.
                             MqttDoc.Init.DeviceList.Add(newAddMTopic);
                             MqttDoc.Init.ObjectCreateJsonByte();   // ObjectCreateJsonByte 设备对象变化后必须运行
 
